@@ -1,0 +1,17 @@
+using Obbezo.WM.Interfaces;
+using Obbezo.WM.Models.Consolidation;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Obbezo.WM.DataTemplates.PackedPickItem
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FreeTextPickListItemViewCell : Controls.BaseViewCell
+    {
+        public FreeTextPickListItemViewCell()
+        {
+            // Builds the compiled XAML layout; without this call the cell shows nothing.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.CodeDom.Compiler;
+using Xamarin.Forms;
+using Obbezo.WM.Controls;
+using Xamarin.Forms.Xaml;
+using FormsToolkit;
+
+namespace Obbezo.WM.DataTemplates.PickListItem
+{
+    [XamlFilePath("DataTemplates\\DespatchPickItem\\FreeTextPickListItemViewCell.xaml")]
+    public partial class FreeTextPickListItemViewCell : BaseViewCell
+    {
+        public FreeTextPickListItemViewCell()
+        {
+            // Loads the XAML layout; the promised date label shows only when
+            // ParentBindingContext.ShowLineDates is true.
+            InitializeComponent();
+        }
+    }
+}

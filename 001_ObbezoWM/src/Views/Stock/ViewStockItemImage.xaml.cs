@@ -1,0 +1,39 @@
+using System;
+using Obbezo.WM.Controls;
+using Obbezo.WM.Interfaces;
+using Obbezo.WM.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Obbezo.WM.Models;
+using Obbezo.WM.Helper;
+using FFImageLoading.Forms;
+using FFImageLoading;
+using System.Resources;
+using FormsToolkit;
+using Obbezo.WM.ViewModels.Stock;
+
+namespace Obbezo.WM.Views.Stock
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ViewStockItemImage : ViewPage<ViewStockItemImageVM>
+    {
+        public ViewStockItemImage(string StockCode)
+        {
+            InitializeComponent();
+            // The page title binds to StockCode, so it shows this code.
+            ViewModel.StockCode = StockCode;
+        }
+
+        protected override async void OnAppearing()
+        {
+            // Reloads on every appearance; base.OnAppearing runs only after LoadData completes.
+            await ViewModel.LoadData();
+            base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+        }
+    }
+}

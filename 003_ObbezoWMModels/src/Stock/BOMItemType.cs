@@ -1,0 +1,19 @@
+namespace Obbezo.WM.Models.Stock;
+
+/// <summary>
+/// Enum values follow declaration order, so reordering members changes stored numbers.
+/// </summary>
+public enum BOMItemType
+{
+    Component,
+    StockedBuiltItem,
+    PhantomBuiltItem,
+    BuiltorBought
+}
+
+public enum TraceableType
+{
+    NonTraceable,
+    Serial,
+    Batch
+}
