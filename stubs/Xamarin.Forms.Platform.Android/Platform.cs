@@ -1,0 +1,110 @@
+// Stands in for the page host of Xamarin.Forms.Platform.Android (FormsAppCompatActivity and its Platform): it shows the
+// application's pages (Appearing/Disappearing as pages come and go, the page on top gets the back button) and puts the
+// page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) on the device's screen until they are answered.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Host;
+using AndroidX.AppCompat.App;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public static class Platform
+    {
+        static readonly object subscriber = new object();
+        static readonly List<object> dialogs = new List<object>();
+        static List<Page> shown = new List<Page>();
+
+        /// <summary>The dialogs on screen, oldest first: AlertArguments, ActionSheetArguments or PromptArguments.
+        /// The user answers with their SetResult (accept true/false, the button text, the text typed or null); the dialog then closes.</summary>
+        public static IReadOnlyList<object> OpenDialogs { get { lock (dialogs) return dialogs.ToList(); } }
+
+        /// <summary>The pages shown now, from the application's main page (or the top modal page) down to the innermost current page.</summary>
+        public static IReadOnlyList<Page> ShownPages => shown;
+
+        internal static void Start()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (p, a) => Open(a, a.Result.Task));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (p, a) => Open(a, a.Result.Task));
+            MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (p, a) => Open(a, a.Result.Task));
+            lock (MainLooper.WaitingForUser) MainLooper.WaitingForUser.Add(() => OpenDialogs.Count > 0);
+            MainLooper.AfterAction += UpdateShownPages;
+        }
+
+        static void Open(object dialog, Task answered)
+        {
+            lock (dialogs) dialogs.Add(dialog);
+            answered.ContinueWith(t => { lock (dialogs) dialogs.Remove(dialog); }, TaskContinuationOptions.ExecuteSynchronously);
+        }
+
+        /// <summary>The back button goes to the page on top; false when no page takes it.</summary>
+        public static bool SendBackButtonPressed()
+        {
+            var main = Application.Current?.MainPage;
+            var top = main?.Navigation.ModalStack.LastOrDefault() ?? main;
+            return top?.SendBackButtonPressed() ?? false;
+        }
+
+        /// <summary>After each main-thread action: pages no longer shown disappear, newly shown ones get a platform and appear.</summary>
+        static void UpdateShownPages()
+        {
+            for (var round = 0; round < 10; round++)
+            {
+                var now = new List<Page>();
+                var main = Application.Current?.MainPage;
+                for (var p = main?.Navigation.ModalStack.LastOrDefault() ?? main; p != null; p = Inner(p))
+                    now.Add(p);
+                if (now.SequenceEqual(shown)) return;
+                var old = shown;
+                shown = now;
+                foreach (var p in Enumerable.Reverse(old).Where(p => !now.Contains(p)))
+                    p.SendDisappearing();
+                foreach (var p in now.Where(p => !old.Contains(p)))
+                {
+                    p.IsPlatformEnabled = true;
+                    p.SendAppearing();
+                }
+            }
+        }
+
+        static Page Inner(Page p) =>
+            p is IPageContainer<Page> c ? c.CurrentPage : p is FlyoutPage f ? f.Detail : p is MasterDetailPage m ? m.Detail : null;
+    }
+
+    public class FormsAppCompatActivity : AppCompatActivity
+    {
+        Application application;
+        bool started;
+
+        public static int ToolbarResource { get; set; }
+        public static int TabLayoutResource { get; set; }
+
+        protected void LoadApplication(Application application)
+        {
+            this.application = application ?? throw new ArgumentNullException(nameof(application));
+            Application.SetCurrentApplication(application);
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (started) application?.SendResume();
+            else application?.SendStart();
+            started = true;
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            application?.SendSleep();
+        }
+
+        public override void OnBackPressed()
+        {
+            if (Platform.SendBackButtonPressed()) return;
+            base.OnBackPressed();
+        }
+    }
+}
