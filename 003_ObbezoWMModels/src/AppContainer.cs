@@ -10,6 +10,6 @@ namespace Obbezo.WM.Models
         /// <summary>
         /// Null until something assigns it, so check it before resolving anything from it.
         /// </summary>
-        public static Microsoft.Maui.IContainer? Container { get; set; }
+        public static Autofac.IContainer Container { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using Microsoft.Maui.Controls.Compatibility;
 using Newtonsoft.Json;
 using SQLite;
 using Obbezo.WM.Models.Classes;

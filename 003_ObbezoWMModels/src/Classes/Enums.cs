@@ -1,10 +1,9 @@
-namespace Obbezo.WM.Models.Classes;
 
 /// <summary>
 /// Several enums below carry explicit values that are stored or compared, so existing numbers must
 /// not change.
 /// </summary>
-public class Enums
+namespace Obbezo.WM.Models.Classes.Enums
 {
     public enum AddStockMode
     {
@@ -12,7 +11,13 @@ public class Enums
         Backflush = 1,
         BuildKit = 2,
         DynamicStocktake = 3,
-        WorksOrderBook = 4
+        WorksOrderBook = 4,
+        AddFoundItem,
+        BookIn,
+        BookInFromWOPPurWOEntry,
+        ManufacturingBackFlush,
+        Navigation,
+        Standard
     }
 
     public enum AllocatedStatus
@@ -41,7 +46,11 @@ public class Enums
         PutAway = 6,
         InspectionBin = 7,
         PickBin = 8,
-        BulkStorage = 9
+        BulkStorage = 9,
+        CreatedLocationStandardIssue,
+        DESIGNATED,
+        NominatedReceiptsInspectionBin,
+        Tomorrow
     }
 
     /// <summary>
@@ -51,7 +60,13 @@ public class Enums
     {
         SOPOrderReturn = 0,
         StockTransfer = 1,
-        None = 99
+        None = 99,
+        NoneSpecified,
+        SOP,
+        SOPReturn,
+        SOP_RETURN,
+        SalesOrder,
+        Unknown
     }
 
     public enum DeliveryServiceType
@@ -61,7 +76,8 @@ public class Enums
         DPD = 2,
         RoyalMailClickAndDrop = 3,
         DPDLocal = 4,
-        Renlelin = 5
+        Renlelin = 5,
+        RenleLinAccount
     }
 
     public enum PickStates
@@ -70,7 +86,9 @@ public class Enums
         Partial,
         Picked,
         Packed,
-        PartPacked
+        PartPacked,
+        OutOfStock,
+        Reallocated
     }
 
     /// <summary>
@@ -114,7 +132,25 @@ public class Enums
         Container = 3,
         Vehicle = 4,
         Tote = 5,
-        None = 99
+        None = 99,
+        Any,
+        Boat,
+        Courier,
+        GoodsInTote,
+        Manifest,
+        NotAContainer,
+        OSD,
+        OrderPick,
+        Package,
+        Palletway,
+        Sack,
+        SalesOrderBox,
+        Trailer,
+        UnBoxed,
+        Undefined,
+        Unknown,
+        Unspecified,
+        Wildcard
     }
 
     /// <summary>
@@ -137,7 +173,15 @@ public class Enums
         AddStock,
         AmendWOFI,
         ReceivePO,
-        ViewOnly
+        ViewOnly,
+        Edit,
+        Entry,
+        ExpiryDate,
+        PickAdjust,
+        PickingMode,
+        Recieve,
+        SerialEntry,
+        TraceableAttributes
     }
 
     /// <summary>
@@ -155,7 +199,43 @@ public class Enums
         WarehouseToWarehouseStockTransfer = 6,
         WavePutAway = 7,
         SingleItemStockTransfer = 8,
-        WorksOrderUnissue = 9
+        WorksOrderUnissue = 9,
+        Reconcile = 10,
+        AllocationTransferProductRecall,
+        CrossWarehouseTransfer,
+        Default,
+        FGStockManaged,
+        FGStockNonManaged,
+        GoodsIn,
+        GoodsInList,
+        HandlingUnitEnquiry,
+        InspectionRequired,
+        InventoryMove,
+        ItemEnquiry,
+        JobOut,
+        Location,
+        None,
+        Normal,
+        POReceiveOffline,
+        Picking,
+        PutAway,
+        PutAwayList,
+        Replenish,
+        ScanForInspection,
+        StockItem,
+        Stock_Adjustment,
+        Transfer,
+        TransferCreateOffline,
+        TransferList,
+        UnIssueWorksOrder,
+        Unknown,
+        ViewingStockBin,
+        WarehouseTransfer,
+        WarehouseTransferMulti,
+        WaveByStockItem,
+        WavePutAwayTask,
+        WorksOrder,
+        WorksOrderPutBack
     }
 
     public enum SuccessResult

@@ -1,3 +1,4 @@
+using MvvmHelpers;
 using Obbezo.WM.Models.Interfaces;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -37,7 +38,6 @@ namespace Obbezo.WM.Models.Classes
                     return;
 
                 _visibleItemsCount = Count;
-                OnPropertyChanged(nameof(VisibleItemsCount));
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(VisibleItemsCount)));
         } }
 
@@ -53,7 +53,7 @@ namespace Obbezo.WM.Models.Classes
         {
             // Runs in order on Windows; elsewhere actions run in parallel, so they must be
             // thread-safe and order-free.
-            if (Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.WinUI)
+            if (Xamarin.Essentials.DeviceInfo.Platform == Xamarin.Essentials.DevicePlatform.UWP)
             {
                 foreach (T item in _allItems)
                 {

@@ -1,7 +1,6 @@
-using Microsoft.Maui;
-using Microsoft.Maui.Controls;
+using Xamarin.Forms;
 using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.Extensions.DependencyInjection;
+using Autofac;
 using Obbezo.WM.Models.Classes.Messaging;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
@@ -26,7 +25,7 @@ public class ItemCanTapHandler
    {
       if (!_BarcodeScanEnforcement.HasValue)
       {
-         AppDataCoordinator = Application.Current.MainPage.Handler.MauiContext.Services.GetService<IAppDataCoordinator>();
+         AppDataCoordinator = AppContainer.Container.Resolve<IAppDataCoordinator>();
          var value = await AppDataCoordinator.GetIntSetting(Setting);
          _BarcodeScanEnforcement = (Enums.BarcodeScanEnforcementOptions)value;
 

@@ -17,6 +17,19 @@ namespace Obbezo.WM.Models.Classes
         KitBookIn,
         PackageContentLabel,
         WOPickingLabel = 23,
-        StockTransfer
+        StockTransfer,
+        BookIn,
+        Despatch_GoodsOut,
+        GoodsOut_Pick,
+        Goods_In_PO,
+        Kit,
+        Kit_Scan_Out,
+        Kite,
+        PurchaseOrder,
+        PutAway,
+        SOP,
+        WOFinishedItemBookIn,
+        WorksOrderBackFlush,
+        WorksOrder_Picking
     }
 }

@@ -9,6 +9,10 @@ namespace Obbezo.WM.Models.Classes
         TraceableStock,
         FreeTextItem,
         SpecificProductGroup,
-        SpecificStockItem
+        SpecificStockItem,
+        Auto,
+        AvailableToManualPrint,
+        PrintAutomatically,
+        StockItem
     }
 }

@@ -40,6 +40,6 @@ public static class LabelTools
 
     public static LabelTarget GetLabelTarget(StockItem item)
     {
-        return item.TraceableType != TraceableType.None ? LabelTarget.TraceableStock : LabelTarget.NonTraceableStock;
+        return item.TraceableType != TraceableType.NonTraceable ? LabelTarget.TraceableStock : LabelTarget.NonTraceableStock;
     }
 }

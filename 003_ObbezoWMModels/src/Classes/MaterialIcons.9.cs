@@ -6,7 +6,7 @@ namespace Obbezo.WM.Models.Classes
     /// other font the same character draws whatever that font maps to the code point. Entries are
     /// listed in code-point order, not by name.
     /// </summary>
-    public class MaterialIcons
+    public partial class MaterialIcons
     {
         /// <summary>
         /// These are static properties, not constants, so they can be bound with x:Static in XAML

@@ -1,4 +1,3 @@
-using Font = Microsoft.Maui.Font;
 namespace Obbezo.WM.Models.Classes
 {
     public partial class MaterialIcons
@@ -34,21 +33,21 @@ namespace Obbezo.WM.Models.Classes
             {
                 switch (Box.ShippingContainerType)
                 {
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.Bag:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Bag:
                         { return MaterialIcons.Sack; }
                     // Box shares PackageVariant with None and the default case. Only Bag, Pallet,
                     // Container, Vehicle and Tote get a glyph of their own.
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.Box:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Box:
                         { return MaterialIcons.PackageVariant; }
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.Pallet:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Pallet:
                         { return MaterialIcons.LayersTriple; }
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.Container:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Container:
                         { return MaterialIcons.Ferry; }
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.Vehicle:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Vehicle:
                         { return MaterialIcons.Truck; }
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.Tote:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Tote:
                         { return MaterialIcons.BasketFill; }
-                    case Obbezo.WM.Models.Enums.ShippingContainerType.None:
+                    case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.None:
                         { return MaterialIcons.PackageVariant; }
                     // Catches any value without a case here, such as an integer cast to
                     // ShippingContainerType that matches no named member.
@@ -63,25 +62,25 @@ namespace Obbezo.WM.Models.Classes
         /// Same mapping for callers that hold only the type and not a container object. Keep its
         /// cases in step with the overload above.
         /// </summary>
-        public static string ShippingConainterIcon(Obbezo.WM.Models.Enums.ShippingContainerType ShippingContainerType)
+        public static string ShippingConainterIcon(Obbezo.WM.Models.Classes.Enums.ShippingContainerType ShippingContainerType)
         {
             // Every branch returns, including default, so there is no fall-through path out of the
             // switch.
             switch (ShippingContainerType)
             {
-                case Obbezo.WM.Models.Enums.ShippingContainerType.Bag:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Bag:
                     { return MaterialIcons.Sack; }
-                case Obbezo.WM.Models.Enums.ShippingContainerType.Box:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Box:
                     { return MaterialIcons.PackageVariant; }
-                case Obbezo.WM.Models.Enums.ShippingContainerType.Pallet:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Pallet:
                     { return MaterialIcons.LayersTriple; }
-                case Obbezo.WM.Models.Enums.ShippingContainerType.Container:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Container:
                     { return MaterialIcons.Ferry; }
-                case Obbezo.WM.Models.Enums.ShippingContainerType.Vehicle:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Vehicle:
                     { return MaterialIcons.Truck; }
-                case Obbezo.WM.Models.Enums.ShippingContainerType.Tote:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.Tote:
                     { return MaterialIcons.BasketFill; }
-                case Obbezo.WM.Models.Enums.ShippingContainerType.None:
+                case Obbezo.WM.Models.Classes.Enums.ShippingContainerType.None:
                     { return MaterialIcons.PackageVariant; }
                 // Out-of-range values get the same glyph as None rather than an exception.
                 default:

@@ -11,16 +11,16 @@ namespace Obbezo.WM.Models.Classes
     public class NoOverlapCommand : ICommand
     {
         private bool IsRunning = false;
-        private Microsoft.Maui.Controls.Command Command;
+        private Xamarin.Forms.Command Command;
         public NoOverlapCommand(Action action)
         {
-            Command = new Microsoft.Maui.Controls.Command(action);
+            Command = new Xamarin.Forms.Command(action);
         }
         public NoOverlapCommand(Action<object> action)
         {
-            Command = new Microsoft.Maui.Controls.Command(action);
+            Command = new Xamarin.Forms.Command(action);
         }
-        public NoOverlapCommand(Microsoft.Maui.Controls.Command command)
+        public NoOverlapCommand(Xamarin.Forms.Command command)
         {
             Command = command;
         }

@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Microsoft.Maui.Controls;
+using Xamarin.Forms;
 
 namespace Obbezo.WM.Models.Classes;
 
@@ -20,15 +20,15 @@ public class RelayCommand : Command
    }
 
    /// <summary>
-   /// When npc is given, any property change on it, whichever property, makes bound controls re-ask
-   /// canExecute. The handler is never removed, so the command lives as long as npc does.
+   /// When propertyChangedSender is given, any property change on it, whichever property, makes bound controls re-ask
+   /// canExecute. The handler is never removed, so the command lives as long as propertyChangedSender does.
    /// </summary>
-   public RelayCommand(Action<object> execute, Func<object, bool> canExecute, INotifyPropertyChanged npc = null)
+   public RelayCommand(Action<object> execute, Func<object, bool> canExecute, INotifyPropertyChanged propertyChangedSender = null)
       :base(execute, canExecute)
    {
-      if (npc != null)
+      if (propertyChangedSender != null)
       {
-         npc.PropertyChanged += (a, c) => { ChangeCanExecute(); };
+         propertyChangedSender.PropertyChanged += (a, c) => { ChangeCanExecute(); };
       }
    }
 
@@ -36,8 +36,8 @@ public class RelayCommand : Command
    /// Parameterless overload; the command parameter is discarded before calling execute and
    /// canExecute.
    /// </summary>
-   public RelayCommand(Action execute, Func<bool> canExecute, INotifyPropertyChanged npc = null)
-      : this((o) => { execute(); }, (o) => { return canExecute(); }, npc)
+   public RelayCommand(Action execute, Func<bool> canExecute, INotifyPropertyChanged propertyChangedSender = null)
+      : this((o) => { execute(); }, (o) => { return canExecute(); }, propertyChangedSender)
    {
    }
 }

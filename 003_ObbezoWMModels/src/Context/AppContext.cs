@@ -1,4 +1,4 @@
-using Microsoft.Extensions.DependencyInjection;
+using Autofac;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 
@@ -19,12 +19,11 @@ namespace Obbezo.WM.Models.Context
         {
             get
             {
-                // Lazily created on first access; needs the main page's handler to exist, so it
-                // cannot be read before the UI is up. The check is not locked against concurrent
-                // first access.
+                // Lazily created on first access; needs AppContainer.Container to be set. The check
+                // is not locked against concurrent first access.
                 if (instance == null)
                 {
-                    var repo = Microsoft.Maui.Controls.Application.Current.MainPage.Handler.MauiContext.Services.GetService<IAsyncLocalRepository>();
+                    var repo = AppContainer.Container.Resolve<IAsyncLocalRepository>();
                     instance = new AppContext(repo);
                 }
 

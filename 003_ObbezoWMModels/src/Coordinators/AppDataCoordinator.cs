@@ -1,5 +1,5 @@
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Storage;
+using Xamarin.Forms;
+using Xamarin.Essentials;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Courier;
 using Obbezo.WM.Models.Objects.SOP;
@@ -509,7 +509,7 @@ namespace Obbezo.WM.Models.Coordinators
         /// </summary>
         private async Task GetSettings()
         {
-            List<Setting> Settings = await DataService.GetSettings();
+            List<Setting> Settings = (await DataService.GetSettings()).ToList();
             Setting setting;
 
             foreach (Setting s in Settings)

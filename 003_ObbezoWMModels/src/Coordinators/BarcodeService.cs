@@ -127,6 +127,10 @@ namespace Obbezo.WM.Models.Coordinators
                 };
             }
 
+            // A login QR code holds the login's JSON.
+            if (barcodeValue.StartsWith("{"))
+                return new Barcode() { Value = barcodeValue, DisplayName = "Login Configuration", Type = BarcodeType.LoginConfiguration, FullScannedBarcode = thisFullScannedBarcode };
+
             Barcode? matches = await ResolveBarcode(barcodeValue, thisFullScannedBarcode);
 
             if (matches == null)
@@ -181,7 +185,7 @@ namespace Obbezo.WM.Models.Coordinators
 
                 if (barcodeValue.StartsWith("+"))
                 {
-                    var hibcBarcode = HIBCParser.HibcBarcode.Parse(barcodeValue);
+                    var hibcBarcode = Classes.HIBCParser.HibcBarcode.Parse(barcodeValue);
                     if (hibcBarcode != null)
                     {
                         matches = await ResolveBarcode(hibcBarcode.Value, thisFullScannedBarcode);

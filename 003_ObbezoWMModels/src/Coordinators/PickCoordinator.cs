@@ -1,9 +1,8 @@
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Controls;
+using Xamarin.Essentials;
+using Xamarin.Forms;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Classes.Messaging;
-using Obbezo.WM.Models.Classes.ExtensionMethods;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;

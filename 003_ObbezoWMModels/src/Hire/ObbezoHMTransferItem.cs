@@ -3,7 +3,6 @@ using PropertyChanged;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Interfaces;
 using Newtonsoft.Json;
-using Obbezo.WM.Models.Interfaces.SQLite.Orm;
 
 namespace Obbezo.WM.Models.Hire
 {

@@ -5,6 +5,6 @@ namespace Obbezo.WM.Models.Interfaces
     /// </summary>
     public interface IHasColor
     {
-        Microsoft.Maui.Graphics.Color Color { get; }
+        Xamarin.Forms.Color Color { get; }
     }
 }

@@ -68,7 +68,8 @@ namespace Obbezo.WM.Models.Objects
         {
             None = 0,
             Partial = 1,
-            Full = 2
+            Full = 2,
+            Complete
         }
 
         public int? TransferMethod { get; set; }

@@ -24,7 +24,8 @@ namespace Obbezo.WM.Models.Objects
         public enum TransferStatus
         {
             Live = 0,
-            Completed = 1
+            Completed = 1,
+            Complete
 
         }
 

@@ -3,7 +3,7 @@ using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Interfaces;
 using System.Collections.ObjectModel;
-using Color = Microsoft.Maui.Graphics.Color;
+using Color = Xamarin.Forms.Color;
 
 namespace Obbezo.WM.Models.SOP;
 
@@ -737,17 +737,17 @@ public class SOPOrderReturn : ObservableObject, ISearchable<SOPOrderReturn>
 			switch (DespatchResult)
 			{
 				case SuccessResult.Success:
-					return Colors.Green;
+					return Color.Green;
 				case SuccessResult.NoDespatchNote:
-					return Colors.Yellow;
+					return Color.Yellow;
 				case SuccessResult.NoInvoice:
-					return Colors.Yellow;
+					return Color.Yellow;
 				case SuccessResult.ProblemWithMessageService:
-					return Colors.Yellow;
+					return Color.Yellow;
 				case SuccessResult.Error:
-					return Colors.Red;
+					return Color.Red;
 				default:
-					return Colors.White;
+					return Color.White;
 			}
 		}
 	}

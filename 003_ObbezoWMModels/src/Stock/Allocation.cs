@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Obbezo.WM.Models.Interfaces;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using SQLiteNetExtensions.Extensions;
 using System;
 
 namespace Obbezo.WM.Models.Stock

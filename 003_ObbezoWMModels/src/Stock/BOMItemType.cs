@@ -8,12 +8,26 @@ public enum BOMItemType
     Component,
     StockedBuiltItem,
     PhantomBuiltItem,
-    BuiltorBought
+    BuiltorBought,
+    Both,
+    Manufactured
 }
 
 public enum TraceableType
 {
     NonTraceable,
     Serial,
-    Batch
+    Batch,
+    Basic,
+    BatchItem,
+    BatchNumber,
+    BatchSerial,
+    Complex,
+    FullPallet,
+    NoTraceableType,
+    NonSerial,
+    None,
+    NotTaraceable,
+    SerialNumber,
+    SerialNumbers
 }

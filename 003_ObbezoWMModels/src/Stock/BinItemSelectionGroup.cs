@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Microsoft.Maui;
+using Xamarin.Forms;
 using Newtonsoft.Json;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Infrastructure;

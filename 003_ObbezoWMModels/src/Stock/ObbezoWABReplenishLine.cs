@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Database;
 using Obbezo.WM.Models.Interfaces;
 using System;
 using System.Runtime.Serialization;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Database;
 using System;
 using System.ComponentModel;
 namespace Obbezo.WM.Models.Stock

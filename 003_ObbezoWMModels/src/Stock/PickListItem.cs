@@ -23,7 +23,29 @@ namespace Obbezo.WM.Models.Stock
         {
             Standard,
             FreeText,
-            Comment
+            Comment,
+            Alias,
+            BinItem,
+            COMMENT,
+            Footer,
+            Free,
+            Information,
+            LineItem,
+            NonItemLine,
+            NonStockItem,
+            OrderLine,
+            PBArea,
+            PRODUCT,
+            Picking,
+            SOP,
+            SOPHeaderDiscount,
+            Serial,
+            StandardItem,
+            Stock,
+            StockItem,
+            StockLine,
+            TRACKINGNEXT,
+            TextItem
         }
 
         public enum PickTypeEnum
@@ -33,7 +55,24 @@ namespace Obbezo.WM.Models.Stock
             WorksOrder,
             KitLine,
             SOPMoveTo,
-            WorksOrderWave
+            WorksOrderWave,
+            BinContent,
+            Despatch,
+            ExpediteOrder,
+            Kit,
+            KitPick,
+            Kitting,
+            Move,
+            Normal,
+            PACK_SOP,
+            Packed,
+            PickByQuantity,
+            PickListItem,
+            PickStock,
+            Picked,
+            SOPOrder,
+            SPIT_STOCKMOVE,
+            WorksOrderIssue
         }
 
         /// <summary>

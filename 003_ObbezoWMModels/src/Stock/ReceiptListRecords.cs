@@ -12,7 +12,6 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Interfaces;
-using Obbezo.WM.Models.Objects.Stock.Serialised;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using static System.Math;
@@ -690,7 +689,14 @@ namespace Obbezo.WM.Models.Stock
             Standard,
             FreeText,
             AdditionalCharge,
-            Comment
+            Comment,
+            Additional,
+            Memo,
+            Normal,
+            Position,
+            Stock,
+            StockItem,
+            TraceableNotRequired
         }
     } // ReceiveListItem
 
@@ -768,7 +774,13 @@ namespace Obbezo.WM.Models.Stock
 			Add,
 			Amend,
 			StockEnquiry,
-			AssignTraceableNumber
+			AssignTraceableNumber,
+			None,
+			Receive,
+			ReceiveItem,
+			Reverse,
+			ReversePick,
+			ValidateSerials
 		}
 	} // SerialsRequiredArgs
 

@@ -17,6 +17,7 @@ namespace Obbezo.WM.Models.Stock
     [Table("StockItem")]
     public class StockItem : ITapValidation, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
         [JsonIgnore]
         private ItemCanTapHandler _ItemCanTapHandler = null;
         [JsonIgnore]

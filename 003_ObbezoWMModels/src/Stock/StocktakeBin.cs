@@ -17,7 +17,10 @@ namespace Obbezo.WM.Models.Stock
         {
             ToDo = 0,
             Processed = 1,
-            RequiresChecking = 2
+            RequiresChecking = 2,
+            Checked,
+            Complete,
+            Open
         }
 
         /// <summary>

@@ -12,8 +12,9 @@ namespace Obbezo.WM.Models.Stock
     /// as duplicates, for example in Distinct.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class TraceItemBatchAttribute : ISearchable<TraceItemBatchAttribute>, IEqualityComparer<TraceItemBatchAttribute>
+    public class TraceItemBatchAttribute : ISearchable<TraceItemBatchAttribute>, IEqualityComparer<TraceItemBatchAttribute>, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// Case-insensitive substring match on Title. An empty filter matches every item, a null
         /// Title throws, and a null filter throws.

@@ -1,11 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Microsoft.Maui.Controls;
+using Xamarin.Forms;
 using Newtonsoft.Json;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Interfaces;
-using Obbezo.WM.Models.Objects.System.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -224,7 +223,7 @@ namespace Obbezo.WM.Models.Stock
         }
 
         [JsonIgnore]
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         public string AttributeAutomationID => IdentificationNo + "Attribute";
 
         [JsonProperty("bap")]
@@ -278,11 +277,11 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool IsUnAssigned => IdentificationNo == "Unassigned";
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool AllowAssigningUnassigned
         {
@@ -738,7 +737,7 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool SellByDateVisible
         {
@@ -755,7 +754,7 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool UseByDateVisible
         {
@@ -769,7 +768,7 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool AttributesExist
         {
@@ -790,7 +789,7 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool AllCompulsoryAttributesHaveValues
         {
@@ -807,7 +806,7 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool IsInvaidSellByOrUseByDate
         {
@@ -828,7 +827,19 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [JsonProperty("ifa")]
+        public bool IsForAllocation { get; set; }
+
+        [JsonProperty("aid")]
+        public long AllocationID { get; set; }
+
+        [JsonProperty("biav")]
+        public string BatchIdentificationAttributeValues { get; set; }
+
+        [JsonProperty("sbbt")]
+        public bool StoreByBoxType { get; set; }
+
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public StockQuantityRecord StockQuantityRecord
         {
@@ -853,14 +864,14 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public StockItem StockItem
         {
             get { return StockQuantityRecord?.StockItem; }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public decimal ExpectedQuantity
         {
@@ -878,11 +889,11 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool IsAvailable => QuantityAvailable > decimal.Zero;
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool IsQuantitiesAndDatesPopulated
         {
@@ -900,11 +911,11 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public decimal QuantityInStock => QuantityAvailable + QuantityBinAllocation;
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public bool IsShowBatchWeightsEnabled
         {
@@ -918,7 +929,7 @@ namespace Obbezo.WM.Models.Stock
             }
         }
 
-        [SQLite.Ignore]
+        [global::SQLite.Ignore]
         [JsonIgnore]
         public decimal BatchWeightAvailable
         {
@@ -978,7 +989,7 @@ namespace Obbezo.WM.Models.Stock
         {
             get
             {
-                return new Command(delegate
+                return new Command(delegate ()
                 {
                     // The guard stops the quantity from stepping below zero from a positive value.
                     // A fractional quantity such as 0.5 still steps to -0.5.

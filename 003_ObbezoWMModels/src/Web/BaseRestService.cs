@@ -1,5 +1,5 @@
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Maui.Networking;
+using Autofac;
+using Xamarin.Essentials;
 using Newtonsoft.Json;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Dependency;
@@ -418,10 +418,9 @@ namespace Obbezo.WM.Models.Web
             }
             if (string.IsNullOrEmpty(DeviceID))
             {
-                // Resolves the device info service from the main page's handler. It therefore
-                // needs a page that is already loaded when the first request is sent. The hash of
-                // the device id is what goes in the header.
-                DeviceID = Microsoft.Maui.Controls.Application.Current.MainPage.Handler.MauiContext.Services.GetService<IDeviceInfo>().GetDeviceID().CalculateMD5Hash();
+                // Resolves the device info service from the app container. The hash of the device
+                // id is what goes in the header.
+                DeviceID = AppContainer.Container.Resolve<IDeviceInfo>().GetDeviceID().CalculateMD5Hash();
             }
 
             // Any connection without a WiFi profile, including none, is reported as mobile data.
@@ -445,7 +444,7 @@ namespace Obbezo.WM.Models.Web
             // reports the status and the raw content.
             try
             {
-                var exceptionResponse = JsonConvert.DeserializeObject<ResponseError>(content);
+                var exceptionResponse = JsonConvert.DeserializeObject<ResponseError>(content) ?? new ResponseError();
 
                 // A non-null result from the subclass hook replaces all handling below.
                 ex = OnExceptionResponse(exceptionResponse, content);

@@ -6,20 +6,15 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Models.Objects.Queries;
 using Obbezo.WM.Models.Stock;
-using Microsoft.Maui.Graphics.Platform;
 using Newtonsoft.Json;
-using Obbezo.WM.Models.Objects.ITO;
-using Obbezo.WM.Models.ITO;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.Objects.SOP.Requests;
 using Obbezo.WM.Models.SOP;
-using Microsoft.Maui.Graphics;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Stock.Requests;
-using Microsoft.Maui.Devices;
+using Xamarin.Essentials;
 using Obbezo.WM.Models.Distribution;
 
 namespace Obbezo.WM.Models.Web
@@ -89,7 +84,7 @@ namespace Obbezo.WM.Models.Web
             // The server API version is read from stored preferences and defaults to 0 when it has
             // never been saved. Only versions above 53 are sent IsPacking; older servers get the
             // WarehouseID-only query, so the packing flag has no effect against them.
-            if (Microsoft.Maui.Storage.Preferences.Get("SoftAPIVersionNumber", 0) > 53)
+            if (Preferences.Get("SoftAPIVersionNumber", 0) > 53)
             {
                 request = CreateGetRequest("WABSOP/GetObbezoWABWavesToDespatch", new Dictionary<string, string>() { { nameof(WarehouseID), WarehouseID.ToString() }, { nameof(IsPacking), IsPacking.ToString() } });
             }

@@ -1,23 +1,12 @@
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.CodeMap;
 using Obbezo.WM.Models.Context;
-using Obbezo.WM.Models.Data;
-using Obbezo.WM.Models.Data.Runtime;
-using Obbezo.WM.Models.Data.Synchronisation;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Messages;
 using Obbezo.WM.Models.Objects;
-using Obbezo.WM.Models.Objects.Ellenia.Responses;
-using Obbezo.WM.Models.Objects.Ellenia.Prints;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Objects.Stock.Responses;
-using Obbezo.WM.Models.Stock.Responses;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Stock.Requests;
-using Obbezo.WM.Models.Web.Methods;
-using Obbezo.WM.Models.Web.Methods.WAB;
-using Obbezo.WM.Models.Web.Methods.WAB.UtilityMethods;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,7 +15,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using Microsoft.Maui.Storage;
+using Xamarin.Essentials;
 using Newtonsoft.Json.Linq;
 using AppContext = Obbezo.WM.Models.Context.AppContext;
 
@@ -50,7 +39,7 @@ namespace Obbezo.WM.Models.Web
             {
                 FromBin = CreateBinSelectionRequest(FromBin),
                 ToBin = ToBin,
-                Type = ((!FromBin.IsAllocationOrFreeStockQuantity) ? PostTransferStockRequest.StockTransferType.BinQuantity : ((FromBin.AllocationIDs?.Any() == true) ? PostTransferStockRequest.StockTransferType.AllocatedStockQuantity : PostTransferStockRequest.StockTransferType.FreeStockQuantity)),
+                Type = ((!FromBin.IsAllocationOrFreeStockQuantity) ? PostTransferStockRequest.StockTransferType.BinQuantity : ((FromBin.AllocationIDs?.Any() == true) ? PostTransferStockRequest.StockTransferType.Allocation : PostTransferStockRequest.StockTransferType.FreeStock)),
                 TransferItemID = FromBin.ObbezoWABTransferItemID,
                 TransferNumber = transferModel?.TransferNumber ?? "",
                 TargetWarehouseID = transferModel?.TargetWarehouseID ?? 0,
@@ -490,7 +479,7 @@ namespace Obbezo.WM.Models.Web
         /// the WM.API returns the child items as list to create the parent child relationship
         /// of the items
         /// </summary>
-        private List<PickItemRequest> ConvertToPickItemRequest(PickListItem oPickListItem, bool despatchAllPicked, bool IsZonePacker,
+        private List<PickItemRequest> ConvertToPickItemRequest(PickListItem oPickListItem, bool despatchAllPicked, bool IsZonePacker = false,
             PickListItem.PickTypeEnum? headerType = null, long? headerID = null, 
             bool IsPacking = false, ShippingContainer CurrentBox = null)
         {
@@ -596,7 +585,7 @@ namespace Obbezo.WM.Models.Web
 
                     // Only children that have a line type become requests. Children without one
                     // are dropped from the result.
-                    return oPickListItem.ChildPickListItems.Where(x => x.LineType.HasValue).Select(childItem =>
+                    return oPickListItem.ChildPickListItems.Where(x => Enum.IsDefined(x.LineType)).Select(childItem =>
                         new PickItemRequest
                         {
                             ObbezoWABCachedPickListItemID = childItem.ObbezoWABCachedPickListItemID,
@@ -624,6 +613,8 @@ namespace Obbezo.WM.Models.Web
                             AllocationIDs= oPickListItem.AllocationIDs.Select(x => x).ToList(),
                             Serials = oPickListItem.TraceableItems.Select(tracableItem => new Serial()
                             {
+                                IdentificationNo = tracableItem.IdentificationNo,
+                                QuantitySelected = tracableItem.StockUnitQuantitySelected,
                                 AllocationID = tracableItem.AllocationID,
                                 BatchIdentificationAttributeValues = tracableItem.BatchIdentificationAttributeValues,
                                 storebyboxtype = tracableItem.StoreByBoxType,
@@ -660,6 +651,8 @@ namespace Obbezo.WM.Models.Web
                         AllocationIDs= oPickListItem.AllocationIDs.Select(x => x).ToList(),
                         Serials = oPickListItem.TraceableItems.Select(tracableItem => new Serial()
                         {
+                            IdentificationNo = tracableItem.IdentificationNo,
+                            QuantitySelected = tracableItem.StockUnitQuantitySelected,
                             AllocationID = tracableItem.AllocationID,
                             BatchIdentificationAttributeValues = tracableItem.BatchIdentificationAttributeValues,
                             storebyboxtype = tracableItem.StoreByBoxType,

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using Microsoft.Maui.ApplicationModel;
+using Xamarin.Essentials;
 using System.Threading.Tasks;
 
 using Obbezo.WM.Models.Interfaces;

@@ -15,7 +15,6 @@ using System.Net.Http;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using static Obbezo.WM.Models.Stock.PickListItem;
 using Obbezo.WM.Models.WorksOrders;
-using Obbezo.WM.Models.Objects.StockTransfer.Responses;
 using Obbezo.WM.Models.Objects.StockTransfer.Requests;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Stock.Requests;

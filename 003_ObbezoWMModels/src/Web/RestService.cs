@@ -8,21 +8,16 @@ using Obbezo.WM.Models.Stock.Requests;
 using System.Linq;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
-using Obbezo.WM.Models.Objects.Receipt.Reponses;
-using Obbezo.WM.Models.Objects.Receipt.Requests;
-using Obbezo.WM.Models.Objects.Returns.Requests;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Objects.Stock.Requests;
-using Obbezo.WM.Models.Stock.Responses;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.Hire;
-using Obbezo.WM.Models.Objects.Security;
 using Obbezo.WM.Models.Objects.Hire.Requests;
 using Obbezo.WM.Models.Objects.Infrastructure;
 using Obbezo.WM.Models.JobCosting;
 using Obbezo.WM.Models.Objects.Courier;
-using Microsoft.Maui.Storage;
+using Xamarin.Essentials;
 using Obbezo.WM.Models.Kitting;
 using Obbezo.WM.Models.Objects.Issue.Requests;
 using Obbezo.WM.Models.Objects.Kitting.Requests;
@@ -32,7 +27,6 @@ namespace Obbezo.WM.Models.Web
 {
     public partial class RestService : BaseRestService, IWABDataService
     {
-        int? ClientAPIVersion;
 
         #region Courier
 

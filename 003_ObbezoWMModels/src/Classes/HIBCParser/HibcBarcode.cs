@@ -99,9 +99,8 @@ public static class HibcBarcode
       {
          if (barcode.Length > 3)
          {
-            // The first 3 characters are always removed, even in the default case. So a secondary
-            // segment with no "$$" prefix also loses its first 3 characters before expiry
-            // extraction.
+            // The first 3 characters are removed; the default case puts back all but a leading
+            // "$$", so its first character is the date format flag.
             string prefix = barcode.Substring(0, 3);
             barcode = barcode.Remove(0, prefix.Length);
             switch (prefix)
@@ -136,7 +135,7 @@ public static class HibcBarcode
                   break;
                default:
                   // Extract expiration if any
-                  barcode = ExtractExpirationDate(barcode);
+                  barcode = ExtractExpirationDate(prefix.Substring(prefix.StartsWith("$$") ? 2 : 0) + barcode);
                   if (barcode.Length > 0)
                   {
                      result.BarCodeBatchSerialNumber = barcode;
@@ -210,8 +209,8 @@ public static class HibcBarcode
 
    /// <summary>
    /// The first character picks the date format and is always removed. The date is taken from the
-   /// front, sized as length minus the format length. Example: "3ABCDEF" gives dateStr "" and
-   /// nothing is parsed. An empty input throws.
+   /// front, as long as its format. Example: "3250630LOT1" gives 30 Jun 2025 and "LOT1". An empty
+   /// input throws.
    /// </summary>
    private static string ExtractExpirationDate(string Barcode)
    {
@@ -226,37 +225,39 @@ public static class HibcBarcode
          switch (prefix)
          {
             case "1":
-               format = "MMYY";
-               dateStr = workingBarcode.Substring(0, workingBarcode.Length - 4);
+               format = "MMyy";
+               dateStr = workingBarcode.Substring(0, 4);
                break;
             case "2":
-               format = "MMDDYY";
-               dateStr = workingBarcode.Substring(0, workingBarcode.Length - 6);
+               format = "MMddyy";
+               dateStr = workingBarcode.Substring(0, 6);
                break;
             case "3":
-               format = "YYMMDD";
-               dateStr = workingBarcode.Substring(0, workingBarcode.Length - 6);
+               format = "yyMMdd";
+               dateStr = workingBarcode.Substring(0, 6);
                break;
             case "4":
-               format = "YYMMDDHH";
-               dateStr = workingBarcode.Substring(0, workingBarcode.Length - 8);
+               format = "yyMMddHH";
+               dateStr = workingBarcode.Substring(0, 8);
                break;
             case "5":
-               format = "YYDDD";
-               dateStr = workingBarcode.Substring(0, workingBarcode.Length - 5);
+               format = "yyDDD";
+               dateStr = workingBarcode.Substring(0, 5);
                break;
             case "6":
-               format = "YYDDDHH";
-               dateStr = workingBarcode.Substring(0, workingBarcode.Length - 7);
+               format = "yyDDDHH";
+               dateStr = workingBarcode.Substring(0, 7);
                break;
          }
-         // The patterns use DD and YY, which .NET custom formats read differently from dd and yy.
-         // On parse failure the text is returned with only the flag character removed.
+         // The Julian forms (DDD, day of the year) are counted from 1 January. On parse failure
+         // the text is returned with only the flag character removed.
          if (dateStr.Length > 0)
          {
             try
             {
-               result.BarCodeUseByDate = DateTime.ParseExact(dateStr, format, null);
+               result.BarCodeUseByDate = format.Contains("DDD")
+                  ? DateTime.ParseExact(dateStr.Substring(0, 2), "yy", null).AddDays(int.Parse(dateStr.Substring(2, 3)) - 1)
+                  : DateTime.ParseExact(dateStr, format, null);
                workingBarcode = workingBarcode.Remove(0, dateStr.Length);
             }
             catch

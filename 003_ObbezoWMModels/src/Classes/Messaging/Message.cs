@@ -1,4 +1,4 @@
-namespace obbezo.wm.models.Classes.Messaging;
+namespace Obbezo.WM.Models.Classes.Messaging;
 
 /// <summary>
 /// Base class for all messages

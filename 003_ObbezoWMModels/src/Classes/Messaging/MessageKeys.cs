@@ -1,4 +1,3 @@
-using obbezo.wm.models.Classes.Messaging;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Objects.Stock.Responses;

@@ -1,4 +1,4 @@
-using Microsoft.Maui;
+using Xamarin.Forms;
 
 namespace Obbezo.WM.Models.Classes.Messaging;
 

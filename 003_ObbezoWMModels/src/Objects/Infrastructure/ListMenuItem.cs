@@ -1,6 +1,5 @@
 using System.Windows.Input;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
+using Xamarin.Forms;
 
 namespace Obbezo.WM.Models.Objects.Infrastructure
 {

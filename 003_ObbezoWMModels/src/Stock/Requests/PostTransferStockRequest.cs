@@ -21,7 +21,13 @@ namespace Obbezo.WM.Models.Stock.Requests
         {
             BinQuantity,
             Allocation,
-            FreeStock
+            FreeStock,
+            BinToBin,
+            FromBin,
+            JobIssue,
+            ToBin,
+            WarehouseToWarehouse,
+            transfer
         }
 
         /// <summary>

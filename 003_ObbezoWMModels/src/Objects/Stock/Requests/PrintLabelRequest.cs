@@ -1,4 +1,4 @@
-using Microsoft.Maui.Controls;
+using Xamarin.Forms;
 using Newtonsoft.Json;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
@@ -40,7 +40,21 @@ namespace Obbezo.WM.Models.Objects.Stock.Requests
       Kit = 4,
       WorksOrderBookIn = 5,
       WorksOrderPicking = 6,
-      StockTransfer = 7
+      StockTransfer = 7,
+      DespatchPackingBoxes,
+      General,
+      GoodsOut_Despatch,
+      GoodsOut_Pick,
+      Locations,
+      Orders,
+      POL,
+      POP,
+      SalesOrder,
+      SalesOrderPackingList,
+      ShippingContainer,
+      StockJournal,
+      WorksOrder,
+      WorksOrderFinishedItemLabel
     }
 
     /// <summary>
@@ -445,7 +459,7 @@ namespace Obbezo.WM.Models.Objects.Stock.Requests
     }
 
     [IgnoreDataMember()]
-    public Infrastructure.LabelDefinition OverrideLabel
+    public Models.Infrastructure.LabelDefinition OverrideLabel
     {
       get { return _OverrideLabel; }
       set

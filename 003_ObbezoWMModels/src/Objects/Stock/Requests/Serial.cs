@@ -32,5 +32,13 @@ namespace Obbezo.WM.Models.Objects.Stock.Requests
         public decimal BatchWeight { get; set; }
         [JsonProperty("Attr")]
         public List<TraceItemBatchAttribute> TraceItemBatchAttributes { get; set; }
+        [JsonProperty("aid")]
+        public long AllocationID { get; set; }
+        [JsonProperty("biav")]
+        public string BatchIdentificationAttributeValues { get; set; }
+        [JsonProperty("sbbt")]
+        public bool storebyboxtype { get; set; }
+        [JsonProperty("sct")]
+        public Classes.Enums.ShippingContainerType ShippingContainerType { get; set; }
     }
 }

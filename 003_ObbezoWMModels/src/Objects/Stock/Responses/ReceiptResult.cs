@@ -16,5 +16,16 @@ public class ReceiptResult
         Partial = 1,
         Full = 2,
         ConfirmRequired = 3,
+        Error,
+        Failure,
+        Insuccessful,
+        NoItemsReceived,
+        NoReceipt,
+        PartialReceipt,
+        PartialSuccess,
+        Processed,
+        Success,
+        SuccessCompleted,
+        SuccessPartial
     }
 }

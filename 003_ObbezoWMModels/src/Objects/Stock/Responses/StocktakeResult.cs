@@ -11,6 +11,7 @@ public class StocktakeResult
     public enum SuccessResult
     {
         RecountsRequired = 1,
-        Success = 2
+        Success = 2,
+        TryAgain
     }
 }
