@@ -27,6 +27,7 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Nfc;
 using Obbezo.WM.Views;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;

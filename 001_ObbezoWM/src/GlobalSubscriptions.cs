@@ -19,12 +19,15 @@ using Plugin.Toasts;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Factories;
+//using Obbezo.WM.Factories;
 using Obbezo.WM.Models.Classes;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Objects.Stock.Requests;
+using CommunityToolkit.Mvvm.Messaging;
+using M = Obbezo.WM.Models.Classes.Messaging;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 
 namespace Obbezo.WM
 {
@@ -53,6 +56,7 @@ namespace Obbezo.WM
 				private static IAsyncLocalRepository LocalRepo = AppContainer.Container.Resolve<IAsyncLocalRepository>();
 				private static IErrorHandler ErrorHandler = AppContainer.Container.Resolve<IErrorHandler>();
 				private static ISoundPlayer SoundPlayer = AppContainer.Container.Resolve<ISoundPlayer>();
+				private static readonly object Bridge = new object();
 
 				/// <summary>
 				/// True only when the top page is not titled "Login", the "AutoLogoutInterval"
@@ -206,6 +210,7 @@ namespace Obbezo.WM
 						    	var Page = (Application.Current.MainPage as NavigationPage).CurrentPage;
 						    	if (Page != null)
 						    	{
+#if HELD_BACK // Views.POP.ReceivePO is not in the build yet
 							    	if (Page.GetType() == typeof(Views.POP.ReceivePO))
 							    	{
 								    	// ReceivePO resolves with no page context unless its GRN
@@ -216,12 +221,13 @@ namespace Obbezo.WM
 								    	}
 								    	else
 								    	{
-									    	match = await BarcodeService.Resolve(barcode, Page: Page.GetType().ToString());
+									    	match = await BarcodeService.Resolve(barcode, viewName: Page.GetType().ToString());
 								    	}
 							    	}
 							    	else
+#endif
 							    	{
-								    	match = await BarcodeService.Resolve(barcode, Page: Page.GetType().ToString());
+								    	match = await BarcodeService.Resolve(barcode, viewName: Page.GetType().ToString());
 							    	}
 						    	}
 						    	else
@@ -334,7 +340,7 @@ namespace Obbezo.WM
 							
 								UserDialogs.Instance.Prompt(new PromptConfig
 								{
-									InputType = info.InputType,
+									InputType = info.InputType == Keyboard.Numeric ? InputType.Numeric : InputType.Default,
 									CancelText = "Cancel",
 									Message = info.Question,
 									OkText = "OK",
@@ -459,6 +465,7 @@ namespace Obbezo.WM
 
 					});
 
+#if HELD_BACK // SerialPopupFactory (Obbezo.WM.Factories) is not written yet
 				MessagingService.Current.Unsubscribe<SerialsRequiredArgs>("SerialsRequired");
 					MessagingService.Current.Subscribe<SerialsRequiredArgs>("SerialsRequired", async (service, args) =>
 					{
@@ -482,6 +489,7 @@ namespace Obbezo.WM
 
 
 					});
+#endif
 				MessagingService.Current.Unsubscribe("BTConnectionRequested");
 				MessagingService.Current.Subscribe("BTConnectionRequested", async (service) =>
 				{
@@ -499,6 +507,19 @@ namespace Obbezo.WM
 					
 
 				});
+				// The models send these on WeakReferenceMessenger; each goes on under the key and payload
+				// its subscriber above listens for.
+				WeakReferenceMessenger.Default.UnregisterAll(Bridge);
+				WeakReferenceMessenger.Default.Register<M.MessagingServiceAlert>(Bridge, (r, m) => MessagingService.Current.SendMessage("DisplayAlert", new MessagingServiceAlert { Title = m.Title, Message = m.Message, Cancel = m.Cancel, OnCompleted = m.OnCompleted }));
+				WeakReferenceMessenger.Default.Register<M.MessagingServiceQuestion>(Bridge, (r, m) => MessagingService.Current.SendMessage("DisplayQuestion", new MessagingServiceQuestion { Title = m.Title, Question = m.Question, Positive = m.Positive, Negative = m.Negative, OnCompleted = m.OnCompleted }));
+				WeakReferenceMessenger.Default.Register<M.MessagingServiceChoice>(Bridge, (r, m) => MessagingService.Current.SendMessage("DisplayBlockingQuestion", new MessagingServiceChoice { Title = m.Title, Cancel = m.Cancel, Items = m.Items, OnCompleted = m.OnCompleted }));
+				WeakReferenceMessenger.Default.Register<MessagingServiceAskInput>(Bridge, (r, m) => MessagingService.Current.SendMessage("DisplayAskInput", m));
+				WeakReferenceMessenger.Default.Register<SerialValidationRequest>(Bridge, (r, m) => MessagingService.Current.SendMessage("SerialValidationRequired", m));
+				WeakReferenceMessenger.Default.Register<MultipleSerialsValidationRequest>(Bridge, (r, m) => MessagingService.Current.SendMessage("MultiSerialValidationRequired", m));
+				WeakReferenceMessenger.Default.Register<M.QuantityWeighed>(Bridge, (r, m) => MessagingService.Current.SendMessage("QuantityWeighed", m.Quantity));
+				WeakReferenceMessenger.Default.Register<M.QuantityWeighedRawData>(Bridge, (r, m) => MessagingService.Current.SendMessage("QuantityWeighedRawData", m.Data));
+				WeakReferenceMessenger.Default.Register<CommonMessageKeys.BackgroundDataLoading>(Bridge, (r, m) => MessagingCenter.Send(new object(), "BackgroundDataLoading"));
+
 				MessagingService.Current.Unsubscribe<string>("PlaySound");
 				MessagingService.Current.Subscribe<string>("PlaySound", (service,sound) =>
 				{

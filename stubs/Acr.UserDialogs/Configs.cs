@@ -10,6 +10,7 @@ namespace Acr.UserDialogs
         public string Title { get; set; }
         public string Message { get; set; }
         public string OkText { get; set; }
+        public Action OnAction { get; set; }
     }
 
     public class ConfirmConfig
@@ -18,6 +19,7 @@ namespace Acr.UserDialogs
         public string Message { get; set; }
         public string OkText { get; set; }
         public string CancelText { get; set; }
+        public Action<bool> OnAction { get; set; }
     }
 
     public class PromptConfig

@@ -15,10 +15,7 @@ using Obbezo.WM.Models.Web;
 using Obbezo.WM.Views.Stock;
 using System;
 using System.Threading.Tasks;
-using Obbezo.WM.Models.Actions;
-using Obbezo.WM.Models.Masters;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Classes.Utilities;
 using Obbezo.WM.Models.Stock;
 
 namespace Obbezo.WM.Controls

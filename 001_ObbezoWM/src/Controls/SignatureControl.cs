@@ -8,7 +8,6 @@ using Point = Xamarin.Forms.Point;
 
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Resources;
 using Obbezo.WM.ViewModels;
 
 using Xamarin.Forms;

@@ -18,9 +18,9 @@ namespace Obbezo.WM.Converters
                 switch (val)
                 {
                     case POPOrderReturn.ReceiveStatus.Partial:
-                        return MaterialIcons.Instance.FileOutline;
+                        return MaterialIcons.FileOutline;
                     case POPOrderReturn.ReceiveStatus.Complete:
-                        return MaterialIcons.Instance.FileCheckOutline;
+                        return MaterialIcons.FileCheckOutline;
                 }
             }
 

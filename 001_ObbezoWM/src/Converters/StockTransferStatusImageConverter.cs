@@ -19,9 +19,9 @@ namespace Obbezo.WM.Converters
                 switch (val)
                 {
                     case StockTransferModel.PickStatus.Partial:
-                        return MaterialIcons.Instance.FileOutline;
+                        return MaterialIcons.FileOutline;
                     case StockTransferModel.PickStatus.Complete:
-                        return MaterialIcons.Instance.CheckCircle;
+                        return MaterialIcons.CheckCircle;
                 }
             }
 

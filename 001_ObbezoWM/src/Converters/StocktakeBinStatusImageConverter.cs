@@ -17,7 +17,7 @@ namespace Obbezo.WM.Converters
                 // Only Complete gets an icon. Any other status, null or another type yields an
                 // empty string.
                 if (val == StocktakeBin.StocktakeBinStatus.Complete)
-                    return MaterialIcons.Instance.CheckCircle;
+                    return MaterialIcons.CheckCircle;
             }
 
             return "";

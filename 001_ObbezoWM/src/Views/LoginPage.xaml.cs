@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Obbezo.WM.Views
 {
-    [XamlFilePath("Views\\Infrastructure\\LoginPage.xaml")]
     public partial class LoginPage : ViewPage<LoginPageVM>, IScanHandler, INfcHandler
     {
         public LoginPage()

@@ -8,10 +8,10 @@ using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Infrastructure;
-using Obbezo.WM.Resources;
 using Obbezo.WM.ViewModels.Infrastructure;
 using Obbezo.WM.Views.Infrastructure;
 using Xamarin.Forms;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Xamarin.Forms.Xaml;
 
 namespace Obbezo.WM.Views

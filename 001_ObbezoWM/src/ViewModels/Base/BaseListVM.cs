@@ -1,5 +1,4 @@
 using FormsToolkit;
-using Obbezo.WM.Elements;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Interfaces;
 using System;

@@ -61,7 +61,12 @@ namespace Obbezo.WM.ViewModels.Base
             LocalRepo = repo;
             ErrorHandler = errorHandler;
             AddSubscription("BackgroundDataLoadStateChanged", OnBackgroundLoadStateChanged);
+            AddSubscription("ScannerAttached", s => OnPropertyChanged(nameof(ScannerAttached)));
+            AddSubscription("ScannerDetached", s => OnPropertyChanged(nameof(ScannerAttached)));
         }
+
+        public bool IsBackgroundLoading => Classses.AppState.IsBackgroundLoading;
+        public bool ScannerAttached => Classses.AppState.ScannerAttached;
 
 
         /// <summary>
@@ -147,6 +152,11 @@ namespace Obbezo.WM.ViewModels.Base
             // The sound name goes out as its own message right after the alert, independent of
             // whether the alert is dismissed.
             MessagingService.Current.SendMessage("PlaySound", sound);
+        }
+
+        protected void RequestAlert(string title, string message, string cancelText, Classses.WMSoundPlayer.Sounds sound)
+        {
+            RequestAlert(title, message, cancelText, Classses.WMSoundPlayer.GetSoundFile(sound));
         }
 
         public async Task<bool> RequestYesNo(string title, string question)
@@ -380,8 +390,6 @@ namespace Obbezo.WM.ViewModels.Base
 
         private void OnBackgroundLoadStateChanged(object sender)
         {
-            // Raises change for a property named IsBackgroundLoading that is not declared in this
-            // class.
             OnPropertyChanged("IsBackgroundLoading");
         }
     }

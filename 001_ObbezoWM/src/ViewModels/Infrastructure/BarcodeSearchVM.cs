@@ -6,9 +6,9 @@ using System.Windows.Input;
 using Autofac;
 using Xamarin.Forms;
 using Obbezo.WM.Models.Interfaces;
+using Obbezo.WM.Models;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Models.Operations;
 using Obbezo.WM.Classses;
 
 namespace Obbezo.WM.ViewModels.Infrastructure

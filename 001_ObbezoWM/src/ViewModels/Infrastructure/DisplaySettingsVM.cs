@@ -55,7 +55,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
                 // Calendar is the style used when no setting is stored yet.
                 this.DatePickerStyle = dateStyle?.Value ?? "Calendar";
                 ListDatePickerStyle = new List<string> {"Calendar", "Sliders", "Keyboard"};
-            });
+            }, "Loading");
         }
 
         public ICommand OnSaveCommand

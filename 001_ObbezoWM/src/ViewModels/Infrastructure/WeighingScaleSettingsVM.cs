@@ -1,7 +1,5 @@
 using Obbezo.WM.Classses;
 using Obbezo.WM.Common;
-using Obbezo.WM.Common.Classes;
-using Obbezo.WM.Common.Resx;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.ViewModels.Base;

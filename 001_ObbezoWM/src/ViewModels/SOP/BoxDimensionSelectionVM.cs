@@ -16,7 +16,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using static Obbezo.WM.Models.Classes.Enums;
+using Obbezo.WM.Models.Classes.Enums;
 
 namespace Obbezo.WM.ViewModels.SOP
 {

@@ -8,7 +8,7 @@ using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Xamarin.Forms;
-using static Obbezo.WM.Models.Classes.Enums;
+using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Classes;
 using System.Linq.Expressions;

@@ -1,7 +1,6 @@
 using Autofac;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Context;
-using Obbezo.WM.Models.Database;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.ViewModels.Infrastructure;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using System;
 using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
-using Obbezo.WM.Helpers.Classes;
 using Obbezo.WM.Models;
 using Obbezo.WM.ViewModels.Infrastructure;
 using Xamarin.Essentials;
