@@ -76,7 +76,7 @@ namespace DeviceHost
             var modal = main.Navigation.ModalStack.LastOrDefault();
             Line("== " + Path(main) + (modal != null ? " >> " + Path(modal) : "") + " ==");
             var popups = PopupNavigation.Instance.PopupStack.ToList();
-            foreach (var d in Platform.OpenDialogsView())
+            foreach (var d in FormsDialogs.Open())
                 Dialogs.Add(d);
             foreach (var d in ADialog.Showing)
                 Dialogs.Add(AndroidDialog(d));
@@ -97,7 +97,7 @@ namespace DeviceHost
             var toolbar = chain.SelectMany(p => p.ToolbarItems).ToList();
             if (toolbar.Count > 0)
                 Line("toolbar: " + string.Join("  ", toolbar.Select(t => Add("toolbar", t.Text, t) + t.Text + (t.IsEnabled ? "" : " (disabled)"))));
-            if (Top.IsBusy) Line("(busy…)");
+            if (Top.IsBusy) Line("(busy...)");
             if (Top is ContentPage cp && cp.Content != null)
                 Draw(cp.Content);
 
@@ -193,7 +193,7 @@ namespace DeviceHost
                 case TimePicker tp: Line(Add("time", lastLabel, tp) + "time" + Named() + ": " + tp.Time.ToString(@"hh\:mm") + disabled); return;
                 case Switch sw: Line(Add("switch", lastLabel, sw) + "switch" + Named() + ": " + (sw.IsToggled ? "on" : "off") + disabled); return;
                 case CheckBox cb: Line(Add("checkbox", lastLabel, cb) + (cb.IsChecked ? "[x]" : "[ ]") + Named() + disabled); return;
-                case ActivityIndicator ai: if (ai.IsRunning) Line("(busy…)"); return;
+                case ActivityIndicator ai: if (ai.IsRunning) Line("(busy...)"); return;
                 case SignaturePad.Forms.SignaturePadView pad: Line(Add("sign", lastLabel ?? "signature", pad) + "signature pad: " + pad.Strokes.Count() + " strokes"); return;
                 case Image img:
                     if (Tappable(img)) Line(Add("tap", ImageName(img), img) + "(image " + ImageName(img) + ")");
@@ -293,7 +293,7 @@ namespace DeviceHost
             else if (lv.Header != null) Line(lv.Header.ToString());
             var til = (ITemplatedItemsList<Cell>)lv.TemplatedItems;
             var count = lv.IsGroupingEnabled ? Enumerable.Range(0, til.Count).Sum(g => til.GetGroup(g).Count) : til.Count;
-            Line("list: " + count + " row" + (count == 1 ? "" : "s") + (lv.IsRefreshing ? " (refreshing…)" : "") + (lv.IsEnabled ? "" : " (disabled)"));
+            Line("list: " + count + " row" + (count == 1 ? "" : "s") + (lv.IsRefreshing ? " (refreshing...)" : "") + (lv.IsEnabled ? "" : " (disabled)"));
             var saved = indent;
             indent += "  ";
             if (lv.IsGroupingEnabled)
@@ -407,9 +407,9 @@ namespace DeviceHost
     }
 
     /// <summary>Xamarin.Forms' page dialogs that the platform keeps open until answered.</summary>
-    static class Platform
+    static class FormsDialogs
     {
-        public static IEnumerable<DialogView> OpenDialogsView()
+        public static IEnumerable<DialogView> Open()
         {
             foreach (var o in Xamarin.Forms.Platform.Android.Platform.OpenDialogs)
             {
