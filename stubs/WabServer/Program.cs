@@ -107,6 +107,8 @@ Get("WAB/QueryLogin", q =>
     });
 });
 
+Get("WAB/GetAppUpdateURL", q => Json(JsonValue.Create(cfg["appUpdateUrl"] ?? $"{q.Http.Request.Scheme}://{q.Http.Request.Host}/")), anon: true);
+
 // Ends the user's login unless another device has taken it over since.
 Post("WAB/LogoutCurrentUser", q =>
 {
@@ -1909,7 +1911,7 @@ Get("WABWorksOrder/GetObbezoWABWOWavesToPickOrderList", q => (Wave(q.L("ObbezoWA
 Get("WABWorksOrder/GetTraceableItemsFromBOM", q =>
 {
     if (Item(q.L("StockItemID")) is not { } fg) return Err(404, $"Stock item {q.Q("StockItemID")} not found.");
-    var qty = decimal.TryParse(q.Q("quantity"), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) || decimal.TryParse(q.Q("quantity"), out v) ? v : 1;
+    var qty = decimal.TryParse(q.Q("quantity")?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 1;   // sent in the device's culture
     var wid = Wid(q);
     return List(Rows("boms").Where(b => L(b, "_pid") == L(fg, "sid")).Select(b =>
     {
@@ -1942,6 +1944,8 @@ IResult Backflush(Req q, JsonObject wo)
         if (sent.Count == 0 && bom.Count > 0 && Rows("binItems").Where(x => L(x, "_wid") == cwid && L(x, "siid") == L(c, "siid") && !Picked(S(x, "n")) && !Packed(S(x, "n"))).Sum(Free) < need)
             return Err(422, $"Not enough free {Code(L(c, "siid"))} to make {qty} of {Code(siid)}.");
         if (sent.Count > 0 && sent.Sum(p => D(p, "q")) != need) return Err(422, $"{need} of {Code(L(c, "siid"))} is needed to make {qty} of {Code(siid)}, not {sent.Sum(p => D(p, "q"))}.");
+        if (sent.FirstOrDefault(p => Find("binItems", "biid", L(p, "bin")) is not { } x || Free(x) < sent.Where(y => L(y, "bin") == L(p, "bin")).Sum(y => D(y, "q"))) is { } lacking)
+            return Err(422, $"Only {Free(Find("binItems", "biid", L(lacking, "bin")))} of {Code(L(c, "siid"))} in bin {S(Find("binItems", "biid", L(lacking, "bin")), "n")} is free.");
     }
     if (Receive(bi, qty, (b["TraceableItems"] as JsonArray ?? []).Select(s => s.AsObject())) is { } err) return Err(422, err);
     foreach (var c in bom)
@@ -2026,7 +2030,7 @@ Post("WABKitting/BuildKit", q =>
         }
     var qty = D(b, "QuantitySelected") > 0 ? D(b, "QuantitySelected") : D(k, "FinishedItemQuantity");
     if (Receive(bi, qty, (b["TraceableItems"] as JsonArray ?? []).Select(s => s.AsObject())) is { } e) return Err(422, e);
-    (k["_built"], k["FinishedItemBin"], k["FinishedItemQuantity"], k["_used"], k["FinishedItemBatchSerial"]) = (true, S(bi, "n"), qty, used, S(b["TraceableItems"]?[0], "id"));
+    (k["_built"], k["FinishedItemBin"], k["FinishedItemQuantity"], k["_used"], k["FinishedItemBatchSerial"]) = (true, S(bi, "n"), qty, used, S((b["TraceableItems"] as JsonArray)?.FirstOrDefault(), "id"));
     return Results.Ok();
 });
 // Takes a built kit's finished stock out of its bin and books what it used back there.
