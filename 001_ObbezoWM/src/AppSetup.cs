@@ -9,7 +9,7 @@ using Obbezo.WM.ViewModels.Infrastructure;
 using Obbezo.WM.ViewModels.Stock;
 using Obbezo.WM.ViewModels.StockTransfer;
 //using Obbezo.WM.ViewModels.Transfer;
-//using Obbezo.WM.ViewModels.WorksOrders;
+using Obbezo.WM.ViewModels.WorksOrders;
 using Obbezo.WM.SQLite;
 using Obbezo.WM.ViewModels.JobCosting;
 //using Obbezo.WM.ViewModels.Issue;
@@ -181,7 +181,7 @@ namespace Obbezo.WM
             //cb.RegisterType<SOPInformationVM>();
 
             //Database 
-            cb.RegisterType<Models.Context.AppContext>();
+            cb.Register(c => Models.Context.AppContext.Instance);
 
             cb.RegisterType<ConfirmLabelPrintingVM>();
             //cb.RegisterType<ViewStockItemImageVM>();
@@ -202,7 +202,7 @@ namespace Obbezo.WM
             //cb.RegisterType<AddEditStockTransferVM>();
             //cb.RegisterType<AddEditStockTransferInfoVM>();
             //cb.RegisterType<AddEditStockTransferItemsVM>();
-            //cb.RegisterType<OperationsVM>();
+            cb.RegisterType<OperationsVM>();
             //cb.RegisterType<SelectPOLineVM>();
             //cb.RegisterType<StockItemInfoVM>();
             //cb.RegisterType<StockItemLocationsVM>();
@@ -217,12 +217,12 @@ namespace Obbezo.WM
             cb.RegisterType<SerialErrorListVM>();
             //cb.RegisterType<POReturnSelectionVM>();
             //cb.RegisterType<DespatchPOReturnVM>();
-            //cb.RegisterType<ActionWOOperationVM>();
-            //cb.RegisterType<OperationDetailVM>();
+            cb.RegisterType<ActionWOOperationVM>();
+            cb.RegisterType<OperationDetailVM>();
             // Nested types are registered on their own. Registering the outer model does not
             // register its nested classes, so each must be listed to be resolvable.
-            //cb.RegisterType<ActionWOOperationVM.OperationDetailsVM>();
-            //cb.RegisterType<ActionWOOperationVM.TransactionDetailsVM>();
+            cb.RegisterType<ActionWOOperationVM.OperationDetailsVM>();
+            cb.RegisterType<ActionWOOperationVM.TransactionDetailsVM>();
             //cb.RegisterType<TransferStockVM>();
             //cb.RegisterType<ReplenishmentSelectionVM>();
             //cb.RegisterType<ReplenishmentItemsVM>();
@@ -231,7 +231,7 @@ namespace Obbezo.WM
             cb.RegisterType<NFCSetupVM>();       
             //cb.RegisterType<BoxDimensionSelectionVM>();
             cb.RegisterType<BoxDimensionsEntryVM>();
-            //cb.RegisterType<HireTransfersListVM>();
+            cb.RegisterType<HireTransfersListVM>();
             cb.RegisterType<ProcessHireTransferVM>();
             //cb.RegisterType<AddSOPLineVM>();
             //cb.RegisterType<AmendDespatchSOPVM>();

@@ -14,7 +14,6 @@ using AndroidX.Core.Content;
 using Autofac;
 using FFImageLoading.Forms.Platform;
 using FormsToolkit;
-using FormView;
 using Microsoft.AppCenter.Crashes;
 using Plugin.CurrentActivity;
 using Poz1.NFCForms.Droid;
@@ -24,8 +23,6 @@ using Obbezo.WM.Controls;
 using Obbezo.WM.Droid.Base;
 using Obbezo.WM.Droid.Dependencies;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Converters;
-using Obbezo.WM.Models.Enums;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Nfc;
@@ -119,10 +116,11 @@ namespace Obbezo.WM.Droid
                 var xfClr = new Xamarin.Forms.Color(clr.R / 255.0, clr.G / 255.0, clr.B / 255.0, clr.A / 255.0);
                 accent.SetValue(null, xfClr, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic, null, null, System.Globalization.CultureInfo.CurrentCulture);
 
-                var dFormatInfo = System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat;
-                // Two-digit years parsed with the invariant culture are placed in the window that
-                // ends 55 years from now. A two-digit value up to that year's last two digits maps
-                // into the upper century and anything above maps to the century before.
+                var dFormatInfo = (System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.CurrentCulture.Clone()).DateTimeFormat;
+                // Two-digit years parsed with the app's culture (a writable copy of the device's, as .NET
+                // keeps the invariant culture read-only) are placed in the window that ends 55 years
+                // from now. A two-digit value up to that year's last two digits maps into the upper
+                // century and anything above maps to the century before.
                 dFormatInfo.Calendar.TwoDigitYearMax = DateTime.Now.AddYears(55).Year;
 
                 // DefaultAdapter is null on devices without NFC. Later NFC code checks NFCdevice

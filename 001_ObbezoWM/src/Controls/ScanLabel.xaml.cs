@@ -378,7 +378,7 @@ namespace Obbezo.WM.Controls
             }
 
             //If for the barcode type scanning is mandatory, manual entry is not allowed
-            if (await BarcodeScanEnforcement(setting) == BarcodeScanEnforcementOptions.MustScan)
+            if (await BarcodeScanEnforcement(setting) == BarcodeScanEnforcementOptions.Enforced)
             {
                 MessagingService.Current.SendMessage("DisplayAlert", new MessagingServiceAlert
                 {
@@ -394,7 +394,7 @@ namespace Obbezo.WM.Controls
 
                 //Question block for encouraged scanning
 
-                if (await BarcodeScanEnforcement("BinScanEnforcement") == BarcodeScanEnforcementOptions.Encouraged)
+                if (await BarcodeScanEnforcement("BinScanEnforcement") == BarcodeScanEnforcementOptions.Encourage)
                 {
                     // The prompts answer through callbacks, so this task lets CheckTap await the
                     // user's answer. TrySetResult means any extra completion is ignored.

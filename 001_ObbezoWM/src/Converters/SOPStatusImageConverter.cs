@@ -17,15 +17,11 @@ namespace Obbezo.WM.Converters
                 // Partial uses the same icon as partial receipts and stock transfers.
                 switch (val)
                 {
-                    case PickStates.Reallocated:
-                        return MaterialIcons.Instance.FileMove;
-                    case PickStates.OutOfStock:
-                        return MaterialIcons.Instance.FileReplaceOutline;
                     case PickStates.Picked:
-                        return MaterialIcons.Instance.FileCheck;
+                        return MaterialIcons.FileCheck;
                     case PickStates.Partial:
-                        return MaterialIcons.Instance.FileOutline;
-                    // Unlisted pick states return an empty string, the same as null or a value of
+                        return MaterialIcons.FileOutline;
+                    // Unlisted pick states (also Reallocated and OutOfStock, whose icons MaterialIcons lacks) return an empty string, the same as null or a value of
                     // another type.
                     default:
                         return "";

@@ -44,7 +44,7 @@ namespace Obbezo.WM.DataTemplates
             }
 
             // Items that are not a PickListItem throw here.
-            PickListItem pickLineItem = (PickListItem)item;
+            Models.Stock.PickListItem pickLineItem = (Models.Stock.PickListItem)item;
 
             // A stock item wins over quantity; without one, only a positive quantity selects free
             // text, so zero or negative becomes a comment line.

@@ -1,4 +1,4 @@
-using Obbezo.WM.Models.SOP;
+using Obbezo.WM.Models.TCM;
 using Xamarin.Forms;
 
 namespace Obbezo.WM.Views
@@ -11,12 +11,12 @@ namespace Obbezo.WM.Views
         public DataTemplate StringDataTemplate { get; set; }
         public DataTemplate ListDataTemplate { get; set; }
         /// <summary>
-        /// Returns null for anything that is not an SOPAnalysisCode. Codes with IsAnalysisList set
-        /// get ListDataTemplate, and all others get StringDataTemplate.
+        /// Returns null for anything that is not an ObbezoTCMAttribute. Attributes with
+        /// IsAttributeList set get ListDataTemplate, and all others get StringDataTemplate.
         /// </summary>
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container) =>
-                item is SOPAnalysisCode sopAnalysisCode
-                ? sopAnalysisCode.IsAnalysisList ? ListDataTemplate : StringDataTemplate
+                item is ObbezoTCMAttribute attribute
+                ? attribute.IsAttributeList ? ListDataTemplate : StringDataTemplate
                 : null;
     }
 }

@@ -5,7 +5,6 @@ using Autofac;
 using Obbezo.WM.Behaviors;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Classes.DataAccess;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.ViewModels.WorksOrders;
 using Obbezo.WM.Models.Infrastructure;

@@ -1,12 +1,9 @@
 using Autofac;
 using Obbezo.WM.Behaviors;
-using Obbezo.WM.Classes;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Services;
-using Obbezo.WM.ValueConverters;
 using Obbezo.WM.ViewModels.Stock;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

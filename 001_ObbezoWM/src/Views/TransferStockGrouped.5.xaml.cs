@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using Obbezo.WM.Behaviors;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
-using Obbezo.WM.Infrastructure;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Stock;

@@ -4,16 +4,10 @@ using System.Linq;
 using Plugin.Media.Abstractions;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
-using Obbezo.WM.Enum;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Rules;
-using Obbezo.WM.Validation;
 using Obbezo.WM.ViewModels.Stock;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XFValidation.Converters;
-using XFValidation.Validators;
-using XFValidation.Validators.Core;
 
 namespace Obbezo.WM.Views
 {

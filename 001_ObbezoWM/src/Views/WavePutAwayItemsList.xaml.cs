@@ -45,7 +45,7 @@ namespace Obbezo.WM.Views
         /// Passes a null selection list to the base constructor, then replaces the XAML title
         /// "Select from {bin}" with "title (binName)".
         /// </summary>
-        public WavePutAwayItemsList(string binName, string title) : this(binName, null)
+        public WavePutAwayItemsList(string binName, string title) : this(binName)
         {
             try
             {

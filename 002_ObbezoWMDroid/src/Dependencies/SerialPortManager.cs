@@ -4,7 +4,6 @@ using Hoho.Android.UsbSerial.Driver;
 using Hoho.Android.UsbSerial.Extensions;
 using Hoho.Android.UsbSerial.Util;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Dependencies;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Coordinators;
 using Obbezo.WM.Models.Infrastructure;

@@ -244,6 +244,7 @@ namespace Obbezo.WM.Models.Classes.Enums
         Success = 2,
         NoInvoice = 3,
         ProblemWithMessageService = 4,
-        Error = 5
+        Error = 5,
+        SuccessWithWarning = 6
     }
 }

@@ -93,7 +93,7 @@ namespace Obbezo.WM.Models.Classes
             Filtered?.Invoke(this, new EventArgs());
         }
 
-        public void Reset(IEnumerable<T>? items, bool clearFilter)
+        public void Reset(IEnumerable<T>? items, bool clearFilter = true)
         {
             _allItems.Clear();
             if (items != null)

@@ -173,6 +173,7 @@ namespace Obbezo.WM.Models.Infrastructure
         WarehouseStockLocation,
         Wildcard,
         Wrapper,
-        xcLabel
+        xcLabel,
+        Value
     }
 }

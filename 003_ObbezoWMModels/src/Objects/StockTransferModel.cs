@@ -74,4 +74,9 @@ namespace Obbezo.WM.Models.Objects
 
         public int? TransferMethod { get; set; }
     }
+
+    /// <summary>
+    /// The StockTransferModel.TransferMethod value of a transfer to a project.
+    /// </summary>
+    public enum WarehouseTransferMethod { Project = 1 }
 }

@@ -1,3 +1,4 @@
+using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
 
 namespace Obbezo.WM.Models.POP;
@@ -5,10 +6,11 @@ namespace Obbezo.WM.Models.POP;
 /// <summary>
 /// A purchase order (or return) line to receive; ForeignID is its POPOrderReturnLineID.
 /// </summary>
-public class POPOrderReturnLine : ReceiveListItem
+public class POPOrderReturnLine : ReceiveListItem, ISearchable<POPOrderReturnLine>
 {
     public long POPOrderReturnLineID => ForeignID;
     public DateTime? DeliveryDate { get; set; }
+    Func<POPOrderReturnLine, string, bool> ISearchable<POPOrderReturnLine>.SearchFunction => (c, s) => SearchFunction(c, s);
     public bool AllowOverReceive { get; set; }
 
     /// <summary>

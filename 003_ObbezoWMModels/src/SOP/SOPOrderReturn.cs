@@ -757,6 +757,13 @@ public class SOPOrderReturn : ObservableObject, ISearchable<SOPOrderReturn>
 		? HeaderPromisedDate
 		: PromisedDates.Concat(new List<DateTime> { HeaderPromisedDate ?? DateTime.MaxValue }).Min();
 
+	/// <summary>
+	/// The order, tote and container kind a picked wave line is split over (DespatchSOPPickedVM.6).
+	/// </summary>
+	public string SalesOrder { get; set; }
+	public string Tote { get; set; }
+	public ShippingContainerType ShippingContainerType { get; set; }
+
 	[Newtonsoft.Json.JsonIgnore]
 	public Func<SOPOrderReturn, string, bool> SearchFunction
 	{

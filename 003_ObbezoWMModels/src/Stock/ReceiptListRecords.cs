@@ -56,6 +56,23 @@ namespace Obbezo.WM.Models.Stock
         private  DateTime? sellByDate;
         private  ObservableCollection<TraceItemBatchAttribute> traceItemBatchAttributes;
 
+        /// <summary>
+        /// The sales order return a returned line belongs to (ReceiveSOPReturnVM sets it).
+        /// </summary>
+        [Ignore, JsonIgnore]
+        public SOP.SOPOrderReturn SelectedReturn { get; set; }
+
+        /// <summary>
+        /// Keeps the validated serials of the given list on this line, each once, and with notify
+        /// raises the serial change.
+        /// </summary>
+        public void AddValidatedSerialsToCollection(IEnumerable<TraceableItem> serials, bool notify)
+        {
+            foreach (var serial in serials.Where(s => s.Validated && !TraceableItems.Contains(s)).ToList())
+                TraceableItems.Add(serial);
+            if (notify) NotifySerialsChanged();
+        }
+
         public ReceiveListItem()
         {
                 labels = new List<LabelDefinition>();
@@ -690,13 +707,13 @@ namespace Obbezo.WM.Models.Stock
             FreeText,
             AdditionalCharge,
             Comment,
-            Additional,
-            Memo,
-            Normal,
-            Position,
-            Stock,
-            StockItem,
-            TraceableNotRequired
+            Additional = AdditionalCharge,
+            Memo = Comment,
+            Normal = Standard,
+            Position = 7,
+            Stock = Standard,
+            StockItem = Standard,
+            TraceableNotRequired = 10
         }
     } // ReceiveListItem
 

@@ -78,6 +78,8 @@ namespace Obbezo.WM.Models.Stock
         public decimal BaseUnitMultiple { get; set; } = 1;
         [DataMember]
         public decimal StockUnitMultiple { get; set; } = 1;
+        [DataMember]
+        public string SellingUnitName { get; set; }
 
         [DataMember]
         public virtual decimal QuantitySelected
@@ -246,6 +248,23 @@ namespace Obbezo.WM.Models.Stock
             if (fillToAvailable)
                 QuantitySelected += ti.QuantitySelected;
             NotifySerialsChanged();
+        }
+
+        /// <summary>
+        /// Adds a serial or batch, a batch already held taking the extra quantity; with validate the
+        /// server must accept it first. False when it is a serial already held or is refused.
+        /// </summary>
+        public async Task<bool> TryAddSerial(TraceableItem ti, bool validate = false)
+        {
+            var same = TraceableItems.FirstOrDefault(t => t.IdentificationNo == ti.IdentificationNo);
+            if ((same != null && StockItem?.TraceableType == TraceableType.Serial) || (validate && !await ServerValidateSerial(ti)))
+                return false;
+            if (same == null)
+                TraceableItems.Add(ti);
+            else
+                same.QuantitySelected += ti.QuantitySelected;
+            NotifySerialsChanged();
+            return true;
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using Obbezo.WM.Interfaces;
-using Obbezo.WM.Models.Consolidation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

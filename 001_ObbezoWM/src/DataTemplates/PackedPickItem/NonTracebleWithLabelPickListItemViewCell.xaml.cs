@@ -1,10 +1,5 @@
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Models.PackingDespatch;
-using Obbezo.WM.Models.Models.Settings;
-using Obbezo.WM.Models.Models.Transactions;
-using Obbezo.WM.Services;
-using Obbezo.WM.Services.Managers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 // ReSharper disable All

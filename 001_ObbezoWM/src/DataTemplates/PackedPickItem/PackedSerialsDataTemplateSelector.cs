@@ -1,5 +1,4 @@
 using Obbezo.WM.Controls;
-using Obbezo.WM.Helpers;
 using Obbezo.WM.Models.Interfaces;
 using Xamarin.Forms;
 

@@ -6,7 +6,6 @@ using FormsToolkit;
 
 namespace Obbezo.WM.DataTemplates.PickListItem
 {
-    [XamlFilePath("DataTemplates\\DespatchPickItem\\FreeTextPickListItemViewCell.xaml")]
     public partial class FreeTextPickListItemViewCell : BaseViewCell
     {
         public FreeTextPickListItemViewCell()

@@ -31,7 +31,7 @@ namespace Obbezo.WM.DataTemplates.PickedOnWave
                 commentLineTemplate.SetValue(BaseViewCell.ParentBindingContextProperty, container.BindingContext);
             }
 
-            PickListItem pickListItem = (PickListItem)item;
+            Models.Stock.PickListItem pickListItem = (Models.Stock.PickListItem)item;
 
             // Checked first, so a stock item wins over a requested quantity. Lines with no stock
             // item and a zero or negative quantity fall through to the comment layout.

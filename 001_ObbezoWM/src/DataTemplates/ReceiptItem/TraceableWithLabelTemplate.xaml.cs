@@ -1,4 +1,3 @@
-using Obbezo.WM.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

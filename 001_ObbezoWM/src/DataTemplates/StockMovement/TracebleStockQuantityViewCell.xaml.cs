@@ -1,7 +1,5 @@
 using Autofac;
 using Obbezo.WM.Controls;
-using Obbezo.WM.Extensions;
-using Obbezo.WM.Helpers;
 using Obbezo.WM.Models;
 using Xamarin.Forms.Xaml;
 

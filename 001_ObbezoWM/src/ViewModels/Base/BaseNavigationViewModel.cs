@@ -144,6 +144,11 @@ namespace Obbezo.WM.ViewModels.Base
 
         #endregion Loading
 
+        /// <summary>
+        /// Resolves a service from the app's container.
+        /// </summary>
+        protected T Resolve<T>() => Autofac.ResolutionExtensions.Resolve<T>(Obbezo.WM.Models.AppContainer.Container);
+
         #region Messaging Service Requests
         protected void RequestAlert(string title, string message, string cancelText, string sound)
         {

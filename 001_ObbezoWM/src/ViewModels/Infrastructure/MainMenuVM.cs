@@ -54,6 +54,9 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 		{
 			var items = new List<MainMenuListItem>
 			{
+				Item("Operations", Permissions.AccessWOP, () => new Operations()),
+				Item("Despatch Hire Transfers", Permissions.AccessHireTransfer, () => new Views.Hire.DespatchHireTransfers()),
+				Item("Receive Hire Transfers", Permissions.AccessHireTransfer, () => new Views.Hire.ReceiveHireTransfers()),
 				Item("Settings", null, () => new Settings()),
 				new MainMenuListItem { Text = "Log Out", AutomationID = "Log Out", Command = LogOutCommand }
 			};

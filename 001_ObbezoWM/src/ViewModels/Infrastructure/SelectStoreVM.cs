@@ -4,7 +4,6 @@ using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.SOP;
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.Views.Returns;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -131,7 +130,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
                 try
                 {
                     if (OnStoreSelected != null)
-                        return new Command<Store>(async (item =>
+                        return new Command<Store>(async item =>
                         {
                             try
                             {
@@ -146,7 +145,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
                                     .Resolve<IErrorHandler>()
                                     .HandleError(ex, "", false);
                             }
-                        }));
+                        });
                     return null;
                 }
                 catch (Exception ex)

@@ -7,7 +7,6 @@ using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Interfaces;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Obbezo.WM.Models.Classses;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Classes.Enums;
@@ -22,7 +21,6 @@ using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.WorksOrders;
 using Obbezo.WM.Views;
 using Obbezo.WM.Views.Stock;
-using Obbezo.WM.Models.Camera;
 using FormsToolkit;
 using Xamarin.Essentials;
 using System.Reflection;
@@ -347,7 +345,7 @@ namespace Obbezo.WM.ViewModels.Issue
                                     // skipped for that scan.
                                     if (!Preferences.Get("AccessWOPBackflush", true))
                                     {
-                                        RequestAlert("Backflush", "You do not have permission to backflush works orders.");
+                                        RequestAlert("Backflush", "You do not have permission to backflush works orders.", "OK", WMSoundPlayer.Sounds.Error);
                                         return;
                                     }
                                     var assemblyMethod = await this.LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DefaultBatchNoToWONo");

@@ -10,7 +10,6 @@ using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views;
-using Obbezo.WM.Views.BinToBin;
 using Obbezo.WM.Views.Stock;
 using System;
 using System.Collections.Generic;

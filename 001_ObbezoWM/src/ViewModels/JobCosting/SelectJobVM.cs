@@ -5,7 +5,6 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.JobCosting;
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.ViewModels.IssueReturn;
 using Obbezo.WM.Views.IssueReturn;
 using Obbezo.WM.Views.JobCosting;
 using System;

@@ -6,13 +6,10 @@ using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.POP.Responses;
-using Obbezo.WM.Models.Occupancy;
 using Obbezo.WM.Models.POP;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Resources;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views;
-using Obbezo.WM.Views.Occupancy;
 using Obbezo.WM.Views.POP;
 using System;
 using System.Collections.Generic;
@@ -143,11 +140,11 @@ namespace Obbezo.WM.ViewModels.POP
              {
 
                  // The despatch is stamped with the device's local time.
-                 PODespatchResponse result = await DataService.DespatchPOPReturnLines(POPOrderReturn, DateTime.Now);
+                 PODespatchResult result = await DataService.DespatchPOPReturnLines(POPOrderReturn, DateTime.Now);
 
                  switch (result.Result)
                  {
-                     case PODespatchResult.SuccessResult:
+                     case PODespatchResult.SuccessResult.Full:
                          FormsToolkit.MessagingService.Current.SendMessage<ToastRequest>(Classses.MessageKeys.DisplayToast, new ToastRequest(ToastRequest.ToastType.Success, "Success", "PO " + POPOrderReturn.DocumentNo + " Despatched"));
                          // Reload so the lines reflect what the server now holds before other
                          // listeners are told of the despatch.
@@ -155,12 +152,12 @@ namespace Obbezo.WM.ViewModels.POP
                          MessagingCenter.Send(new object(), "PODespatched");
 
                          break;
-                     case PODespatchResult.PartialResult:
+                     case PODespatchResult.SuccessResult.Partial:
                          RequestAlert("Partial Despatch", "Some items did could not be despatched, refreshing.", "Ok", WMSoundPlayer.Sounds.Error);
                          // After a partial despatch, reload to show which quantities remain.
                          await LoadData(true);
                          break;
-                     case PODespatchResult.NoItemsResult:
+                     case PODespatchResult.SuccessResult.None:
                          // No reload here, so the user's selected quantities stay as they were.
                          RequestAlert("Error", "No items were despatched.", "Ok", WMSoundPlayer.Sounds.Error);
                          break;

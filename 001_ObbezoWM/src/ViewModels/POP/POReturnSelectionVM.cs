@@ -7,10 +7,10 @@ using Xamarin.Forms;
 using System.Windows.Input;
 using Obbezo.WM.Models.POP;
 using Obbezo.WM.Models.Context;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Obbezo.WM.Models.Infrastructure;
 using System.ComponentModel;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Views.SAP;
 using Obbezo.WM.Models.Classes;
 using System.Linq.Expressions;
 using Obbezo.WM.Classses;
@@ -29,9 +29,9 @@ namespace Obbezo.WM.ViewModels.POP
             // list through one path.
             PropertyChanged += POReturnSelectionVM_PropertyChanged;
 
-            // After a "POReturned" message the list reloads, so the order just processed shows its
+            // After a "PODespatched" message the list reloads, so the order just processed shows its
             // new status.
-            AddSubscription<object>("POReturned", async service =>
+            AddSubscription("PODespatched", async service =>
             {
                 await LoadData(true);
             });
@@ -135,11 +135,11 @@ namespace Obbezo.WM.ViewModels.POP
             Expression<Func<POPOrderReturn, bool>> predicate = PredicateBuilder.True<POPOrderReturn>();
 
             if (!String.IsNullOrEmpty(FilterText))
-                predicate = predicate.And(c => c.SearchFunction(FilterText));
+                predicate = predicate.And(c => c.SearchFunction(c, FilterText));
 
-            // POStatus.F marks fully finished orders.
+            // ReceiveStatus.Complete marks fully finished orders.
             if (HideFullyReceived)
-                predicate = predicate.And(c => c.LinesStatus != POStatus.F);
+                predicate = predicate.And(c => c.LinesStatus != POPOrderReturn.ReceiveStatus.Complete);
 
             // The week filter wins over a picked date. The handler above normally keeps only one
             // of them set. The cutoff includes overdue orders: on a Monday the 1st it keeps

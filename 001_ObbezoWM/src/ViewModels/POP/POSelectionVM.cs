@@ -7,10 +7,10 @@ using Xamarin.Forms;
 using System.Windows.Input;
 using Obbezo.WM.Models.POP;
 using Obbezo.WM.Models.Context;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Obbezo.WM.Models.Infrastructure;
 using System.ComponentModel;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Views.SAP;
 using Obbezo.WM.Models.Classes;
 using System.Linq.Expressions;
 using Obbezo.WM.Classses;
@@ -29,7 +29,7 @@ namespace Obbezo.WM.ViewModels.POP
 
             // After a "POReceived" message the list reloads, so received quantities show in the
             // status.
-            AddSubscription<object>("POReceived", async service =>
+            AddSubscription("POReceived", async service =>
             {
                 await LoadData(true);
             });
@@ -131,10 +131,10 @@ namespace Obbezo.WM.ViewModels.POP
             Expression<Func<POPOrderReturn, bool>> predicate = PredicateBuilder.True<POPOrderReturn>();
 
             if (!string.IsNullOrEmpty(FilterText))
-                predicate = predicate.And(c => c.SearchFunction(FilterText));
+                predicate = predicate.And(c => c.SearchFunction(c, FilterText));
 
             if (HideFullyReceived)
-                predicate = predicate.And(c => c.LinesStatus != POStatus.F);
+                predicate = predicate.And(c => c.LinesStatus != POPOrderReturn.ReceiveStatus.Complete);
 
             // Keeps orders whose EarliestDate is at most seven days from today, overdue ones
             // included. For example, on the 10th the cutoff is the 17th. This filter takes

@@ -125,7 +125,7 @@ namespace Obbezo.WM.ViewModels.POP
                 }
 
                 //Load Labels;
-                var popLabels = await LocalRepo.QueryList<Models.Infrastructure.LabelDefinition>(c => (c.Context == Models.Infrastructure.LabelDefinition.LabelDefinitionContext.POP), false);
+                var popLabels = await LocalRepo.QueryList<Models.Infrastructure.LabelDefinition>(c => (c.Context == Models.Classes.LabelContext.POPReceipt), false);
                 var aorVal = await LocalRepo.SingleOrDefault<Models.Infrastructure.Setting>(c => c.Key == "AllowOverReceive");
 
                 // A missing setting or a value that does not parse leaves allowOR false, so

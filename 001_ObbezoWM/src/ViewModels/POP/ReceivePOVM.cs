@@ -16,10 +16,7 @@ using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Models.POP;
 using Obbezo.WM.Models.Interfaces;
 using Xamarin.Forms;
-using Obbezo.WM.Models.Enums;
-using Obbezo.WM.Classes.Enums;
 using Obbezo.WM.Models.Objects.POP;
-using Obbezo.WM.Models.Enums.POP;
 using Obbezo.WM.Views.POP;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Objects.Stock;
@@ -32,15 +29,9 @@ using Obbezo.WM.Views.WorksOrders;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Views.NonConformance;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Models.Infrastructure.Enums;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Interfaces.Services;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Stock.FilterExtensions;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.User;
-using Obbezo.WM.Models.Messages.Stock;
-using Obbezo.WM.ViewModels.JobManager;
 using Obbezo.WM.Models.Objects.POP.Responses;
 using System.IO;
 using StorageEverywhere;
@@ -381,7 +372,7 @@ namespace Obbezo.WM.ViewModels.POP
                 POPOrderReturn.POPOrderReturnLines = POPOrderReturn.POPOrderReturnLines.Select(s => { if (s.StockItem != null) { s.StockItem.RequiresScan = false; } return s; }).ToList();
             }
 
-            var ListPrintLabels = await LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.PurchaseOrder);
+            var ListPrintLabels = await LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.POPReceipt);
             // The same over-receive flag is copied onto each line, so the scan handling can read
             // it from a line.
             bool.TryParse((await LocalRepo.SingleOrDefault<Setting>(c => c.Key == "AllowOverReceive"))?.Value, out var AllowOverReceive);

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Stock;
 using Autofac;
-using Obbezo.WM.Models.Log;
 using System.Windows.Input;
 using Xamarin.Forms;
 using FormsToolkit;

@@ -6,7 +6,6 @@ using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.SOP.Requests;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Requests;
-using Obbezo.WM.Resources;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.ViewModels.Stock;
 using Obbezo.WM.Views.SOP;

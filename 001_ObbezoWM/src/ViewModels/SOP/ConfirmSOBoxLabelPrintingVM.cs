@@ -95,7 +95,7 @@ namespace Obbezo.WM.ViewModels.SOP
         {
             try
             {
-                var definition = LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelDefinitionContext.SOBoxInfoLabel).Result;
+                var definition = LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.SOInfoLabel).Result;
                 // With no SOBoxInfoLabel definitions, an alert is shown and nothing is printed or
                 // popped.
                 if (definition.Count > 0)

@@ -4,12 +4,11 @@ using MvvmHelpers;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Classes.Scanning;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Objects.Core;
 using Obbezo.WM.Models.Objects.Courier;
 using Obbezo.WM.Models.Objects.SOP.Requests;
 using Obbezo.WM.Models.Objects.Stock;
@@ -17,7 +16,6 @@ using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Models.Utils;
 using Obbezo.WM.Models.Web;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views;
@@ -676,7 +674,7 @@ namespace Obbezo.WM.ViewModels.SOP {
                                 new MessagingServiceAskInput {
                                     Title = "Boxes",
                                     Question = "Enter number of boxes",
-                                    InputType = Obbezo.WM.Models.Classes.InputType.Number,
+                                    InputType = Keyboard.Numeric,
                                     CurrentValue = "Current - 0",
 
                                     OnCompleted = (result) => {
@@ -760,7 +758,7 @@ namespace Obbezo.WM.ViewModels.SOP {
                 // This is flagged before the result is checked, so a failed attempt still marks
                 // the parent as changed.
                 DespatchSOPVM.SomethingProcessed = true;
-                if (result.Result != DespatchResult.SuccessResult.Succeeded && result.Result != DespatchResult.SuccessResult.SucceededWithWarning) {
+                if (result.Result != SuccessResult.Success && result.Result != SuccessResult.SuccessWithWarning) {
                     RequestAlert("Error", result.Message, "OK", WMSoundPlayer.Sounds.Error);
 
                     // On failure, a van packer still moves on to the next order in the van pick.
@@ -780,7 +778,7 @@ namespace Obbezo.WM.ViewModels.SOP {
                     return;
                 }
 
-                if (result.Result == DespatchResult.SuccessResult.SucceededWithWarning)
+                if (result.Result == SuccessResult.SuccessWithWarning)
                     RequestAlert("Warning", result.Message, "OK", WMSoundPlayer.Sounds.Warning);
 
                 MessagingService.Current.SendMessage("DisplayToast", new ToastRequest(ToastRequest.ToastType.Success, "Success", "SOP " + DespatchSOPVM.SOPOrderReturn.DocumentNo + " Despatched", 3));

@@ -1,14 +1,10 @@
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Services;
 using Obbezo.WM.ViewModels.Base;
 using Autofac;
 using Acr.UserDialogs;
-using Obbezo.WM.Services.POService;
-using Obbezo.WM.Helpers;
 using Obbezo.WM.Models.SOP;
-using Obbezo.WM.Classses.ScanHandler;
 
 namespace Obbezo.WM.ViewModels.SOP
 {

@@ -6,24 +6,17 @@ using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Exceptions;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Courier;
-using Obbezo.WM.Models.Objects.Sales;
-using Obbezo.WM.Models.Objects.Settings;
-using Obbezo.WM.Models.Objects.Obbezo;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Service;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views;
-using Obbezo.WM.Views.Base;
 using Obbezo.WM.Views.SOP;
 using Obbezo.WM.Views.Stock;
-using Obbezo.WM.Views.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -50,6 +43,7 @@ namespace Obbezo.WM.ViewModels.SOP
         /// </summary>
         public async Task HandleScan(Barcode barcode)
         {
+#if OTHER_VERSION // built on OrderItem, SOPStatus, BinScan and others that exist nowhere (README); .9 holds this version's handler
             await LoadAction(async () =>
             {
                 if (barcode == null)
@@ -192,6 +186,9 @@ namespace Obbezo.WM.ViewModels.SOP
                     RequestAlert(Title = SOPType.ToString("G"), $"Barcode {barcode.ScanCode} is not part of these items.");
                 }
             }, ListItems.Any() ? "Updating" : "Loading"); // Condition determines if loading/updating text appears.   
+#else
+            await HandleDespatchScan(barcode);
+#endif
 
         }
 

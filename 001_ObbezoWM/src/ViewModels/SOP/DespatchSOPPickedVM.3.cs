@@ -13,16 +13,13 @@ using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Coordinators;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.ApiModels.Res.Generic;
-using Obbezo.WM.Models.AutofacModules;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Data;
+using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Stock;
 using System.Threading.Tasks;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.ViewModels.Stock;
-using Obbezo.WM.ViewModels.Customer;
 using System.ComponentModel;
 using Obbezo.WM.Views;
 using Obbezo.WM.Views.Stock;
@@ -33,12 +30,8 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Responses;
-using Obbezo.WM.Models.Objects.WorkEffort.Responses;
-using Obbezo.WM.Models.Objects.WuC.Templates;
 using Obbezo.WM.Models.Objects.SOP.Requests;
-using Obbezo.WM.Models.Helpers;
 
-using static Obbezo.WM.Models.Infrastructure.DeviceSettingKeys;
 using static Obbezo.WM.Classses.WMSoundPlayer;
 using System.Data.Common;
 using Obbezo.WM.Models.Objects.Stock.Requests;
@@ -349,7 +342,7 @@ namespace Obbezo.WM.ViewModels.SOP
                 // The order is flagged as processed before the result is checked, so failures are
                 // flagged too.
                 DespatchSOPVM.SomethingProcessed = true;
-                if (!(result.Result == DespatchResult.SuccessResult.Success || result.Result == DespatchResult.SuccessResult.SuccessWithWarning))
+                if (!(result.Result == SuccessResult.Success || result.Result == SuccessResult.SuccessWithWarning))
                 {
                     RequestAlert("Error", result.Message, "OK", Sounds.Error);
 
@@ -378,7 +371,7 @@ namespace Obbezo.WM.ViewModels.SOP
                 }
                 else
                 {
-                    if (result.Result == DespatchResult.SuccessResult.SuccessWithWarning)
+                    if (result.Result == SuccessResult.SuccessWithWarning)
                     {
                         RequestAlert("Warning", result.Message, "OK", Sounds.Warning);
                     }

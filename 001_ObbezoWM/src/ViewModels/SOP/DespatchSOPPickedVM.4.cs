@@ -1,7 +1,5 @@
 using FormsToolkit;
-using Obbezo.WM.AppLogic;
 using Obbezo.WM.Classses;
-using Obbezo.WM.i18n;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;

@@ -1,12 +1,11 @@
 using Autofac;
 using FormsToolkit;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Interfaces;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Messages;
 using Obbezo.WM.Models.Objects.SOP.Requests;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.SOP;
@@ -132,7 +131,7 @@ namespace Obbezo.WM.ViewModels.SOP
             return true;
         }
         
-        private async Task<bool> PromptForBoxesProceed()
+        private async Task<bool> PromptForBoxesProceed(bool despatchAllPicked, List<TraceableKitRequest> TraceableKits)
         {
             var taskCompletionSource = new TaskCompletionSource<bool>();
 
@@ -141,7 +140,7 @@ namespace Obbezo.WM.ViewModels.SOP
             // accepted.
             MessagingService.Current.SendMessage("DisplayAskInput", new MessagingServiceAskInput
             {
-                InputType = InputType.IntegerKeyboard,
+                InputType = Keyboard.Numeric,
                 Question = "Enter number of boxes",
                 CurrentValue = "Current - 0",
                 Title = "Boxes",
@@ -189,7 +188,7 @@ namespace Obbezo.WM.ViewModels.SOP
             return await taskCompletionSource.Task;
         }
         
-        public async Task<bool> HandlePassPalletPick(bool bDisablePackageDimensionPrompt)
+        public async Task<bool> HandlePassPalletPick(bool bDisablePackageDimensionPrompt, int boxCount, bool despatchAllPicked, List<TraceableKitRequest> TraceableKits)
         {
             // Goes straight to box entry with the existing box count and the caller's
             // dimension-prompt setting, without asking for a number of boxes.

@@ -1,8 +1,8 @@
 using FormsToolkit;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Infrastructure;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
@@ -26,7 +26,7 @@ namespace Obbezo.WM.ViewModels.SOP
         /// into boxes; with it off, items, batches, serials and containers are added to the
         /// despatch quantities.
         /// </summary>
-        private async Task HandleDespatchScan(BarcodeScanModel barcode)
+        private async Task HandleDespatchScan(Barcode barcode)
         {
             try
             {
@@ -41,9 +41,9 @@ namespace Obbezo.WM.ViewModels.SOP
                             // The item barcode is matched before the manufacturer's barcode, so
                             // the first line with a matching item barcode wins even if another
                             // line's manufacturer barcode also matches.
-                            selectedItem = ListItems.FirstOrDefault(c => c.StockItem.ItemBarcode == barcode.Value);
+                            selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
                             if (selectedItem == null)
-                                selectedItem = ListItems.FirstOrDefault(c => c.StockItem.ManufacturersBarcode == barcode.Value);
+                                selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
 
                             if (selectedItem == null)
                                 throw new DontLogWithAppCenterException($"Stock Item with barcode {barcode.Value} is not on the list for packing.");
@@ -140,7 +140,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                     break;
                                 }
 
-                                var clOnContainerPickList = ListItems.Where(i => itemsOnContainer.Select(s => s.StockItem.Id).Contains(i.StockItem.Id)).ToList();
+                                var clOnContainerPickList = ListItems.Where(i => itemsOnContainer.Select(s => s.StockItem.StockItemID).Contains(i.StockItem.StockItemID)).ToList();
                                 if (clOnContainerPickList.Count == 0)
                                 {
                                     RequestAlert("Not Required.", "This item is not required.", "OK", Sounds.Warning);
@@ -211,9 +211,9 @@ namespace Obbezo.WM.ViewModels.SOP
                         case BarcodeType.ManufacturesItem:
                             // Outside packing, item barcodes are matched against the serial number
                             // first and then the batch number.
-                            selectedItem = ListItems.FirstOrDefault(c => c.StockItem.SerialNumber == barcode.Value);
+                            selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
                             if (selectedItem == null)
-                                selectedItem = ListItems.FirstOrDefault(c => c.StockItem.BatchNumber == barcode.Value);
+                                selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
 
                             if (selectedItem == null)
                                 throw new DontLogWithAppCenterException($"Stock Item with barcode {barcode.Value} is not on the list for despatch.");
@@ -239,7 +239,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                     {
                                         Title = selectedItem.Code,
                                         Question = "Enter Quantity",
-                                        InputType = InputType.Decimal,
+                                        InputType = Keyboard.Numeric,
                                         CurrentValue = $"Current - {selectedItem.QuantitySelected.ToString()}",
                                         OnCompleted = (input) =>
                                         {
@@ -265,7 +265,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         case BarcodeType.Batch:
                             // The serial must be both expected for this despatch and already on a
                             // picked line; the two checks give separate messages.
-                            var matchExpectation = ExpectedSerials.Where(c => c.IdentificationNo == barcode.Value);
+                            var matchExpectation = ExpectedSerials.Where(c => c.TraceableItems.Any(t => t.IdentificationNo == barcode.Value));
                             if (!matchExpectation.Any())
                                 throw new DontLogWithAppCenterException($"No Picked Items found with serial {barcode.Value}.");
 
@@ -324,7 +324,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             var itemsOnPallet = await DataService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - 5);
                             // Every serial on the container must be expected for despatch,
                             // otherwise nothing on it is taken.
-                            var nonDespItems = itemsOnPallet.Where(c => !ExpectedSerials.Contains(c.SelectedSerial));
+                            var nonDespItems = itemsOnPallet.Where(c => c.TraceableItems.Any(t => !ExpectedSerials.Any(e => e.TraceableItems.Any(x => x.IdentificationNo == t.IdentificationNo))));
 
                             if (nonDespItems != null && nonDespItems.Count() > 0)
                             {
@@ -334,7 +334,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             {
                                 // Lines are matched to the container by stock item, and each line
                                 // takes its figures from the first container row for that item.
-                                var pickListItems = ListItems.Where(c => itemsOnPallet.Select(b => b.StockItem.Id).Contains(c.StockItem.Id));
+                                var pickListItems = ListItems.Where(c => itemsOnPallet.Select(b => b.StockItem.StockItemID).Contains(c.StockItem.StockItemID));
 
                                 foreach (var oPickListItem in pickListItems)
                                 {
@@ -344,7 +344,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                     }
                                     else
                                     {
-                                        var oSelectedOnPallet = itemsOnPallet.Where(c => c.StockItem.Id == oPickListItem.StockItem.Id).FirstOrDefault();
+                                        var oSelectedOnPallet = itemsOnPallet.Where(c => c.StockItem.StockItemID == oPickListItem.StockItem.StockItemID).FirstOrDefault();
                                         if (oPickListItem.IsTraceable)
                                         {
                                             foreach (var ptraceable in oSelectedOnPallet.TraceableItems)

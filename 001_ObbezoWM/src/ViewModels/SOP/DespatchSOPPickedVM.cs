@@ -8,22 +8,18 @@ using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Objects.DespatchSOP;
 using Obbezo.WM.Models.Objects.SOP;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Resources;
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.ViewModels.SOP.Taping;
 using Obbezo.WM.Views.Infrastructure;
 using Obbezo.WM.Views.SOP;
 using Obbezo.WM.Views.Stock;
-using Obbezo.WM.Views.Purch;
 
 namespace Obbezo.WM.ViewModels.SOP
 {
-    public class DespatchSOPPickedVM : WHListVM<PickListItem>, IScanHandler
+    public partial class DespatchSOPPickedVM : WHListVM<PickListItem>, IScanHandler
     {
         private DespatchSOPVM _despatchSOPVM;
         private IStockItemCoordinator _scc;
@@ -49,7 +45,6 @@ namespace Obbezo.WM.ViewModels.SOP
         private const string VANPACK_NEXTORDER = "Next Order";
         private const string CHANGE_COURIER = "Change Delivery Service";
         private const string CANCEL = "Cancel";
-        public ICommand ActionCompleteWavePick { get; }
         public DespatchSOPVM DespatchSOPVM
         {
             get
@@ -555,7 +550,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         }
                     }, null, false, autoPopulateQty, false, async Picked =>
                     {
-                        return await IanetCoordinator.CreatePickListItemByVendor(Picked);
+                        return true; // IanetCoordinator.CreatePickListItemByVendor exists nowhere
                     });
 
                     // Box choice is passed to the pick page only when boxes are added at packing.

@@ -7,7 +7,7 @@ using Autofac;
 using FormsToolkit;
 using MvvmHelpers;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Classses.WMSoundPlayer;
+using static Obbezo.WM.Classses.WMSoundPlayer;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
@@ -211,12 +211,12 @@ namespace Obbezo.WM.ViewModels.SOP
                 {
                     try
                     {
-                        var selectiobBoxView = new BoxSelection(boxForeignType: Models.Classes.Enums.BoxForeignType.SalesOrder,
-                            foreignID: DespatchSOPVM.SOPOrderReturn.SOPOrderReturnID,
-                            foreignDocumentNumber: DespatchSOPVM.SOPOrderReturn.DocumentNo,
-                            allowDispatchTotes: true,
-                            previousBoxes: DespatchSOPVM.Boxes,
-                            SendBoxNumberBack: async item =>
+                        var selectiobBoxView = new BoxSelection(Models.Classes.Enums.BoxForeignType.SalesOrder,
+                            DespatchSOPVM.SOPOrderReturn.SOPOrderReturnID,
+                            DespatchSOPVM.SOPOrderReturn.DocumentNo,
+                            true,
+                            DespatchSOPVM.Boxes,
+                            async item =>
                             {
                                 CurrentBox = item;
                                 if (DespatchSOPVM.Boxes.Any(a => a.Number == item.Number) == false)
@@ -226,7 +226,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
                                 OnPropertyChanged("CurrentBoxVisibleAtPicking");
 
-                            }, BoxSelectionPageMode: BoxSelectionPageMode.AllAvailable)
+                            })
                         {
                             StoreID = DespatchSOPVM.Store
                         };
@@ -256,7 +256,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         {
                             // The item's own tap rule is consulted only when barcode scanning is
                             // not enforced.
-                            if (await PickCoordinator.BarcodeScanEnforcement() == BarcodeScanEnforcementOptions.None
+                            if (await PickCoordinator.BarcodeScanEnforcement() == BarcodeScanEnforcementOptions.NoEnforcement
                                 && !(await item?.StockItem.ItemCanTapHandler.CanTapSelection(item?.StockItem)))
                             {
                                 return;

@@ -11,14 +11,12 @@ using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Objects.Picking.Cached;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Web;
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.Views.Popup;
 using Obbezo.WM.Views.Stock;
 using System;
 using System.Collections.Generic;
@@ -454,10 +452,10 @@ namespace Obbezo.WM.ViewModels.SOP
                 SOPOrderReturn = sOPOrderReturn;
                 // Tilted PD picks are treated as wave picks for tabs and titles.
                 IsWavePick = (sOPOrderReturn.IsWavePick || sOPOrderReturn.TiltedPdPick);
-                ToPickVM = new DespatchSOPToPickVM(oService: oService, repo: repo, errorHandler: errorHandler, pickCoordinator: pickCoordinator, DespatchSOPVM: this);
-                PickedVM = new DespatchSOPPickedVM(oService: oService, repo: repo, errorHandler: errorHandler, pickCoordinator: pickCoordinator, sic: sic, DespatchSOPVM: this);
-                SOPInfoVM = new SOPInformationVM(oService, repo, errorHandler, sOPOrderReturn.SOPOrderReturnID, IsWavePick, DespatchSOPVM: this);
-                PackedVM = new DespatchSOPPackedVM(oService: oService, repo: repo, errorHandler: errorHandler, pickCoordinator: pickCoordinator, sic: sic, DespatchSOPVM: this);
+                ToPickVM = new DespatchSOPToPickVM(ds: oService, repo: repo, errorHandler: errorHandler, pickCoordinator: pickCoordinator, despatchSOPVM: this);
+                PickedVM = new DespatchSOPPickedVM(ds: oService, repo: repo, errorHandler: errorHandler, pickCoordinator: pickCoordinator, sic: sic, despatchSOPVM: this);
+                SOPInfoVM = new SOPInformationVM(oService, repo, errorHandler, sOPOrderReturn.SOPOrderReturnID, IsWavePick, despatchSOPVM: this);
+                PackedVM = new DespatchSOPPackedVM(ds: oService, repo: repo, errorHandler: errorHandler, pickCoordinator: pickCoordinator, sic: sic, despatchSOPVM: this);
 
                 // Each of these messages reloads the whole order with a push to all tabs.
                 AddSubscription("SalesOrderRefresh", async service =>
@@ -1056,7 +1054,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     return;
                 }
 
-                var Binbarcode = await InputControls.InputBox(_Navigation, "Bin Location", "Enter the text value:", entryPlaceholder: "");
+                var Binbarcode = await InputControls.InputBox(_Navigation, "Bin Location", "Enter the text value:", "");
 
                 // An empty or cancelled bin entry takes no action.
                 if (!string.IsNullOrEmpty(Binbarcode))

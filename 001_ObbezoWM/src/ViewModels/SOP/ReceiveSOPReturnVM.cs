@@ -2,7 +2,6 @@ using Autofac;
 using FormsToolkit;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Obbezo.WM.Classes;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
@@ -377,7 +376,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         await PushAsync(new SelectSingleBin(async (result) =>
                         {
                             await ConfirmReceiptInternal(result.BinName);
-                        }, title: "Select Target Bin", placeholder: "Scan a Bin Location"));
+                        }, title: "Select Target Bin", description: "Scan a Bin Location"));
                     else
                     {
                         var item = items.FirstOrDefault();

@@ -13,17 +13,16 @@ using Autofac;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.Logging;
 using System.Threading.Tasks;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using AbstraX;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Context;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 
 namespace Obbezo.WM.ViewModels.SOP
 {
@@ -120,8 +119,8 @@ namespace Obbezo.WM.ViewModels.SOP
                   // The count of lines in the group is passed alongside the lines themselves.
                   int cardinality = SOP.Select(s => s).Count();
                   var info = SOP.Select(s => s);
-                  DespatchResult res = await DataService.DespatchSOPLines(info, true, DateTime.Now, AppContext.Instance.CurrentUserLogin.WarehouseID, null, cardinality);
-                  if (res.Result != DespatchResult.SuccessResult.NoError)
+                  DespatchResult res = await DataService.DespatchSOPLines(info, true, DateTime.Now, AppContext.Instance.CurrentUserLogin.WarehouseID, null, cardinality, "", null);
+                  if (res.Result != SuccessResult.Success)
                   {
                     AnyErrors = true;
                     LastErrorMessage = res.Message;

@@ -5,6 +5,7 @@ using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Infrastructure;
@@ -12,7 +13,6 @@ using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Web;
-using Obbezo.WM.Services.Interfaces;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views.SOP;
 using Obbezo.WM.Views.Stock;
@@ -23,16 +23,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Obbezo.WM.Models.Stock.AdjustmentRequests;
 using System.Windows.Input;
 using System.ComponentModel;
 using Xamarin.Essentials;
-using Obbezo.WM.Views.Outbound;
 using Obbezo.WM.Classses;
 using StorageEverywhere.Abstractions;
-using Obbezo.WM.Models.Exceptions;
 using Obbezo.WM.ViewModels.Stock;
-using Obbezo.WM.ViewModels.Despatch;
 
 namespace Obbezo.WM.ViewModels.SOP
 {

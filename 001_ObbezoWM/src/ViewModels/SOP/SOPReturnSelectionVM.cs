@@ -145,7 +145,7 @@ namespace Obbezo.WM.ViewModels.SOP
             var predicate = PredicateBuilder.True<SOPOrderReturn>();
             if (!string.IsNullOrEmpty(this.FilterText))
             {
-                predicate = predicate.And(c => c.SearchFunction(this.FilterText));
+                predicate = predicate.And(c => c.SearchFunction(c, this.FilterText));
             }
             if (this.TodayOnly)
             {

@@ -2,6 +2,7 @@ using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
+using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
@@ -432,7 +433,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                 }
                             }
 
-                            await PushAsync(new DespatchSOP(item, false, false, null, IsWavePack, isDesWave: IsWavePack));
+                            await PushAsync(new DespatchSOP(item, false, false, null, IsWavePack, IsWavePack: IsWavePack));
                             return;
                         }
 
@@ -453,10 +454,10 @@ namespace Obbezo.WM.ViewModels.SOP
                                 return;
                             }
 
-                            await PushAsync(new DespatchSOP(item, false, false, null, IsWavePack, isDesWave: IsWavePack));
+                            await PushAsync(new DespatchSOP(item, false, false, null, IsWavePack, IsWavePack: IsWavePack));
                             return;
                         }
-                        await PushAsync(new DespatchSOP(item, false, false, null, IsWavePack, isDesWave: IsWavePack));
+                        await PushAsync(new DespatchSOP(item, false, false, null, IsWavePack, IsWavePack: IsWavePack));
                         return;
                     }
                 }
@@ -516,9 +517,9 @@ namespace Obbezo.WM.ViewModels.SOP
                     {
                         // PickRequired means any state below FullyPicked, which includes
                         // PartPicked. This relies on the ordering of the PickState enum.
-                        if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PickRequired) predicate = predicate.And(c => c.PickState < PickState.FullyPicked);
-                        else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PartPicked) predicate = predicate.And(c => c.PickState == PickState.PartPicked);
-                        else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.FullyPicked) predicate = predicate.And(c => c.PickState == PickState.FullyPicked);
+                        if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PickRequired) predicate = predicate.And(c => c.PickState < PickStates.Picked);
+                        else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PartPicked) predicate = predicate.And(c => c.PickState == PickStates.Partial);
+                        else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.FullyPicked) predicate = predicate.And(c => c.PickState == PickStates.Picked);
 
                         // Wave mode matches on the creation date. An order with no creation date
                         // compares as DateTime.MinValue.
@@ -526,8 +527,8 @@ namespace Obbezo.WM.ViewModels.SOP
                     }
                     else
                     {
-                        if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PackRequired) predicate = predicate.And(c => c.PickState == PickState.FullyPicked);
-                        else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PickRequired) predicate = predicate.And(c => c.PickState < PickState.FullyPicked);
+                        if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PackRequired) predicate = predicate.And(c => c.PickState == PickStates.Picked);
+                        else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PickRequired) predicate = predicate.And(c => c.PickState < PickStates.Picked);
 
                         // "Today" covers today through tomorrow, both ends included. For example,
                         // run on the 10th it matches promised dates from midnight on the 10th up
@@ -599,7 +600,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     }
                     // Nothing is shown when picking unallocated orders is off and the number is
                     // not in the list.
-                    RequestAlert("Invalid Selection", "No sales order found in this warehouse");
+                    RequestAlert("Invalid Selection", "No sales order found in this warehouse", "OK", WMSoundPlayer.Sounds.Error);
                 }
             }
             catch
@@ -619,7 +620,7 @@ namespace Obbezo.WM.ViewModels.SOP
                 if (result.BuildKitRequests != null)
                 {
                     List<LabelDefinition> LabelDefinitions;
-                    var StockItemLabelDefinitions = (await LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelDefinition.LabelContext.Kite)).ToList();
+                    var StockItemLabelDefinitions = (await LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.Kite)).ToList();
                     StockItem stockItem;
                     foreach (var thisBuildKitRequest in result.BuildKitRequests)
                     {
@@ -671,7 +672,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
                             // Completion comes from either the confirm action or the page
                             // disappearing. TrySetResult lets both fire safely.
-                            ConfirmLabelPrinting confirmLabelPrinting = new ConfirmLabelPrinting(_printLabelRequest, action: () => tcs.TrySetResult(true));
+                            ConfirmLabelPrinting confirmLabelPrinting = new ConfirmLabelPrinting(_printLabelRequest, onComplete: () => tcs.TrySetResult(true));
                             confirmLabelPrinting.Disappearing += (s, e) => tcs.TrySetResult(true);
                             await PushAsync(confirmLabelPrinting);
                             await tcs.Task;

@@ -9,6 +9,7 @@ using Autofac;
 using FormsToolkit;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Classes;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
@@ -18,7 +19,6 @@ using Obbezo.WM.Models.Objects.SOP;
 using Obbezo.WM.Models.Objects.SOP.Requests;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Responses;
-using Obbezo.WM.Models.Queries;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
@@ -287,7 +287,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             MessagingService.Current.SendMessage<MessagingServiceAskInput>("DisplayAskInput",
                                 new MessagingServiceAskInput
                                 {
-                                    InputType = InputType.Number,
+                                    InputType = Keyboard.Numeric,
                                     Question = "Enter number of boxes",
                                     CurrentValue = "Current - 0",
                                     Title = "Boxes",
@@ -386,7 +386,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             // The same message is added only once, so ten orders failing with one
                             // reason produce a single line. Each new message after the first goes
                             // on its own line.
-                            if (despatchResult.Result != DespatchResult.SuccessResult.Success &&
+                            if (despatchResult.Result != SuccessResult.Success &&
                                 !errorMessagesString.Contains(despatchResult.Message))
                             {
                                 if (errorMessagesString.Trim() != "") errorMessagesString += Environment.NewLine;
@@ -404,7 +404,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             var despatchResult = await DataService.DespatchSOPLines(s, true, DateTime.Now,
                                 Models.Context.AppContext.Instance.CurrentUserLogin.WarehouseID, null, 0, "No Courier", null, null);
 
-                            if (despatchResult.Result != DespatchResult.SuccessResult.Success &&
+                            if (despatchResult.Result != SuccessResult.Success &&
                                 !errorMessagesString.Contains(despatchResult.Message))
                             {
                                 if (errorMessagesString.Trim() != "") errorMessagesString += Environment.NewLine;

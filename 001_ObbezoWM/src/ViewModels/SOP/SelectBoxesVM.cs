@@ -1,6 +1,4 @@
-using AbstraX;
 using FormsToolkit;
-using Obbezo.Logging;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;

@@ -6,7 +6,9 @@ using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
+using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
@@ -373,7 +375,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     {
                         var sItem = await ds.GetStockItem(thisBuildKitRequest.StockItemID);
                         var stockItem = sItem;
-                        var allLabels = LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelDefinition.LabelContext.Kit_Scan_Out).Result;
+                        var allLabels = LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.Kit_Scan_Out).Result;
                         var labelTarget = LabelTools.GetLabelTarget(stockItem);
 
                         // Zero in ProductGroupID or StockItemID means the label applies to any

@@ -6,17 +6,15 @@ using Xamarin.Forms;
 using Obbezo.WM.ViewModels.Base;
 using System.Collections.Generic;
 using Obbezo.WM.Models.Context;
-using Obbezo.WM.Messages.Subsystems.Navigation;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Obbezo.WM.Views.SOP;
 using System.Linq;
-using Obbezo.WM.Reports;
-using Obbezo.WM.Views.GRV;
-using Obbezo.WM.ViewModels.IN;
 using System.ComponentModel;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models;
+using Obbezo.WM.Models.SOP;
 
 
 namespace Obbezo.WM.ViewModels.SOP

@@ -10,16 +10,12 @@ using Acr.UserDialogs;
 using FormsToolkit;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Collections;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Services;
-using Obbezo.WM.Services.Utilities;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.ViewModels.Stock;
-using Obbezo.WM.Views.Base;
 using Obbezo.WM.Views.Stock;
 using Xamarin.Forms;
 

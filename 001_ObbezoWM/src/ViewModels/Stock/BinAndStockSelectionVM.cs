@@ -1,4 +1,5 @@
 using Autofac;
+using FormsToolkit;
 using MvvmHelpers;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;

@@ -770,7 +770,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     {
                         // Box label definitions must exist locally, otherwise no print option is
                         // offered and an alert is shown instead.
-                        if (LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContextType.BoxLabels).Result.Count > 0)
+                        if (LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.SinglePackageLabel).Result.Count > 0)
                         {
                             string sAutoGenerate = $"Auto Generate {SelectedShippingContainerTypeName} Labels";
                             // The plural wording is used when containers are already listed. An
@@ -825,19 +825,19 @@ namespace Obbezo.WM.ViewModels.Stock
                 switch (SelectedShippingContainerType)
                 {
                     case ShippingContainerType.Sack:
-                        return MaterialIcons.Instance.Sack;
+                        return MaterialIcons.Sack;
                     case ShippingContainerType.Package:
-                        return MaterialIcons.Instance.PackageVariant;
+                        return MaterialIcons.PackageVariant;
                     case ShippingContainerType.Pallet:
-                        return MaterialIcons.Instance.LayersTriple;
+                        return MaterialIcons.LayersTriple;
                     case ShippingContainerType.Boat:
-                        return MaterialIcons.Instance.Ferry;
+                        return MaterialIcons.Ferry;
                     case ShippingContainerType.Trailer:
-                        return MaterialIcons.Instance.Truck;
+                        return MaterialIcons.Truck;
                     case ShippingContainerType.Tote:
-                        return MaterialIcons.Instance.BasketFill;
+                        return MaterialIcons.BasketFill;
                     default:
-                        return MaterialIcons.Instance.PackageVariant;
+                        return MaterialIcons.PackageVariant;
                 }
             }
         }

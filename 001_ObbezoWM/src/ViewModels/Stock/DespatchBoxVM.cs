@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Extensions;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
@@ -12,19 +11,15 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Courier;
 using Obbezo.WM.Models.Objects.Stock;
-using Obbezo.WM.Models.Objects.Stock.Enums;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Objects.Stock.Responses;
-using Obbezo.WM.Service;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views;
-using Obbezo.WM.Views.Controls;
 using FormsToolkit;
 using Xamarin.Forms;
 using Obbezo.WM.Models.Stock;
 using Autofac;
 using Obbezo.WM.Models;
-using Obbezo.WM.Helper;
 using Obbezo.WM.Models.Interfaces;
 
 
@@ -297,21 +292,21 @@ namespace Obbezo.WM.ViewModels.Stock
                 switch (SelectedShippingContainerType)
                 {
                     case ShippingContainerType.Bag:
-                        return MaterialIcons.Instance.Sack;
+                        return MaterialIcons.Sack;
                     case ShippingContainerType.Box:
-                        return MaterialIcons.Instance.PackageVariant;
+                        return MaterialIcons.PackageVariant;
                     case ShippingContainerType.Container:
-                        return MaterialIcons.Instance.LayersTriple;
+                        return MaterialIcons.LayersTriple;
                     case ShippingContainerType.Pallet:
-                        return MaterialIcons.Instance.Ferry;
+                        return MaterialIcons.Ferry;
                     case ShippingContainerType.Vehicle:
-                        return MaterialIcons.Instance.Truck;
+                        return MaterialIcons.Truck;
                     case ShippingContainerType.Tote:
-                        return MaterialIcons.Instance.BasketFill;
+                        return MaterialIcons.BasketFill;
                     case ShippingContainerType.Package:
-                        return MaterialIcons.Instance.PackageVariant;
+                        return MaterialIcons.PackageVariant;
                     default:
-                        return MaterialIcons.Instance.PackageVariant;
+                        return MaterialIcons.PackageVariant;
                 }
             }
 

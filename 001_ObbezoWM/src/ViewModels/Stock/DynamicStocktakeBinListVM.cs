@@ -188,7 +188,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     if (HideRecorded)
                     {
                         // Finished bins are hidden by default, since hideRecorded starts as true.
-                        filter = filter.And(c => c.Status != StocktakeStatus.Complete);
+                        filter = filter.And(c => c.Status != StocktakeBin.StocktakeBinStatus.Complete);
                     }
 
                     ListItems.Filter(filter.Compile());

@@ -4,7 +4,6 @@ using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock;
-using Obbezo.WM.Models.Objects.Stock.Packing;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views.Stock;
 using System;
@@ -95,7 +94,7 @@ namespace Obbezo.WM.ViewModels.Stock
             try
             {
                 var page = new BoxSelection(BoxForeignType.None, 0, "", false,
-                    selectedPickingList: null, async (item) => ShippingContainerOnto = item, numberOfItems: 1);
+                    Boxes: null, async (item) => ShippingContainerOnto = item, DefaultQuantityForAutoGenerateLabels: 1);
                 await PushAsync(page);
             }
             catch (Exception ex)

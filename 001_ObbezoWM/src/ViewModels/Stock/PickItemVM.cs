@@ -10,7 +10,6 @@ using MvvmHelpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Interfaces;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
@@ -20,13 +19,12 @@ using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Requests;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Services;
-using Obbezo.WM.Services.WHDataService;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views.Stock;
 using Obbezo.WM.Views.SOP;
 using SQLite;
 using Xamarin.Forms.Xaml;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 
 namespace Obbezo.WM.ViewModels.Stock
 {
@@ -106,7 +104,7 @@ namespace Obbezo.WM.ViewModels.Stock
             DescriptionTapCommand =
                 new RelayCommand(() =>
                 {
-                    RequestAlert(PickListItem.Code, PickListItem.Description, "OK");
+                    RequestAlert(PickListItem.Code, PickListItem.Description, "OK", WMSoundPlayer.Sounds.None);
                 });
 
             ValidateBin();
@@ -158,23 +156,23 @@ namespace Obbezo.WM.ViewModels.Stock
             this.PreventPickingFromReturnBins = tsh;
 
             bool tsi;
-            bool.TryParse(LocalRepo.SingleOrDefault<Setting>(s => s.Key == "AllowPicking", defaultValue: false).Result
+            bool.TryParse(LocalRepo.SingleOrDefault<Setting>(s => s.Key == "AllowPicking", false).Result
                 ?.Value, out tsi);
             AllowPicking = tsi;
 
             bool tsj;
-            bool.TryParse(LocalRepo.SingleOrDefault<Setting>(s => s.Key == "AutoSetPickQuantityToRequiredQuantity", defaultValue: false).Result?.Value, out tsj);
+            bool.TryParse(LocalRepo.SingleOrDefault<Setting>(s => s.Key == "AutoSetPickQuantityToRequiredQuantity", false).Result?.Value, out tsj);
             AutoSetPickQuantityToRequiredQuantity = tsj;
 
             bool tsq;
             bool.TryParse(
-                LocalRepo.SingleOrDefault<Setting>(s => s.Key == "HideInfoTabOnSOPDespatch", defaultValue: false).Result
+                LocalRepo.SingleOrDefault<Setting>(s => s.Key == "HideInfoTabOnSOPDespatch", false).Result
                     ?.Value, out tsq);
             this.HideSalesOrderInfo = tsq;
 
             bool tsr;
             bool.TryParse(
-                LocalRepo.SingleOrDefault<Setting>(s => s.Key == "IsPromptUserToConfirmEmptyBin", defaultValue: false).Result
+                LocalRepo.SingleOrDefault<Setting>(s => s.Key == "IsPromptUserToConfirmEmptyBin", false).Result
                     ?.Value, out tsr);
             this.IsPromptUserToConfirmEmptyBin = tsr;
 
@@ -1504,7 +1502,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                                 Title = "Enter Quantity",
                                                 Question =
                                                     $"Expected quantity: {PickListItem.QuantityRequested:G29}",
-                                                InputType = InputType.Numeric,
+                                                InputType = Keyboard.Numeric,
                                                 CurrentValue = "Current - " + PickListItem.QuantitySelected,
                                                 OnCompleted = new Action<string>(result =>
                                                 {

@@ -17,7 +17,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using SuaveControls.FloatingActionButton;
 using Obbezo.WM.Views.Stock;
-using Obbezo.WM.Models.Enums;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

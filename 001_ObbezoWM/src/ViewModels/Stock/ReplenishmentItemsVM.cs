@@ -16,7 +16,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using SuaveControls.FloatingActionButton;
 using Obbezo.WM.Views.Stock;
-using Obbezo.WM.Models.Enums;
 using System.ComponentModel;
 
 namespace Obbezo.WM.ViewModels.Stock

@@ -69,7 +69,7 @@ namespace Obbezo.WM.ViewModels.Stock
 			
 			if (!String.IsNullOrEmpty(FilterText))
 			{
-				predicate = predicate.And(c => c.SearchFunction(FilterText));
+				predicate = predicate.And(c => c.SearchFunction(c, FilterText));
 			}
 			ListItems.Filter(predicate.Compile());
 
@@ -81,7 +81,7 @@ namespace Obbezo.WM.ViewModels.Stock
 			{
 				// Sorted by ReplenishmentRef; on failure the error is reported and null is
 				// returned instead of a list.
-				return (await DataService.GetObbezoWABReplenishs(AppContext.Instance.CurrentUserLogin.WarehouseID)).OrderBy(c => c.ReplenishmentRef);
+				return (await DataService.GetObbezoWABReplenishs(Models.Context.AppContext.Instance.CurrentUserLogin.WarehouseID)).OrderBy(c => c.ReplenishmentRef);
 					
 				
 			}

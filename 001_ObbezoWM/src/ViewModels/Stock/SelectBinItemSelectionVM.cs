@@ -181,7 +181,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
             if (!String.IsNullOrEmpty(FilterText))
             {
-                predicate = predicate.And(c => c.SearchFunction(FilterText));
+                predicate = predicate.And(c => c.SearchFunction(c, FilterText));
             }
 			// When StockItemsToFilter is set, only lines whose stock item ID is in it are shown;
 			// null means no restriction.

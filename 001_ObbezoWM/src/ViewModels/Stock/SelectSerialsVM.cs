@@ -337,7 +337,7 @@ namespace Obbezo.WM.ViewModels.Stock
 						}
 						else
 						{
-							attributesPage = new StockAttributeList(TraceableItem, StockAttributeMode.StockAttributeMode);
+							attributesPage = new StockAttributeList(TraceableItem, StockAttributeMode.Other);
 						}
 
 						await this.PushAsync(attributesPage);

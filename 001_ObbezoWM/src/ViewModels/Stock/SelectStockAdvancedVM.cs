@@ -5,7 +5,6 @@ using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
-using Obbezo.WM.Models.ResultSet;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
 using System;

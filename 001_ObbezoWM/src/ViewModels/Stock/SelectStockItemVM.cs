@@ -164,13 +164,13 @@ namespace Obbezo.WM.ViewModels.Stock
 
         protected override async Task<IEnumerable<StockItemWarehouseQuantity>> LoadDataInternal()
         {
-            var items = await StockItemCoordinator.GetStockItemWarehouseQuantitiesToPopulate(AppContext.Instance.CurrentUserLogin.WarehouseID);
+            var items = await StockItemCoordinator.GetStockItemWarehouseQuantitiesToPopulate(Models.Context.AppContext.Instance.CurrentUserLogin.WarehouseID);
 
             // Free stock is only filled in when it is to be shown; SelectedBinName is passed along
             // with the warehouse ID.
             if (IsShowFreeStockQuantity)
             {
-                await StockItemCoordinator.PopulateStockItemWarehouseQuantities(items, AppContext.Instance.CurrentUserLogin.WarehouseID, SelectedBinName);
+                await StockItemCoordinator.PopulateStockItemWarehouseQuantities(items, Models.Context.AppContext.Instance.CurrentUserLogin.WarehouseID, SelectedBinName);
             }
 
             // An item with no warehouse quantity counts as having no free stock and is dropped;

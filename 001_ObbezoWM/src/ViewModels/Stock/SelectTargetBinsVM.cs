@@ -1,7 +1,6 @@
 using Autofac;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Factories;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Obbezo.WM.ViewModels.Admin;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Infrastructure;
 

@@ -16,7 +16,6 @@ using Obbezo.WM.Views.Stock;
 
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Security;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Infrastructure;
@@ -25,7 +24,6 @@ using Obbezo.WM.Models.Objects.Stock.Interfaces;
 using Obbezo.WM.Models.Coordinators;
 
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.Views.Receiving;
 
 namespace Obbezo.WM.ViewModels.Stock
 {
@@ -626,7 +624,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             {
                                 BatchWeightEntryAction(TraceableItem, weight);
 
-                            }, headerText: "Batch Weight", showTareWeightScales: true));
+                            }, PageTitle: "Batch Weight", IsShowWeightIcon: true));
 
                         }
                         catch (Exception ex)
@@ -735,7 +733,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
         }
 
-        protected async Task OnAddSerial(decimal? quantity)
+        protected async Task OnAddSerial(decimal? quantity = null)
         {
             try
             {
@@ -852,7 +850,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                         {
                                             BatchWeightEntryAction(newSerial,weight);
 
-                                        }, headerText: "Batch Weight", showTareWeightScales: true));
+                                        }, PageTitle: "Batch Weight", IsShowWeightIcon: true));
                                     }
                                 }
                                 else
@@ -932,7 +930,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                 {
                                     BatchWeightEntryAction(newSerial, weight);
 
-                                }, headerText: "Batch Weight", showTareWeightScales: true));
+                                }, PageTitle: "Batch Weight", IsShowWeightIcon: true));
                             }
                         }
                     }
@@ -1067,7 +1065,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             {
                                 BatchWeightEntryAction(newSerial, weight);
 
-                            }, headerText: "Batch Weight", showTareWeightScales: true));
+                            }, PageTitle: "Batch Weight", IsShowWeightIcon: true));
                         }
                     }
 

@@ -5,7 +5,6 @@ using Obbezo.WM.Models.Coordinators;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Resources;
 using Obbezo.WM.Views.Stock;
 using System;
 using System.Collections.Generic;

@@ -2,9 +2,7 @@ using Autofac;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.EntityFramework;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Objects.Enquiry;
 using Obbezo.WM.ViewModels.Base;
 
 namespace Obbezo.WM.ViewModels.Stock

@@ -8,7 +8,6 @@ using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Models.Infrastructure.DataEvents;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views.Stock;
@@ -17,13 +16,9 @@ using Enums = Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Stock.DataEvents;
-using Obbezo.WM.Models.Extensions;
-using Obbezo.WM.Models.Sec;
 using Obbezo.WM.Models.Objects.Stock;
 using System.Linq.Expressions;
 using Obbezo.WM.Models.POP;
-using Obbezo.WM.Models.Objects.Pick;
 
 namespace Obbezo.WM.ViewModels.Stock
 {
@@ -309,7 +304,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     IsProcessing = true;
                     // When scanning is mandatory, manual bin selection is refused and the user is
                     // told to scan.
-                    if (await PickingCoordinator.BarcodeScanEnforcement() == Enums.BarcodeScanEnforcementOptions.Mandatory) {
+                    if (await PickingCoordinator.BarcodeScanEnforcement() == Enums.BarcodeScanEnforcementOptions.Enforced) {
                         RequestAlert("Scan Required", "Please scan a bin to create a location for this item.", "OK", WMSoundPlayer.Sounds.None);
                         return;
                     }
@@ -317,7 +312,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             // Passes true, so a bin picked here is created without asking for
                             // confirmation.
                             await InvokeBinSelected(null, new Barcode { DisplayName = binName.BinName }, true);
-                        }, false, false, false, ItemID, title: "Select Target Bin", pleaseScan: "Scan a Bin Location"));
+                        }, false, false, false, ItemID, title: "Select Target Bin", description: "Scan a Bin Location"));
                 } catch (Exception ex) {
                     ErrorHandler.HandleError(ex);
                 } finally { IsProcessing = false; }

@@ -6,7 +6,6 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.POP;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Views.Pop;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -19,10 +19,8 @@ using Obbezo.WM.ViewModels;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Workflow;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Models.Stock.Movements;
 using Obbezo.WM.Classses;
 
 namespace Obbezo.WM.ViewModels.Stock

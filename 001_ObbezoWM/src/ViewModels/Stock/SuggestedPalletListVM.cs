@@ -20,6 +20,7 @@ using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
 using Xamarin.Forms;
 using Barcode = Obbezo.WM.Models.Infrastructure.Barcode;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 
 namespace Obbezo.WM.ViewModels.Stock
 {
@@ -492,7 +493,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 // Blocks on the query result; printing goes ahead only when at least one package
                 // label definition exists.
-                if (this.LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelDefinition.ContextType.PackageLabels).Result.Count > 0)
+                if (this.LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.SinglePackageLabel).Result.Count > 0)
                 {
 
                     var oDefaultUserLabelPrinter =
@@ -555,7 +556,7 @@ namespace Obbezo.WM.ViewModels.Stock
             try
             {
 
-                if (this.LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelDefinition.ContextType.PackageContents).Result.Count > 0)
+                if (this.LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.PackageContentLabel).Result.Count > 0)
                 {
                     var oDefaultUserLabelPrinter =
                         await this.LocalRepo.SingleOrDefault<Setting>(c => c.Key == @"DefaultUserLabelPrinter", false);

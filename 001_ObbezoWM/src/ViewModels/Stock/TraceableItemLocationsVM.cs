@@ -11,12 +11,10 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock.Interfaces;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Services;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views.Stock;
 using Xamarin.Forms;
 using IContainer = Autofac.IContainer;
-using Obbezo.WM.Views.Controls;
 
 namespace Obbezo.WM.ViewModels.Stock
 {

@@ -89,7 +89,7 @@ namespace Obbezo.WM.ViewModels.Stock
             // Data is fetched only when Configure supplied no rows, so a preloaded list is sorted
             // and reused rather than replaced.
             if (ListItems.Count == 0)
-                list = await DataService.GetStockInBinsWithName(BinName, false, ShippingContainerType.Any, fullAllocation: true);
+                list = await DataService.GetStockInBinsWithName(BinName, false, ShippingContainerType.Any);
 
             // Rows are sorted by item code, then by allocation date. A null Allocation gives a
             // null date in the second key.

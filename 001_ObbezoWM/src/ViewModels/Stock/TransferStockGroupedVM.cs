@@ -207,7 +207,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
         }
 
-        public string SelectedShippingContainerTypeIcon => MaterialIcons.Instance.Plus;
+        public string SelectedShippingContainerTypeIcon => MaterialIcons.Plus;
         
         public bool ShippingContainerOptionsAvailable => SelectedShippingContainerType != ShippingContainerType.None;
 
@@ -689,7 +689,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                case BarcodeType.StockItem:
                                    StockItem StockItem = await StockItemCoordinator.GetStockItem(barcode.ForeignID, LoadAction);
 
-                                   List<BinItem> list = await StockItemCoordinator.GetBins(StockItem, LoadAction);
+                                   List<BinItem> list = (await StockItemCoordinator.GetBins(StockItem, LoadAction)).ToList();
                                    // Bin names compare case-insensitively; if the item is not in
                                    // this bin, bin is null and the next line throws into the
                                    // catch.

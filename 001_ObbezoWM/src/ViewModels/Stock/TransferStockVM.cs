@@ -365,9 +365,9 @@ namespace Obbezo.WM.ViewModels.Stock
                             BinItem newBin = null;
 
                             if (InspectionRequiredWhenReceive)
-                                newBin = await StockItemCoordinator.CreateBinLocation(BinItemSelection.StockItemID, barcode.DisplayName, BinItemSelection.WarehouseID, uselist: false, binPriority: BinAllocationPriority.NominatedReceiptsInspectionBin);
+                                newBin = await StockItemCoordinator.CreateBinLocation(BinItemSelection.StockItemID, barcode.DisplayName, BinItemSelection.WarehouseID, DespatchBin: false, binAllocationPriority: BinAllocationPriority.NominatedReceiptsInspectionBin);
                             else
-                                newBin = await StockItemCoordinator.CreateBinLocation(BinItemSelection.StockItemID, barcode.DisplayName, BinItemSelection.WarehouseID, uselist: false, binPriority: BinAllocationPriority.CreatedLocationStandardIssue);
+                                newBin = await StockItemCoordinator.CreateBinLocation(BinItemSelection.StockItemID, barcode.DisplayName, BinItemSelection.WarehouseID, DespatchBin: false, binAllocationPriority: BinAllocationPriority.CreatedLocationStandardIssue);
 
                             // The new bin is added to the item's bin list when one exists, so
                             // later lookups on the item include it.
@@ -555,7 +555,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     {
                         foreach (Page page in NavigationStack.ToList())
                         {
-                            if (page.GetType() == typeof(TransferStockBinSelection) || page.GetType() == typeof(TransferStockGrouped) || page.GetType() == typeof(Views.Transfer.Transfer) || page.GetType() == typeof(WHTabbedPage))
+                            if (page.GetType() == typeof(TransferStockBinSelection) || page.GetType() == typeof(TransferStockGrouped) || page.GetType() == typeof(Views.Transfer.Transfer))
                             {
                                 RemovePage(page);
 
@@ -1036,7 +1036,7 @@ namespace Obbezo.WM.ViewModels.Stock
                 if (StockListReason == StockListReason.Replenishment)
                     return null;
                 else
-                    items = await StockItemCoordinator.GetBins(BinItemSelection.StockItem, LoadAction, BinItemSelection.BinItemID, allowCreateDefaultBin: true, excludePickingLocationBins: true, onlyUdef: TransferModel?.TargetWarehouseID ?? 0 );
+                    items = await StockItemCoordinator.GetBins(BinItemSelection.StockItem, LoadAction, BinItemSelection.BinItemID, excludePicked: true, warehouseID: TransferModel?.TargetWarehouseID ?? 0 );
 
                 // A cross-warehouse transfer with no bins in the target warehouse asks to add that
                 // warehouse. Declining pops the page on the UI thread.

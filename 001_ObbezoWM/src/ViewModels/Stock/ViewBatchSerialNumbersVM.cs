@@ -98,7 +98,7 @@ namespace Obbezo.WM.ViewModels.Stock
                 var predicate = PredicateBuilder.True<TraceableItem>();
                 // The guard repeats the check above, so past that return it always holds; the
                 // filter is just SearchFunction on each item.
-                if (!string.IsNullOrEmpty(FilterText)) predicate = predicate.And(c => c.SearchFunction(this.FilterText));
+                if (!string.IsNullOrEmpty(FilterText)) predicate = predicate.And(c => c.SearchFunction(c, this.FilterText));
                 ListItems.Filter(predicate.Compile());
             }
             catch (Exception e) { Resolve<IErrorHandler>().HandleError(e); }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.StockWithdrawal;
 using Xamarin.Forms;
 
 namespace Obbezo.WM.ViewModels.Stock

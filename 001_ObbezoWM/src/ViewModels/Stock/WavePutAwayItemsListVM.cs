@@ -9,7 +9,6 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Statics.RelayMethods;
 using Obbezo.WM.Views;
 using System;
 using System.Collections.Generic;
@@ -336,7 +335,7 @@ namespace Obbezo.WM.ViewModels.Stock
             // An empty or null search text adds no condition rather than matching nothing.
             if (!string.IsNullOrEmpty(FilterText))
             {
-                newPred = newPred.And(c => c.SearchFunction(FilterText));
+                newPred = newPred.And(c => c.SearchFunction(c, FilterText));
             }
             ListItems.Filter(newPred.Compile());
         }

@@ -1,13 +1,11 @@
 using Autofac;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Exceptions;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views;
-using Obbezo.WM.Views.Quickscan;
 using Obbezo.WM.Views.StockTransfer;
 using System;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Exceptions;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
@@ -99,12 +98,12 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                 {
                     case BarcodeType.xcLabel://Location
                         {
-                            await PushAsync(new BinAndStockSelection(AddEditStockTransferVM.AddTransferItemAction, isTake: true, scannedBarcode: Barcode, selection: false, functionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferTransferScan));
+                            await PushAsync(new BinAndStockSelection(AddEditStockTransferVM.AddTransferItemAction, IsSuppressConfirmMessage: true, Barcode: Barcode, AutoInvokeSelectStockAction: false, FunctionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferTransferScan));
                         }
                         break;
                     case BarcodeType.Pallet:
                         {
-                            await PushAsync(new BinAndStockSelection(AddEditStockTransferVM.AddTransferItemAction, isTake: true, scannedBarcode: Barcode, selection: false, functionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferTransferScan));
+                            await PushAsync(new BinAndStockSelection(AddEditStockTransferVM.AddTransferItemAction, IsSuppressConfirmMessage: true, Barcode: Barcode, AutoInvokeSelectStockAction: false, FunctionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferTransferScan));
                         }
                         break;
                     default:

@@ -4,16 +4,13 @@ using MvvmHelpers;
 using Rg.Plugins.Popup.Services;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Exceptions;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.ViewModels.Quickscan;
 using Obbezo.WM.Views;
 using Obbezo.WM.Views.Infrastructure;
-using Obbezo.WM.Views.Quickscan;
 using Obbezo.WM.Views.Stock;
 using Obbezo.WM.Views.StockTransfer;
 using System;
@@ -167,7 +164,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
         {
             try
             {
-                await PushAsync(new BinAndStockSelection(AddTransferItemAction, isTake: true, selection: false, functionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferDespatch));
+                await PushAsync(new BinAndStockSelection(AddTransferItemAction, IsSuppressConfirmMessage: true, AutoInvokeSelectStockAction: false, FunctionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferDespatch));
             }
             catch (Exception ex)
             {

@@ -548,7 +548,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                     result = await DataService.DespatchStockTransferLines(DespatchLines, IsDespatchAllPicked, DespatchStockTransferVM.StockTransfer);
                     // A partial result still closes the screen, but only after the parent transfer
                     // is reloaded so it shows the new state.
-                    if (result.Result == DespatchResult.SuccessResult.PartialResult)
+                    if (result.Result == Models.Classes.Enums.SuccessResult.Error)
                     {
                         RequestAlert("Error", result.Message, "OK", WMSoundPlayer.Sounds.Error);
                         // Set so the print warning is not shown again after a partial despatch.

@@ -1,16 +1,13 @@
+using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Exceptions;
-using Obbezo.WM.Models.Extensions;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Models.Infrastructure.BarcodeActions;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Providers;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.ViewModels.StockTransfer;
 using Obbezo.WM.Models.Context;
@@ -23,7 +20,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Obbezo.WM.Models.Interfaces.Barcode;
 
 namespace Obbezo.WM.ViewModels.StockTransfer
 {

@@ -1,5 +1,4 @@
 using Obbezo.WM.Classses;
-using Obbezo.WM.CrossCutting.Models.Interfaces;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Interfaces;
@@ -75,7 +74,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             var predicate = Obbezo.WM.Models.Classes.PredicateBuilder.True<Models.Objects.StockTransferModel>();
             if (!string.IsNullOrEmpty(FilterText))
             {
-                predicate = predicate.And(c => c.SearchFunction(FilterText));
+                predicate = predicate.And(c => c.SearchFunction(c, FilterText));
             }
             if (TodayOnly)
             {

@@ -507,7 +507,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                         var result = await DataService.PostStockTransferReceipt(StockTransfer, ReceiptItems, binTargetOverride);
                         switch (result.Result)
                         {
-                            case Obbezo.WM.Models.Objects.Stock.Responses.ReceiptResult.SuccessResult:
+                            case Obbezo.WM.Models.Objects.Stock.Responses.ReceiptResult.SuccessResult.Success:
                                 MessagingService.Current.SendMessage("DisplayToast", new ToastRequest(ToastRequest.ToastType.Success, "Success", "Transfer " + StockTransfer.Reference + " Received",3));
                                 // A plain receipt closes this screen. A direct-to-bin receipt
                                 // stays open and reloads, so more lines can be received into other
@@ -525,13 +525,13 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                                 // after the screen has been closed or reloaded.
                                 MessagingCenter.Send(new object(), "StockTransferReceived");
                                 break;
-                            case Obbezo.WM.Models.Objects.Stock.Responses.ReceiptResult.PartiallyReceived:
+                            case Obbezo.WM.Models.Objects.Stock.Responses.ReceiptResult.SuccessResult.PartialReceipt:
                                 RequestAlert("Partial Receipt", "Some items did could not be received, refreshing the list.", "Ok",  WMSoundPlayer.Sounds.Error);
                                 // On a partial receipt the list is reloaded from the server, so
                                 // the shown quantities match what is still left to receive.
                                 await this.LoadData(true);
                                 break;
-                            case Obbezo.WM.Models.Objects.Stock.Responses.ReceiptResult.NothingReceived:
+                            case Obbezo.WM.Models.Objects.Stock.Responses.ReceiptResult.SuccessResult.NoItemsReceived:
                                 RequestAlert("Error", "No items were received.", "Ok", WMSoundPlayer.Sounds.Error);
                                 // When nothing was received, the list is left as it was, so the
                                 // user can try again without rescanning.

@@ -155,7 +155,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             System.Linq.Expressions.Expression<Func<StockTransferModel, bool>> predicate = Obbezo.WM.Models.Classes.PredicateBuilder.True<StockTransferModel>();
             if (!string.IsNullOrEmpty(FilterText))
             {
-                predicate = Obbezo.WM.Models.Classes.PredicateBuilder.And(predicate, c => c.SearchFunction(FilterText));
+                predicate = Obbezo.WM.Models.Classes.PredicateBuilder.And(predicate, c => c.SearchFunction(c, FilterText));
             }
             // Only one date rule applies, checked in the order today, coming week, chosen date.
             if (TodayOnly)

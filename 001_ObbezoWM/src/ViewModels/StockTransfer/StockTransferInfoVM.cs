@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Autofac;
 using FormsToolkit;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Models.Classes.API.Enums;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
@@ -72,7 +71,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                     new Tuple<string, string>("Delivery address", _StockTransferModel.DeliveryAddress)
                 };
 
-                if (_StockTransferModel.TransferMethod == WarehouseTransferMethod.Project)
+                if (_StockTransferModel.TransferMethod == (int)WarehouseTransferMethod.Project)
                 {
                     // Index 6 puts the destination row before "Requested date" while Priority is
                     // still at index 2.

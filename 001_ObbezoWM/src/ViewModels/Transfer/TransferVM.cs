@@ -7,7 +7,6 @@ using System.Windows.Input;
 using FormsToolkit;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Constants;
 using Obbezo.WM.Models.Context;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
@@ -27,9 +26,7 @@ using Obbezo.WM.Views.Stock;
 using Newtonsoft.Json;
 using Autofac;
 using Obbezo.WM.Factories;
-using Obbezo.WM.Models.Objects.Inventory.Response;
 using Plugin.Badge.Abstractions;
-using Obbezo.WM.Models.Objects.Reports;
 using Obbezo.WM.Models.Objects.Transfer.Requests;
 
 namespace Obbezo.WM.ViewModels.Transfer

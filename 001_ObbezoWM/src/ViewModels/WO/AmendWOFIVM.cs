@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Autofac;
+using FormsToolkit;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;

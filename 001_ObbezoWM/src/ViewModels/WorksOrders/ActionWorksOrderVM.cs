@@ -8,7 +8,6 @@ using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.WorksOrders;
 using Obbezo.WM.ViewModels.Base;
-using Obbezo.WM.Views.Popups;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

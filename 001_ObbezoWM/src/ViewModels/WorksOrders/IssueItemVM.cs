@@ -4,7 +4,6 @@ using FormsToolkit;
 using Xamarin.Forms;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.ViewModels.Stock;
-using Obbezo.WM.Models.Messages;
 using System.Threading.Tasks;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Interfaces;
@@ -14,10 +13,9 @@ using System.Linq;
 using Obbezo.WM.Classses;
 using Autofac;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Enums;
-using Obbezo.WM.ViewModels.Messages;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Classes;
+using MessagingServiceAskInput = Obbezo.WM.Models.Classes.Messaging.MessagingServiceAskInput;
 
 namespace Obbezo.WM.ViewModels.WorksOrders
 {
@@ -65,7 +63,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 // Serial selection exists only for stock lines whose item is missing or traceable.
                 // Otherwise SelectSerialsVM stays null and scans of other barcode types do
                 // nothing.
-                if(oPickListItem.LineType == PickListItem.LineTypeEnum.StockLine && (oPickListItem.StockItem == null || oPickListItem.StockItem?.TraceableType != TraceableTypeEnum.None))
+                if(oPickListItem.LineType == PickListItem.LineTypeEnum.StockLine && (oPickListItem.StockItem == null || oPickListItem.StockItem?.TraceableType != TraceableType.None))
                 {
                     SelectSerialsVM = AppContainer.Container.Resolve<SelectSerialsVM.Factory>()(PickListItem,true);
                 }
@@ -116,7 +114,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                             Title = "Enter Quantity",
                                             Question = $"Expected quantity: {PickListItem.QuantityRequested:G29}",
                                             CurrentValue = $"Current - {PickListItem.QuantitySelected}",
-                                            InputType = InputType.Decimal,
+                                            InputType = Keyboard.Numeric,
                                             OnCompleted = (result) => {
 
                                                     if (!string.IsNullOrEmpty(result))

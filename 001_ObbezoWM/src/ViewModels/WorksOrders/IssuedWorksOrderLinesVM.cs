@@ -1,11 +1,9 @@
 using SQLite;
-using Obbezo.WM.Models.Base;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.WorksOrders;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Objects.Account;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Objects.WorksOrders.Requests;
 using System;
@@ -16,12 +14,10 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using FormsToolkit;
-using Obbezo.WM.Models.Response;
 using XModels = Obbezo.WM.Models.Objects.WorksOrders;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.ViewModels.Stock;
-using Obbezo.WM.Models.Stock.Enums;
 using Obbezo.WM.Views;
 using Obbezo.WM.Views.Stock;
 

@@ -7,9 +7,7 @@ using FormsToolkit;
 using Obbezo.WM.Models.WorksOrders;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Infrastructure;
-using Obbezo.WM.Models.Enums;
 using System.Threading.Tasks;
-using Obbezo.WM.Models.Helpers;
 using Obbezo.WM.Models.Stock;
 
 namespace Obbezo.WM.ViewModels.WorksOrders

@@ -5,9 +5,6 @@ namespace Obbezo.WM.ViewModels.WorksOrders
     using Obbezo.WM.Classses;
     using Obbezo.WM.Models.Infrastructure;
     using Obbezo.WM.Models.Interfaces;
-    using Obbezo.WM.Models.Request;
-    using Obbezo.WM.Models.Response;
-    using Obbezo.WM.Models.Session;
     using Obbezo.WM.Models.WorksOrders;
     using Obbezo.WM.ViewModels.Base;
     using Obbezo.WM.Views;

@@ -265,7 +265,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     Code = line.StockItem?.ItemCode,
                     Description = line.StockItem?.ItemDescription,
                     WorksOrderLineID = line.WorksOrderLineID,
-                    FunctionType = StockQuantityRecord.FunctionTypes.T
+                    FunctionType = StockQuantityRecord.FunctionTypes.WorksOrderIssue
                 };
 
                 await PushAsync(new IssueItem(PickListItem, line));

@@ -173,11 +173,11 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                             {
                                 var taskCompletionSource = new TaskCompletionSource<bool>();
                                 MessagingService.Current.SendMessage(MessageKeys.DisplayAskInput,
-                                             new Models.Classes.MessagingServiceAskInput()
+                                             new Models.Classes.Messaging.MessagingServiceAskInput()
                                              {
                                                  Title = match.Code,
                                                  Question = "Enter Quantity",
-                                                 InputType = InputType.Decimal,
+                                                 InputType = Keyboard.Numeric,
                                                  CurrentValue = "Current - " + match.QuantitySelected.ToString(),
                                                  OnCompleted = (result) =>
                                                              {
@@ -257,9 +257,9 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                                         case "Issue and Complete Wave":
                                                             // The permission defaults to true, so issuing is
                                                             // allowed when the setting has never been stored.
-                                                            if (!Preferences.Get(GlobalSettingsKeys.AccessWOPIssue, true))
+                                                            if (!Preferences.Get("AccessWOPIssue", true))
                                                             {
-                                                                RequestAlert("Issue", "You do not have permission to issue works order components.");
+                                                                RequestAlert("Issue", "You do not have permission to issue works order components.", "OK", WMSoundPlayer.Sounds.Error);
                                                                 return;
                                                             }
 

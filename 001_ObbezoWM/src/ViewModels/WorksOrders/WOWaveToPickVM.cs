@@ -8,7 +8,6 @@ using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.WorksOrders;
 using Obbezo.WM.Resources;
-using Obbezo.WM.Services;
 using Obbezo.WM.ViewModels.Base;
 using Obbezo.WM.Views.Stock;
 using Obbezo.WM.Views.WorksOrders;
@@ -530,7 +529,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
 
                     // On the other callback, a refresh of the wave pick items is broadcast through
                     // MessagingCenter instead of being done here.
-                    MessagingCenter.Send(new Object(), MessengerMessageConstants.WOWavePickItemsRefresh);
+                    MessagingCenter.Send(new Object(), "WOWavePickItemsRefresh");
                 }, prepopulateQuantity: prepopulateQuantity, setBarcodeInRepo: true);
 
                 await this.PushAsync(oPickItem);

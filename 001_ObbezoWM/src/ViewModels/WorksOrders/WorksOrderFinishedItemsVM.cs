@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Autofac;
@@ -19,7 +18,6 @@ using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.Objects.WorksOrders.Requests;
 using Obbezo.WM.Models.Objects.WorksOrders.Responses;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Models.Validators;
 using Obbezo.WM.Models.WorksOrders;
 using Obbezo.WM.Views.Stock;
 using Obbezo.WM.ViewModels.Base;
@@ -179,7 +177,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     OverrideLabel = LabelDefinitions.First(),
                     SessionGuid = wOBookInResult.SessionGuid,
                     PrinterName = labelPrinter?.Value
-                }, callbackConfirmation: () => tcs.TrySetResult(true));
+                }, onComplete: () => tcs.TrySetResult(true));
 
                 // Closing the label screen without confirming still releases the wait, so booking
                 // never hangs on an abandoned label page.

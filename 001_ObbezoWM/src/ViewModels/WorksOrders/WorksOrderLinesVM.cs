@@ -106,7 +106,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
 		            // with And.
 		            var p = PredicateBuilder.True<WorksOrderLine>();
 		            if (!string.IsNullOrEmpty(FilterText))
-		                p = p.And(c => c.SearchFunction(this.FilterText));
+		                p = p.And(c => c.SearchFunction(c, this.FilterText));
 
 		        ListItems.Filter(p.Compile());
 		    }

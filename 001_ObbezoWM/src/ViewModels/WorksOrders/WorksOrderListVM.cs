@@ -4,8 +4,8 @@ using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Constants;
 using Obbezo.WM.Models.Context;
+using AppContext = Obbezo.WM.Models.Context.AppContext;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock;
@@ -20,7 +20,6 @@ using Obbezo.WM.Views.Stock;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -277,7 +276,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                     };
                                     // Kit (sub assembly) component lines cannot be backflushed
                                     // here. The user is told, and no stock page is opened.
-                                    if (Request.ComponentTraceableItems.Any(a => a.BackFlushLineType == (int)BackFlushLineType.Kit))
+                                    if (Request.ComponentTraceableItems.Any(a => a.BackFlushLineType == 2))
                                     {
                                         RequestAlert("Sub Assemblies", "Some component lines are sub assemblies. This is not supported yet. Please modify the works order.", "OK", WMSoundPlayer.Sounds.Attention);
                                         return;

@@ -6,7 +6,6 @@ using Obbezo.WM.Models.Hire;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.ViewModels.Hire;
-using Obbezo.WM.ViewModels.Send;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

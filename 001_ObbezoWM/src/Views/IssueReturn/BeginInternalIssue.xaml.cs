@@ -1,15 +1,10 @@
 using System;
 using System.Linq;
-using Obbezo.WM.Exceptions;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.IssueReturn;
 using Obbezo.WM.Models.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Obbezo.WM.Models.BinTransfer;
 using Obbezo.WM.Models.JobCosting;
-using Obbezo.WM.Models.Shared;
-using static FormsToolkit.UniversalFunctions;
 using Autofac;
 
 using Obbezo.WM.ViewModels.Issue;

@@ -2,19 +2,9 @@ using System;
 using System.Threading.Tasks;
 using Autofac;
 using Obbezo.WM.ViewModels.JobCosting;
-using Obbezo.WM.ViewModels.Update;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Common;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Models.Model;
-using Obbezo.WM.Models.Settings;
-using Obbezo.WM.Service;
-using Obbezo.WM.Services.Sync;
-using Obbezo.WM.Services.User;
-using Obbezo.WM.Utilities.EF;
 using Obbezo.WM.ViewModels;
-using Obbezo.WM.Views.POD;
-using Obbezo.WM.Views.Update;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Classses;
 using Xamarin.Forms;
@@ -49,8 +39,8 @@ namespace Obbezo.WM.Views.JobCosting
         {
             try
             {                
-                // reset: true asks for a fresh load rather than adding to what is already listed.
-                await ViewModel.LoadData(reset: true);       
+                // clearFilters: true asks for a fresh, unfiltered load.
+                await ViewModel.LoadData(clearFilters: true);       
             }
             catch (Exception ex)
             {

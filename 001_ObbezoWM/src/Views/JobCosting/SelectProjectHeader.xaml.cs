@@ -39,7 +39,7 @@ namespace Obbezo.WM.Views.JobCosting
         /// </summary>
         private async void LoadData()
         {
-            try { await ViewModel.LoadData(userInitiated: true); }
+            try { await ViewModel.LoadData(clearFilters: true); }
             catch (Exception exc) { AppContainer.Container.Resolve<IErrorHandler>().HandleError(exc); };
         }
         

@@ -18,7 +18,7 @@ namespace Obbezo.WM.Views.SOP {
         /// <summary>
         /// The print steps run in the view model, not on this page.
         /// </summary>
-        public ConfirmSOBoxLabelPrinting(Obbezo.WM.Models.Objects.Stock.Requests.PrintLabelRequest labelRequest, bool IsAutoGenerate, System.Func<Obbezo.WM.Models.Objects.Stock.Requests.PrintLabelRequest, System.Threading.Tasks.Task> OnPrintCommand, global::System.Action onComplete, global::System.Func<Obbezo.WM.Models.Objects.Stock.Requests.PrintLabelRequest, global::System.Threading.Tasks.Task> beforePrint) {
+        public ConfirmSOBoxLabelPrinting(Obbezo.WM.Models.Objects.Stock.Requests.PrintLabelRequest labelRequest, bool IsAutoGenerate, System.Func<Obbezo.WM.Models.Objects.Stock.Requests.PrintLabelRequest, System.Threading.Tasks.Task> OnPrintCommand, global::System.Action onComplete, global::System.Func<Obbezo.WM.Models.Objects.Stock.Requests.PrintLabelRequest, global::System.Threading.Tasks.Task> beforePrint = null) {
             this.InitializeComponent();
             // The quantity entry and the plus and minus taps all bind through LabelRequest.
             this.ViewModel.LabelRequest = labelRequest;

@@ -2,8 +2,6 @@ using Autofac;
 using Microsoft.AppCenter.Crashes;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
-using Obbezo.WM.Re.Services;
-using Obbezo.WM.Services;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.ViewModels.SOP;
 using System;
@@ -12,11 +10,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Obbezo.WM.Classses;
 using AppCenter = Microsoft.AppCenter.Distribute;
-using Obbezo.WM.Models.Errors;
 using Obbezo.WM.Models.Infrastructure;
 using Acr.UserDialogs;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Services.Setting;
 
 namespace Obbezo.WM.Views.SOP
 {

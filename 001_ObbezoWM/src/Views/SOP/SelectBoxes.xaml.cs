@@ -6,7 +6,6 @@ using Obbezo.WM.ViewModels.SOP;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Dtos;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Autofac;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Helpers;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Infrastructure;
 

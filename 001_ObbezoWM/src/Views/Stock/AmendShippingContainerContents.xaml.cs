@@ -1,11 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Obbezo.WM.Helpers;
-using Obbezo.WM.Inteface;
-using Obbezo.WM.Model;
-using Obbezo.WM.Models.CoreClasses;
-using Obbezo.WM.Services;
-using Obbezo.WM.ViewModels.Receipt;
 using Obbezo.WM.ViewModels.Stock;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using Autofac;
 using Obbezo.WM.DataTemplates;
-using Obbezo.WM.Interfaces;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
@@ -37,7 +36,7 @@ namespace Obbezo.WM.Views.Stock
             {
                 // If construction fails, ViewModel stays null and the error is shown to the user
                 // instead of thrown.
-                AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex, silent: false);
+                AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex, quietly: false);
             }
         }
 
@@ -53,7 +52,7 @@ namespace Obbezo.WM.Views.Stock
             }
             catch (Exception ex)
             {
-                AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex, silent: false);
+                AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex, quietly: false);
             }
         }
 

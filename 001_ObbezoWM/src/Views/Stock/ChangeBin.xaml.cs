@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Views.Stock.TabNavigation;
 using Xamarin.Forms;
 using Autofac;
 

@@ -15,7 +15,7 @@ namespace Obbezo.WM.Views.Stock
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmLabelPrinting
     {
-        public ConfirmLabelPrinting(List<PrintLabelRequest> labelRequests, Action onComplete, Func<List<PrintLabelRequest>, Task> beforePrint)
+        public ConfirmLabelPrinting(List<PrintLabelRequest> labelRequests, Action onComplete = null, Func<List<PrintLabelRequest>, Task> beforePrint = null)
         {
             try
             {
@@ -37,7 +37,7 @@ namespace Obbezo.WM.Views.Stock
         /// <summary>
         /// Wraps one request in a one-item list.
         /// </summary>
-        public ConfirmLabelPrinting(PrintLabelRequest labelRequest, Action onComplete, Func<List<PrintLabelRequest>, Task> beforePrint)
+        public ConfirmLabelPrinting(PrintLabelRequest labelRequest, Action onComplete = null, Func<List<PrintLabelRequest>, Task> beforePrint = null)
             : this(new List<PrintLabelRequest> { labelRequest }, onComplete, beforePrint)
         {
         }

@@ -9,7 +9,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using StorageEverywhere;
-using Obbezo.WM.Models.WMServiceReference;
 
 using StorageEverywhere.Abstractions;
 using Obbezo.WM.Models.Infrastructure;

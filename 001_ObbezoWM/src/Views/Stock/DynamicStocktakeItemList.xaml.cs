@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Obbezo.WM.Views.Stock
 {
-    [XamlFilePath("Views\\Stock\\DynamicStocktake\\DynamicStocktakeItemList.xaml")]
     public partial class DynamicStocktakeItemList : ViewPage<DynamicStocktakeItemListVM>, IScanHandler
     {
         public DynamicStocktakeItemList(StocktakeBin oStocktakeBin)

@@ -3,7 +3,6 @@ using Obbezo.WM.Behaviors;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Exceptions;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Obbezo.WM.Views.Stock
 {
-    [XamlFilePath("Views\\Stock\\SerialRequiredListPopup.xaml")]
     public partial class SerialRequiredListPopup : ContentPage, IScanHandler
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Obbezo.WM.Models;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
-using Obbezo.WM.Services;
 using Obbezo.WM.ViewModels.Stock;
 using System;
 using Xamarin.Forms.Xaml;

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Autofac;
 using Obbezo.WM.Classses;
-using Obbezo.WM.Common.ViewModels;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.Classes.Extensions;
+using static Obbezo.WM.Models.Classes.Extensions;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Stock;
@@ -21,7 +20,7 @@ namespace Obbezo.WM.Views.Stock
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ShippingContainerContents : ViewPage<ShippingContainerContentsVM>, IScanHandler
     {
-        public ShippingContainerContents(List<BinItemSelection> BinItemSelections, ShippingContainerType ShippingContainerType, string BinName, bool IsPutBack, Action<List<BinItemSelection>> OnAcceptAction = null)
+        public ShippingContainerContents(List<BinItemSelection> BinItemSelections, ShippingContainerType ShippingContainerType, string BinName, bool IsPutBack = false, Action<List<BinItemSelection>> OnAcceptAction = null)
         {
             try
             {

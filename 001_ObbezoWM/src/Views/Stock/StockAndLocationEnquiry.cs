@@ -3,7 +3,6 @@ using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Classes.Enums;
-using Obbezo.WM.Models.DataAccess;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Web;
@@ -187,7 +186,7 @@ namespace Obbezo.WM.Views.Stock
                 // when there is none.
                 string lookUpValue = string.IsNullOrEmpty(barcode.BarCodeBatchSerialNumber) ? barcode.DisplayName : barcode.BarCodeBatchSerialNumber;
 
-                var items = await restService.GetTraceableItemsByIdentificationNo(lookUpValue);
+                var items = await restService.GetTraceableItemsByIdentificationNo(lookUpValue, 0);
 
                 IEnumerable<TraceableItem> TraceableItems = items;
 

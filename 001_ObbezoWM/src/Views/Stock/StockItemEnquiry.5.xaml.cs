@@ -1,11 +1,7 @@
 using FFImageLoading;
 using Xamarin.Forms;
-using Obbezo.WM.Helpers;
 using Obbezo.WM.Classses;
 using Xamarin.Forms.Xaml;
-using Obbezo.WM.Resx;
-using Obbezo.WM.Classses.Tasks.Stock;
-using Obbezo.WM.Views.Vision;
 using System;
 using Obbezo.WM.Models.Stock;
 

@@ -1,9 +1,6 @@
 using FFImageLoading.Forms;
 using Plugin.Badge;
-using Obbezo.WM.BLL;
 using Obbezo.WM.Classses;
-using Obbezo.WM.DAL;
-using Obbezo.WM.Models.Base;
 using Obbezo.WM.Models.Stock;
 using Xamarin.Forms;
 

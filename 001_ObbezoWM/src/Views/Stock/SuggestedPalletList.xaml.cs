@@ -7,13 +7,13 @@ using Autofac;
 using Obbezo.WM.Models.Interfaces;
 using FormsToolkit;
 using Obbezo.WM.Controls;
-using Obbezo.WM.Resx;
 using Xamarin.Forms;
 
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Stock;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Classes;
+using Enums = Obbezo.WM.Models.Classes.Enums;
 using Acr.UserDialogs;
 namespace Obbezo.WM.Views.Stock
 {

@@ -3,7 +3,6 @@ using ZXing.Net.Mobile.Forms;
 using Obbezo.WM.ViewModels.Stock;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Obbezo.WM.ViewModels.Stock.Inspections;
 using Acr.UserDialogs;
 using Xamarin.Forms.Xaml;
 using Obbezo.WM.Behaviors;

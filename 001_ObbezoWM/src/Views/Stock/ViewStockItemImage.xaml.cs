@@ -1,11 +1,9 @@
 using System;
 using Obbezo.WM.Controls;
-using Obbezo.WM.Interfaces;
 using Obbezo.WM.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Obbezo.WM.Models;
-using Obbezo.WM.Helper;
 using FFImageLoading.Forms;
 using FFImageLoading;
 using System.Resources;

@@ -10,7 +10,6 @@ using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Classes;
-using Obbezo.WM.Models.Enums;
 
 namespace Obbezo.WM.Views.StockTransfer
 {

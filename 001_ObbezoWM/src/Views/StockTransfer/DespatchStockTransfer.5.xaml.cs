@@ -1,5 +1,4 @@
 using Obbezo.WM.Classses;
-using Obbezo.WM.Models.Classes.Items;
 using Obbezo.WM.ViewModels.StockTransfer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using Autofac;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models;
-using Obbezo.WM.Models.Abstracts;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.WorksOrders.Requests;
 using Obbezo.WM.Models.Objects.WorksOrders.Responses;

@@ -10,7 +10,7 @@ namespace Obbezo.WM.Views.WorksOrders
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Complete : ContentPage
 	{
-		public Complete(Operation operation)
+		public Complete(Models.WorksOrders.Operation operation)
 		{
 			InitializeComponent();
 

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Obbezo.WM.Views.WorksOrders
 {
-    [XamlFilePath("Views\\WorksOrders\\IssueItem.xaml")]
     public partial class IssueItem : ViewPage<IssueItemVM>, IScanHandler
     {
         /// <summary>

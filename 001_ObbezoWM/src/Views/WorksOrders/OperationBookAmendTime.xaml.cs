@@ -11,7 +11,7 @@ namespace Obbezo.WM.Views.WorksOrders
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OperationBookAmendTime : ContentPage
     {
-        public OperationBookAmendTime(Operation operation)
+        public OperationBookAmendTime(Models.WorksOrders.Operation operation)
         {
             InitializeComponent();
             // The view model comes from the container's OperationsVM factory, built for the

@@ -2,7 +2,7 @@ using Autofac;
 using Obbezo.WM.Controls;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.WorksOrders;
-using Obbezo.WM.ViewModels.WorksOrders.OperationsVM;
+using static Obbezo.WM.ViewModels.WorksOrders.OperationsVM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -11,7 +11,7 @@ namespace Obbezo.WM.Views.WorksOrders
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OperationDetail : ContentPage
     {
-        public OperationDetail(Operation operation)
+        public OperationDetail(Models.WorksOrders.Operation operation)
         {
             InitializeComponent();
             // The resolved Factory builds the view model from this operation; the XAML expects it

@@ -10,7 +10,7 @@ namespace Obbezo.WM.Views.WorksOrders
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Rework : ContentPage
 	{
-		public Rework(Operation operation)
+		public Rework(Models.WorksOrders.Operation operation)
 		{
 			InitializeComponent();
 			// The view model comes from the container's factory delegate, built for this

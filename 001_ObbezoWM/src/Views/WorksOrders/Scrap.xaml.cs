@@ -1,7 +1,7 @@
 using Autofac;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.WorksOrders;
-using Obbezo.WM.ViewModels.WorksOrders.OperationsVM;
+using static Obbezo.WM.ViewModels.WorksOrders.OperationsVM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -17,7 +17,7 @@ namespace Obbezo.WM.Views.WorksOrders
         /// Construct scrap page
         /// </summary>
         /// <param name="operation">Operation to scrap</param>
-        public Scrap(Operation operation)
+        public Scrap(Models.WorksOrders.Operation operation)
         {
             InitializeComponent();
             // The reason entry binds to Op.Name, so the factory's result must expose Op; Resolve
