@@ -4,6 +4,7 @@
 // until the app is idle and returns the screen. Tests drive it through Start, Run and Screen.
 using System;
 using System.Collections.Generic;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.Globalization;
 using System.IO;
 using System.IO.Pipes;
@@ -85,6 +86,7 @@ namespace DeviceHost
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);   // ApplicationData (the SQLite file)
                 Environment.SetEnvironmentVariable("OBBEZO_WM_PREFERENCES", Path.Combine(dir, "Obbezo.WM", "preferences.json"));
             }
+            HttpRequests.Watch();
             MainLooper.UnhandledException += OnError;
             Toast.Showing += OnToast;
             var nfc = (NfcManager)new Context().GetSystemService(Context.NfcService);
@@ -105,6 +107,19 @@ namespace DeviceHost
         public void Stop()
         {
             if (Activity == null) return;
+            // Dialogs and popups left open are closed unanswered, so that the next device in this process starts clean.
+            MainLooper.Invoke(() =>
+            {
+                foreach (var d in Xamarin.Forms.Platform.Android.Platform.OpenDialogs)
+                    switch (d)
+                    {
+                        case Xamarin.Forms.Internals.AlertArguments a: a.SetResult(false); break;
+                        case Xamarin.Forms.Internals.ActionSheetArguments a: a.SetResult(null); break;
+                        case Xamarin.Forms.Internals.PromptArguments a: a.SetResult(null); break;
+                    }
+                foreach (var d in Dialog.Showing) d.Cancel();
+                PopupNavigation.Instance.PopAllAsync();
+            });
             try { if (!ended) { Activity.MoveToBackground(); Activity.PerformDestroy(); } }
             catch (Exception ex) { Console.Error.WriteLine("stop: " + ex.Message); }
             MainLooper.UnhandledException -= OnError;
@@ -115,7 +130,43 @@ namespace DeviceHost
 
         public void Dispose() => Stop();
 
-        public bool WaitForIdle() => MainLooper.WaitForIdle(IdleTimeout);
+        /// <summary>Idle: the main thread has nothing to do and no HTTP request the app sent is still out.</summary>
+        public bool WaitForIdle()
+        {
+            var end = DateTime.UtcNow + IdleTimeout;
+            for (var left = IdleTimeout; left > TimeSpan.Zero; left = end - DateTime.UtcNow)
+            {
+                if (HttpRequests.InFlight > 0) Thread.Sleep(20);
+                else if (MainLooper.WaitForIdle(left) && HttpRequests.InFlight == 0 && !Busy()) return true;
+            }
+            return false;
+        }
+
+        /// <summary>The page shows it is busy (loading) with no dialog or popup waiting for the user.</summary>
+        bool Busy()
+        {
+            var s = MainLooper.Invoke(() => DeviceHost.Screen.Render(dialogOrder, focused));
+            var busy = s.Dialogs.Count == 0 && PopupNavigation.Instance.PopupStack.Count == 0 && s.ToString().Contains("(busy...)");
+            if (busy) Thread.Sleep(50);
+            return busy;
+        }
+
+        /// <summary>Counts the HTTP requests in flight, from HttpClient's diagnostic events.</summary>
+        sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            static int inFlight;
+            public static int InFlight => Volatile.Read(ref inFlight);
+            static HttpRequests() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+            public static void Watch() { }
+            public void OnNext(DiagnosticListener l) { if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this); }
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+            }
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
+        }
 
         string Idle() => (WaitForIdle() ? "" : "(still busy after " + IdleTimeout.TotalSeconds + " s)\n") + Screen();
 

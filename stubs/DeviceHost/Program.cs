@@ -8,9 +8,10 @@ namespace DeviceHost
     public static class Program
     {
         public const string Help = @"DeviceHost: the handheld that runs the app (Obbezo.WM.Droid.MainActivity) on the Android stand-in.
-usage: DeviceHost [--data <dir>] [--timeout <seconds>] [--help]
+usage: DeviceHost [--data <dir>] [--timeout <seconds>] [--end <line>] [--help]
   --data <dir>      the app's data folder (preferences, SQLite file); default: the user's own
   --timeout <s>     how long to wait for the app to become idle after a command (default 20)
+  --end <line>      print this line after each screen (for a program that drives the host through a pipe)
 It prints the screen, then reads commands, one a line; after each it waits until the app is idle and prints the
 screen again. [n] numbers the elements you can act on; <n|text> is that number or the element's text.
   tap <n|text>             tap a button, toolbar item, tab, list row, tappable element; toggle a switch or checkbox;
@@ -43,18 +44,20 @@ An unknown command or element prints one 'error:' line and changes nothing.";
         {
             string data = null;
             var timeout = 20.0;
+            string end = null;
             for (var i = 0; i < args.Length; i++)
                 switch (args[i])
                 {
                     case "--help": case "-h": Console.WriteLine(Help); return 0;
                     case "--data" when i + 1 < args.Length: data = args[++i]; break;
+                    case "--end" when i + 1 < args.Length: end = args[++i]; break;
                     case "--timeout" when i + 1 < args.Length: timeout = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
                     default: Console.Error.WriteLine("unknown option " + args[i] + " (see --help)"); return 2;
                 }
             var piped = Console.IsInputRedirected;
             using (var device = new Device(data, activityType) { IdleTimeout = TimeSpan.FromSeconds(timeout) })
             {
-                try { Console.Write(device.Start()); }
+                try { Console.Write(device.Start()); if (end != null) Console.WriteLine(end); }
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine("error: " + (ex.InnerException ?? ex));
@@ -71,6 +74,7 @@ An unknown command or element prints one 'error:' line and changes nothing.";
                     if (line == "help") { Console.WriteLine(Help); continue; }
                     var screen = device.Run(line);
                     Console.Write(screen.EndsWith("\n") || screen.Length == 0 ? screen : screen + "\n");
+                    if (end != null) Console.WriteLine(end);
                     if (line == "quit") break;
                 }
             }

@@ -15,28 +15,30 @@ namespace ObbezoWM.Tests.Jobs;
 /// </summary>
 public sealed class Server : IDisposable
 {
-    static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+    public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
     readonly Process process;
     readonly string data = Directory.CreateTempSubdirectory("wab-data").FullName;
     public string Url { get; }
 
-    public Server()
+    /// <param name="seed">changes the copy of the seed data before the server reads it</param>
+    public Server(string options = "", Action<string> seed = null)
     {
-        var seed = Path.Combine(Root, "stubs/WabServer/data");
-        foreach (var f in Directory.GetFiles(seed)) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+        foreach (var f in Directory.GetFiles(Path.Combine(Root, "stubs/WabServer/data"))) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+        seed?.Invoke(data);
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         Url = $"http://127.0.0.1:{port}/api/";
         var dll = Path.Combine(Root, "stubs/WabServer/bin/Debug/net10.0/WabServer.dll");
-        process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{port} --data \"{data}\"")
+        process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{port} --data \"{data}\" {options}")
         { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false });
+        using var listening = new ManualResetEventSlim();
+        process.OutputDataReceived += (_, e) => { if (e.Data?.Contains("Now listening on") == true) listening.Set(); };
         process.ErrorDataReceived += (_, _) => { };
-        process.BeginErrorReadLine();
-        string line;
-        while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("Now listening on")) { }
         process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        Assert.True(listening.Wait(TimeSpan.FromSeconds(30)), "WabServer did not start");
     }
 
     /// <summary>GET a route as a user, to see what the server holds.</summary>
@@ -56,39 +58,63 @@ public sealed class Server : IDisposable
 }
 
 /// <summary>
-/// The program started as stubs/DeviceHost starts it (MainActivity on the Android stand-in), on a fresh data folder,
-/// against a fresh server; the helpers log in the way a user does.
+/// The program started by stubs/DeviceHost in a process of its own (MainActivity on the Android stand-in), on a fresh
+/// data folder, against a fresh server; the test types the device's commands and reads its screens.
 /// </summary>
 public abstract class JobTest : IDisposable
 {
-    protected readonly Server Server = new();
-    protected readonly DeviceHost.Device Device = new(Directory.CreateTempSubdirectory("device").FullName);
+    const string End = "<<end of screen>>";
+    protected readonly Server Server;
+    readonly string data = Directory.CreateTempSubdirectory("device").FullName;
+    readonly Process device;
     protected string Screen;
 
-    protected JobTest() => Screen = Device.Start();
+    protected JobTest(string serverOptions = "", Action<string> seed = null)
+    {
+        Server = new Server(serverOptions, seed);
+        var dll = Path.Combine(Server.Root, "stubs/DeviceHost/bin/Debug/net10.0/DeviceHost.dll");
+        device = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{data}\" --end \"{End}\"")
+        { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false });
+        device.ErrorDataReceived += (_, _) => { };
+        device.BeginErrorReadLine();
+        Screen = Read();
+    }
+
+    string Read()
+    {
+        var screen = new StringBuilder();
+        for (var line = device.StandardOutput.ReadLine(); line != End; line = device.StandardOutput.ReadLine())
+        {
+            Assert.True(line != null, "DeviceHost ended: " + screen);
+            if (!line.StartsWith("> ")) screen.AppendLine(line);
+        }
+        return screen.ToString();
+    }
 
     /// <summary>Runs each command on the device and returns the last screen; a command the device refuses fails the test.</summary>
     protected string Run(params string[] commands)
     {
         foreach (var c in commands)
         {
-            Screen = Device.Run(c);
+            device.StandardInput.WriteLine(c);
+            Screen = Read();
             Assert.False(Screen.StartsWith("error:"), c + " -> " + Screen);
         }
         return Screen;
     }
 
-    /// <summary>Sets the server on the login page, then logs in.</summary>
+    /// <summary>Sets the server on the login page, then logs in (Enter in the password logs in).</summary>
     protected string LogIn(string user = "demo", string password = "demo")
     {
-        Run("tap Server", $"type URL {Server.Url}", "type Company 1", "tap OK");
-        return Run($"type Username {user}", $"type Password {password}", "tap Login");
+        Run("tap Server", $"type 2 {Server.Url}", "type 3 1", "tap OK");
+        return Run($"type 2 {user}", $"type 3 {password}");
     }
 
     public void Dispose()
     {
-        Device.Dispose();
+        device.StandardInput.WriteLine("quit");
+        if (!device.WaitForExit(10000)) device.Kill(true);
         Server.Dispose();
-        Directory.Delete(Device.DataDir, true);
+        Directory.Delete(data, true);
     }
 }
