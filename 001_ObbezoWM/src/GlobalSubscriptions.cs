@@ -19,7 +19,7 @@ using Plugin.Toasts;
 using Obbezo.WM.Models;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Infrastructure;
-//using Obbezo.WM.Factories;
+using Obbezo.WM.Factories;
 using Obbezo.WM.Models.Classes;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
@@ -210,7 +210,6 @@ namespace Obbezo.WM
 						    	var Page = (Application.Current.MainPage as NavigationPage).CurrentPage;
 						    	if (Page != null)
 						    	{
-#if HELD_BACK // Views.POP.ReceivePO is not in the build yet
 							    	if (Page.GetType() == typeof(Views.POP.ReceivePO))
 							    	{
 								    	// ReceivePO resolves with no page context unless its GRN
@@ -225,7 +224,6 @@ namespace Obbezo.WM
 								    	}
 							    	}
 							    	else
-#endif
 							    	{
 								    	match = await BarcodeService.Resolve(barcode, viewName: Page.GetType().ToString());
 							    	}
@@ -465,7 +463,6 @@ namespace Obbezo.WM
 
 					});
 
-#if HELD_BACK // SerialPopupFactory (Obbezo.WM.Factories) is not written yet
 				MessagingService.Current.Unsubscribe<SerialsRequiredArgs>("SerialsRequired");
 					MessagingService.Current.Subscribe<SerialsRequiredArgs>("SerialsRequired", async (service, args) =>
 					{
@@ -489,7 +486,6 @@ namespace Obbezo.WM
 
 
 					});
-#endif
 				MessagingService.Current.Unsubscribe("BTConnectionRequested");
 				MessagingService.Current.Subscribe("BTConnectionRequested", async (service) =>
 				{

@@ -30,6 +30,13 @@ namespace Obbezo.WM.Models.Stock
         public static string FIELD_QUANTITY_SELECTED { get { return nameof(QuantitySelected); } }
         public static string FIELD_BINITEM_SELECTED { get { return nameof(BinItemID); } }
 
+        /// <summary>
+        /// Every traceable on the line, one a line: serials by number, batches with their quantity.
+        /// </summary>
+        [JsonIgnore]
+        public string SerialListFull => string.Join(Environment.NewLine, TraceableItems.Select(c =>
+            c.TraceableTypeEnum == TraceableType.Serial ? c.IdentificationNo : $"{c.IdentificationNo} ({c.QuantitySelected:0.#####})"));
+
         #region - fields -         
 
         private GoodsTypes goodsType = GoodsTypes.ExistingStock;

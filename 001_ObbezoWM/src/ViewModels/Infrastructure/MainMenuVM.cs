@@ -11,6 +11,7 @@ using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Infrastructure;
 using Obbezo.WM.ViewModels.Base;
+using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -54,9 +55,43 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 		{
 			var items = new List<MainMenuListItem>
 			{
+				Item("Write Off Stock", Permissions.AccessWriteOffStock, () => new Views.WriteOff.BeginWriteOff()),
+				Item("Internal Issue", Permissions.AccessInternalIssue, () => new Views.IssueReturn.BeginInternalIssue()),
+				Item("Job Issue", Permissions.AccessJobIssue, () => new Views.JobCosting.SelectJob()),
+				Item("Build Kit", Permissions.AccessKitting, () => new Views.Kitting.KitSelection(false)),
+				Item("Disassemble Kit", Permissions.AccessKitting, () => new Views.Kitting.KitSelection(true)),
+				Item("Works Orders", Permissions.AccessWOP, () => new WorksOrderSelection(false)),
+				Item("Backflush", Permissions.AccessWOPBackflush, () => new WorksOrderSelection(true)),
+				Item("Works Order Wave Pick", Permissions.AccessWOPPicking, () => new WOWaveSelection()),
 				Item("Operations", Permissions.AccessWOP, () => new Operations()),
 				Item("Despatch Hire Transfers", Permissions.AccessHireTransfer, () => new Views.Hire.DespatchHireTransfers()),
 				Item("Receive Hire Transfers", Permissions.AccessHireTransfer, () => new Views.Hire.ReceiveHireTransfers()),
+				Item("Receive PO", Permissions.AccessPOP, () => new POSelection()),
+				Item("Receive Container", Permissions.AccessContainers, () => new ContainerSelection()),
+				Item("PO Returns", Permissions.AccessPOPDespatch, () => new POReturnSelection()),
+				Item("Despatch Stock Transfers", Permissions.AccessStockTransferDespatch, () => new DespatchStockTransfersList()),
+				Item("Receive Stock Transfers", Permissions.AccessStockTransferReceipt, () => new ReceiveStockTransferSelection()),
+				Item("Despatch Packages", Permissions.AccessDespatchPackages, () => new Views.SOP.SOPDespatchPackages()),
+				Item("Stock Enquiry", null, () => new Views.Stock.StockAndLocationEnquiry()),
+				Item("Add Stock", Permissions.AccessAddStock, () => new Views.Stock.AddStock()),
+				Item("Put Away", Permissions.AccessPutAway, () => new Views.Stock.TransferStockBinSelection(StockListReason.Putaway)),
+				Item("Transfer Stock", Permissions.AccessSingleItemTransfer, () => new Views.Stock.TransferStockBinSelection(StockListReason.SingleItemStockTransfer)),
+				Item("Warehouse Transfer", Permissions.AccessWarehouseTransfer, () => new Views.Stock.TransferStockBinSelection(StockListReason.CrossWarehouseTransfer)),
+				Item("Transfers", Permissions.AccessMultiItemTransfer, () => new TransfersList(StockListReason.TransferCreateOffline)),
+				Item("Inspect Stock", Permissions.InspectStock, () => new Views.Stock.TransferStockBinSelection(StockListReason.InspectionRequired)),
+				Item("Replenishment", Permissions.AccessReplenishment, () => new Views.Stock.ReplenishmentSelection()),
+				Item("Stocktake", Permissions.AccessStocktake, () => new Views.Stock.StocktakeList()),
+				Item("Dynamic Stocktake", Permissions.AccessDynamicStocktake, () => new Views.Stock.DynamicStocktakeList()),
+				Item("Sales Orders", Permissions.AccessSOP, () => new SOPSelection()),
+				Item("Amend Despatch", Permissions.AccessSOP, () => new SOPSelection(Models.Classes.Enums.SOPSelectionMode.AmendDespatch)),
+				Item("Weighing Scales Despatch", Permissions.AccessWeighingScales, () => new SOPSelection(Models.Classes.Enums.SOPSelectionMode.WeighingScales)),
+				Item("Wave Pick", Permissions.AccessWavePick, () => new WaveSelection(null)),
+				Item("Wave Pack", Permissions.AccessWavePack, () => new WaveSelection(null, true)),
+				Item("Tilted Wave Pick", Permissions.AccessTilted, () => new TiltedWaveSelection()),
+				Item("Tote Pack", Permissions.AccessTotePack, () => new TotePackSelection()),
+				Item("Van Picker", Permissions.AccessVanPicker, () => new Views.SOP.VanPicker("Van Picker")),
+				Item("Van Packer", Permissions.AccessVanPacker, () => new Views.SOP.VanPacker()),
+				Item("SOP Returns", Permissions.AccessSOPReturns, () => new SOPReturnSelection()),
 				Item("Settings", null, () => new Settings()),
 				new MainMenuListItem { Text = "Log Out", AutomationID = "Log Out", Command = LogOutCommand }
 			};

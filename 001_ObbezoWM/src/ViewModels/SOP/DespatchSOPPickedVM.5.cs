@@ -14,15 +14,19 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Objects.Stock.Requests;
+using Obbezo.WM.Services;
 using Obbezo.WM.Models.Web;
 using System.Web;
+using Obbezo.WM.Models.Exceptions;
 using Plugin.Badge.Abstractions;
+using Obbezo.WM.Helpers;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Courier;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Views.Stock;
 using Obbezo.WM.Views.SOP;
 using SQLiteNetExtensionsAsync.Extensions;
+using Obbezo.WM.Models.Error;
 using Rg.Plugins.Popup.Services;
 
 namespace Obbezo.WM.ViewModels.SOP

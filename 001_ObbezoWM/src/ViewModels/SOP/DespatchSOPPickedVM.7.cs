@@ -9,7 +9,10 @@ using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Stock.Responses;
 using Obbezo.WM.Models.SOP;
 using Obbezo.WM.Models.Stock;
+using Obbezo.WM.Models.Stock.Responses;
+using Obbezo.WM.Models.Stores;
 using Obbezo.WM.ViewModels.Base;
+using Obbezo.WM.Views.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +21,14 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.ComponentModel;
 using Obbezo.WM.Models.Infrastructure;
+using Obbezo.WM.ViewModels.SOP.Fragments;
+using Obbezo.WM.Models.Printing;
 using Autofac;
+using Obbezo.WM.Cores.Classes.Enums;
+using Obbezo.WM.Views.Fragments.Shared;
+using Obbezo.WM.Commands;
+using Obbezo.WM.Models.Packing;
+using Obbezo.WM.DataServices;
 
 namespace Obbezo.WM.ViewModels.SOP
 {

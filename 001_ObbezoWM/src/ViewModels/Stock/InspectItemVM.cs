@@ -305,7 +305,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
                 // A serial picker is created only for traceable items, or when the stock item is
                 // unknown. Without one, unhandled barcode types are rejected in HandleScan.
-                if (BinItemSelection.StockItem == null || BinItemSelection.StockItem.TraceableType != TraceableTypes.None)
+                if (BinItemSelection.StockItem == null || BinItemSelection.StockItem.TraceableType != TraceableType.None)
                 {
                     SelectSerialsVM = AppContainer.Container.Resolve<SelectSerialsVM.Factory>()(BinItemSelection, true);
                 }
@@ -329,7 +329,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -349,7 +349,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -454,7 +454,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -474,7 +474,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -501,7 +501,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
                 return null;
             }
         }
@@ -518,7 +518,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -538,7 +538,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
                     if (!string.IsNullOrEmpty(type?.Value))
                     {
-                        var nc = new NonConformance(BinItemSelection.StockItemID, "Non conformance: " + BinItemSelection.ItemCode, "StockItem", async () => await ConfirmFail());
+                        var nc = new Views.NonConformance.NonConformance(BinItemSelection.StockItemID, "Non conformance: " + BinItemSelection.ItemCode, "StockItem", async () => await ConfirmFail());
                         await PushAsync(nc);
                     }
                     else
@@ -549,7 +549,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -573,7 +573,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         }
                         catch (Exception e)
                         {
-                            ErrorHandler.HandleError(e, displayMessageBox: false);
+                            ErrorHandler.HandleError(e, quietly: true);
                         }
                     }, "Loading Stock Analysis Codes");
                 }
@@ -621,7 +621,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -661,7 +661,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -720,7 +720,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     }
                     catch (Exception e)
                     {
-                        ErrorHandler.HandleError(e, displayMessageBox: false);
+                        ErrorHandler.HandleError(e, quietly: true);
                     }
                 }, "Failing Item");
             }
@@ -754,7 +754,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                     }
                                     catch (Exception e)
                                     {
-                                        ErrorHandler.HandleError(e, displayMessageBox: false);
+                                        ErrorHandler.HandleError(e, quietly: true);
                                     }
                                 }, "Loading Stock Analysis Codes");
                     }
@@ -783,7 +783,7 @@ namespace Obbezo.WM.ViewModels.Stock
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 
@@ -832,13 +832,13 @@ namespace Obbezo.WM.ViewModels.Stock
                     }
                     catch (Exception e)
                     {
-                        ErrorHandler.HandleError(e, displayMessageBox: false);
+                        ErrorHandler.HandleError(e, quietly: true);
                     }
                 }, "Passing Item");
             }
             catch (Exception ex)
             {
-                ErrorHandler.HandleError(ex, displayMessageBox: false);
+                ErrorHandler.HandleError(ex, quietly: true);
             }
         }
 

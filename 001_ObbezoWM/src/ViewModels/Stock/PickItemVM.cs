@@ -869,7 +869,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
         public ICommand SalesOrderInfoCommand => new NoOverlapCommand(new Command(async () =>
         {
-            var soInfoView = new SalesOrderInfo(PickListItem.SOPOrderReturnID, true);
+            var soInfoView = new SalesOrderInfo(PickListItem.SOPOrderReturnID, true, false);
 
             await PushAsync(soInfoView);
         }, () => PickListItem.PickType == PickListItem.PickTypeEnum.SOPOrder));

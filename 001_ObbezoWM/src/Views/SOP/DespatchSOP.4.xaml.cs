@@ -1,5 +1,7 @@
 using Obbezo.WM.Classses;
+using Obbezo.WM.Constants;
 using Obbezo.WM.Controls;
+using Obbezo.WM.Fragments.PF;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects;
 using Obbezo.WM.Models.Objects.Infrastructure;

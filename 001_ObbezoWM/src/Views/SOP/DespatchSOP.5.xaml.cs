@@ -13,6 +13,8 @@ using FFImageLoading.Svg.Forms;
 using ZXing;
 using Color = Obbezo.WM.Models.Color;
 using Task = System.Threading.Tasks.Task;
+using Obbezo.WM.Models.Enums;
+using Obbezo.WM.Models.DBObjects;
 using System.Collections.ObjectModel;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models;
