@@ -512,6 +512,7 @@ namespace Obbezo.WM
 				WeakReferenceMessenger.Default.Register<MessagingServiceAskInput>(Bridge, (r, m) => MessagingService.Current.SendMessage("DisplayAskInput", m));
 				WeakReferenceMessenger.Default.Register<SerialValidationRequest>(Bridge, (r, m) => MessagingService.Current.SendMessage("SerialValidationRequired", m));
 				WeakReferenceMessenger.Default.Register<MultipleSerialsValidationRequest>(Bridge, (r, m) => MessagingService.Current.SendMessage("MultiSerialValidationRequired", m));
+				WeakReferenceMessenger.Default.Register<SerialsRequiredArgs>(Bridge, (r, m) => MessagingService.Current.SendMessage("SerialsRequired", m));
 				WeakReferenceMessenger.Default.Register<M.QuantityWeighed>(Bridge, (r, m) => MessagingService.Current.SendMessage("QuantityWeighed", m.Quantity));
 				WeakReferenceMessenger.Default.Register<M.QuantityWeighedRawData>(Bridge, (r, m) => MessagingService.Current.SendMessage("QuantityWeighedRawData", m.Data));
 				WeakReferenceMessenger.Default.Register<CommonMessageKeys.BackgroundDataLoading>(Bridge, (r, m) => MessagingCenter.Send(new object(), "BackgroundDataLoading"));

@@ -234,7 +234,7 @@ long Wid(Req q) => q.L("warehouseID") is var w && w > 0 ? w : L(sessions.GetValu
 IEnumerable<JsonObject> Traces(long biid) => Rows("traceableItems").Where(t => L(t, "_biid") == biid);
 IEnumerable<JsonObject> Allocs(long biid, long tbiid = -1) => Rows("allocations").Where(a => L(a, "_biid") == biid && (tbiid < 0 || L(a, "_tbiid") == tbiid));
 decimal Allocated(long biid, long tbiid = -1) => Allocs(biid, tbiid).Sum(a => D(a, "Quantity"));
-JsonObject BinOut(JsonObject bi) { var o = Pub(bi).AsObject(); o["aw"] = Allocated(L(bi, "biid")); return o; }
+JsonObject BinOut(JsonObject bi) { var o = Pub(bi).AsObject(); (o["aw"], o["cq"]) = (Allocated(L(bi, "biid")), D(bi, "qis")); return o; }
 JsonObject TraceOut(JsonObject t, decimal? selected = null)
 {
     var bi = Find("binItems", "biid", L(t, "_biid"));
@@ -1015,7 +1015,7 @@ JsonObject RecvLine(JsonObject l, decimal expected, JsonObject extra = null)
         ["ForeignID"] = L(l, "id"), ["Code"] = S(item, "c"), ["Description"] = S(l, "d") ?? S(item, "n"), ["ReceiptType"] = 0, ["Type"] = L(l, "lt"),
         ["StockUnitExpectedQuantity"] = expected, ["StockItem"] = Pub(item), ["StockItemID"] = L(item, "sid"), ["QuantitySelected"] = 0, ["TraceableItems"] = new JsonArray(),
         ["PrintLabels"] = L(item, "tt") != 0, ["InspectionRequiredWhenReceive"] = B(l, "_insp") || B(item, "ir"), ["IsLimitToExpectedQuantity"] = !bool.TryParse(Setting("AllowOverReceive"), out var o2) || !o2,
-        ["HasAttributes"] = Rows("productGroupAttributes").Any(a => L(a, "pgid") == L(item, "pgid")), ["poids"] = new JsonArray(L(l, "id")), ["bids"] = new JsonArray(), ["pno"] = "",
+        ["HasAttributes"] = Rows("productGroupAttributes").Any(a => L(a, "pgid") == L(item, "pgid")), ["poids"] = new JsonArray(L(l, "id")), ["bids"] = new JsonArray(), ["pno"] = "", ["DeliveryDate"] = l["pd"]?.DeepClone(),
         ["Preallocations"] = new JsonArray(Rows("preallocations").Where(p => L(p, "_lid") == L(l, "id")).Select(Pub).ToArray())
     };
     foreach (var (k, v) in extra ?? []) o[k] = v?.DeepClone();

@@ -59,7 +59,7 @@ namespace Xamarin.Forms.Platform.Android
         public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
         public Color GetNamedColor(string name) => Color.Default;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on the headless device");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
         public void OpenUriAction(Uri uri) => global::Android.Util.Log.Info("OpenUri", uri.ToString());
         public void QuitApplication() => (Forms.Context as global::Android.App.Activity)?.Finish();
 
@@ -95,6 +95,20 @@ namespace Xamarin.Forms.Platform.Android
             }
             MainLooper.PostDelayed(Tick, interval);
         }
+    }
+
+    /// <summary>The app's isolated storage: a folder under its data folder (LocalApplicationData).</summary>
+    sealed class FolderStore : IIsolatedStorageFile
+    {
+        static readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IsolatedStorage");
+        static string At(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(At(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(At(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(At(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(At(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(At(path), mode, access, share));
     }
 
     /// <summary>Animation frames every 16 ms on the main thread while enabled.</summary>

@@ -10,6 +10,8 @@ public class POPOrderReturnLine : ReceiveListItem, ISearchable<POPOrderReturnLin
 {
     public long POPOrderReturnLineID => ForeignID;
     public DateTime? DeliveryDate { get; set; }
+    public bool IsDeliveryDateVisible => DeliveryDate.HasValue;
+    public List<long> POPOrderReturnLineIDList => POPOrderReturnLineIDs;
     Func<POPOrderReturnLine, string, bool> ISearchable<POPOrderReturnLine>.SearchFunction => (c, s) => SearchFunction(c, s);
     public bool AllowOverReceive { get; set; }
 

@@ -19,33 +19,17 @@ namespace Obbezo.WM.Models.Stock
     [DataContract]
     public class PickListItem : BinItemSelection, ILabelPrintableStockSelection, IAmendableStockSelection, IStockQuantityRecord, ITapValidation
     {
+        /// <summary>
+        /// The wire sends 0 (standard), 1 (free text) or 2 (comment); the other names are twins the screens use.
+        /// </summary>
         public enum LineTypeEnum
         {
             Standard,
             FreeText,
             Comment,
-            Alias,
-            BinItem,
-            COMMENT,
-            Footer,
-            Free,
-            Information,
-            LineItem,
-            NonItemLine,
-            NonStockItem,
-            OrderLine,
-            PBArea,
-            PRODUCT,
-            Picking,
-            SOP,
-            SOPHeaderDiscount,
-            Serial,
-            StandardItem,
-            Stock,
-            StockItem,
-            StockLine,
-            TRACKINGNEXT,
-            TextItem
+            BinItem = Standard, LineItem = Standard, OrderLine = Standard, PRODUCT = Standard, Picking = Standard, SOP = Standard, StandardItem = Standard, Stock = Standard, StockItem = Standard, StockLine = Standard,
+            Alias = FreeText, COMMENT = FreeText, Information = FreeText, Serial = FreeText, TextItem = FreeText,
+            Footer = Comment, Free = Comment, NonItemLine = Comment, NonStockItem = Comment, PBArea = Comment, SOPHeaderDiscount = Comment, TRACKINGNEXT = Comment
         }
 
         public enum PickTypeEnum

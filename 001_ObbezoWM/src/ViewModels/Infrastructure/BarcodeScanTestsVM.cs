@@ -23,7 +23,8 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 
         public override string LoadingMessage { get { return "Loading Barcode Scan Tests"; } }
 
-        public string CurrentPromptText = "";
+        string currentPromptText = "";
+        public string CurrentPromptText { get => currentPromptText; set => SetProperty(ref currentPromptText, value); }
 
         public BarcodeScanTestsVM(IWABDataService ds, IAsyncLocalRepository repo, IErrorHandler errorHandler) : base(ds, repo, errorHandler)
         {

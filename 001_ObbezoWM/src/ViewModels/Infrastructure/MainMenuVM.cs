@@ -92,6 +92,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 				Item("Van Picker", Permissions.AccessVanPicker, () => new Views.SOP.VanPicker("Van Picker")),
 				Item("Van Packer", Permissions.AccessVanPacker, () => new Views.SOP.VanPacker()),
 				Item("SOP Returns", Permissions.AccessSOPReturns, () => new SOPReturnSelection()),
+				Item("Barcode Scan Tests", null, () => new Views.Infrastructure.BarcodeScanTests()),
 				Item("Settings", null, () => new Settings()),
 				new MainMenuListItem { Text = "Log Out", AutomationID = "Log Out", Command = LogOutCommand }
 			};

@@ -105,7 +105,6 @@ namespace Obbezo.WM.ViewModels.Infrastructure
                 }
             };
 
-#if HELD_BACK // Views.SOP.VanPicker is not in the build yet
             // The picking zone entry appears only when the stored setting parses as true.
             if (EnableSOPZonePickingRestriction)
             {
@@ -116,7 +115,6 @@ namespace Obbezo.WM.ViewModels.Infrastructure
                 });
             }
 
-#endif
             ret.Add(new MenuItem()
             {
                 Text = "Display Settings",
@@ -220,9 +218,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
             await Distribute.SetEnabledAsync(false);
             await Distribute.SetEnabledAsync(true);
         });
-#if HELD_BACK
         public ICommand ChangePickingZoneCommand => new Command(async () => await PushAsync(new VanPicker("Change Picking Zone")));
-#endif
 
         public ICommand LogOutCommand {
             get {

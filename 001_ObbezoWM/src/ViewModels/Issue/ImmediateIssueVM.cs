@@ -93,11 +93,13 @@ namespace Obbezo.WM.ViewModels.Issue
 				switch (barcode.Type)
 				{
 					case BarcodeType.Bin:
+					case BarcodeType.Location:
 						BinName = barcode.DisplayName;
 						ActiveRequest.StockItem = null;
 						break;
 					case BarcodeType.PlantScannedSageId:
 					case BarcodeType.StockItemScannedSageId:
+					case BarcodeType.StockItem:
 						await HandleStockItemScan(barcode);
 						break;
 					default:

@@ -128,11 +128,13 @@ namespace Obbezo.WM.ViewModels.Issue
 					// A new bin clears the active item so the next item scan is looked up fresh
 					// against that bin.
 					case BarcodeType.Bin:
+					case BarcodeType.Location:
 						BinName = barcode.DisplayName;
 						ActiveRequest.StockItem = null;
 						break;
 					case BarcodeType.PlantScannedSageId:
 					case BarcodeType.StockItemScannedSageId:
+					case BarcodeType.StockItem:
 						await HandleStockItemScan(barcode);
 						break;
 					case BarcodeType.GereratedPallet:

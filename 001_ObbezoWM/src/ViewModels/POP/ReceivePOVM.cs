@@ -1115,6 +1115,7 @@ namespace Obbezo.WM.ViewModels.POP
                 {
                     // a stock barcode or supplier barcode
                     case BarcodeType.Stock:
+                    case BarcodeType.StockItem:
                     case BarcodeType.Supplier:
                         {
                             // Stock and supplier barcodes both carry the stock item id in
@@ -1187,6 +1188,7 @@ namespace Obbezo.WM.ViewModels.POP
                             break;
                         }
                     case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         throw new DontLogWithAppCenterException($"Location {Barcode.DisplayName} is not a valid selection.");
                     // unrecognised barcode - look it up, otherwise ask user if they wish to create it
                     case BarcodeType.Unknown:

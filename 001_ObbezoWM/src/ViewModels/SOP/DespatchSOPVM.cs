@@ -474,12 +474,9 @@ namespace Obbezo.WM.ViewModels.SOP
                 IsEnterNumberOfBoxesAtDespatch = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnterNumberOfBoxesAtDespatch"), false).Result?.Value, out var bpackSetting) == true ? bpackSetting : false;
                 EnableShippingContainers =  bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableShippingContainers"), false).Result?.Value, out var benableContainers) == true ? benableContainers: false;
                 IsDisablePackageDimensionPrompt = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "DisablePackageDimensionPrompt"), false).Result?.Value, out var bdispPackDimSetting) == true ? bdispPackDimSetting : false;
-                // These lines apply null propagation to the task rather than the result, so a
-                // missing setting throws here. That jumps to the outer catch and skips the
-                // remaining settings and subscriptions.
-                IsEnableSOPZonePickingRestriction = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableSOPZonePickingRestriction"), false)?.Result.Value, out var benableSOPZone) == true ? benableSOPZone : false;
-                EnableClosePackages = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableClosePackages"), false)?.Result.Value, out var benableClosePackages) == true ? benableClosePackages : false;
-                EnableLoadPackages = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableLoadPackages"), false)?.Result.Value, out var benableLoadPackages) == true ? benableLoadPackages : false;
+                IsEnableSOPZonePickingRestriction = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableSOPZonePickingRestriction"), false).Result?.Value, out var benableSOPZone) == true ? benableSOPZone : false;
+                EnableClosePackages = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableClosePackages"), false).Result?.Value, out var benableClosePackages) == true ? benableClosePackages : false;
+                EnableLoadPackages = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "EnableLoadPackages"), false).Result?.Value, out var benableLoadPackages) == true ? benableLoadPackages : false;
                 IsDMSAvailable = bool.TryParse(LocalRepo.SingleOrDefault<Setting>((s => s.Key == "IsDMSAvailable"), false).Result?.Value, out var benableIsDMSAvailable) == true ? benableIsDMSAvailable : false;
                 // A failure reading this setting is swallowed, which leaves cached picking off
                 // while the constructor continues.

@@ -238,9 +238,10 @@ namespace Obbezo.WM.ViewModels.Stock
 						// the message through the error handler.
 						throw new DontLogWithAppCenterException("Please scan the serial barcode.");
 
-					// Serial and batch labels arrive classified as Bin or Location barcodes, so
-					// those types are read as identification numbers.
-					case BarcodeType.Bin:
+					// Serial and batch labels arrive as known traceables, unknown codes or bin-like
+					// codes, so those types are read as identification numbers.
+					case BarcodeType.TraceableItem:
+					case BarcodeType.Unknown:
 					case BarcodeType.Location:
 						List<TraceableItem> traceableItems = new List<TraceableItem>(from c in BinItemSelection.TraceableItems where c.IdentificationNo == barcode.Value select c);
 

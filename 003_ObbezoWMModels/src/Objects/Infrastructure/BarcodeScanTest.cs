@@ -1,5 +1,8 @@
+using PropertyChanged;
+
 namespace Obbezo.WM.Models.Objects.Infrastructure
 {
+    [AddINotifyPropertyChangedInterface]
     public class BarcodeScanTest
     {
         public int Sequence { get; set; }
