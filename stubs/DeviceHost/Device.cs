@@ -414,7 +414,12 @@ namespace DeviceHost
         void Sign(string arg)
         {
             var t = Find(arg.Length > 0 ? arg : "signature", new[] { "sign" });
-            MainLooper.Invoke(() => ((SignaturePad.Forms.SignaturePadView)t.Element).SendStroke(new[] { new Point(10, 40), new Point(60, 10), new Point(110, 40), new Point(160, 10) }));
+            MainLooper.Invoke(() =>
+            {
+                var pad = (SignaturePad.Forms.SignaturePadView)t.Element;
+                if (pad.Width <= 0) Xamarin.Forms.Platform.Android.Platform.LayOut(pad, new Rectangle(0, 0, 300, 100));   // on screen, the pad is laid out before it is drawn on
+                pad.SendStroke(new[] { new Point(10, 40), new Point(60, 10), new Point(110, 40), new Point(160, 10) });
+            });
         }
 
         // ---- keys, dialogs and popups ----
@@ -481,11 +486,13 @@ namespace DeviceHost
                 Activity.PerformKeyEvent(e);
         }
 
-        /// <summary>An NFC tag with one NDEF text record comes in range.</summary>
+        Tag lastTag;
+
+        /// <summary>An NFC tag with one NDEF text record comes in range; with no text, the last tag again (as the app left it).</summary>
         void NfcTag(string text)
         {
             var message = new NdefLibrary.Ndef.NdefMessage { new NdefLibrary.Ndef.NdefTextRecord { Text = text } };
-            var tag = new Tag(Guid.NewGuid().ToByteArray().Take(7).ToArray(), new[] { "android.nfc.tech.Ndef", "android.nfc.tech.NfcA" }, new Android.Nfc.NdefMessage(message.ToByteArray()));
+            var tag = lastTag = text == "" && lastTag != null ? lastTag : new Tag(Guid.NewGuid().ToByteArray().Take(7).ToArray(), new[] { "android.nfc.tech.Ndef", "android.nfc.tech.NfcA" }, new Android.Nfc.NdefMessage(message.ToByteArray()));
             Ensure(Nfc.Discover(tag), "the app does not take NFC tags now (dispatch is off)");
         }
 

@@ -24,7 +24,7 @@ screen again. [n] numbers the elements you can act on; <n|text> is that number o
   answer [<button|text>]   answer the open dialog: a button or option by its text, else the text for a prompt
   scan <code> [action]     a scanner broadcast (default action com.obbezo.barcoding, the code in its extra)
   wedge <text>             a keyboard-wedge scanner types the text, then Enter
-  nfc <text>               an NFC tag holding an NDEF text record comes in range
+  nfc <text>               an NFC tag holding an NDEF text record comes in range (no text: the last tag again)
   usb attach|detach        plug the USB scale in or out
   scale <reading>          the USB scale sends a reading line (plugs it in first if needed)
   bt <line>                the paired Bluetooth scanner sends a line (once the app has connected to it)

@@ -10,6 +10,9 @@ namespace SignaturePad.Forms
     {
         List<Point[]> strokes = new List<Point[]>();
 
+        // The pad's drawing surface: laid out with the pad, so the pad's LayoutChanged fires as on a device.
+        public SignaturePadView() => Content = new BoxView();
+
         public event EventHandler StrokeCompleted;
 
         public event EventHandler Cleared;

@@ -275,7 +275,8 @@ IEnumerable<JsonObject> StockRows(JsonObject bi, bool freeOnly)
     var rows = free > 0 || D(bi, "qis") == 0 ? [Sel(bi, Math.Max(free, 0))] : new List<JsonObject>();
     return freeOnly ? rows : rows.Concat(Allocs(L(bi, "biid")).SelectMany(AllocSel)).Concat(boxes.Select(BoxSel));
 }
-JsonObject Container(JsonObject c) { var o = Pub(c).AsObject(); o["its"] = new JsonArray(Rows("boxItems").Where(b => L(b, "_pid") == L(c, "pid")).Select(BoxSel).ToArray()); return o; }
+// A container's contents: its box items, each selected in full ("QuantitySelected").
+JsonObject Container(JsonObject c) { var o = Pub(c).AsObject(); o["its"] = new JsonArray(Rows("boxItems").Where(b => L(b, "_pid") == L(c, "pid")).Select(b => { var s = BoxSel(b); s["QuantitySelected"] = D(b, "q"); return s; }).ToArray()); return o; }
 JsonObject FindContainer(Req q, string number, long wid) => Rows("shippingContainers").FirstOrDefault(c => (Same(S(c, "n"), number) || Same(S(c, "d"), number))
     && (wid == 0 || L(c, "_wid") == wid) && (Sct(q.Q("ShippingContainerType")) < 0 || L(c, "sc") == Sct(q.Q("ShippingContainerType"))));
 
@@ -406,6 +407,8 @@ string Receive(JsonObject bi, decimal q, IEnumerable<JsonObject> serials, bool d
 }
 static string Date(string d) => DateTime.TryParse(d, out var v) && v.Year > 1 ? v.ToString("s") : null;
 void Log(Req q, string table, JsonObject row) { (row["User"], row["Time"]) = (S(q.User, "Username"), DateTime.Now.ToString("s")); Add(table, row); }
+// Read-only view of the print log and the uploads for the tests (no client route shows them): WABLog/Get?table=printLog|uploads.
+Get("WABLog/Get", q => q.Q("table") is "printLog" or "uploads" ? List(Rows(q.Q("table"))) : Err(404, $"No log '{q.Q("table")}'."));
 
 // Print requests go to the print log (printer, label, quantity); the user's default printer of that kind when none is named.
 string Print(Req q, string printer, string kind, string label, decimal qty, string reference)
@@ -416,10 +419,11 @@ string Print(Req q, string printer, string kind, string label, decimal qty, stri
     Log(q, "printLog", new() { ["Printer"] = printer, ["Label"] = label, ["Quantity"] = qty, ["Reference"] = reference });
     return null;
 }
-string PrintLabel(Req q, JsonNode r) => B(r, "SuppressSendToPrinter") ? null : Print(q, S(r, "PrinterName"), "DefaultLabelPrinter",
-    S(r?["OverrideLabel"], "LabelName") ?? S(Find("labelDefinitions", "LabelDefinitionID", L(r, "OverrideLabelID")), "LabelName") ?? S(r?["l"]?[0], "LabelName")
+// A PrintLabelRequest on the wire: p printer, psup suppress, oid/l label, q quantity, qm multiple, sc stock code, d description.
+string PrintLabel(Req q, JsonNode r) => B(r, "psup") ? null : Print(q, S(r, "p"), "DefaultLabelPrinter",
+    S(Find("labelDefinitions", "LabelDefinitionID", L(r, "oid")), "LabelName") ?? S(r?["l"]?[0], "LabelName")
         ?? S(Rows("labelDefinitions").FirstOrDefault(), "LabelName"),
-    L(r, "Quantity") * Math.Max(1, L(r, "QuantityMultiple")), S(r, "StockItemCode") ?? S(r, "DocumentNo") ?? S(r, "id"));
+    L(r, "q") * Math.Max(1, L(r, "qm")), S(r, "sc") ?? S(r, "d"));
 IResult Done(string err) => err == null ? Results.Ok() : Err(422, err);
 
 // ---- B. Stock items, enquiry, traceables, images, bins ----
@@ -485,7 +489,7 @@ Get("WABStockItem/GetStockInBinsWithName", q =>
     var (wid, name, type) = (Wid(q), q.Q("binName") ?? "", Sct(q.Q("ShippingContainerType")));
     if (name != "" && !Rows("bins").Any(b => L(b, "WarehouseID") == wid && Same(S(b, "Name"), name))) return Err(404, $"Bin '{name}' not found.");
     return List(Rows("binItems").Where(b => L(b, "_wid") == wid && (name == "" || Same(S(b, "n"), name)) && !(q.B("IsHideBinsWithZeroStock") && D(b, "qis") == 0))
-        .SelectMany(b => StockRows(b, q.B("FreeStockOnly"))).Where(s => type < 0 || L(s, "pid") > 0 && L(s, "sct") == type));
+        .SelectMany(b => StockRows(b, q.B("FreeStockOnly"))).Where(s => type < 0 || L(s, "pid") == 0 || L(s, "sct") == type));
 });
 Get("WABStockItem/GetStockForAllocations", q => List(Rows("allocations").Where(a => Ids(q.Q("AllocationIDs")).Contains(L(a, "AllocationID"))
     && L(Find("binItems", "biid", L(a, "_biid")), "_wid") == Wid(q)).SelectMany(AllocSel)));
@@ -825,12 +829,12 @@ IResult BoxLabels(Req q, Func<JsonNode, string> reference)
 {
     var back = q.Body?.DeepClone() ?? new JsonObject();
     foreach (var r in back["bl"]?.AsArray() ?? [])
-        if (!B(back, "psup") && !B(r, "SuppressSendToPrinter") && Print(q, S(r, "PrinterName"), "DefaultLabelPrinter", S(r?["OverrideLabel"], "LabelName") ?? "Box Label",
-                Math.Max(1, L(r, "Quantity")), reference(r)) is { } err) return Err(422, err);
+        if (!B(back, "psup") && !B(r, "psup") && Print(q, S(r, "p"), "DefaultLabelPrinter", S(Find("labelDefinitions", "LabelDefinitionID", L(r, "oid")), "LabelName") ?? "Box Label",
+                Math.Max(1, L(r, "q")), reference(r)) is { } err) return Err(422, err);
     return Json(back);
 }
-Post("WABStockItem/PrintBoxLabels", q => BoxLabels(q, r => S(r, "Description") ?? S(r, "DocumentNo")));
-Post("WABStockItem/PrintPackageContentLabels", q => BoxLabels(q, r => S(r, "Description") ?? S(r, "StockItemCode")));
+Post("WABStockItem/PrintBoxLabels", q => BoxLabels(q, r => S(r, "d")));
+Post("WABStockItem/PrintPackageContentLabels", q => BoxLabels(q, r => S(r, "d") ?? S(r, "sc")));
 Post("WABStockItem/PrintPackagePackingList", q => Done((q.Body as JsonArray ?? []).Select(n => Print(q, null, "DefaultPackingListPrinter", "Packing List", 1, n?.ToString())).FirstOrDefault(e => e != null)));
 Post("WABStockItem/PrintBoxSingleLabel", q => Find("shippingContainers", "pid", q.L("ObbezoWABBoxID")) is { } c
     ? Done(Print(q, null, "DefaultLabelPrinter", "Box Label", 1, $"{S(c, "n")} {q.Q("IdentificationNo")}".Trim())) : Err(404, $"Shipping container {q.Q("ObbezoWABBoxID")} not found."));
@@ -1130,6 +1134,10 @@ JsonObject PickRow(JsonObject a, JsonObject l, int pt)
     Doc(o, l, pt, S(item, "c"), S(l, "d") ?? S(item, "n"));
     (o["ip"], o["ipa"], o["zid"], o["dbn"]) = (Picked(S(bi, "n")), Packed(S(bi, "n")) || c != null, L(Rows("bins").FirstOrDefault(b => L(b, "WarehouseID") == L(bi, "_wid") && Same(S(b, "Name"), S(bi, "n"))), "Zone"), null);
     if (c != null) (o["pid"], o["pno"], o["sct"], o["bsr"], o["biid"]) = (L(c, "pid"), S(c, "n"), L(c, "sc"), S(c, "sr"), L(Rows("boxItems").FirstOrDefault(b => L(b, "_pid") == L(c, "pid") && L(b, "_biid") == L(bi, "biid")), "id"));
+    // Picked or packed stock carries the batches/serials it was picked with (those of the allocation, up to its quantity).
+    var left = B(o, "ip") || B(o, "ipa") ? D(a, "Quantity") : 0;
+    o["TraceableItems"] = new JsonArray(Traces(L(bi, "biid")).Where(t => D(t, "_q") > 0 && (L(a, "_tbiid") == 0 || L(a, "_tbiid") == L(t, "tbiid")))
+        .Select(t => (T: t, M: Math.Min(left, D(t, "_q")))).Where(x => { left -= x.M; return x.M > 0; }).Select(x => TraceOut(x.T, x.M)).ToArray());
     return o;
 }
 void Doc(JsonObject o, JsonObject l, int pt, string code, string desc)
@@ -1494,7 +1502,7 @@ Post("WABSOP/PostVanPickerLogout", q =>
 
 Get("WABSOP/GetSalesOrderReturnsToReceive", q => List(Rows("salesOrders").Where(s => B(s, "_ret") && L(s, "_wid") == Wid(q) && LinesOf("SR", L(s, "id")).Any(l => Open(l) > 0)).Select(SoOut)));
 Get("WABSOP/GetSOPReturnReceiveList", q => So(q.L("SOPOrderReturnID")) is not { } so || !B(so, "_ret") ? Err(404, $"Sales return {q.Q("SOPOrderReturnID")} not found.")
-    : List(LinesOf("SR", L(so, "id")).Where(l => Open(l) > 0).Select(l => RecvLine(l, Open(l)))));
+    : List(LinesOf("SR", L(so, "id")).Where(l => Open(l) > 0).Select(l => RecvLine(l, Open(l), new() { ["PrintLabels"] = false }))));   // the return page prints no labels
 Get("WABSOP/GetOrderReturnFromPalletNumber", q => Rows("salesOrders").FirstOrDefault(s => B(s, "_ret") && Same(S(s, "_pallet"), q.Q("ContainerBarcode"))) is { } so
     ? Json(JsonValue.Create(S(so, "no"))) : Err(404, $"No return on pallet {q.Q("ContainerBarcode")}."));
 // Into the bin ReceiveSOPReturnsIntoBin (else ReceivePOsIntoBin). A serial still in stock asks for confirmation (Result 3) first.
@@ -1541,11 +1549,13 @@ Get("WABStockTransfer/GetStockTransferPickList", q => StByRef(q.Q("transferRef")
     : Err(404, $"Stock transfer {q.Q("transferRef")} not found."));
 Get("WABPick/GetStockTransferAvailableSerials", q => PickedSerials(LinesOf("ST", q.L("stockTransferID")), string.IsNullOrEmpty(q.Q("binNamePrefix")) ? null : q.Q("binNamePrefix")));
 Get("WABStockTransfer/GetSageUserWithStockTransferOpen", q => StOf(q.L("stockTransferID")) is { } st ? Json(JsonValue.Create(S(st, "_openBy") ?? "")) : Err(404, $"Stock transfer {q.Q("stockTransferID")} not found."));
-Post("WABStockTransfer/DespatchStockTransferLines", q =>
+Post("WABStockTransfer/DespatchStockTransferLines", q => StOf(L(q.Body, "HeaderForeignID")) is not { } st ? Err(404, $"Stock transfer {L(q.Body, "HeaderForeignID")} not found.")
+    : DespatchSt(q, st, q.Body["PickListItems"]?.AsArray().ToList() ?? [], q.Body));
+// Despatches the pick list items (r: fid line, aid allocation, bin bin item, q) into transit, signed as "sign" holds.
+IResult DespatchSt(Req q, JsonObject st, List<JsonNode> items, JsonNode sign)
 {
-    if (StOf(L(q.Body, "HeaderForeignID")) is not { } st) return Err(404, $"Stock transfer {L(q.Body, "HeaderForeignID")} not found.");
     var (errs, done) = (new List<string>(), new List<JsonObject>());
-    foreach (var r in q.Body["PickListItems"]?.AsArray() ?? [])
+    foreach (var r in items)
         if (L(Line(L(r, "fid")), "_hid") != L(st, "StockTransferID") && Find("allocations", "AllocationID", L(r, "aid")) is null) errs.Add($"Line {L(r, "fid")} is not on {S(st, "Reference")}.");
         else if (Ship(r, done) is { } err) errs.Add(err);
     if (done.Count == 0) return Err(422, errs.FirstOrDefault() ?? "Nothing to despatch.");
@@ -1556,11 +1566,11 @@ Post("WABStockTransfer/DespatchStockTransferLines", q =>
             Add("transit", new() { ["id"] = NextId("transit", "id"), ["_stid"] = L(st, "StockTransferID"), ["_lid"] = L(d, "lid"), ["siid"] = L(d, "siid"), ["q"] = sq, ["sn"] = S(s, "id"), ["tiid"] = L(t, "tiid"), ["ubd"] = S(t, "ubd") });
         }
     var id = NextId("despatches", "id");
-    var dn = Add("despatches", new() { ["id"] = id, ["no"] = $"DN-{id:0000}", ["_stid"] = L(st, "StockTransferID"), ["_wid"] = L(st, "_wid"), ["Date"] = Now(), ["SignedBy"] = S(q.Body, "SignedBy"),
-        ["SignatureJson"] = S(q.Body, "SignatureJson"), ["User"] = S(q.User, "Username"), ["_amended"] = true, ["_lines"] = new JsonArray(done.ToArray()) });
-    (st["SignedBy"], st["DespatchDate"]) = (S(q.Body, "SignedBy"), Now());
+    var dn = Add("despatches", new() { ["id"] = id, ["no"] = $"DN-{id:0000}", ["_stid"] = L(st, "StockTransferID"), ["_wid"] = L(st, "_wid"), ["Date"] = Now(), ["SignedBy"] = S(sign, "SignedBy"),
+        ["SignatureJson"] = S(sign, "SignatureJson"), ["User"] = S(q.User, "Username"), ["_amended"] = true, ["_lines"] = new JsonArray(done.ToArray()) });
+    (st["SignedBy"], st["DespatchDate"]) = (S(sign, "SignedBy"), Now());
     return Json(DespatchResult(dn, st, string.Join(" ", errs)));
-});
+}
 Get("WABStockTransfer/GetStockTransferLines", q => StByRef(q.Q("TransferReference")) is not { } st ? Err(404, $"Stock transfer {q.Q("TransferReference")} not found.")
     : List(Rows("transit").Where(x => L(x, "_stid") == L(st, "StockTransferID")).GroupBy(x => L(x, "_lid")).Select(g => RecvLine(Line(g.Key), g.Sum(x => D(x, "q")), new()
     {
@@ -1624,6 +1634,9 @@ Post("WABStockTransfer/PostNewStockTransfer", q =>
         T("stockTransfers").Remove(st);
         return Err(422, err);
     }
+    if (!string.IsNullOrEmpty(S(h, "SignedBy")))   // signed when created: despatched at once
+        DespatchSt(q, st, Rows("allocations").Where(a => LinesOf("ST", id).Any(l => L(l, "id") == L(a, "_lid")))
+            .Select(a => (JsonNode)new JsonObject { ["fid"] = L(a, "_lid"), ["aid"] = L(a, "AllocationID"), ["bin"] = L(a, "_biid"), ["q"] = D(a, "Quantity") }).ToList(), h);
     return Json(StOut(st));
 });
 Post("WABStockTransfer/PostNewLinesToStockTransfer", q =>
@@ -2004,7 +2017,11 @@ JsonObject KitOut(JsonObject k)
     return o;
 }
 Get("WABKitting/GetAllocatedKits", q => List(Rows("kits").Where(k => !B(k, "_built") && L(k, "WarehouseID") == Wid(q)).Select(KitOut)));
-Get("WABKitting/GetBuiltKits", q => List(Rows("kits").Where(k => B(k, "_built") && L(k, "WarehouseID") == Wid(q)).Select(KitOut)));
+// Built kits, then (KitID 0) the free stock of items with a bill of materials that no built kit accounts for.
+Get("WABKitting/GetBuiltKits", q => List(Rows("kits").Where(k => B(k, "_built") && L(k, "WarehouseID") == Wid(q)).Select(KitOut).Concat(Rows("stockItems")
+    .Where(si => Rows("boms").Any(b => L(b, "_pid") == L(si, "sid"))).Select(si => (Si: si, Free: Rows("binItems").Where(bi => L(bi, "siid") == L(si, "sid") && L(bi, "_wid") == Wid(q)).Sum(Free)
+        - Rows("kits").Where(k => B(k, "_built") && L(k, "FinishedItemID") == L(si, "sid") && L(k, "WarehouseID") == Wid(q)).Sum(k => D(k, "FinishedItemQuantity"))))
+    .Where(x => x.Free > 0).Select(x => { var o = KitOut(new() { ["KitID"] = 0, ["FinishedItemID"] = L(x.Si, "sid"), ["FinishedItemQuantity"] = x.Free, ["WarehouseID"] = Wid(q) }); o["QuantityFree"] = x.Free; return o; }))));
 Get("WABKitting/GetKitLinesWithSmartPicking", q => Kit(q.L("KitID")) is { } k ? List(PickList(LinesOf("KIT", L(k, "KitID")), 3).Select(r => { r["KitLineID"] = L(r, "fid"); return r; }))
     : Err(404, $"Kit {q.Q("KitID")} not found."));
 Get("WABKitting/GetKitLines", q => PickedSerials(Ids(q.Body).Select(Line).Where(l => S(l, "_doc") == "KIT")));

@@ -33,6 +33,13 @@ namespace Xamarin.Forms.Platform.Android
             MainLooper.AfterAction += UpdateShownPages;
         }
 
+        /// <summary>The view's renderers lay it out in the bounds given, as the screen does before the user touches it.</summary>
+        public static void LayOut(VisualElement view, Rectangle bounds)
+        {
+            foreach (var v in new[] { view }.Concat(view.Descendants().OfType<VisualElement>())) v.IsPlatformEnabled = true;
+            view.Layout(bounds);
+        }
+
         static void Open(object dialog, Task answered)
         {
             lock (dialogs) dialogs.Add(dialog);

@@ -14,6 +14,14 @@ namespace Obbezo.WM.Classses
             if (quietly)
                 return false;
 
+            // A serial the server refused comes with its reasons: they are listed on SerialErrorList.
+            if (ex is Models.Classes.SerialSelectionExceptionShared serial && serial.Details != null)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new Views.SerialErrorList(serial.Details)));
+                WMSoundPlayer.PlaySound(WMSoundPlayer.Sounds.Error);
+                return true;
+            }
+
             MessagingService.Current.SendMessage("DisplayAlert", new MessagingServiceAlert
             {
                 Title = string.IsNullOrEmpty(actionThatFailed) ? "Error" : actionThatFailed,

@@ -1,12 +1,11 @@
-using Obbezo.WM.Controls;
+using Obbezo.WM.DataTemplates.PickedOnWave;
 
 namespace Obbezo.WM.DataTemplates
 {
     /// <summary>
-    /// Cells for picked serials to confirm, each with Remove.
+    /// Picked lines to confirm before despatch (a stock transfer's Picked tab), laid out as the lines picked on a wave.
     /// </summary>
-    public class PickConfirmSerialsDataTemplateSelector : BatchSerialDataTemplateSelector
+    public class PickConfirmSerialsDataTemplateSelector : PickedOnWaveDataTemplateSelector
     {
-        public PickConfirmSerialsDataTemplateSelector() : base(typeof(BatchSerialViewCell), typeof(SerialViewCell)) { }
     }
 }

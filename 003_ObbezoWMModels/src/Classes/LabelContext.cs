@@ -22,14 +22,14 @@ namespace Obbezo.WM.Models.Classes
         Despatch_GoodsOut,
         GoodsOut_Pick,
         Goods_In_PO,
-        Kit,
-        Kit_Scan_Out,
+        Kit = KitBookIn,
+        Kit_Scan_Out = 30,
         Kite,
         PurchaseOrder,
         PutAway,
         SOP,
-        WOFinishedItemBookIn,
-        WorksOrderBackFlush,
-        WorksOrder_Picking
+        WOFinishedItemBookIn = WOBookIn,
+        WorksOrderBackFlush = WOBookIn,
+        WorksOrder_Picking = WOPickingLabel
     }
 }

@@ -9,7 +9,7 @@ namespace Obbezo.WM.Models.POP;
 public class POPOrderReturnLine : ReceiveListItem, ISearchable<POPOrderReturnLine>
 {
     public long POPOrderReturnLineID => ForeignID;
-    public DateTime? DeliveryDate { get; set; }
+    [System.Runtime.Serialization.DataMember] public DateTime? DeliveryDate { get; set; }
     public bool IsDeliveryDateVisible => DeliveryDate.HasValue;
     public List<long> POPOrderReturnLineIDList => POPOrderReturnLineIDs;
     Func<POPOrderReturnLine, string, bool> ISearchable<POPOrderReturnLine>.SearchFunction => (c, s) => SearchFunction(c, s);

@@ -252,7 +252,8 @@ namespace Obbezo.WM.Models.Stock
 
         /// <summary>
         /// Adds a serial or batch, a batch already held taking the extra quantity; with validate the
-        /// server must accept it first. False when it is a serial already held or is refused.
+        /// server must accept it first; the selected quantity rises to the serials' total. False when it
+        /// is a serial already held or is refused.
         /// </summary>
         public async Task<bool> TryAddSerial(TraceableItem ti, bool validate = false)
         {
@@ -263,22 +264,23 @@ namespace Obbezo.WM.Models.Stock
                 TraceableItems.Add(ti);
             else
                 same.QuantitySelected += ti.QuantitySelected;
+            QuantitySelected = Math.Max(QuantitySelected, TraceableItemsQuantitySelected);
             NotifySerialsChanged();
             return true;
         }
 
         /// <summary>
         /// Sends the request for serials and waits until the serial screen calls back. Chosen items
-        /// are added, replace the current ones (replace), or are taken off (when the screen listed
-        /// the existing serials to reverse). Returns false when the screen closed without a choice.
+        /// are added, or replace the current ones (replace); the list screen hands back the whole
+        /// choice, the current ones included. Returns false when the screen closed without a choice.
         /// </summary>
         protected Task<bool> RequestSerials(SerialsRequiredArgs.Action action, decimal quantity, IEnumerable<TraceableItem> current, string message, bool replace = false, bool selectFromCurrent = false)
         {
             var done = new TaskCompletionSource<bool>();
             WeakReferenceMessenger.Default.Send(new SerialsRequiredArgs(action, AllocatedSerialValidationType, GoodsType, FunctionType, StockItem.TraceableType, this,
                 ValidationBinItem, AllocationIDs, quantity, ServerValidateSerial, ServerValidateMultipleSerials, null,
-                (tasks, removeChosen) => done.TrySetResult(tasks != null && TakeSerials(tasks.Select(t => t.Result).Where(t => t != null).ToList(), replace, removeChosen)),
-                selectFromCurrent, current, ShowUnAssignedTraceables, message)
+                (tasks, _) => done.TrySetResult(tasks != null && TakeSerials(tasks.Select(t => t.Result).Where(t => t != null).ToList(), replace)),
+                selectFromCurrent, current ?? [], ShowUnAssignedTraceables, message)
             {
                 ShowCurrentStockQuantityFigure = ShowCurrentStockQuantityFigure,
                 ShowQuantityAllocatedFigure = ShowQuantityAllocatedFigure,
@@ -287,22 +289,17 @@ namespace Obbezo.WM.Models.Stock
             return done.Task;
         }
 
-        private bool TakeSerials(List<TraceableItem> chosen, bool replace, bool removeChosen)
+        private bool TakeSerials(List<TraceableItem> chosen, bool replace)
         {
-            if (removeChosen)
-                chosen.ForEach(c => TraceableItems.Remove(TraceableItems.FirstOrDefault(t => t.IdentificationNo == c.IdentificationNo)));
-            else
+            if (replace)
+                TraceableItems.Clear();
+            foreach (var c in chosen)
             {
-                if (replace)
-                    TraceableItems.Clear();
-                foreach (var c in chosen)
-                {
-                    var same = TraceableItems.FirstOrDefault(t => t.IdentificationNo == c.IdentificationNo);
-                    if (same == null)
-                        TraceableItems.Add(c);
-                    else if (same != c)
-                        same.QuantitySelected += c.QuantitySelected;
-                }
+                var same = TraceableItems.FirstOrDefault(t => t.IdentificationNo == c.IdentificationNo);
+                if (same == null)
+                    TraceableItems.Add(c);
+                else if (same != c)
+                    same.QuantitySelected += c.QuantitySelected;
             }
             QuantitySelected = TraceableItemsQuantitySelected;
             NotifySerialsChanged();

@@ -18,9 +18,10 @@ namespace Obbezo.WM.Models.Stock
             ToDo = 0,
             Processed = 1,
             RequiresChecking = 2,
-            Checked,
-            Complete,
-            Open
+            // the code's names for the server's values: a recorded (counted) bin, and one still to count
+            Checked = Processed,
+            Complete = Processed,
+            Open = ToDo
         }
 
         /// <summary>

@@ -50,6 +50,14 @@ public sealed class Server : IDisposable
         return JsonNode.Parse(reply.Content.ReadAsStringAsync().Result);
     }
 
+    /// <summary>POST to a route as a user (a change made elsewhere, e.g. on another device); the reply's status.</summary>
+    public HttpStatusCode Post(string route, string json = "", string user = "demo", string password = "demo")
+    {
+        using var http = new HttpClient();
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.Latin1.GetBytes(user + ":" + password)));
+        return http.PostAsync(Url + route + (route.Contains('?') ? "&" : "?") + "companyID=1", new StringContent(json, Encoding.UTF8, "application/json")).Result.StatusCode;
+    }
+
     public void Dispose()
     {
         try { process.Kill(true); } catch (InvalidOperationException) { }
@@ -69,11 +77,12 @@ public abstract class JobTest : IDisposable
     readonly Process device;
     protected string Screen;
 
-    protected JobTest(string serverOptions = "", Action<string> seed = null)
+    /// <param name="deviceOptions">more DeviceHost options, e.g. "--timeout 3" where the app awaits a page the user closes</param>
+    protected JobTest(string serverOptions = "", Action<string> seed = null, string deviceOptions = "")
     {
         Server = new Server(serverOptions, seed);
         var dll = Path.Combine(Server.Root, "stubs/DeviceHost/bin/Debug/net10.0/DeviceHost.dll");
-        device = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{data}\" --end \"{End}\"")
+        device = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{data}\" --end \"{End}\" {deviceOptions}")
         { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false });
         device.ErrorDataReceived += (_, _) => { };
         device.BeginErrorReadLine();

@@ -72,7 +72,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 				Item("Despatch Stock Transfers", Permissions.AccessStockTransferDespatch, () => new DespatchStockTransfersList()),
 				Item("Receive Stock Transfers", Permissions.AccessStockTransferReceipt, () => new ReceiveStockTransferSelection()),
 				Item("Despatch Packages", Permissions.AccessDespatchPackages, () => new Views.SOP.SOPDespatchPackages()),
-				Item("Stock Enquiry", null, () => new Views.Stock.StockAndLocationEnquiry()),
+				Item("Stock Enquiry", null, () => new Views.Stock.StockAndLocationEnquiry(ShowShippingContainerSelection: true)),
 				Item("Add Stock", Permissions.AccessAddStock, () => new Views.Stock.AddStock()),
 				Item("Put Away", Permissions.AccessPutAway, () => new Views.Stock.TransferStockBinSelection(StockListReason.Putaway)),
 				Item("Transfer Stock", Permissions.AccessSingleItemTransfer, () => new Views.Stock.TransferStockBinSelection(StockListReason.SingleItemStockTransfer)),

@@ -215,7 +215,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 
         /// <summary>
         /// Writes each setting under the same key it is loaded from, creating the record when
-        /// absent. The serial connection is restarted only after all three writes finish, so the
+        /// absent. The serial connection is restarted only after all four writes finish, so the
         /// restart happens after the new values are stored. If a write throws, the restart does not
         /// happen.
         /// </summary>
@@ -238,6 +238,12 @@ namespace Obbezo.WM.ViewModels.Infrastructure
             {
                 setting.Key = "ContinuousReadInteval";
                 setting.Value = ContinuousReadInteval;
+            });
+
+            await LocalRepo.CreateUpdateRecord<Setting>(c => c.Key == "WeighingMask", setting =>
+            {
+                setting.Key = "WeighingMask";
+                setting.Value = Mask;
             });
 
             var spm = DependencyService.Get<ISerialPortManager>();

@@ -93,9 +93,10 @@ namespace Obbezo.WM.ViewModels.Issue
 				switch (barcode.Type)
 				{
 					case BarcodeType.Bin:
-					case BarcodeType.Location:
 						BinName = barcode.DisplayName;
-						ActiveRequest.StockItem = null;
+						if (ListItems.Contains(ActiveRequest))
+							ActiveRequest = new InternalIssue { Action = ActiveRequest.Action, SiJcJob = ActiveRequest.SiJcJob, SiJcChd = ActiveRequest.SiJcChd, SiJcPhaseID = ActiveRequest.SiJcPhaseID, SiJcStageID = ActiveRequest.SiJcStageID,
+								SiJcActivityID = ActiveRequest.SiJcActivityID, InternalArea = ActiveRequest.InternalArea, IssueDate = ActiveRequest.IssueDate, Reference = ActiveRequest.Reference, SecondReference = ActiveRequest.SecondReference, ShowUnAssignedTraceables = false };
 						break;
 					case BarcodeType.PlantScannedSageId:
 					case BarcodeType.StockItemScannedSageId:

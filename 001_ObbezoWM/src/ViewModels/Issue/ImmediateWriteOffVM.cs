@@ -125,12 +125,12 @@ namespace Obbezo.WM.ViewModels.Issue
 			{
 				switch (barcode.Type)
 				{
-					// A new bin clears the active item so the next item scan is looked up fresh
-					// against that bin.
+					// A new bin starts a new line (a listed line keeps its item) so the next item
+					// scan is looked up fresh against that bin.
 					case BarcodeType.Bin:
-					case BarcodeType.Location:
 						BinName = barcode.DisplayName;
-						ActiveRequest.StockItem = null;
+						if (ListItems.Contains(ActiveRequest))
+							ActiveRequest = new Models.Objects.WriteOff.Requests.WriteOff { WriteOffCategory = ActiveRequest.WriteOffCategory, WriteOffDate = ActiveRequest.WriteOffDate, Reference = ActiveRequest.Reference, SecondReference = ActiveRequest.SecondReference, ShowUnAssignedTraceables = false };
 						break;
 					case BarcodeType.PlantScannedSageId:
 					case BarcodeType.StockItemScannedSageId:

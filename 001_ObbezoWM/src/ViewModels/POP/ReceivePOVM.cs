@@ -1188,7 +1188,6 @@ namespace Obbezo.WM.ViewModels.POP
                             break;
                         }
                     case BarcodeType.Bin:
-                    case BarcodeType.Location:
                         throw new DontLogWithAppCenterException($"Location {Barcode.DisplayName} is not a valid selection.");
                     // unrecognised barcode - look it up, otherwise ask user if they wish to create it
                     case BarcodeType.Unknown:

@@ -571,6 +571,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         }
                     case BarcodeType.GS1128:
                     case BarcodeType.IJBarcodeFormat:
+                    case BarcodeType.StockItem:
                         var List = ReceiptItems.Where(w => w.StockItemID == Barcode.ForeignID).ToList();
                         ReceiveListItem rli = null;
                         if (List.Count > 0)

@@ -197,6 +197,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             WMSoundPlayer.Sounds.Error);
                         break;
                     case BarcodeType.ShippingContainer:
+                    case BarcodeType.Pallet:
                         await this.SelectSOPByPalletNo(barcode);
                         break;
                     default:

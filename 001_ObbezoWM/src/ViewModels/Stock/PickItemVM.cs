@@ -762,7 +762,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 await CheckAutoConfirm();
 
-                SelectSerialsVM.RefreshCommand.Execute(null);
+                SelectSerialsVM?.RefreshCommand.Execute(null);
             }
 
             if (e.PropertyName == BinItemSelection.FIELD_QUANTITY_SELECTED || e.PropertyName == "SerialList")

@@ -151,6 +151,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
                 await LoadAction(async () => await DataService.AddDefaultImage(StockItem.ItemCode, file.GetStream()), "Saving Image");
                 StockItem.StockImageExists = true;
+                await LocalRepo.Update(StockItem, false);
                 await LoadData(true);
             }
             catch (Exception ex) { AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex); }

@@ -183,7 +183,7 @@ namespace Obbezo.WM.ViewModels.Stock
 				{
 					switch (barcode.Type)
 					{
-						case BarcodeType.Stock:
+						case BarcodeType.StockItem:
 						case BarcodeType.StockBin:
 							// Both Stock and StockBin barcodes are matched by ForeignID against
 							// the stock item IDs of the lines listed for this bin.

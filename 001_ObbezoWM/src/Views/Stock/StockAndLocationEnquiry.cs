@@ -78,9 +78,10 @@ namespace Obbezo.WM.Views.Stock
 
                 switch (barcode.Type)
                 {
-                    // Unrecognised and capacity barcodes are tried as batch or serial numbers,
+                    // Unrecognised, batch/serial and capacity barcodes are tried as batch or serial numbers,
                     // which falls back to a local barcode lookup when no traceable item matches.
                     case BarcodeType.Unknown:
+                    case BarcodeType.Serial:
                     case BarcodeType.Capacity:
                         
                         await OpenTraceableEnquiry(barcode);
