@@ -2070,7 +2070,7 @@ Post("WABKitting/DisassembleKit", q =>
 Get("WABKitting/GetKitStockItem", q => Item(q.L("StockItemID")) is { } si && Rows("boms").Any(b => L(b, "_pid") == L(si, "sid")) ? Json(new JsonObject
 {
     ["si"] = L(si, "sid"), ["bi"] = 0, ["wi"] = Wid(q), ["qs"] = 0, ["ti"] = new JsonArray(), ["cdbn"] = null,
-    ["cp"] = new JsonArray(Rows("boms").Where(b => L(b, "_pid") == L(si, "sid")).Select(b => (JsonNode)RecvLine(new JsonObject { ["id"] = L(b, "siid"), ["siid"] = L(b, "siid") }, D(b, "q"), new() { ["IsLimitToExpectedQuantity"] = false })).ToArray())
+    ["cp"] = new JsonArray(Rows("boms").Where(b => L(b, "_pid") == L(si, "sid")).Select(b => (JsonNode)RecvLine(new JsonObject { ["id"] = L(b, "siid"), ["siid"] = L(b, "siid") }, D(b, "q"), new() { ["IsLimitToExpectedQuantity"] = false, ["QuantityForContainer"] = D(b, "q") })).ToArray())
 }) : Err(404, $"Kit stock item {q.Q("StockItemID")} not found."));
 // Takes built items out of their bin item (bi, with serials ti) and books the components (cp) into bin "cdbn".
 Post("WABKitting/DisassembleKitStockItem", q =>

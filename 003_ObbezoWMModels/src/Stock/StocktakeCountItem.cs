@@ -72,7 +72,7 @@ namespace Obbezo.WM.Models.Stock
         }
 
         [DataMember]
-        public override decimal QuantitySelected => base.QuantitySelected;
+        public override decimal QuantitySelected { get => base.QuantitySelected; set => base.QuantitySelected = value; }
 
         [JsonIgnore]
         public Func<Models.Stock.StocktakeCountItem, string, bool> SearchFunction
