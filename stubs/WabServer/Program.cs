@@ -1142,7 +1142,7 @@ JsonObject PickRow(JsonObject a, JsonObject l, int pt)
 }
 void Doc(JsonObject o, JsonObject l, int pt, string code, string desc)
 {
-    (o["fid"], o["c"], o["d"], o["pt"], o["lt"], o["pd"]) = (L(l, "id"), code, desc, pt, L(l, "lt"), l["pd"]?.DeepClone());
+    (o["fid"], o["c"], o["d"], o["pt"], o["lt"], o["pd"], o["cw"]) = (L(l, "id"), code, desc, pt, L(l, "lt"), l["pd"]?.DeepClone(), B(Item(L(l, "siid")), "icw"));
     if (S(l, "_doc") == "SO") (o["soid"], o["sodoc"]) = (L(l, "_hid"), S(So(L(l, "_hid")), "no"));
     if (S(l, "_doc") == "WO") (o["woid"], o["wolid"]) = (L(l, "_hid"), L(l, "id"));
     if (S(l, "_doc") == "KIT") o["kid"] = L(l, "_hid");
@@ -1173,6 +1173,7 @@ JsonObject SoOut(JsonObject so)
     var alloc = lines.Sum(l => LineAllocs(L(l, "id")).Sum(a => D(a, "Quantity")));
     o["asid"] = alloc <= 0 ? 0 : alloc >= need ? 2 : 1;
     o["wp"] = Rows("waves").Any(w => w["_orders"]?.AsArray().Any(i => (long)i == L(so, "id")) == true && L(w, "pst") < 2);
+    o["iscw"] = lines.Any(l => B(Item(L(l, "siid")), "icw"));
     return o;
 }
 bool OpenSo(JsonObject so, long wid) => !B(so, "_ret") && L(so, "_wid") == wid && LinesOf("SO", L(so, "id")).Any(l => Open(l) > 0);
@@ -1849,10 +1850,12 @@ string UnIssue(Req q, long wolid, long biid, string toBin, decimal qty, JsonNode
     Log(q, "movements", new() { ["Type"] = "WorksOrderUnissue", ["LineID"] = wolid, ["BinItemID"] = L(to, "biid"), ["Quantity"] = qty });
     return null;
 }
+// Each row issues from its bin item ("bid"), else from the bin item its allocation is in.
 Post("WABWorksOrder/IssueWorksOrderAllocations", q =>
 {
     foreach (var r in q.Body as JsonArray ?? [])
-        if (IssueToLine(q, Line(L(r, "wolid")) ?? Line(L(Find("allocations", "AllocationID", L(r, "id")), "_lid")), Find("binItems", "biid", L(r, "bid")), D(r, "q"), r["serial"], L(r, "id")) is { } err) return Err(422, err);
+        if (IssueToLine(q, Line(L(r, "wolid")) ?? Line(L(Find("allocations", "AllocationID", L(r, "id")), "_lid")),
+            Find("binItems", "biid", L(r, "bid") > 0 ? L(r, "bid") : L(Find("allocations", "AllocationID", L(r, "id")), "_biid")), D(r, "q"), r["serial"], L(r, "id")) is { } err) return Err(422, err);
     return Results.Ok();
 });
 Post("WABWorksOrder/UnIssueWorksOrderItems", q => Done((q.Body as JsonArray ?? []).Select(r => UnIssue(q, L(r, "wolid"), L(r, "bid"), null, D(r, "q"), new JsonArray(

@@ -13,21 +13,15 @@ public enum BOMItemType
     Manufactured
 }
 
+/// <summary>
+/// The wire sends 0, 1 or 2; the other names are twins the screens use.
+/// </summary>
 public enum TraceableType
 {
     NonTraceable,
     Serial,
     Batch,
-    Basic,
-    BatchItem,
-    BatchNumber,
-    BatchSerial,
-    Complex,
-    FullPallet,
-    NoTraceableType,
-    NonSerial,
-    None,
-    NotTaraceable,
-    SerialNumber,
-    SerialNumbers
+    Basic = NonTraceable, None = NonTraceable, NoTraceableType = NonTraceable, NotTaraceable = NonTraceable, FullPallet = NonTraceable,
+    SerialNumber = Serial, SerialNumbers = Serial, NonSerial = Serial,
+    BatchItem = Batch, BatchNumber = Batch, BatchSerial = Batch, Complex = Batch
 }

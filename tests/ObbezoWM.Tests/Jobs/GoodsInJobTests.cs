@@ -19,6 +19,18 @@ public class GoodsInJobTests : JobTest
         settings.Add(new JsonObject { ["Key"] = "IsDMSAvailable", ["Value"] = "True" });
         settings.Add(new JsonObject { ["Key"] = "NCUserID", ["Value"] = "1" });
         File.WriteAllText(file, settings.ToJsonString());
+        // free kettles to return to the supplier (the seed's are all allocated to sales orders)
+        file = Path.Combine(data, "binItems.json");
+        var binItems = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+        binItems.Add(new JsonObject { ["biid"] = 1101, ["n"] = "B-01-01", ["siid"] = 2, ["qis"] = 5, ["bp"] = 20, ["_wid"] = 1 });
+        File.WriteAllText(file, binItems.ToJsonString());
+    }
+
+    /// <summary>Logs in and waits for the main menu (the application data loads for longer than the short idle wait).</summary>
+    void Menu()
+    {
+        LogIn();
+        for (var i = 0; i < 20 && !Screen.Contains("Log Out"); i++) Run("wait 1");
     }
 
     decimal Open(string route, string code) => Server.Get(route).AsArray().Where(l => (string)l["Code"] == code).Sum(l => (decimal)l["StockUnitExpectedQuantity"]);
@@ -28,13 +40,13 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ReceiveAPurchaseOrderWithSerialsLabelsAndAPhotoFillingItsPreAllocation()
     {
-        LogIn();
+        Menu();
         Run("tap Receive PO", "tap PO-2001", "tap 6", "answer 13", "tap 7", "scan SN-2001", "scan SN-2002", "tap OK", "tap 18");
         Assert.Contains("SN-2001, SN-2002 | Requested: 28/06/2024 | 3 | 2 | 2 of 2 identified", Screen);
         Assert.Contains("Hide Fully Received | 1", Screen);
         Run("tap 17", "answer Confirm Receipt", "type 1 SGRN-11", "tap Submit");
         Assert.Contains("Some items require label printing.", Screen);
-        Run("answer OK", "tap 17", "answer Print Labels", "tap Print", "tap 17", "answer Confirm Receipt");
+        Run("answer OK", "tap 18", "answer Print Labels", "tap Print", "tap 18", "answer Confirm Receipt");
         Assert.Contains("Some items will be over received.", Screen);
         Run("answer OK", "tap 7", "answer 4", "tap 18", "answer Confirm Receipt", "answer Yes");
         Assert.Contains("PO PO-2001 Received", Screen);
@@ -50,7 +62,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ASupplierBarcodeIsLearntAndTheReceivedStockIsIssuedToAWorksOrderLine()
     {
-        LogIn();
+        Menu();
         Run("tap Receive PO", "tap PO-2004", "scan SUP-BLEND-1");
         Assert.Contains("Barcode 'SUP-BLEND-1' not recognised for this order.", Screen);
         Run("answer Yes", "tap ACS/BLENDER", "scan 5012345678900", "scan SUP-BLEND-1");
@@ -67,7 +79,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ReceivePartOfAContainer()
     {
-        LogIn();
+        Menu();
         Run("tap Receive Container", "tap MSCU1234567", "scan 5012345678917", "scan 5012345678917");
         Assert.Contains("ACS/KETTLE | Electric Kettle | 16 | 2", Screen);
         Run("tap 7", "answer Confirm Receipt", "type 1 SGRN-C1", "tap Submit", "answer Yes");
@@ -83,22 +95,23 @@ public class GoodsInJobTests : JobTest
     public void DespatchAPOReturnButNotMoreThanIsToBeReturned()
     {
         var paint = InBin(4);
-        LogIn();
+        Menu();
         Run("tap PO Returns", "tap PR-3001", "scan 5012345678917", "scan 5012345678917", "scan 5012345678917");
         Assert.Contains("Stock Item 'ACS/KETTLE' cannot be over received.", Screen);
         Run("answer OK", "tap 5", "tap 4", "answer 3", "tap OK", "tap 10");
         Assert.Contains("3 x Paint 5L White", Screen);
         Run("answer Yes");
-        Assert.Contains("PO PR-3001 Despatched", Screen);
+        Assert.True(Screen.Contains("PO PR-3001 Despatched"), Screen);
 
         Assert.Empty(Server.Get("WABPOP/GetPurchaseOrderReturns?WarehouseID=1").AsArray());
         Assert.Equal(paint - 3, InBin(4));
+        Assert.Equal(3, InBin(2, "B-01-01"));
     }
 
     [Fact]
     public void ReceiveASalesOrderReturnFoundByItsPalletWithAPhoto()
     {
-        LogIn();
+        Menu();
         Run("tap SOP Returns", "scan RPAL-0001");
         Assert.Contains("SOP Return - SR-2002", Screen);
         Run("back", "tap SR-2001", "scan 5012345678917", "scan 5012345678917", "tap 6", "answer 1", "scan SN-0999", "tap 8");
@@ -113,7 +126,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void RaiseANonConformanceFromGoodsInAndFromInspection()
     {
-        LogIn();
+        Menu();
         Run("tap Receive PO", "tap PO-2001", "tap 17", "answer Raise NC", "tap BAT/PAINT-5L");
         Assert.Contains("Non conformance: PO PO-2001", Screen);
         Assert.Contains("{Damaged | Wrong item | Short delivered}", Screen);

@@ -32,4 +32,46 @@ public class SalesJobTests : JobTest
         Assert.Equal(20, InBin(1, "A-01-01"));
         Assert.Equal(12, InBin(2, "A-01-02"));
     }
+
+    [Fact]
+    public void AmendADespatchPutsWhatDidNotGoBackInItsBin()
+    {
+        LogIn();
+        Run("tap Amend Despatch", "tap SO-1009", "tap 4", "answer 1", "tap 5");
+        Assert.Contains("Would you like to amend despatch of these items?", Screen);
+        Run("answer Yes");
+        Assert.Contains("No SOPs with items to despatch.", Screen);
+        Assert.Empty(Server.Get("WABSOP/GetAmendDespatchList").AsArray());
+        Assert.Equal(25, InBin(1, "A-01-01"));
+    }
+
+    [Fact]
+    public void AWeighingScaleDespatchTakesTheQuantityFromTheScale()
+    {
+        LogIn();
+        Run("tap Weighing Scales Despatch");
+        Assert.DoesNotContain("SO-1001 |", Screen);
+        Run("tap SO-1201", "tap 2", "tap CW/CHEESE", "scale Gross Wt 2.460 kg");
+        Assert.Contains("2.46 / 2.5", Screen);
+        Run("tap 7", "answer Complete Pick", "tap 3", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes",
+            "tap 4", "tap StopTapButton", "answer Despatch All Packed Items");
+        Assert.Contains("are you sure you want to part-despatch this order?", Screen);
+        Run("answer Yes");
+        Assert.Contains("SOP SO-1201 Despatched", Screen);
+        Assert.Equal(47.54m, InBin(1201, "B-01-01"));
+    }
+
+    [Fact]
+    public void PickAWaveThenPackAndDespatchIt()
+    {
+        LogIn();
+        Run("tap Wave Pick", "tap WV-0001", "scan A-01-02", "tap 5", "answer 1", "tap 7", "tap ACS/BLENDER", "tap 5", "answer 1", "tap 8");
+        Assert.Contains("Item ACS/BLENDER Picked", Screen);
+        Run("back", "back", "tap Wave Pack", "tap WV-0001", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes",
+            "tap 2", "tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
+        Assert.Contains("SOP WV-0001 Despatched", Screen);
+        var despatched = Server.Get("WABSOP/GetAmendDespatchList").AsArray().Select(s => (string)s["no"]).ToList();
+        Assert.Contains("SO-1005", despatched);
+        Assert.Contains("SO-1006", despatched);
+    }
 }

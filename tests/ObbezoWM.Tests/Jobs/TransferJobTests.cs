@@ -1,0 +1,121 @@
+using Xunit;
+
+namespace ObbezoWM.Tests.Jobs;
+
+/// <summary>Stock transfers between warehouses, hire transfers and stocktakes (issue 13), from the main menu of the started program.</summary>
+public class TransferJobTests : JobTest
+{
+    internal const string Toaster = "5012345613010", Mug = "5012345613027";
+
+    decimal InBin(string item, string bin) =>
+        Server.Get($"WABStockItem/GetBinItems?stockItemID={item}").AsArray().Where(b => (string)b["n"] == bin).Sum(b => (decimal)b["qis"]);
+
+    [Fact]
+    public void ANewTransferIsPickedPackedAndDespatched()
+    {
+        LogIn();
+        Run("tap Despatch Stock Transfers", "tap 7", "tap North Depot", "type 5 Tools for North", "tap 2", "tap 4",
+            "scan C-13-01", $"scan {Toaster}", "tap 5", "answer 3", "tap 7", "tap 5", "scan C-13-01", $"scan {Mug}", $"scan {Mug}", "tap 7");
+        Assert.Contains("ACS/TOASTER | 3 | Toaster | C-13-01", Screen);
+        Assert.Contains("ACS/MUG | 2 | Mug | C-13-01", Screen);
+        Run("tap 7");
+        Assert.Contains("Transfer - ST-1302 > Info", Screen);
+
+        Run("tap 2", "tap 6", $"scan {Toaster}", $"scan {Toaster}", $"scan {Toaster}", "tap 7", "tap 6", $"scan {Toaster}");
+        Assert.Contains("Item ACS/TOASTER is not currently being picked, please pick Item ACS/MUG", Screen);
+        Run("answer Ok", $"scan {Mug}", $"scan {Mug}", "tap 7", "tap 3");
+        Assert.Contains("ACS/MUG | Picked:ST | Mug | 2", Screen);
+        Run("tap 8", "answer Pack All Picked Items", "answer Yes", "tap 4");
+        Assert.Contains("ACS/TOASTER", Screen);
+        Run("tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
+        Assert.Contains("Stock Transfer ST-1302 Despatched", Screen);
+
+        Assert.Equal(17m, InBin("1301", "C-13-01"));
+        Assert.Contains(Server.Get("WABStockTransfer/GetStockTransfersToReceive?warehouseID=2").AsArray(), t => (string)t["Reference"] == "ST-1302");
+    }
+
+    [Fact]
+    public void ATransferIsReceivedIntoTheBinScanned()
+    {
+        LogIn();
+        Run("tap Receive Stock Transfers", "tap ST-1301", "tap 2", $"scan {Toaster}", $"scan {Toaster}", "scan 5012345678917");
+        Assert.Contains("Stock Item 'ACS/KETTLE' not found on this transfer.", Screen);
+        Run("answer OK", $"scan {Toaster}", $"scan {Toaster}", $"scan {Mug}", $"scan {Mug}", "tap 11",
+            "answer Confirm Receipt (Direct to Bin)", "answer Yes", "scan C-13-01");
+        Assert.Contains("Transfer ST-1301 Received", Screen);
+
+        Assert.Equal(24m, InBin("1301", "C-13-01"));
+        Assert.Equal(14m, InBin("1302", "C-13-01"));
+        Assert.DoesNotContain(Server.Get("WABStockTransfer/GetStockTransfersToReceive").AsArray(), t => (string)t["Reference"] == "ST-1301");
+    }
+
+    [Fact]
+    public void HireTransfersAreDespatchedAndReceivedByScanningTheirAssets()
+    {
+        LogIn();
+        Run("tap Despatch Hire Transfers", "tap HT-0001", "scan FA-001", "scan FA-002");
+        Assert.Contains("[x] (FA-002)", Screen);
+        Run("tap OK");
+        Assert.Contains("No hire transfers to despatch.", Screen);
+        Run("back", "tap Receive Hire Transfers", "tap HT-0002", "scan FA-004", "tap OK");
+
+        var sent = Server.Get("WABHire/GetObbezoHMTransfersToReceive?warehouseID=2").AsArray().Single(t => (string)t["hrn"] == "HT-0001");
+        Assert.All(sent["ti"].AsArray(), i => Assert.Equal((long)i["rq"], (long)i["ds"]));
+        var received = Server.Get("WABHire/GetObbezoHMTransfersToReceive").AsArray().Single(t => (string)t["hrn"] == "HT-0002");
+        Assert.Equal([0L, 4L], received["ti"].AsArray().Select(i => (long)i["rc"]));
+    }
+
+    [Fact]
+    public void ABinIsCountedAndTheStockTakesTheCounts()
+    {
+        LogIn();
+        Run("tap Stocktake", "tap Aisle C count", "scan C-13-01", $"scan {Toaster}", $"scan {Toaster}", "scan 5012345678917");
+        Assert.Contains("Item not under Stocktake in this location", Screen);
+        Run("answer OK", "tap 5", "answer 18", "tap 9", "answer 13", "tap Confirm", "answer Yes");
+        Assert.Contains("Bin Stocktake Complete - C-13-01", Screen);
+
+        var counts = Server.Get("WABStocktake/GetStocktakeItems?StocktakeID=1301&BinName=C-13-01").AsArray();
+        Assert.Equal([(20m, 18m), (12m, 13m)], counts.Select(c => ((decimal)c["QuantityExpected"], (decimal)c["QuantitySelected"])));
+        Assert.Equal(18m, InBin("1301", "C-13-01"));
+        Assert.DoesNotContain(Server.Get("WABStocktake/GetActiveStocktakes").AsArray(), s => (long)s["StocktakeID"] == 1301);
+    }
+
+    [Fact]
+    public void ADynamicCountOfABinTakesFoundStock()
+    {
+        LogIn();
+        Run("tap Dynamic Stocktake", "tap 3", "scan C-13-01", "answer Yes", "tap C-13-01", "tap 6", "answer 19", "tap 11", "answer 12",
+            "tap Add Found Item", "scan 5012345678900", "scan 5012345678900", "tap Confirm");
+        Assert.Contains("ACS/BLENDER | Each | 0 | Kitchen Blender | 2", Screen);
+        Run("tap Confirm");
+        Assert.Contains("No stock items selected to confirm.", Screen);
+        Run("answer OK", "tap 4", "tap 9", "tap 14", "tap Confirm", "answer Yes");
+        Assert.Contains("Bin Stocktake Complete - C-13-01", Screen);
+
+        Assert.Equal(19m, InBin("1301", "C-13-01"));
+        Assert.Equal(12m, InBin("1302", "C-13-01"));
+        Assert.Equal(2m, InBin("1", "C-13-01"));
+    }
+}
+
+/// <summary>With SignAtStockTransferDespatch on, a new transfer is signed for and despatched as it is created.</summary>
+public class SignedTransferJobTests : JobTest
+{
+    public SignedTransferJobTests() : base("", data => File.WriteAllText(Path.Combine(data, "settings.json"),
+        File.ReadAllText(Path.Combine(data, "settings.json")).TrimEnd().TrimEnd(']') + ", { \"Key\": \"SignAtStockTransferDespatch\", \"Value\": \"True\" }]")) { }
+
+    [Fact]
+    public void ASignedNewTransferIsDespatchedAtOnce()
+    {
+        LogIn();
+        Run("tap Despatch Stock Transfers", "tap 7", "tap North Depot", "type 5 Signed set", "tap 2", "tap 4",
+            "scan C-13-01", $"scan {TransferJobTests.Toaster}", "tap 7", "tap 6", "answer Yes");
+        Assert.Contains("[ Submit ] (disabled)", Run("type 1 J Smith"));
+        Run("sign", "tap Submit");
+        Assert.Contains("Transfer ST-1302 Created/Despatched", Screen);
+
+        var sent = Server.Get("WABStockTransfer/GetStockTransfersToReceive?warehouseID=2").AsArray().Single(t => (string)t["Reference"] == "ST-1302");
+        Assert.Equal("J Smith", (string)sent["SignedBy"]);
+        Assert.Equal(19m, Server.Get("WABStockItem/GetBinItems?stockItemID=1301").AsArray().Sum(b => (decimal)b["qis"]));
+    }
+}
