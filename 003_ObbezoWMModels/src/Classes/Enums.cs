@@ -227,7 +227,6 @@ namespace Obbezo.WM.Models.Classes.Enums
         Transfer,
         TransferCreateOffline,
         TransferList,
-        UnIssueWorksOrder,
         Unknown,
         ViewingStockBin,
         WarehouseTransfer,
@@ -235,7 +234,8 @@ namespace Obbezo.WM.Models.Classes.Enums
         WaveByStockItem,
         WavePutAwayTask,
         WorksOrder,
-        WorksOrderPutBack
+        WorksOrderPutBack,
+        UnIssueWorksOrder = WorksOrderUnissue
     }
 
     public enum SuccessResult
