@@ -1444,9 +1444,18 @@ Post("WABSOP/CreateObbezoWABWaveForOrders", q =>
     foreach (var no in nos) if (AddToWave(w, no, out _) is { } err) { T("waves").Remove(w); return Err(422, err); }
     return Json(WaveOut(w));
 });
-IResult AddOrder(JsonObject w, string no, string what) => w == null ? Err(404, $"{what} not found.") : AddToWave(w, no, out var st) is { } err ? Err(422, err) : Json(WaveOut(w, st));
-Post("WABSOP/AddSalesOrderToObbezoWABWave", q => AddOrder(Wave(q.L("ObbezoWABWaveID")), q.Q("SOPOrderNumber"), $"Wave {q.Q("ObbezoWABWaveID")}"));
-Post("WABSOP/AddSalesOrderToPDPick", q => AddOrder(Wave(q.L("PDPickID")) is { } w && B(w, "_pd") ? w : null, q.Q("SOPOrderNumber"), $"PD pick {q.Q("PDPickID")}"));
+// Wave id 0 starts a new wave with the order (dropped again if refused); the reply's SOPs hold the order just added.
+IResult AddOrder(Req q, long id, bool pd, string what)
+{
+    var w = id == 0 ? NewWave(q, null, pd) : Wave(id) is { } x && B(x, "_pd") == pd ? x : null;
+    if (w == null) return Err(404, $"{what} {id} not found.");
+    if (AddToWave(w, q.Q("SOPOrderNumber"), out var st) is { } err) { if (id == 0) T("waves").Remove(w); return Err(422, err); }
+    var o = WaveOut(w, st);
+    o["SOPs"] = new JsonArray(SoOut(SoByNo(q.Q("SOPOrderNumber"))));
+    return Json(o);
+}
+Post("WABSOP/AddSalesOrderToObbezoWABWave", q => AddOrder(q, q.L("ObbezoWABWaveID"), false, "Wave"));
+Post("WABSOP/AddSalesOrderToPDPick", q => AddOrder(q, q.L("PDPickID"), true, "PD pick"));
 Post("WABPick/CompleteWave", q =>
 {
     if (Wave(q.L("ObbezoWABWaveID")) is not { } w) return Err(404, $"Wave {q.Q("ObbezoWABWaveID")} not found.");
@@ -1810,7 +1819,13 @@ JsonObject Finished(JsonObject f)
 Get("WABWorksOrder/GetWorksOrderFinishedStockItem", q => Rows("woFinished").FirstOrDefault(f => L(f, "SiWorksOrderID") == q.L("WorksOrderID") && L(f, "StockItemID") == q.L("StockItemID")) is { } f
     ? Json(Finished(f)) : Err(404, $"Works order {q.Q("WorksOrderID")} has no finished item {q.Q("StockItemID")}."));
 Get("WABWorksOrder/GetWorksOrderFinishedItems", q => List(Rows("woFinished").Where(f => L(f, "SiWorksOrderID") == q.L("WorksOrderID")).Select(Finished)));
-Get("WABWorksOrder/GetWorksOrderFinishedItemsForBackflush", q => List(Rows("woFinished").Where(f => L(f, "SiWorksOrderID") == q.L("WorksOrderID") && D(f, "TotalQuantity") > D(f, "BookedQuantity")).Select(Finished)));
+// For a backflush each finished item carries its traceable components (one finished item's worth), whose serials are chosen.
+Get("WABWorksOrder/GetWorksOrderFinishedItemsForBackflush", q => List(Rows("woFinished").Where(f => L(f, "SiWorksOrderID") == q.L("WorksOrderID") && D(f, "TotalQuantity") > D(f, "BookedQuantity")).Select(f =>
+{
+    var o = Finished(f);
+    o["ComponentTraceableItems"] = new JsonArray(Bom(q, Item(L(f, "StockItemID")), 1).Where(c => L(c["StockItem"], "tt") != 0).ToArray());
+    return o;
+})));
 // Issues stock from a bin to a works order line: the allocation sent (else the line's in that bin, else free stock).
 string IssueToLine(Req q, JsonObject l, JsonObject bi, decimal qty, JsonNode serials, long aid, long reason = 0)
 {
@@ -1928,8 +1943,13 @@ Get("WABWorksOrder/GetTraceableItemsFromBOM", q =>
 {
     if (Item(q.L("StockItemID")) is not { } fg) return Err(404, $"Stock item {q.Q("StockItemID")} not found.");
     var qty = decimal.TryParse(q.Q("quantity")?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 1;   // sent in the device's culture
+    return List(Bom(q, fg, qty));
+});
+// The components of qty of a finished item, each from the bin named (else its bin with the most free stock).
+IEnumerable<JsonObject> Bom(Req q, JsonObject fg, decimal qty)
+{
     var wid = Wid(q);
-    return List(Rows("boms").Where(b => L(b, "_pid") == L(fg, "sid")).Select(b =>
+    return Rows("boms").Where(b => L(b, "_pid") == L(fg, "sid")).Select(b =>
     {
         var bins = Rows("binItems").Where(x => L(x, "_wid") == wid && L(x, "siid") == L(b, "siid") && !Picked(S(x, "n")) && !Packed(S(x, "n"))).ToList();
         var bi = bins.FirstOrDefault(x => Same(S(x, "n"), q.Q("SourceBinName")) && Free(x) > 0) ?? bins.OrderByDescending(Free).FirstOrDefault();
@@ -1937,8 +1957,8 @@ Get("WABWorksOrder/GetTraceableItemsFromBOM", q =>
         var o = bi == null ? new JsonObject { ["StockItem"] = Pub(item), ["StockItemID"] = L(item, "sid"), ["TraceableItems"] = new JsonArray(), ["sqr"] = D(b, "q") * qty } : Sel(bi, D(b, "q") * qty);
         (o["bflt"], o["ficd"], o["whid"], o["whnm"], o["c"], o["d"], o["fid"]) = (L(item, "bit") is 1 or 2 ? 2 : 0, S(fg, "c"), wid, S(Find("warehouses", "WarehouseID", wid), "Name"), S(item, "c"), S(item, "n"), L(item, "sid"));
         return o;
-    }));
-});
+    });
+}
 // Books the finished item and consumes its components: the component picks sent (bin, q, serials), else by BOM from free stock.
 IResult Backflush(Req q, JsonObject wo)
 {

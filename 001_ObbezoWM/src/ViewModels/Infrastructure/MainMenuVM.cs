@@ -76,7 +76,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 				Item("Add Stock", Permissions.AccessAddStock, () => new Views.Stock.AddStock()),
 				Item("Put Away", Permissions.AccessPutAway, () => new Views.Stock.TransferStockBinSelection(StockListReason.Putaway)),
 				Item("Transfer Stock", Permissions.AccessSingleItemTransfer, () => new Views.Stock.TransferStockBinSelection(StockListReason.SingleItemStockTransfer)),
-				Item("Warehouse Transfer", Permissions.AccessWarehouseTransfer, () => new Views.Stock.TransferStockBinSelection(StockListReason.CrossWarehouseTransfer)),
+				Item("Warehouse Transfer", Permissions.AccessWarehouseTransfer, () => new TransfersList(StockListReason.WarehouseTransfer)),
 				Item("Transfers", Permissions.AccessMultiItemTransfer, () => new TransfersList(StockListReason.TransferCreateOffline)),
 				Item("Inspect Stock", Permissions.InspectStock, () => new Views.Stock.TransferStockBinSelection(StockListReason.InspectionRequired)),
 				Item("Replenishment", Permissions.AccessReplenishment, () => new Views.Stock.ReplenishmentSelection()),

@@ -45,6 +45,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     case Models.Infrastructure.BarcodeType.UPCA:
                     case Models.Infrastructure.BarcodeType.UPCE:
                     case Models.Infrastructure.BarcodeType.RSS14:
+                    case Models.Infrastructure.BarcodeType.Unknown: // a sales order number on its own
                         // this is a "wave" type barcode, otherwise it will be ignored
                         await LoadAction(async () =>
                         {
