@@ -260,9 +260,10 @@ JsonObject BoxSel(JsonObject b)
 {
     var c = Find("shippingContainers", "pid", L(b, "_pid"));
     var t = Find("traceableItems", "tbiid", L(b, "_tbiid"));
+    var a = Allocs(L(b, "_biid")).FirstOrDefault(x => L(x, "_pid") == L(b, "_pid"));   // what the box was packed for
     return Sel(Find("binItems", "biid", L(b, "_biid")), D(b, "q"), new()
     {
-        ["biid"] = L(b, "id"), ["pid"] = L(c, "pid"), ["pno"] = S(c, "n"), ["bsr"] = S(c, "sr"), ["sct"] = L(c, "sc"), ["iplp"] = B(c, "islp"),
+        ["fid"] = L(a, "_lid"), ["ar"] = S(a, "Reference"), ["biid"] = L(b, "id"), ["pid"] = L(c, "pid"), ["pno"] = S(c, "n"), ["bsr"] = S(c, "sr"), ["sct"] = L(c, "sc"), ["iplp"] = B(c, "islp"),
         ["TraceableItems"] = new JsonArray(t == null ? [] : [TraceOut(t, D(b, "q"))])
     });
 }
@@ -407,8 +408,8 @@ string Receive(JsonObject bi, decimal q, IEnumerable<JsonObject> serials, bool d
 }
 static string Date(string d) => DateTime.TryParse(d, out var v) && v.Year > 1 ? v.ToString("s") : null;
 void Log(Req q, string table, JsonObject row) { (row["User"], row["Time"]) = (S(q.User, "Username"), DateTime.Now.ToString("s")); Add(table, row); }
-// Read-only view of the print log and the uploads for the tests (no client route shows them): WABLog/Get?table=printLog|uploads.
-Get("WABLog/Get", q => q.Q("table") is "printLog" or "uploads" ? List(Rows(q.Q("table"))) : Err(404, $"No log '{q.Q("table")}'."));
+// Read-only view of the print log, the uploads and the stock movements for the tests (no client route shows them): WABLog/Get?table=printLog|uploads|movements.
+Get("WABLog/Get", q => q.Q("table") is "printLog" or "uploads" or "movements" ? List(Rows(q.Q("table"))) : Err(404, $"No log '{q.Q("table")}'."));
 
 // Print requests go to the print log (printer, label, quantity); the user's default printer of that kind when none is named.
 string Print(Req q, string printer, string kind, string label, decimal qty, string reference)
@@ -780,10 +781,11 @@ Post("WABStockItem/PostShippingItemDetails", q =>
             var elsewhere = Rows("boxItems").Where(b => L(b, "_biid") == L(bi, "biid") && L(b, "_pid") != L(c, "pid")).Sum(b => D(b, "q"));
             if (D(bi, "qis") - elsewhere < lines.Where(y => L(y, "bin") == L(x, "bin")).Sum(y => D(y, "q"))) return Err(422, $"Only {D(bi, "qis") - elsewhere} of {S(Item(L(bi, "siid")), "c")} in bin {S(bi, "n")} can go into {S(c, "n")}.");
         }
+        var kept = Rows("boxItems").Where(b => L(b, "_pid") == L(c, "pid")).ToList();   // an amended line keeps its id (screens hold it)
         Drop("boxItems", b => L(b, "_pid") == L(c, "pid"));
         foreach (var x in lines) Add("boxItems", new()
         {
-            ["id"] = NextId("boxItems", "id"), ["_pid"] = L(c, "pid"), ["_biid"] = L(x, "bin"), ["q"] = D(x, "q"),
+            ["id"] = kept.FirstOrDefault(b => L(b, "_biid") == L(x, "bin")) is { } k ? L(k, "id") : NextId("boxItems", "id"), ["_pid"] = L(c, "pid"), ["_biid"] = L(x, "bin"), ["q"] = D(x, "q"),
             ["_tbiid"] = L(Traces(L(x, "bin")).FirstOrDefault(t => L(t, "tiid") == L(x, "ti")), "tbiid")
         });
         if (lines.Count > 0) c["cb"] = S(Find("binItems", "biid", L(lines[0], "bin")), "n");
@@ -809,7 +811,7 @@ Post("WABStockItem/LoadShippingContainerOnTo", q =>
     return Results.Ok();
 });
 Post("WABStockItem/TransferShippingContainer", q => Find("shippingContainers", "pid", L(q.Body, "scid")) is null ? Err(404, $"Shipping container {L(q.Body, "scid")} not found.")
-    : Receipt(q, q.Body?["ReceiptItems"], (12, 10, 4), r => { if (L(r, "tsscc") == 0 && L(r?["f"], "pid") == 0) r["tsscc"] = L(q.Body, "scid"); return r; }));
+    : Receipt(q, q.Body?["ReceiptItems"], (12, 10, 4), r => { if (L(r, "tsscc") == 0 && L(r?["f"], "pid") is var p && (p == 0 || p == L(q.Body, "scid"))) r["tsscc"] = L(q.Body, "scid"); return r; }));
 IResult Clear(IEnumerable<JsonObject> cs) { foreach (var c in cs.ToList()) { Drop("boxItems", b => L(b, "_pid") == L(c, "pid")); c["ic"] = false; } return Results.Ok(); }
 Post("WABStockItem/ClearBox", q => Find("shippingContainers", "pid", q.L("ObbezoWABBoxID")) is { } c ? Clear([c]) : Err(404, $"Shipping container {q.Q("ObbezoWABBoxID")} not found."));
 Post("WABStockItem/ClearBoxes", q => Clear(Rows("shippingContainers").Where(c => L(c, "soid") == q.L("sopOrderReturnID") && L(c, "drid") == 0)));

@@ -9,7 +9,7 @@ namespace Obbezo.WM.Factories
 {
     /// <summary>
     /// Builds the serial entry screen a "SerialsRequired" message asks for: the list screen when
-    /// the ShowSerialListOnPick setting is on, otherwise the scan screen.
+    /// the ShowSerialListOnPick setting is on and the serials are of stock already held, otherwise the scan screen.
     /// </summary>
     public class SerialPopupFactory
     {
@@ -25,7 +25,7 @@ namespace Obbezo.WM.Factories
             var setting = await LocalRepo.SingleOrDefault<Setting>(c => c.Key == Setting.ShowSerialListOnPick);
             bool.TryParse(setting?.Value, out var showList);
 
-            if (showList)
+            if (showList && args.GoodsType != StockQuantityRecord.GoodsTypes.Receipt && args.GoodsType != StockQuantityRecord.GoodsTypes.Goods_In)
                 return new SerialRequiredListPopup(args);
 
             return new SerialRequiredPopup(args);

@@ -22,4 +22,100 @@ public class SalesWaveJobTests : JobTest
         Run("answer", "scan SO-1004", "back");
         Assert.Contains("SO-1003, SO-1004", string.Join(", ", Server.Get("WABSOP/GetPDPicksToDespatch").AsArray().SelectMany(w => w["SOPs"].AsArray()).Select(s => (string)s["no"])));
     }
+
+    [Fact]
+    public void PackAndDespatchAToteByItsNumber()
+    {
+        LogIn();
+        Run("tap Tote Pack", "scan TOTE-99");
+        Assert.Contains("No SOPs with items to despatch.", Screen);
+        Run("scan TOTE-12", "tap SO-1212", "tap 3", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes", "tap 4");
+        Assert.Contains("ACS/BLENDER | Kitchen Blender | 2", Screen);
+        Run("tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
+        Assert.Contains("SOP SO-1212 Despatched", Screen);
+        Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1212");
+        Assert.Equal(0, InBin(1, "Picked:SOP"));
+    }
+
+    [Fact]
+    public void VanPickTheNextOrderOfTheChosenZone()
+    {
+        LogIn();
+        Run("tap Van Picker", "tap 10");
+        Assert.Contains("Zone selection is required.", Screen);
+        Run("answer", "tap 4", "tap 10");
+        Assert.Contains("ACS/BLENDER | A-01-01 | Kitchen Blender | 2 | SO-1008", Screen);
+        Run("scan A-01-02");
+        Assert.Contains("No Items in this bin are required.", Screen);
+        Run("answer", "scan A-01-01", "scan 5012345678900", "scan 5012345678900", "tap 8");
+        Assert.Contains("Item ACS/BLENDER Picked", Screen);
+        Assert.Equal(22, InBin(1, "A-01-01"));
+        Assert.Equal("Zone A", (string)Server.Get("WABSOP/GetUsersCurrentZones").AsArray().Single()["nm"]);
+    }
+
+    [Fact]
+    public void VanPackAndDespatchThenTheVansNextOrderComes()
+    {
+        LogIn();
+        // the van picker's handheld picked SO-1008's two blenders
+        Assert.Equal(System.Net.HttpStatusCode.OK, Server.Post("WABPick/PickItem", "[{\"bin\":1,\"q\":2,\"aid\":13,\"fid\":13,\"t\":0}]"));
+        Run("tap Van Packer", "tap VAN-1", "tap 3", "scan 5012345678917");
+        Assert.Contains("Stock Item with barcode 5012345678917 is not on the list for packing.", Screen);
+        Run("answer", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes", "tap 4");
+        Assert.Contains("ACS/BLENDER | Kitchen Blender | 2", Screen);
+        Run("tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
+        Assert.Contains("SOP SO-1008 Despatched", Screen);
+        Assert.Contains("SO - SO-1002", Screen);
+        Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1008");
+    }
+
+    [Fact]
+    public void DespatchAClosedPackage()
+    {
+        LogIn();
+        Run("tap Despatch Packages", "scan BOX-0001");
+        Assert.Contains("is not closed.", Screen);
+        Run("answer", "scan BOX-1214");
+        Assert.Contains("BOX-1214 | ACS/KETTLE (1)", Screen);
+        Run("tap StopTapButton", "answer Yes");
+        Assert.Contains("Packages Despatched", Screen);
+        Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1214");
+        Assert.True(Server.Get("WABStockItem/GetShippingContainer?boxNumber=BOX-1214")["drid"].GetValue<long>() > 0);
+    }
+
+    [Fact]
+    public void LoadAPackageOntoAContainerInItsBin()
+    {
+        LogIn();
+        Run("tap Sales Orders", "tap SO-1214", "tap Loading", "scan BOX-1214", "scan PAL-0001");
+        Assert.Contains("Loading can only be done in the same bin location.", Screen);
+        Run("answer", "scan CON-1215");
+        Assert.Contains("Container: CON-1215", Screen);
+        Run("tap 4");
+        Assert.Contains("Sales order | SO-1214", Screen);
+        Assert.Equal("Packed:SOP", (string)Server.Get("WABStockItem/GetShippingContainer?boxNumber=BOX-1214")["cb"]);
+    }
+
+    List<string> WaveOrders(string wave) => Server.Get("WABSOP/GetObbezoWABWavesToDespatch").AsArray().Where(w => (string)w["no"] == wave)
+        .SelectMany(w => w["SOPs"].AsArray()).Select(s => (string)s["no"]).ToList();
+
+    [Fact]
+    public void CreateAWaveAndScanItsOrders()
+    {
+        LogIn();
+        Run("tap Wave Pick", "tap StopTapButton", "tap Auto Generate Number", "scan SO-1003", "scan SO-1005");
+        Assert.Contains("Sales order SO-1005 is already in WV-0001.", Screen);
+        Run("answer", "scan SO-1004", "tap StopTapButton");
+        Assert.Contains("Wave - WV-0004", Screen);
+        Assert.Equal(["SO-1003", "SO-1004"], WaveOrders("WV-0004"));
+    }
+
+    [Fact]
+    public void OrdersForOneAddressBecomeAWave()
+    {
+        LogIn();
+        Run("tap Sales Orders", "tap SO-1001", "answer Yes", "tap StopTapButton");
+        Assert.Contains("Wave - WV-0004", Screen);
+        Assert.Equal(["SO-1001", "SO-1003"], WaveOrders("WV-0004"));
+    }
 }

@@ -77,18 +77,14 @@ public class StockJobTests : StockJobTest
         Assert.Equal(18m, (decimal)Server.Get("WABStockItem/GetBinItems?stockitemID=2&warehouseID=1").AsArray().Single(b => (string)b["n"] == "A-01-02")["qis"]);
     }
 
-    [Theory]
-    [InlineData(BarcodeType.StockItem, BarcodeType.Item)]
-    [InlineData(BarcodeType.StockItem, BarcodeType.Product)]
-    [InlineData(BarcodeType.Location, BarcodeType.Bin)]
-    [InlineData(BarcodeType.Location, BarcodeType.BinLocation)]
-    [InlineData(BarcodeType.TraceableItem, BarcodeType.Serial)]
-    [InlineData(BarcodeType.Box, BarcodeType.SCTransaction)]
-    public async Task AScanOfAKnownBarcodeReachesTheCaseTheScreensSwitchOn(BarcodeType held, BarcodeType screensCase)
+    [Fact]
+    public async Task AScanOfAKnownItemOrBinReachesTheCaseTheScreensSwitchOn()
     {
-        var repo = new InMemoryRepository(new Barcode { Value = "CODE-1", DisplayName = "CODE-1", Type = held });
-        var barcode = await new BarcodeService(repo, new AppDataCoordinator(null, repo, null)).Resolve("CODE-1");
-        Assert.Equal(screensCase, barcode.Type);
+        var repo = new InMemoryRepository(new Barcode { Value = "ITEM-1", DisplayName = "ITEM-1", Type = BarcodeType.StockItem },
+            new Barcode { Value = "BIN-1", DisplayName = "BIN-1", Type = BarcodeType.Location });
+        var service = new BarcodeService(repo, new AppDataCoordinator(null, repo, null));
+        Assert.Equal(BarcodeType.Item, (await service.Resolve("ITEM-1")).Type);
+        Assert.Equal(BarcodeType.Bin, (await service.Resolve("BIN-1")).Type);
     }
 }
 

@@ -20,4 +20,70 @@ public class StockMovementJobTests : StockJobTest
         Assert.DoesNotContain("ACS/BLENDER", Screen);
         Assert.Equal((18m, 0m, 3m), (InBin(1, 2, "N-01-01"), InBin(1, 1, "Receiving"), InBin(5, 1, "Receiving")));
     }
+
+    [Fact]
+    public void TransfersListCreatesATransferAndPutsItAway()
+    {
+        LogIn();
+        Run("tap Transfers", "tap 5", "scan A-01-01", "tap KIT/TOOLBOX", "tap 3", "answer 2", "tap 7", "answer Confirm Movement", "back", "back");
+        Assert.Contains("TR-0002 | User: demo", Screen);
+        Assert.Equal(2m, InBin(6, 1, "Picked:Transfer"));
+        Run("tap TR-0002", "tap KIT/TOOLBOX", "tap 3", "answer 3", "scan B-01-01", "answer Yes", "tap 7", "answer Confirm Movement");
+        Assert.Contains("Cannot select more than the original quantity.", Screen);
+        Run("answer OK", "tap 3", "answer 2", "tap 7", "answer Confirm Movement");
+        Assert.Contains("No items to display.", Screen);
+        Assert.Equal((0m, 2m), (InBin(6, 1, "Picked:Transfer"), InBin(6, 1, "B-01-01")));
+        Assert.DoesNotContain("TR-0002", Server.Get("WABTransfer/GetTransfers?WarehouseID=1").ToJsonString());
+    }
+
+    [Fact]
+    public void ReplenishmentPicksALineThenPutsItAwayIntoThePickFace()
+    {
+        LogIn();
+        Run("tap Replenishment", "tap RP-0010");
+        Assert.Contains("ACS/BLENDER | 4 | Kitchen Blender | From: Receiving | To: A-01-01", Screen);
+        Run("tap ACS/BLENDER", "tap 3", "answer 4", "tap 7", "answer Confirm Movement");
+        Assert.Contains("Nothing to pick", Screen);
+        Assert.Equal((4m, 4m), (InBin(1, 1, "Receiving"), InBin(1, 1, "Picked:Replen")));
+        Run("tap 2", "tap ACS/BLENDER", "tap 3", "answer 4", "tap 7", "answer Confirm Movement");
+        Assert.Contains("Nothing to put away", Screen);
+        Assert.Equal((0m, 28m), (InBin(1, 1, "Picked:Replen"), InBin(1, 1, "A-01-01")));
+    }
+
+    /// <summary>Shipping containers (setting EnableShippingContainers on).</summary>
+    public class ShippingContainers : StockJobTest
+    {
+        public ShippingContainers() : base(Settings(("EnableShippingContainers", "True"))) { }
+
+        [Fact]
+        public void AContainerIsAmendedLabelledMovedWholeAndAnotherCleared()
+        {
+            LogIn();
+            Run("tap Stock Enquiry", "scan PAL-0001", "tap 5", "tap 2", "tap 2", "tap 9");
+            Assert.Contains("PAL-0001 Saved", Screen);
+            Assert.Contains("ACS/BLENDER | Kitchen Blender | Quantity: | 4.00000", Screen);
+            Run("tap 6", "answer Print Single Pallet Label", "tap 4", "scan B-01-01", "scan PAL-0001");
+            Assert.Contains("Location: B-01-01", Screen);
+            Assert.Contains("ACS/KETTLE | Electric Kettle | Quantity: | 5.00000", Screen);
+            Assert.Contains("PAL-0001", Server.Get("WABLog/Get?table=printLog").ToJsonString());
+            var pallet = Server.Get("WABStockItem/GetShippingContainer?boxNumber=PAL-0001&ShippingContainerType=Pallet&warehouseID=1");
+            Assert.Equal("B-01-01 4,5", $"{pallet["cb"]} {string.Join(",", pallet["its"].AsArray().Select(i => $"{(decimal)i["QuantitySelected"]:0.#}"))}");
+            Run("back", "scan PAL-0002", "tap 4", "tap 7", "answer Yes", "scan PAL-0002");
+            Assert.Contains("Barcode not recognised", Screen);
+        }
+
+        [Fact]
+        public void SuggestedPalletsAreNumberedAndSavedWithTheStockLoaded()
+        {
+            LogIn();
+            Run("tap Transfer Stock", "scan A-01-01", "tap 1", "answer Pallet", "tap 5", "scan 5012345678900", "tap 4", "answer 3", "tap 7");
+            Assert.Contains("Pallet Suggestions", Screen);
+            Run("tap 9", "answer Yes");
+            Assert.Contains("PAL-0004 | 3", Screen);
+            Run("tap 6", "answer Yes");
+            Assert.Contains("PAL-0004", Screen);
+            var pallet = Server.Get("WABStockItem/GetShippingContainer?boxNumber=PAL-0004&ShippingContainerType=Pallet&warehouseID=1");
+            Assert.Equal("A-01-01 ACS/BLENDER 3", $"{pallet["cb"]} {pallet["its"][0]["StockItem"]["c"]} {(decimal)pallet["its"][0]["QuantitySelected"]:0.#}");
+        }
+    }
 }

@@ -36,6 +36,7 @@ namespace Obbezo.WM.ViewModels.SOP
                 {
                     switch (barcode.Type)
                     {
+                        case BarcodeType.Item:
                         case BarcodeType.ComplexItem:
                         case BarcodeType.ManufacturesItem:
                             // The item barcode is matched before the manufacturer's barcode, so
@@ -207,6 +208,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         case BarcodeType.Bin:
                             throw new DontLogWithAppCenterException("Please scan a serial or item barcode.");
 
+                        case BarcodeType.Item:
                         case BarcodeType.ComplexItem:
                         case BarcodeType.ManufacturesItem:
                             // Outside packing, item barcodes are matched against the serial number

@@ -183,11 +183,17 @@ namespace Obbezo.WM.ViewModels.SOP
           case BarcodeType.PalletTag:
           case BarcodeType.ShippingContainer:
           case BarcodeType.HangingGarment:
+          case BarcodeType.Bag:
+          case BarcodeType.Box:
+          case BarcodeType.Pallet:
+          case BarcodeType.Container:
+          case BarcodeType.Vehicle:
+          case BarcodeType.Tote:
             await LoadAction(async () =>
             {
-              // The container type is derived from the barcode type's offset from Carton, so the
+              // The container type is derived from the barcode type's offset from Bag, so the
               // scanned cases must keep the same order as the ShippingContainerType values.
-              var pack = await DataService.GetShippingContainer(barcode.DisplayName, (ShippingContainerType)(barcode.Type - BarcodeType.Carton), 0, false);
+              var pack = await DataService.GetShippingContainer(barcode.DisplayName, (ShippingContainerType)(barcode.Type - BarcodeType.Bag), 0, false);
               if (pack != null)
               {
                 // A container must be closed before despatch; open ones are rejected and not

@@ -86,6 +86,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     case BarcodeType.SOPNoPrefix:
                     case BarcodeType.SOPDespatchNo:
                     case BarcodeType.SOPDespatchNoPrefix:
+                    case BarcodeType.Unknown: // a sales order number on its own
                     // Only order, despatch and ASN number barcodes are handled; any other type is
                     // ignored without a message.
                     case BarcodeType.SOPASN:

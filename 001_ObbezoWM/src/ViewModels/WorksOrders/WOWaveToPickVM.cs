@@ -366,6 +366,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
 
                     case BarcodeType.BarCode:
                     case BarcodeType.QRCode:
+                    case BarcodeType.StockItem:
 
                         // Stock-item barcodes are accepted only when the wave allows it. Otherwise
                         // the user is told to scan a bin first.

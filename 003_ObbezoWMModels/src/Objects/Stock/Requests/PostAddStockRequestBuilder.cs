@@ -17,9 +17,9 @@ namespace Obbezo.WM.Models.Objects.Stock.Requests
     {
         /// <summary>
         /// Listens to its own changes so that picking a stock item or bin refreshes the derived
-        /// flags.
+        /// flags. The stock it books in is new, so its serials are entered, not chosen from stock.
         /// </summary>
-        public PostAddStockRequestBuilder() => PropertyChanged += InternalIssue_PropertyChanged;
+        public PostAddStockRequestBuilder() { GoodsType = GoodsTypes.Receipt; PropertyChanged += InternalIssue_PropertyChanged; }
 
         private void InternalIssue_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
