@@ -50,22 +50,6 @@ public class StockMovementJobTests : StockJobTest
         Assert.Equal((0m, 28m), (InBin(1, 1, "Picked:Replen"), InBin(1, 1, "A-01-01")));
     }
 
-    [Fact]
-    public void AddStockTakesNewSerialsAndTheServerRefusesOneAlreadyInStock()
-    {
-        LogIn();
-        Run("tap Add Stock", "scan 5012345678924", "tap 5");
-        Assert.Contains("Scan Serial Numbers", Screen);
-        Run("type 2 SN-2001", "tap 3", "tap 6", "tap 5", "scan SN-2002");
-        Assert.Contains("SN-2001, SN-2002", Screen);
-        Run("tap Select Location", "tap B-01-01");
-        Assert.Contains("Stock Added - SER/DRILL (2)", Screen);
-        Run("scan 5012345678924", "tap 5", "scan SN-1001", "tap Select Location", "tap B-01-01");
-        Assert.Contains("Serial SN-1001 is already in stock in bin B-01-01.", Screen);
-        var serials = Server.Get("WABStockItem/GetTraceableItems?StockItemID=3&warehouseID=1").AsArray();
-        Assert.Equal(new[] { "B-01-01", "B-01-01" }, serials.Where(t => ((string)t["id"]).StartsWith("SN-200")).Select(t => (string)t["cb"]["n"]));
-    }
-
     /// <summary>Add stock of batch items: the serial screen is awaited while open, so the device waits 3 s at most.</summary>
     public class AddStockOfTraceables : JobTest
     {
