@@ -125,6 +125,7 @@ namespace DeviceHost
             MainLooper.UnhandledException -= OnError;
             Toast.Showing -= OnToast;
             lock (btLinks) btLinks.ForEach(s => s.Dispose());
+            scaleStream?.Dispose();
             Activity = null;
         }
 
@@ -335,7 +336,7 @@ namespace DeviceHost
                 case "checkbox": ((CheckBox)t.Element).IsChecked = !((CheckBox)t.Element).IsChecked; break;
                 case "entry": case "editor": case "search": SetFocus(el); break;
                 case "picker": throw new CommandException("use: pick " + t.Number + " <option>");
-                case "date": throw new CommandException("use: date " + t.Number + " <yyyy-mm-dd>");
+                case "date": ((Xamarin.Forms.Platform.Android.DatePickerRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(el)).Control.PerformClick(); break;
                 case "sign": throw new CommandException("use: sign " + t.Number);
                 default: throw new CommandException("[" + t.Number + "] can't be tapped");
             }
@@ -507,7 +508,10 @@ namespace DeviceHost
             }
         }
 
-        /// <summary>The scale sends a reading line over its USB serial port.</summary>
+        Timer scaleStream;
+
+        /// <summary>The scale sends a reading line over its USB serial port: once in the app's Manual mode, else again at
+        /// the app's read interval (ms) until the next reading, as a continuous scale does.</summary>
         void ScaleReading(string reading)
         {
             if (!Usb.DeviceList.ContainsKey(Scale.DeviceName))
@@ -515,7 +519,13 @@ namespace DeviceHost
                 Usb.Attach(Scale);
                 WaitForIdle();
             }
-            Scale.Transmit(Encoding.UTF8.GetBytes(reading + "\r\n"));
+            var line = Encoding.UTF8.GetBytes(reading + "\r\n");
+            var settings = new Obbezo.WM.SQLite.WHM_SQLLiteRepository();
+            var mode = settings.SingleOrDefault<Obbezo.WM.Models.Infrastructure.Setting>(c => c.Key == "ContinuousManual").Result?.Value;
+            var interval = settings.SingleOrDefault<Obbezo.WM.Models.Infrastructure.Setting>(c => c.Key == "ContinuousReadInteval").Result?.Value;
+            scaleStream?.Dispose();
+            if (mode == "Manual") Scale.Transmit(line);
+            else scaleStream = new Timer(_ => Scale.Transmit(line), null, 0, int.TryParse(interval, out var ms) ? ms : 200);
             Thread.Sleep(300);   // the app reads its port on a background thread
         }
 

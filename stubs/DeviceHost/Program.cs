@@ -15,7 +15,8 @@ usage: DeviceHost [--data <dir>] [--timeout <seconds>] [--end <line>] [--help]
 It prints the screen, then reads commands, one a line; after each it waits until the app is idle and prints the
 screen again. [n] numbers the elements you can act on; <n|text> is that number or the element's text.
   tap <n|text>             tap a button, toolbar item, tab, list row, tappable element; toggle a switch or checkbox;
-                           focus an entry
+                           focus an entry; open a date picker's dialog (its renderer's: answer with the date, the
+                           typed text or each slider's value)
   type <n|text> <text>     type into an entry/editor/search bar (its placeholder or label), then Done
   pick <n|text> <option>   choose a picker option by its text or its position (1 = first)
   date <n|text> <yyyy-mm-dd>  set a date picker
@@ -26,7 +27,8 @@ screen again. [n] numbers the elements you can act on; <n|text> is that number o
   wedge <text>             a keyboard-wedge scanner types the text, then Enter
   nfc <text>               an NFC tag holding an NDEF text record comes in range (no text: the last tag again)
   usb attach|detach        plug the USB scale in or out
-  scale <reading>          the USB scale sends a reading line (plugs it in first if needed)
+  scale <reading>          the USB scale sends a reading line (plugs it in first if needed); unless the app is in
+                           Manual mode, again at its read interval (ms) until the next reading
   bt <line>                the paired Bluetooth scanner sends a line (once the app has connected to it)
   camera <code> [format]   the open camera scanner page reads a code (default CODE_128)
   sign [<n>]               draw a stroke on a signature pad

@@ -34,6 +34,8 @@ namespace DeviceHost
     {
         public object Source;
         public string Kind, Title, Message, Placeholder;
+        /// <summary>The controls of the dialog's body shown as text (sliders).</summary>
+        public readonly List<string> Lines = new List<string>();
         public Func<string> Input;
         public Action<string> SetInput;
         public readonly List<(string text, Action click)> Buttons = new List<(string, Action)>();
@@ -115,6 +117,7 @@ namespace DeviceHost
             {
                 Line("+-- " + d.Kind + (string.IsNullOrEmpty(d.Title) ? "" : ": " + d.Title));
                 if (!string.IsNullOrEmpty(d.Message)) foreach (var l in d.Message.Split('\n')) Line("| " + l.TrimEnd('\r'));
+                foreach (var l in d.Lines) Line("| " + l);
                 if (d.Input != null) Line("| input" + (string.IsNullOrEmpty(d.Placeholder) ? "" : " (" + d.Placeholder + ")") + ": " + d.Input());
                 if (d.Options.Count > 0) Line("| options: " + string.Join("  ", d.Options.Select(o => "<" + o.text + ">")));
                 if (d.Buttons.Count > 0) Line("| buttons: " + string.Join("  ", d.Buttons.Select(b => "<" + b.text + ">")));
@@ -387,7 +390,9 @@ namespace DeviceHost
                     if (a.GetButton(which) is Android.Widget.Button b)
                         v.Buttons.Add((b.Text, () => b.PerformClick()));
                 v.Accept = a.GetButton(-1) is Android.Widget.Button ok ? () => ok.PerformClick() : (Action)null;
-                if (a.View is Android.Widget.EditText input)
+                var body = a.View is Android.Views.ViewGroup g ? g.Children : new List<Android.Views.View> { a.View };
+                var sliders = body.OfType<Android.Widget.NumberPicker>().ToList();
+                if (body.OfType<Android.Widget.EditText>().FirstOrDefault() is Android.Widget.EditText input)
                 {
                     v.Kind = "prompt";
                     v.Placeholder = input.Hint;
@@ -400,10 +405,26 @@ namespace DeviceHost
                     v.Input = () => dp.DateTime.ToString("yyyy-MM-dd");
                     v.SetInput = s => dp.DateTime = DateTime.Parse(s);
                 }
+                else if (sliders.Count > 0)
+                {
+                    v.Kind = "sliders";
+                    foreach (var n in sliders) v.Lines.Add("slider: " + SliderText(n, n.Value) + " (" + SliderText(n, n.MinValue) + ".." + SliderText(n, n.MaxValue) + ")");
+                    v.SetInput = s =>
+                    {
+                        foreach (var (n, word) in sliders.Zip(s.Split(' ', StringSplitOptions.RemoveEmptyEntries)))
+                        {
+                            var i = Array.FindIndex(n.DisplayedValues ?? new string[0], d => string.Equals(d, word, StringComparison.OrdinalIgnoreCase));
+                            n.Pick(i >= 0 ? n.MinValue + i : int.Parse(word));
+                        }
+                    };
+                }
                 else v.Kind = a.Items.Count > 0 ? "choose" : a.GetButton(-2) != null ? "confirm" : "alert";
             }
             return v;
         }
+
+        /// <summary>What a slider shows for a value: its displayed text, else the number.</summary>
+        static string SliderText(Android.Widget.NumberPicker n, int value) => n.DisplayedValues?[value - n.MinValue] ?? value.ToString();
     }
 
     /// <summary>Xamarin.Forms' page dialogs that the platform keeps open until answered.</summary>

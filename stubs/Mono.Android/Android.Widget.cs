@@ -122,8 +122,8 @@ namespace Android.Widget
     {
         public DatePicker(Context context) : base(context) { }
         public DateTime DateTime { get; set; } = DateTime.Today;
-        /// <summary>The month is 0-based, as in Android.</summary>
-        public void UpdateDate(int year, int month, int dayOfMonth) => DateTime = new DateTime(year, month + 1, dayOfMonth);
+        /// <summary>The month is 0-based, as in Android; a month or day past its end rolls over, as Android's calendar does.</summary>
+        public void UpdateDate(int year, int month, int dayOfMonth) => DateTime = new DateTime(year, 1, 1).AddMonths(month).AddDays(dayOfMonth - 1);
     }
 
     public enum ToastLength { Short = 0, Long = 1 }

@@ -1,9 +1,11 @@
 // Stands in for the page host of Xamarin.Forms.Platform.Android (FormsAppCompatActivity and its Platform): it shows the
 // application's pages (Appearing/Disappearing as pages come and go, the page on top gets the back button) and puts the
-// page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) on the device's screen until they are answered.
+// page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) on the device's screen until they are answered;
+// an element's registered renderer is made when the device first needs it (a touch on it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.Host;
 using AndroidX.AppCompat.App;
@@ -16,6 +18,7 @@ namespace Xamarin.Forms.Platform.Android
         static readonly object subscriber = new object();
         static readonly List<object> dialogs = new List<object>();
         static List<Page> shown = new List<Page>();
+        static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 
         /// <summary>The dialogs on screen, oldest first: AlertArguments, ActionSheetArguments or PromptArguments.
         /// The user answers with their SetResult (accept true/false, the button text, the text typed or null); the dialog then closes.</summary>
@@ -32,6 +35,15 @@ namespace Xamarin.Forms.Platform.Android
             lock (MainLooper.WaitingForUser) MainLooper.WaitingForUser.Add(() => OpenDialogs.Count > 0);
             MainLooper.AfterAction += UpdateShownPages;
         }
+
+        /// <summary>The element's renderer on the screen: the one registered for its type (ExportRenderer), made with the
+        /// activity and given the element the first time it is asked for; null when none is registered.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => renderers.GetValue(element, e =>
+        {
+            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(e, Forms.Context);
+            renderer?.SetElement(e);
+            return renderer;
+        });
 
         /// <summary>The view's renderers lay it out in the bounds given, as the screen does before the user touches it.</summary>
         public static void LayOut(VisualElement view, Rectangle bounds)

@@ -1,5 +1,6 @@
 // Stands in for the renderer bases of Xamarin.Forms.Platform.Android that the head's renderers derive from: a renderer
-// takes a Forms element (SetElement), builds its native control and follows the element's property changes.
+// takes a Forms element (SetElement), builds its native control and follows the element's property changes. As in
+// Xamarin.Forms, the platform's own DatePickerRenderer is registered for DatePicker; an app's ExportRenderer replaces it.
 using System;
 using System.ComponentModel;
 using Android.App;
@@ -10,8 +11,16 @@ using AColor = Android.Graphics.Color;
 using AContext = Android.Content.Context;
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(Xamarin.Forms.Platform.Android.DatePickerRenderer))]
+
 namespace Xamarin.Forms.Platform.Android
 {
+    /// <summary>A renderer as the platform makes it for an element (Registrar) and hands it the element.</summary>
+    public interface IVisualElementRenderer : IRegisterable
+    {
+        void SetElement(VisualElement element);
+    }
+
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
         public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
@@ -19,7 +28,7 @@ namespace Xamarin.Forms.Platform.Android
         public TElement NewElement { get; }
     }
 
-    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup where TView : View where TNativeView : AView
+    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup, IVisualElementRenderer where TView : View where TNativeView : AView
     {
         protected ViewRenderer() : this(Forms.Context) { }
         protected ViewRenderer(AContext context) : base(context) { }

@@ -51,7 +51,11 @@ public class SalesJobTests : JobTest
         LogIn();
         Run("tap Weighing Scales Despatch");
         Assert.DoesNotContain("SO-1001 |", Screen);
-        Run("tap SO-1201", "tap 2", "tap CW/CHEESE", "scale Gross Wt 2.460 kg");
+        Run("tap SO-1201", "tap 2", "tap CW/CHEESE", "scale Gross Wt 1.200 kg");
+        Assert.Contains("1.2 / 2.5", Screen);
+        // the scale goes on sending its reading (continuous mode); a new one is taken once it has settled
+        Run("scale Gross Wt 2.460 kg");
+        for (var i = 0; i < 12 && !Screen.Contains("2.46 / 2.5"); i++) Run("wait 1");
         Assert.Contains("2.46 / 2.5", Screen);
         Run("tap 7", "answer Complete Pick", "tap 3", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes",
             "tap 4", "tap StopTapButton", "answer Despatch All Packed Items");

@@ -50,7 +50,11 @@ public class SettingsJobTests : JobTest
         LogIn();
         Run("tap Settings", "tap Display Settings");
         Assert.Contains("picker (Calendar style): Calendar", Screen);
-        Run("pick 1 Sliders", "tap Save", "tap Display Settings");
+        Run("pick 1 Sliders", "tap 2");
+        Assert.Contains("| slider: ", Screen);
+        Run("answer 15 March 2024");
+        Assert.Contains("date (Calendar style): 2024-03-15", Screen);
+        Run("tap Save", "tap Display Settings");
         Assert.Contains("picker (Calendar style): Sliders", Screen);
     }
 

@@ -17,6 +17,8 @@ using Context = Android.Content.Context;
 using Exception = System.Exception;
 using String = System.String;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(ObbezoDatePickerRenderer))]
+
 namespace Obbezo.WM.Droid.Renderers.Sample.Droid
 {
     /// <summary>
