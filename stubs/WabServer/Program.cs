@@ -1152,7 +1152,7 @@ void Doc(JsonObject o, JsonObject l, int pt, string code, string desc)
 IEnumerable<JsonObject> TextRows(JsonObject l, int pt) => new[] { (Open(l) - D(l, "_qp"), false, false), (D(l, "_qp") - D(l, "_qk"), true, false), (D(l, "_qk"), true, true) }
     .Where(x => x.Item1 > 0).Select(x =>
     {
-        var o = new JsonObject { ["sqr"] = x.Item1, ["ip"] = x.Item2, ["ipa"] = x.Item3, ["TraceableItems"] = new JsonArray(), ["sct"] = 99 };
+        var o = new JsonObject { ["sqr"] = x.Item1, ["ip"] = x.Item2, ["ipa"] = x.Item3, ["TraceableItems"] = new JsonArray(), ["sct"] = 99, ["StockItem"] = new JsonObject { ["sid"] = L(l, "siid"), ["n"] = S(l, "d") } };
         Doc(o, l, pt, "", S(l, "d"));
         return o;
     });
@@ -1174,7 +1174,6 @@ JsonObject SoOut(JsonObject so)
     var need = lines.Where(l => L(l, "lt") != 1).Sum(Open);
     var alloc = lines.Sum(l => LineAllocs(L(l, "id")).Sum(a => D(a, "Quantity")));
     o["asid"] = alloc <= 0 ? 0 : alloc >= need ? 2 : 1;
-    o["wp"] = Rows("waves").Any(w => w["_orders"]?.AsArray().Any(i => (long)i == L(so, "id")) == true && L(w, "pst") < 2);
     o["iscw"] = lines.Any(l => B(Item(L(l, "siid")), "icw"));
     return o;
 }
@@ -1227,11 +1226,12 @@ IResult PickedSerials(IEnumerable<JsonObject> lines, string prefix = null) => Li
 Get("WABPick/GetSOPAvailableSerials", q => PickedSerials(LinesOf("SO", q.L("SOPOrderReturnID"))));
 
 // Picks (or packs) one PickItemRequest: from bin item "bin" into "d", else "Picked:<kind>" ("Packed:<kind>"), taking the
-// allocations sent (else those of line "fid" in that bin; with none, free stock, then allocated to the line there).
+// allocations sent that are its line's (else those of line "fid" in that bin; with none, free stock, then allocated to the line there).
 // Packing with a container "pid" puts the stock in it. Free-text lines (lt 1) only count.
 (string Err, JsonObject To) PickOne(Req q, JsonNode r, bool pack)
 {
     var (qty, pt) = (D(r, "q"), (int)L(r, "t"));
+    if (qty <= 0) return (null, null);   // nothing of it picked (a line shared out over orders sends each order's part)
     var a0 = Find("allocations", "AllocationID", L(r, "aid")) ?? (pt is 2 or 5 ? Find("allocations", "AllocationID", L(r, "fid")) : null);
     var l = pt is 2 or 5 ? Line(L(a0, "_lid")) : Line(L(r, "fid")) ?? Line(L(a0, "_lid"));   // works order picks send the allocation as "fid"
     if (L(r, "lt") == 1)
@@ -1245,7 +1245,7 @@ Get("WABPick/GetSOPAvailableSerials", q => PickedSerials(LinesOf("SO", q.L("SOPO
     var from = Find("binItems", "biid", L(r, "bin"));
     if (from == null) return ($"Bin item {L(r, "bin")} not found.", null);
     var biid = L(from, "biid");
-    var aids = Ids(r["aids"]).Append(L(r, "aid")).Where(i => Allocs(biid).Any(a => L(a, "AllocationID") == i)).ToHashSet();
+    var aids = Ids(r["aids"]).Append(L(r, "aid")).Where(i => Allocs(biid).Any(a => L(a, "AllocationID") == i && (l == null || L(a, "_lid") == L(l, "id")))).ToHashSet();
     if (aids.Count == 0 && l != null) aids = Allocs(biid).Where(a => L(a, "_lid") == L(l, "id")).Select(a => L(a, "AllocationID")).ToHashSet();
     var kind = pt switch { 1 => "ST", 2 or 5 => "WO", 3 or (>= 9 and <= 11) => "Kit", _ => "SOP" };
     var dest = string.IsNullOrEmpty(S(r, "d")) ? $"{(pack ? "Packed" : "Picked")}:{kind}" : S(r, "d");
@@ -1265,10 +1265,11 @@ Get("WABPick/GetSOPAvailableSerials", q => PickedSerials(LinesOf("SO", q.L("SOPO
 IResult PickAll(Req q, bool pack)
 {
     JsonObject to = null;
+    var was = db.ToDictionary(t => t.Key, t => t.Value?.DeepClone());   // a refused row undoes the rows before it
     foreach (var r in q.Body as JsonArray ?? [])
     {
         var (err, bi) = PickOne(q, r, pack);
-        if (err != null) return Err(422, err);
+        if (err != null) { foreach (var (k, v) in was) db[k] = v; return Err(422, err); }
         to = bi ?? to;
     }
     return Json(new JsonObject { ["BinItem"] = to == null ? null : BinOut(to), ["IsTraceable"] = L(Item(L(to, "siid")), "tt") != 0, ["ForceRefresh"] = false });

@@ -5,6 +5,24 @@ namespace ObbezoWM.Tests.Jobs;
 /// <summary>Sales order picking and despatch (issue 12), from the main menu of the started program.</summary>
 public class SalesJobTests : JobTest
 {
+    // SO-1215 in wave WV-0001: 2 kettles from A-01-02, like SO-1005's one (one item for two orders), and its gift wrap picked.
+    public SalesJobTests() : base(seed: data =>
+    {
+        void Add(string table, string row)
+        {
+            var file = Path.Combine(data, table + ".json");
+            var rows = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsArray();
+            rows.Add(System.Text.Json.Nodes.JsonNode.Parse(row));
+            File.WriteAllText(file, rows.ToJsonString());
+        }
+        Add("salesOrders", """{"id": 1215, "no": "SO-1215", "cn": "Wave Traders", "cid": 1215, "acs": 6215, "_wid": 1}""");
+        Add("docLines", """{"id": 1215, "_doc": "SO", "_hid": 1215, "siid": 2, "q": 2, "_qd": 0}""");
+        Add("docLines", """{"id": 1216, "_doc": "SO", "_hid": 1215, "siid": 0, "q": 1, "_qd": 0, "d": "Gift wrap", "lt": 1, "_qp": 1}""");
+        Add("allocations", """{"AllocationID": 1215, "Quantity": 2, "Reference": "SO-1215", "AllocationType": 1, "_biid": 4, "_lid": 1215}""");
+        var waves = Path.Combine(data, "waves.json");
+        File.WriteAllText(waves, File.ReadAllText(waves).Replace("\"_orders\": [5, 6]", "\"_orders\": [5, 6, 1215]"));
+    }) { }
+
     /// <summary>Quantity on hand of an item in a bin of the user's warehouse, as the server holds it.</summary>
     decimal InBin(int item, string bin) => Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray()
         .Where(b => (string)b["n"] == bin).Sum(b => (decimal)b["qis"]);
@@ -65,13 +83,22 @@ public class SalesJobTests : JobTest
     public void PickAWaveThenPackAndDespatchIt()
     {
         LogIn();
-        Run("tap Wave Pick", "tap WV-0001", "scan A-01-02", "tap 5", "answer 1", "tap 7", "tap ACS/BLENDER", "tap 5", "answer 1", "tap 8");
+        // a handheld that posts the shared kettle line with both orders' allocations for one order is refused, and keeps nothing
+        Assert.Equal(System.Net.HttpStatusCode.UnprocessableEntity, Server.Post("WABPick/PickItem",
+            "[{\"bin\":4,\"q\":1,\"aid\":10,\"fid\":10,\"t\":0},{\"bin\":4,\"q\":3,\"aids\":[1215,6],\"fid\":1215,\"t\":0}]"));
+        // the 3 kettles in two picks: SO-1005's 1, then SO-1215's 2
+        Run("tap Wave Pick", "tap WV-0001", "scan A-01-02", "tap 5", "answer 1", "tap 7", "answer Yes", "scan A-01-02", "tap 5", "answer 2", "tap 7",
+            "tap ACS/BLENDER", "tap 5", "answer 1", "tap 8");
         Assert.Contains("Item ACS/BLENDER Picked", Screen);
-        Run("back", "back", "tap Wave Pack", "tap WV-0001", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes",
+        Assert.Equal(12, InBin(2, "A-01-02"));
+        Run("back", "back", "tap Wave Pack", "tap WV-0001", "scan 5012345678917");
+        Assert.Contains("1 / 3", Screen);
+        Run("back", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes",
             "tap 2", "tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
         Assert.Contains("SOP WV-0001 Despatched", Screen);
         var despatched = Server.Get("WABSOP/GetAmendDespatchList").AsArray().Select(s => (string)s["no"]).ToList();
         Assert.Contains("SO-1005", despatched);
         Assert.Contains("SO-1006", despatched);
+        Assert.Contains("SO-1215", despatched);
     }
 }

@@ -21,6 +21,9 @@ public class SalesWaveJobTests : JobTest
         Add("boxItems", """{"id": 1214, "_pid": 1214, "_biid": 1214, "q": 1}""");
         Add("barcodes", """{"i": 1214, "v": "BOX-1214", "d": "BOX-1214", "t": 6, "f": 1214}""");
         Add("barcodes", """{"i": 1215, "v": "CON-1215", "d": "CON-1215", "t": 8, "f": 1215}""");
+        // SO-1007, on tilted wave PD-0001, in a tote
+        var orders = Path.Combine(data, "salesOrders.json");
+        File.WriteAllText(orders, File.ReadAllText(orders).Replace("\"no\": \"SO-1007\",", "\"no\": \"SO-1007\", \"_tote\": \"TOTE-07\","));
     }) { }
 
     decimal InBin(int item, string bin) => Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray()
@@ -53,6 +56,8 @@ public class SalesWaveJobTests : JobTest
         Assert.Contains("SOP SO-1212 Despatched", Screen);
         Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1212");
         Assert.Equal(0, InBin(1, "Picked:SOP"));
+        Run("scan TOTE-07", "tap SO-1007");
+        Assert.Contains("SO - SO-1007", Screen);
     }
 
     [Fact]
