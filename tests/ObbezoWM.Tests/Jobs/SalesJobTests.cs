@@ -75,3 +75,24 @@ public class SalesJobTests : JobTest
         Assert.Contains("SO-1006", despatched);
     }
 }
+
+/// <summary>Sales order despatch with packing off: picked items are despatched from the Picked tab.</summary>
+public class SalesWithoutPackingJobTests : JobTest
+{
+    public SalesWithoutPackingJobTests() : base(seed: data => File.WriteAllText(Path.Combine(data, "settings.json"), File.ReadAllText(Path.Combine(data, "settings.json"))
+        .Replace("\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\"")), deviceOptions: "--timeout 3") { }
+
+    [Fact]
+    public void DespatchSelectedItemsDespatchesThemWithTheCourierOptions()
+    {
+        LogIn();
+        Run("tap Sales Orders", "tap SO-1001", "answer No", "tap 2", "scan A-01-02", "scan 5012345678917", "scan 5012345678917", "scan 5012345678917",
+            "tap 7", "tap 3", "scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
+        Assert.Contains("are you sure you want to part-despatch this order?", Screen);
+        Run("answer Yes");
+        Assert.Contains("SOP SO-1001 Despatched", Screen);
+        Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1001");
+        // of the three kettles picked to Picked:SOP (which held one), the one selected has gone
+        Assert.Equal(3, Server.Get("WABStockItem/GetBinItems?stockitemID=2").AsArray().Where(b => (string)b["n"] == "Picked:SOP").Sum(b => (decimal)b["qis"]));
+    }
+}

@@ -79,8 +79,11 @@ public class SalesWaveJobTests : JobTest
         Assert.Equal(System.Net.HttpStatusCode.OK, Server.Post("WABPick/PickItem", "[{\"bin\":1,\"q\":2,\"aid\":13,\"fid\":13,\"t\":0}]"));
         Run("tap Van Packer", "tap VAN-1", "tap 3", "scan 5012345678917");
         Assert.Contains("Stock Item with barcode 5012345678917 is not on the list for packing.", Screen);
-        Run("answer", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes", "tap 4");
-        Assert.Contains("ACS/BLENDER | Kitchen Blender | 2", Screen);
+        // one blender scanned is one packed: the line still asks for the other
+        Run("answer", "scan 5012345678900");
+        Assert.Contains("ACS/BLENDER | Kitchen Blender | 1", Screen);
+        Run("tap StopTapButton", "answer Pack All Picked Items", "answer Yes", "tap 4");
+        Assert.Equal(2, Screen.Split("ACS/BLENDER | Kitchen Blender | 1").Length - 1);
         Run("tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
         Assert.Contains("SOP SO-1008 Despatched", Screen);
         Assert.Contains("SO - SO-1002", Screen);
@@ -107,7 +110,10 @@ public class SalesWaveJobTests : JobTest
         LogIn();
         Run("tap Sales Orders", "tap SO-1214", "tap Loading", "scan BOX-1214", "scan PAL-0001");
         Assert.Contains("Loading can only be done in the same bin location.", Screen);
-        Run("answer", "scan CON-1215");
+        // the box button: a new package scanned on the box page is the one to load onto
+        Run("answer", "tap 3", "scan PAL-0900", "back");
+        Assert.Contains("Package: PAL-0900", Screen);
+        Run("scan CON-1215");
         Assert.Contains("Container: CON-1215", Screen);
         Run("tap 4");
         Assert.Contains("Sales order | SO-1214", Screen);

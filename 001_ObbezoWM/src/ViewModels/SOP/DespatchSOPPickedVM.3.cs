@@ -297,8 +297,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
                 await LoadAction(async () =>
                 {
-                    await Task.Delay(100);
-                    return;
+                    await ValidateDespatchOrder(despatchAllPicked, Couriers, TraceableKits);
                 }, "Despatching Sales Order", null);
 
             }

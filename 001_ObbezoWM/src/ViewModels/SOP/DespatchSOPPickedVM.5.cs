@@ -14,19 +14,15 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using Obbezo.WM.Classses;
 using Obbezo.WM.Models.Objects.Stock.Requests;
-using Obbezo.WM.Services;
 using Obbezo.WM.Models.Web;
 using System.Web;
-using Obbezo.WM.Models.Exceptions;
 using Plugin.Badge.Abstractions;
-using Obbezo.WM.Helpers;
 using Obbezo.WM.Models.Objects.Stock;
 using Obbezo.WM.Models.Objects.Courier;
 using Obbezo.WM.Models.Classes.Enums;
 using Obbezo.WM.Views.Stock;
 using Obbezo.WM.Views.SOP;
 using SQLiteNetExtensionsAsync.Extensions;
-using Obbezo.WM.Models.Error;
 using Rg.Plugins.Popup.Services;
 
 namespace Obbezo.WM.ViewModels.SOP
@@ -134,7 +130,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     }
                     else
                     {
-                        Device.BeginInvokeOnMainThread(async () => await PopupNavigation.Instance.PushAsync(new BoxDimensionSelection(DespatchSOPVM.Boxes, DespatchSOPVM.SOPOrderReturn.SOPOrderReturnID, (int)DespatchSOPVM.Boxes?.Count, false, TraceableKits, BoxSelectionDespatchButtonFunc, new BoxSelectionDespatchRequest())));
+                        Device.BeginInvokeOnMainThread(async () => await PushAsync(new BoxDimensionSelection(DespatchSOPVM.Boxes, DespatchSOPVM.SOPOrderReturn.SOPOrderReturnID, (int)DespatchSOPVM.Boxes?.Count, false, TraceableKits, BoxSelectionDespatchButtonFunc, new BoxSelectionDespatchRequest(), bDisablePackageDimensionPrompt)));
                     }
                 }
                 else

@@ -482,19 +482,15 @@ namespace Obbezo.WM.ViewModels.SOP
                     // with no quantity page shown.
                     oPickListItem.QuantitySelected = 1;
 
-                    var thisStockUnitQuantitySelected = oPickListItem.StockUnitQuantitySelected;
-
                     result = await DataService.WABPick_PackItem(oPickListItem, PickListItem.PickTypeEnum.PACK_SOP, DespatchSOPVM.SOPOrderReturn.SOPOrderReturnID, DespatchSOPVM.IsVanPacker, CurrentBox);
 
                     DespatchSOPVM.RequiresRefresh = true;
                     DespatchSOPVM.SomethingProcessed = true;
 
-                    // Reads the stock-unit quantity before the server call and takes it off the
-                    // requested amount afterwards, so the line is marked packed only once the
-                    // requested stock-unit quantity reaches exactly zero. If the amounts do not
-                    // divide evenly, it can pass below zero and never be marked packed.
-                    oPickListItem.StockUnitQuantityRequested -= thisStockUnitQuantitySelected;
-
+                    // The pack call has taken the packed stock-unit quantity off the requested
+                    // amount, so the line is marked packed only once the requested stock-unit
+                    // quantity reaches exactly zero. If the amounts do not divide evenly, it can
+                    // pass below zero and never be marked packed.
                     if (oPickListItem.StockUnitQuantityRequested == 0)
                     {
                         oPickListItem.IsPacked = true;

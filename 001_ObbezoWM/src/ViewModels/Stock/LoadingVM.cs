@@ -94,7 +94,7 @@ namespace Obbezo.WM.ViewModels.Stock
             try
             {
                 var page = new BoxSelection(BoxForeignType.None, 0, "", false,
-                    Boxes: null, async (item) => ShippingContainerOnto = item, DefaultQuantityForAutoGenerateLabels: 1);
+                    Boxes: new(), async (item) => ShippingContainerOnto = item, DefaultQuantityForAutoGenerateLabels: 1);
                 await PushAsync(page);
             }
             catch (Exception ex)

@@ -102,6 +102,7 @@ public class ShippingContainer : ObservableObject
     private bool _isSelected;
     private decimal _quantitySelected;
     private string _description;
+    private string _note;
     private long _shippingContainerID;
     private bool _isNumerSet;
     private long _stockItemID;
@@ -241,6 +242,22 @@ public class ShippingContainer : ObservableObject
 
             _description = value;
             OnPropertyChanged(nameof(Description));
+        }
+    }
+
+    /// <summary>
+    /// A note for the despatch of the goods in the shipping container
+    /// </summary>
+    [JsonProperty("nt")]
+    public string Note
+    {
+        get => _note;
+        set
+        {
+            if (string.Equals(_note, value, StringComparison.Ordinal)) return;
+
+            _note = value;
+            OnPropertyChanged(nameof(Note));
         }
     }
 
