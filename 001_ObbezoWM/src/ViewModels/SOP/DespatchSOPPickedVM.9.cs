@@ -44,7 +44,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             // line's manufacturer barcode also matches.
                             selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
                             if (selectedItem == null)
-                                selectedItem = ListItems.FirstOrDefault(c => c.StockItem.SupplierPartNumber == barcode.Value);
+                                selectedItem = ListItems.FirstOrDefault(c => c.StockItem.ItemCode == barcode.BarCodeStockCode);
 
                             if (selectedItem == null)
                                 throw new DontLogWithAppCenterException($"Stock Item with barcode {barcode.Value} is not on the list for packing.");
