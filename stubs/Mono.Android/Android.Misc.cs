@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using Android.Content;
 using Android.Host;
 
@@ -111,12 +110,16 @@ namespace Android.Provider
                 return true;
             }
 
-            /// <summary>64 bits in hex, fixed for this machine and app, like Android's per-app device id.</summary>
+            /// <summary>64 bits in hex, made once for this device and kept in its data folder, like Android's per-app device id.</summary>
             static string DeviceId()
             {
-                var machine = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
-                var hash = SHA256.HashData(Encoding.UTF8.GetBytes(machine + "/" + Android.App.Application.Context?.PackageName));
-                return Convert.ToHexString(hash, 0, 8).ToLowerInvariant();
+                var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "android_id");
+                if (!File.Exists(file))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    File.WriteAllText(file, Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
+                }
+                return File.ReadAllText(file).Trim();
             }
         }
     }

@@ -408,8 +408,8 @@ string Receive(JsonObject bi, decimal q, IEnumerable<JsonObject> serials, bool d
 }
 static string Date(string d) => DateTime.TryParse(d, out var v) && v.Year > 1 ? v.ToString("s") : null;
 void Log(Req q, string table, JsonObject row) { (row["User"], row["Time"]) = (S(q.User, "Username"), DateTime.Now.ToString("s")); Add(table, row); }
-// Read-only view of the print log, the uploads and the stock movements for the tests (no client route shows them): WABLog/Get?table=printLog|uploads|movements.
-Get("WABLog/Get", q => q.Q("table") is "printLog" or "uploads" or "movements" ? List(Rows(q.Q("table"))) : Err(404, $"No log '{q.Q("table")}'."));
+// Read-only view of the print log, the uploads, the stock movements and the NC tasks for the tests (no client route shows them): WABLog/Get?table=printLog|uploads|movements|ncTasks.
+Get("WABLog/Get", q => q.Q("table") is "printLog" or "uploads" or "movements" or "ncTasks" ? List(Rows(q.Q("table"))) : Err(404, $"No log '{q.Q("table")}'."));
 
 // Print requests go to the print log (printer, label, quantity); the user's default printer of that kind when none is named.
 string Print(Req q, string printer, string kind, string label, decimal qty, string reference)
@@ -2022,10 +2022,12 @@ Post("WorksOrderLineAPI/AddOrUpdateComponentWorksOrderLine", q =>
     if (Find("binItems", "biid", L(b, "BinItemID")) is not { } bi) return Err(404, $"Bin item {L(b, "BinItemID")} not found.");
     if (Find("changeReasons", "ChangeReasonID", L(b, "ChangeReasonID")) == null) return Err(422, "Choose a reason for the change.");
     var l = LinesOf("WO", L(wo, "WorksOrderID")).FirstOrDefault(l => L(l, "siid") == L(bi, "siid"))
-        ?? Add("docLines", new() { ["id"] = NextId("docLines", "id"), ["_doc"] = "WO", ["_hid"] = L(wo, "WorksOrderID"), ["siid"] = L(bi, "siid"), ["q"] = 0, ["_qd"] = 0 });
-    l["q"] = Math.Max(D(l, "q"), D(l, "_qd") + D(b, "Quantity"));
+        ?? new() { ["id"] = NextId("docLines", "id"), ["_doc"] = "WO", ["_hid"] = L(wo, "WorksOrderID"), ["siid"] = L(bi, "siid"), ["q"] = 0, ["_qd"] = 0 };
     var s = new JsonArray((b["TraceableItems"] as JsonArray ?? []).Select(t => (JsonNode)new JsonObject { ["id"] = S(t, "IdentificationNo"), ["q"] = D(t, "Quantity") }).ToArray());
-    return Done(IssueToLine(q, l, bi, D(b, "Quantity"), s, 0, L(b, "ChangeReasonID")));
+    if (IssueToLine(q, l, bi, D(b, "Quantity"), s, 0, L(b, "ChangeReasonID")) is { } err) return Err(422, err);
+    l["q"] = Math.Max(D(l, "q"), D(l, "_qd"));
+    if (!T("docLines").Contains(l)) Add("docLines", l);
+    return Results.Ok();
 });
 Get("WorksOrderLineAPI/GetWorksOrderLineChangeReasons", q => List(Rows("changeReasons")));
 

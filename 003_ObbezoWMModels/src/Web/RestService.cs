@@ -489,7 +489,7 @@ namespace Obbezo.WM.Models.Web
 
         public async Task<HttpResponse> BuildKit(BuildKitRequest kit)
         {
-            // Copies only KitID, TraceableItems, BinItemID and QuantitySelected into a new
+            // Copies only KitID, TraceableItems, BinItemID, BinName and QuantitySelected into a new
             // request; other fields on the argument are not posted. TraceableItems is passed on as
             // the same reference, not rebuilt.
             HttpRequestMessage oHttpRequest = CreatePostRequest("WABKitting/BuildKit", new BuildKitRequest()
@@ -497,6 +497,7 @@ namespace Obbezo.WM.Models.Web
                 KitID = kit.KitID,
                 TraceableItems = kit.TraceableItems,
                 BinItemID = kit.BinItemID,
+                BinName = kit.BinName,
                 QuantitySelected = kit.QuantitySelected
             });
             return await PostData(oHttpRequest);

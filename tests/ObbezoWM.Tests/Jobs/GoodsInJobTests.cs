@@ -130,8 +130,12 @@ public class GoodsInJobTests : JobTest
         Run("tap Receive PO", "tap PO-2001", "tap 17", "answer Raise NC", "tap BAT/PAINT-5L");
         Assert.Contains("Non conformance: PO PO-2001", Screen);
         Assert.Contains("{Damaged | Wrong item | Short delivered}", Screen);
-        Run("type 1 Lids dented", "pick 3 Damaged", "type 5 2", "tap Raise NC");
+        Run("type 1 Lids dented", "pick 3 Damaged", "type 5 2", "tap 7", "type 9 Six tins", "tap Raise NC");
         Assert.Contains("== Demo Ltd - Main Warehouse > Select PO > PO - PO-2001 ==", Screen);
+        // each attribute reaches the server in the field of its type
+        var attributes = Server.Get("WABLog/Get?table=ncTasks")[0]["atl"].AsArray().ToDictionary(a => (string)a["AttributeName"]);
+        Assert.Equal((2m, true, "Six tins"), ((decimal)attributes["QuantityAffected"]["AttributeValueDecimal"], (bool)attributes["SupplierNotified"]["AttributeValueBool"],
+            (string)attributes["Notes"]["AttributeValueString"]));
 
         Run("back", "back", "tap Inspect Stock", "scan InspectionReq", "tap ACS/KETTLE", "tap 4", "answer 1", "tap Fail", "pick 3 Wrong item", "tap Raise NC");
         Assert.Contains("> Fail Inspection ==", Screen);

@@ -112,6 +112,19 @@ public abstract class JobTest : IDisposable
         return Screen;
     }
 
+    /// <summary>Runs the commands on a second handheld (DeviceHost on a data folder of its own) and returns all it printed.</summary>
+    protected string OtherDevice(params string[] commands)
+    {
+        var folder = Directory.CreateTempSubdirectory("device").FullName;
+        var dll = Path.Combine(Server.Root, "stubs/DeviceHost/bin/Debug/net10.0/DeviceHost.dll");
+        using var other = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{folder}\"") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false });
+        other.StandardInput.Write(string.Join("\n", commands.Append("quit")) + "\n");
+        var output = other.StandardOutput.ReadToEnd();
+        other.WaitForExit();
+        Directory.Delete(folder, true);
+        return output;
+    }
+
     /// <summary>Sets the server on the login page, then logs in (Enter in the password logs in).</summary>
     protected string LogIn(string user = "demo", string password = "demo")
     {

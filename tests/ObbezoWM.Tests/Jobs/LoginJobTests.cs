@@ -35,7 +35,13 @@ public class LoginJobTests : JobTest
         Assert.Contains("Already logged-in to device OTHER.", Screen);
         Run("answer Yes");
         Assert.Contains("== Demo Ltd - Main Warehouse ==", Screen);
-        Assert.StartsWith("Already logged-in to device", (string)Server.Get("WAB/Login?deviceID=OTHER"));
+        var mine = (string)Server.Get("WAB/Login?deviceID=OTHER");
+        Assert.StartsWith("Already logged-in to device", mine);
+        // a second handheld, with a data folder of its own, is another device and takes the login over in turn
+        var other = OtherDevice("tap Server", $"type 2 {Server.Url}", "type 3 1", "tap OK", "type 2 demo", "type 3 demo", "answer Yes");
+        Assert.Contains(mine, other);
+        Assert.Contains("== Demo Ltd - Main Warehouse ==", other);
+        Assert.NotEqual(mine, (string)Server.Get("WAB/Login?deviceID=OTHER"));
     }
 
     [Fact]

@@ -73,12 +73,13 @@ public class ProductionJobTests : JobTest
         Assert.Contains("You must scan the Bin before the Stock Item", Screen);
         Run("answer OK", "scan B-01-01", "scan 5012345678924", "scan SN-1001", "tap 8", "scan B-01-01", "scan 5012345678948", "scan GL-01", "tap 8", "tap 2");
         Assert.Contains("SER/DRILL | Picked:Kit | Cordless Drill | 1", Screen);
-        Run("tap 6", "tap 5", "tap Select Location", "tap A-01-01");
+        // the kit goes into a scanned bin
+        Run("tap 6", "tap 5", "scan K-14-01", "answer Yes", "tap Confirm");
         Assert.Contains("toast: Success / Kit KIT-0001 has been built.", Screen);
         Assert.Contains("picker (Select Label): Kit Label", Screen);
         Run("tap Print");
-        Assert.Equal("A-01-01", (string)Server.Get("WABKitting/GetBuiltKits").AsArray().Single(k => (string)k["KitReference"] == "KIT-0001")["FinishedItemBin"]);
-        Assert.Equal((3m, 2m), (Qty(6, "A-01-01"), Qty(3, "B-01-01")));
+        Assert.Equal("K-14-01", (string)Server.Get("WABKitting/GetBuiltKits").AsArray().Single(k => (string)k["KitReference"] == "KIT-0001")["FinishedItemBin"]);
+        Assert.Equal((1m, 2m), (Qty(6, "K-14-01"), Qty(3, "B-01-01")));
         Assert.Equal("Kit Label", (string)Server.Get("WABLog/Get?table=printLog").AsArray().Single()["Label"]);
     }
 
@@ -108,8 +109,13 @@ public class ProductionJobTests : JobTest
         Run("tap Works Orders", "tap WO-0007", "tap 6", "scan 5012345678931", "scan LOT-B", "scan LOT-B", "scan LOT-B", "scan LOT-B", "tap 8",
             "tap 6", "scan 5012345678948", "scan GL-01", "scan GL-01", "tap 8", "tap 2", "tap 8", "answer Issue Picked Items", "answer Yes");
         Assert.Contains("toast: Success / Works Order Allocations Issued Successfully", Screen);
+        // an extra issue of more blenders than the bin holds is refused and leaves the order's lines as they were
+        var before = Server.Get("WABWorksOrder/WorksOrderLines/warehouse/1?worksorderid=7").ToJsonString();
+        Run("tap 3", "tap 8", "answer Extra required", "scan A-01-01", "scan 5012345678900", "tap 5", "answer 30", "tap 7", "answer Yes");
+        Assert.Contains("Only 24 of ACS/BLENDER in bin A-01-01. (Server 422)", Screen);
+        Assert.Equal(before, Server.Get("WABWorksOrder/WorksOrderLines/warehouse/1?worksorderid=7").ToJsonString());
         // an extra blender with a reason, then it goes back, to A-01-02
-        Run("tap 3", "tap 8", "answer Extra required", "scan A-01-01", "scan 5012345678900", "tap 7", "answer Yes");
+        Run("answer OK", "tap 3", "tap 8", "answer Extra required", "scan A-01-01", "scan 5012345678900", "tap 7", "answer Yes");
         Assert.Contains("ACS/BLENDER | ", Screen);
         Run("tap 10", "answer Un-Issue Items", "tap 3", "tap 4", "tap A-01-02", "tap 7", "answer Confirm Movement");
         Assert.Equal((23m, 7m), (Qty(1, "A-01-01"), Qty(1, "A-01-02")));
@@ -160,11 +166,14 @@ public class ProductionJobTests : JobTest
         Run("tap Operations", "tap OP10", "tap Start Operation");
         Assert.Contains("toast: Success / Operation Started Successfully", Screen);
         Run("tap 2");
-        Assert.Contains("Chris Doe | hrs  mins  sec | Start Date:", Screen);
+        Assert.Contains("demo | hrs  mins  sec | Start Date:", Screen);
+        // the list shows the user's running operation above it, and a tap there opens it again
+        Run("back");
+        Assert.Contains("[3] OP10 - Cut", Screen);
         // a second start while the time runs is refused by the server
-        Run("tap 1", "tap Start Operation", "tap Operation Options", "answer End Operation");
+        Run("tap 3", "tap Start Operation", "tap Operation Options", "answer End Operation");
         Assert.Contains("toast: Success / Operation Ended Successfully", Screen);
-        Assert.Contains("Chris Doe | 0 hrs 0 mins", Run("tap 2"));
+        Assert.Contains("demo | 0 hrs 0 mins", Run("tap 2"));
         var history = Server.Get("WABWorksOrder/OperationTransactionHistory?worksOrderLineID=30").AsArray();
         Assert.Equal(2, history.Count);
         Assert.All(history, t => Assert.NotNull(t["EndDate"]));

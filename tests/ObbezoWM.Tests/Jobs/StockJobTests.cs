@@ -75,6 +75,12 @@ public class StockJobTests : StockJobTest
         Run("tap Add Stock", "scan 5012345678917", "tap 5", "tap 5", "type 8 ADJ-1", "tap Select Location", "tap A-01-02");
         Assert.Contains("Stock Added - ACS/KETTLE (3)", Screen);
         Assert.Equal(18m, (decimal)Server.Get("WABStockItem/GetBinItems?stockitemID=2&warehouseID=1").AsArray().Single(b => (string)b["n"] == "A-01-02")["qis"]);
+        // a built item asks whether to backflush its components; without, it is booked like any other
+        Run("scan 5012345678962");
+        Assert.Contains("Would you like to backflush components for this item?", Screen);
+        Run("answer No", "tap Select Location", "tap K-14-01");
+        Assert.Contains("Stock Added - ASM/CABINET (1)", Screen);
+        Assert.Equal(3m, (decimal)Server.Get("WABStockItem/GetBinItems?stockitemID=7&warehouseID=1").AsArray().Single(b => (string)b["n"] == "K-14-01")["qis"]);
     }
 
     [Fact]

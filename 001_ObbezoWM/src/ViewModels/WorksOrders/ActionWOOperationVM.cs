@@ -145,7 +145,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
             {
                 await LoadAction(async () =>
                 {
-                    await this.DataService.PostOperationActivity(Op, "Chris Doe", "New");
+                    await this.DataService.PostOperationActivity(Op, Obbezo.WM.Models.Context.AppContext.Instance.CurrentUserLogin.Username, "New");
                     //Post started toast
                 }, "Starting Operation");
 
@@ -206,7 +206,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     {
                         await LoadAction(async () =>
                         {
-                            await this.DataService.PostOperationActivity(Op, "Chris Doe", "End");
+                            await this.DataService.PostOperationActivity(Op, Obbezo.WM.Models.Context.AppContext.Instance.CurrentUserLogin.Username, "End");
                             //Post completed toast
                         }, "Posting Stop Operation");
                         // As with starting, the message and toast follow LoadAction whatever the

@@ -234,7 +234,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
             await this.LoadAction(async () =>
             {
                 // Find Active device Operations
-                var activeDeviceOperations = await this.DataService.FindActiveOperation("Pat Example");
+                var activeDeviceOperations = await this.DataService.FindActiveOperation(Obbezo.WM.Models.Context.AppContext.Instance.CurrentUserLogin.Username);
                 // When the service reports several active operations, only the first is shown; an
                 // empty result hides the active panel but leaves the previous ActiveOp in place.
                 if (activeDeviceOperations.Count > 0)
