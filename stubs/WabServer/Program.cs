@@ -739,6 +739,8 @@ JsonObject NewContainer(Req q, string number, long type, long wid)
 string Used(string number) => Rows("shippingContainers").Any(c => Same(S(c, "n"), number)) || Rows("barcodes").Any(b => Same(S(b, "v"), number)) ? $"Barcode {number} is already in use." : null;
 Post("WABStockItem/CreateNewBox", q =>
 {
+    // The number of a container of that type gives that container (a scanned box or pallet); any other use refuses it.
+    if (Rows("shippingContainers").FirstOrDefault(c => Same(S(c, "n"), q.Q("BarcodeValue")) && L(c, "sc") == Sct(q.Q("ShippingContainerType"))) is { } held) return Json(Container(held));
     if (!string.IsNullOrEmpty(q.Q("BarcodeValue")) && Used(q.Q("BarcodeValue")) is { } used) return Err(422, used);
     var c = NewContainer(q, q.Q("BarcodeValue"), Sct(q.Q("ShippingContainerType")), Wid(q));
     (c["sr"], c["soid"], c["_store"]) = (q.Q("Reference") ?? "", q.L("SOPOrderReturnID"), q.Q("StoreID"));

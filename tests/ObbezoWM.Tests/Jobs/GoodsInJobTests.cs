@@ -41,7 +41,9 @@ public class GoodsInJobTests : JobTest
     public void ReceiveAPurchaseOrderWithSerialsLabelsAndAPhotoFillingItsPreAllocation()
     {
         Menu();
-        Run("tap Receive PO", "tap PO-2001", "tap 6", "answer 13", "tap 7", "scan SN-2001", "scan SN-2002", "tap OK", "tap 18");
+        Run("tap Receive PO", "tap PO-2001", "tap 6", "answer 13", "tap 7", "scan SN-2001", "scan SN-2002", "scan SN-2001");
+        Assert.Contains("This serial number has already been selected in this window", Screen);
+        Run("answer OK", "tap OK", "tap 18");
         Assert.Contains("SN-2001, SN-2002 | Requested: 28/06/2024 | 3 | 2 | 2 of 2 identified", Screen);
         Assert.Contains("Hide Fully Received | 1", Screen);
         Run("tap 17", "answer Confirm Receipt", "type 1 SGRN-11", "tap Submit");
@@ -114,7 +116,9 @@ public class GoodsInJobTests : JobTest
         Menu();
         Run("tap SOP Returns", "scan RPAL-0001");
         Assert.Contains("SOP Return - SR-2002", Screen);
-        Run("back", "tap SR-2001", "scan 5012345678917", "scan 5012345678917", "tap 6", "answer 1", "scan SN-0999", "tap 8");
+        Run("back", "tap SR-2001", "scan 5012345678917", "scan 5012345678917", "tap 6", "answer 2", "scan SN-0999", "scan SN-0999");
+        Assert.Contains("This serial number has already been selected in this window", Screen);
+        Run("answer OK", "tap 6", "tap 8");
         Assert.Contains("SOP Return photo added", Screen);
         Run("tap 7", "answer Yes");
         Assert.Contains("SOP Return SR-2001 Received", Screen);

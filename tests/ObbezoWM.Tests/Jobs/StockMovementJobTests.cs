@@ -90,11 +90,17 @@ public class StockMovementJobTests : StockJobTest
             Assert.Contains("Barcode not recognised", Screen);
         }
 
+        decimal Held(string number, string type) => Server.Get($"WABStockItem/GetShippingContainer?boxNumber={number}&ShippingContainerType={type}&warehouseID=1")["its"]
+            .AsArray().Where(i => (long)i["StockItemID"] == 1).Sum(i => (decimal)i["QuantitySelected"]);
+
         [Fact]
-        public void SuggestedPalletsAreNumberedAndSavedWithTheStockLoaded()
+        public void StockIsMovedIntoAPalletAndABoxAndSuggestedPalletsAreNumberedAndSaved()
         {
             LogIn();
-            Run("tap Transfer Stock", "scan A-01-01", "tap 1", "answer Pallet", "tap 5", "scan 5012345678900", "tap 4", "answer 3", "tap 7");
+            Run("tap Transfer Stock", "scan A-01-01", "tap 4", "tap 3", "tap 4", "answer 2", "scan PAL-0001", "tap 8", "answer Confirm Movement",
+                "tap 3", "tap 4", "answer 1", "scan BOX-0001", "tap 8", "answer Confirm Movement", "back");
+            Assert.Equal((8m, 1m), (Held("PAL-0001", "Pallet"), Held("BOX-0001", "Box")));
+            Run("tap 1", "answer Pallet", "tap 5", "scan 5012345678900", "tap 4", "answer 3", "tap 7");
             Assert.Contains("Pallet Suggestions", Screen);
             Run("tap 9", "answer Yes");
             Assert.Contains("PAL-0004 | 3", Screen);

@@ -53,9 +53,10 @@ public class TransferJobTests : JobTest
     public void HireTransfersAreDespatchedAndReceivedByScanningTheirAssets()
     {
         LogIn();
-        Run("tap Despatch Hire Transfers", "tap HT-0001", "scan FA-001", "scan FA-002");
+        Run("tap Despatch Hire Transfers", "tap HT-0001", "scan FA-001", "scan FA-002", "scan 5012345678900");
+        Assert.Contains("Please scan a Fixed Asset to select it.", Screen);
         Assert.Contains("[x] (FA-002)", Screen);
-        Run("tap OK");
+        Run("answer OK", "tap OK");
         Assert.Contains("No hire transfers to despatch.", Screen);
         Run("back", "tap Receive Hire Transfers", "tap HT-0002", "scan FA-004", "tap OK");
 

@@ -144,6 +144,7 @@ namespace Obbezo.WM.ViewModels.POP
                     // StockItemID and the numeric Target.
                     returnLine.Labels = popLabels.Where(labelSearchExp).OrderByDescending(c => c.ProductGroupID + c.StockItemID + (int)c.Target).ToList();
                     returnLine.AllowOverReceive = allowOR;
+                    returnLine.GoodsType = StockQuantityRecord.GoodsTypes.Receipt;
                     // Each loaded line re-filters the list whenever its selected stock-unit
                     // quantity changes, so lines drop in or out of the default view as quantities
                     // are entered.

@@ -386,6 +386,7 @@ namespace Obbezo.WM.ViewModels.POP
                 // first, because a larger sum of those ids ranks higher.
                 popLine.Labels = ListPrintLabels.Where(selectExpression).OrderByDescending(c => c.ProductGroupID + c.StockItemID + (int)c.Target).ToList();
                 popLine.AllowOverReceive = AllowOverReceive;
+                popLine.GoodsType = StockQuantityRecord.GoodsTypes.Receipt;
                 // Only auto-numbered items load their product group's batch attributes, which are
                 // used for attribute entry.
                 if (popLine.StockItem?.AutoGenerateNo ?? false)
@@ -1114,7 +1115,6 @@ namespace Obbezo.WM.ViewModels.POP
                 switch (Barcode.Type)
                 {
                     // a stock barcode or supplier barcode
-                    case BarcodeType.Stock:
                     case BarcodeType.StockItem:
                     case BarcodeType.Supplier:
                         {

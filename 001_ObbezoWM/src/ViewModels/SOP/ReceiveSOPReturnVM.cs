@@ -154,9 +154,12 @@ namespace Obbezo.WM.ViewModels.SOP
 
                 ReceiptItems = await DataService.GetSOPReturnLinesAsync(SOPOrderReturn.SOPOrderReturnID);
                 // Each line keeps a reference to the return so line-level actions know which
-                // return they belong to.
+                // return they belong to, and its serials are entered as received.
                 foreach (var line in ReceiptItems)
+                {
                     line.SelectedReturn = SOPOrderReturn;
+                    line.GoodsType = StockQuantityRecord.GoodsTypes.Receipt;
+                }
 
                 // When this setting is true, scan enforcement is switched off on every loaded
                 // stock item, so lines can be received without scanning.

@@ -191,7 +191,6 @@ namespace Obbezo.WM.ViewModels.Stock
 
                     case BarcodeType.Item:
                     case BarcodeType.TraceableItem:
-                    case BarcodeType.ProductBarcode:
 
                         var item = await StockItemCoordinator.GetStockItem(barcode.ForeignID, LoadAction);
 

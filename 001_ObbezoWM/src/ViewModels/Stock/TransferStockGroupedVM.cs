@@ -684,7 +684,6 @@ namespace Obbezo.WM.ViewModels.Stock
                        {
                            switch (barcode.Type)
                            {
-                               case BarcodeType.Stock:
                                case BarcodeType.LegacyBarcode:
                                case BarcodeType.StockItem:
                                    StockItem StockItem = await StockItemCoordinator.GetStockItem(barcode.ForeignID, LoadAction);

@@ -411,9 +411,9 @@ namespace Obbezo.WM.ViewModels.Stock
                     case BarcodeType.OpenBinBox:
                     case BarcodeType.Pallet:
                     case BarcodeType.ShippingLabel:
-                        // The box type is the barcode type's offset from CloseBox, so the
-                        // BarcodeType members from CloseBox through ShippingLabel must stay in the
-                        // same order and be contiguous with the ShippingContainerType values.
+                        // The box type is the barcode type's offset from CloseBox (Bag), so the
+                        // container barcode types Bag through Tote (CloseBox to ShippingLabel) must
+                        // stay in the same order as the ShippingContainerType values.
                         ShippingContainer newBox = await Classses.BarcodeClass.ValidateAndCreateNewBox(barcode.DisplayName, barcode.Value, (ShippingContainerType)(barcode.Type - BarcodeType.CloseBox), "", 0);
                         await SetCurrentBox(newBox);
                         break;
