@@ -125,6 +125,26 @@ public abstract class JobTest : IDisposable
         return output;
     }
 
+    /// <summary>Quantity on hand of an item in a bin of the user's warehouse, as the server holds it.</summary>
+    protected decimal InBin(int item, string bin) => Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray()
+        .Where(b => (string)b["n"] == bin).Sum(b => (decimal)b["qis"]);
+
+    /// <summary>Adds a row (JSON) to a table of the seed copy in folder data.</summary>
+    protected static void AddRow(string data, string table, string row)
+    {
+        var file = Path.Combine(data, table + ".json");
+        var rows = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+        rows.Add(JsonNode.Parse(row));
+        File.WriteAllText(file, rows.ToJsonString());
+    }
+
+    /// <summary>Replaces text in a table of the seed copy in folder data.</summary>
+    protected static void Edit(string data, string table, string text, string by)
+    {
+        var file = Path.Combine(data, table + ".json");
+        File.WriteAllText(file, File.ReadAllText(file).Replace(text, by));
+    }
+
     /// <summary>Sets the server on the login page, then logs in (Enter in the password logs in).</summary>
     protected string LogIn(string user = "demo", string password = "demo")
     {

@@ -8,24 +8,12 @@ public class SalesJobTests : JobTest
     // SO-1215 in wave WV-0001: 2 kettles from A-01-02, like SO-1005's one (one item for two orders), and its gift wrap picked.
     public SalesJobTests() : base(seed: data =>
     {
-        void Add(string table, string row)
-        {
-            var file = Path.Combine(data, table + ".json");
-            var rows = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsArray();
-            rows.Add(System.Text.Json.Nodes.JsonNode.Parse(row));
-            File.WriteAllText(file, rows.ToJsonString());
-        }
-        Add("salesOrders", """{"id": 1215, "no": "SO-1215", "cn": "Wave Traders", "cid": 1215, "acs": 6215, "_wid": 1}""");
-        Add("docLines", """{"id": 1215, "_doc": "SO", "_hid": 1215, "siid": 2, "q": 2, "_qd": 0}""");
-        Add("docLines", """{"id": 1216, "_doc": "SO", "_hid": 1215, "siid": 0, "q": 1, "_qd": 0, "d": "Gift wrap", "lt": 1, "_qp": 1}""");
-        Add("allocations", """{"AllocationID": 1215, "Quantity": 2, "Reference": "SO-1215", "AllocationType": 1, "_biid": 4, "_lid": 1215}""");
-        var waves = Path.Combine(data, "waves.json");
-        File.WriteAllText(waves, File.ReadAllText(waves).Replace("\"_orders\": [5, 6]", "\"_orders\": [5, 6, 1215]"));
+        AddRow(data, "salesOrders", """{"id": 1215, "no": "SO-1215", "cn": "Wave Traders", "cid": 1215, "acs": 6215, "_wid": 1}""");
+        AddRow(data, "docLines", """{"id": 1215, "_doc": "SO", "_hid": 1215, "siid": 2, "q": 2, "_qd": 0}""");
+        AddRow(data, "docLines", """{"id": 1216, "_doc": "SO", "_hid": 1215, "siid": 0, "q": 1, "_qd": 0, "d": "Gift wrap", "lt": 1, "_qp": 1}""");
+        AddRow(data, "allocations", """{"AllocationID": 1215, "Quantity": 2, "Reference": "SO-1215", "AllocationType": 1, "_biid": 4, "_lid": 1215}""");
+        Edit(data, "waves", "\"_orders\": [5, 6]", "\"_orders\": [5, 6, 1215]");
     }) { }
-
-    /// <summary>Quantity on hand of an item in a bin of the user's warehouse, as the server holds it.</summary>
-    decimal InBin(int item, string bin) => Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray()
-        .Where(b => (string)b["n"] == bin).Sum(b => (decimal)b["qis"]);
 
     [Fact]
     public void PickPackAndDespatchASalesOrder()
@@ -110,8 +98,8 @@ public class SalesJobTests : JobTest
 /// <summary>Sales order despatch with packing off: picked items are despatched from the Picked tab.</summary>
 public class SalesWithoutPackingJobTests : JobTest
 {
-    public SalesWithoutPackingJobTests() : base(seed: data => File.WriteAllText(Path.Combine(data, "settings.json"), File.ReadAllText(Path.Combine(data, "settings.json"))
-        .Replace("\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\"")), deviceOptions: "--timeout 3") { }
+    public SalesWithoutPackingJobTests() : base(seed: data => Edit(data, "settings", "\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\""),
+        deviceOptions: "--timeout 3") { }
 
     [Fact]
     public void DespatchSelectedItemsDespatchesThemWithTheCourierOptions()
@@ -124,6 +112,6 @@ public class SalesWithoutPackingJobTests : JobTest
         Assert.Contains("SOP SO-1001 Despatched", Screen);
         Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1001");
         // of the three kettles picked to Picked:SOP (which held one), the one selected has gone
-        Assert.Equal(3, Server.Get("WABStockItem/GetBinItems?stockitemID=2").AsArray().Where(b => (string)b["n"] == "Picked:SOP").Sum(b => (decimal)b["qis"]));
+        Assert.Equal(3, InBin(2, "Picked:SOP"));
     }
 }

@@ -9,25 +9,14 @@ public class SalesWaveJobTests : JobTest
     // container numbers other jobs count on.
     public SalesWaveJobTests() : base(seed: data =>
     {
-        void Add(string table, string row)
-        {
-            var file = Path.Combine(data, table + ".json");
-            var rows = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsArray();
-            rows.Add(System.Text.Json.Nodes.JsonNode.Parse(row));
-            File.WriteAllText(file, rows.ToJsonString());
-        }
-        Add("shippingContainers", """{"pid": 1214, "n": "BOX-1214", "d": "BOX-1214", "sc": 1, "cb": "Packed:SOP", "ic": true, "soid": 1214, "_wid": 1}""");
-        Add("shippingContainers", """{"pid": 1215, "n": "CON-1215", "d": "CON-1215", "sc": 3, "cb": "Packed:SOP", "ic": true, "_wid": 1}""");
-        Add("boxItems", """{"id": 1214, "_pid": 1214, "_biid": 1214, "q": 1}""");
-        Add("barcodes", """{"i": 1214, "v": "BOX-1214", "d": "BOX-1214", "t": 6, "f": 1214}""");
-        Add("barcodes", """{"i": 1215, "v": "CON-1215", "d": "CON-1215", "t": 8, "f": 1215}""");
+        AddRow(data, "shippingContainers", """{"pid": 1214, "n": "BOX-1214", "d": "BOX-1214", "sc": 1, "cb": "Packed:SOP", "ic": true, "soid": 1214, "_wid": 1}""");
+        AddRow(data, "shippingContainers", """{"pid": 1215, "n": "CON-1215", "d": "CON-1215", "sc": 3, "cb": "Packed:SOP", "ic": true, "_wid": 1}""");
+        AddRow(data, "boxItems", """{"id": 1214, "_pid": 1214, "_biid": 1214, "q": 1}""");
+        AddRow(data, "barcodes", """{"i": 1214, "v": "BOX-1214", "d": "BOX-1214", "t": 6, "f": 1214}""");
+        AddRow(data, "barcodes", """{"i": 1215, "v": "CON-1215", "d": "CON-1215", "t": 8, "f": 1215}""");
         // SO-1007, on tilted wave PD-0001, in a tote
-        var orders = Path.Combine(data, "salesOrders.json");
-        File.WriteAllText(orders, File.ReadAllText(orders).Replace("\"no\": \"SO-1007\",", "\"no\": \"SO-1007\", \"_tote\": \"TOTE-07\","));
+        Edit(data, "salesOrders", "\"no\": \"SO-1007\",", "\"no\": \"SO-1007\", \"_tote\": \"TOTE-07\",");
     }) { }
-
-    decimal InBin(int item, string bin) => Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray()
-        .Where(b => (string)b["n"] == bin).Sum(b => (decimal)b["qis"]);
 
     [Fact]
     public void PickATiltedWaveAndStartAnother()

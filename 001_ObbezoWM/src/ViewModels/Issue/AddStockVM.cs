@@ -625,17 +625,17 @@ namespace Obbezo.WM.ViewModels.Issue
                                 {
                                     try
                                     {
-                                        // The request is reset on the main thread after the toast
-                                        // has been built. That way the toast still shows the item
-                                        // code and quantity that were posted.
+                                        // The toast is built before the request is reset on the main
+                                        // thread, so it shows the item code and quantity that were
+                                        // posted (this runs off the main thread).
                                         AddStockResult addStockResult = await this.DataService.PostAddStock(this.Request);
                                         await PrintAddStockLabel(this.Request, addStockResult?.SessionGuid);
+                                        MessagingService.Current.SendMessage<ToastRequest>(MessageKeys.DisplayToast, new ToastRequest(ToastRequest.ToastType.Success, "Success", $"Stock Added - {Request.StockItem?.ItemCode} ({ Request.QuantitySelected})", 3));
                                         Device.BeginInvokeOnMainThread(
                                             async () =>
                                             {
                                                 this.Request.Reset();
                                             });
-                                        MessagingService.Current.SendMessage<ToastRequest>(MessageKeys.DisplayToast, new ToastRequest(ToastRequest.ToastType.Success, "Success", $"Stock Added - {Request.StockItem?.ItemCode} ({ Request.QuantitySelected})", 3));
                                     }
                                     catch (Exception ex)
                                     {
@@ -904,11 +904,11 @@ namespace Obbezo.WM.ViewModels.Issue
                                         AddStockResult addStockResult = await this.DataService.PostAddStock(this.Request);
                                         await PrintAddStockLabel(this.Request, addStockResult?.SessionGuid);
 
+                                        MessagingService.Current.SendMessage<ToastRequest>(MessageKeys.DisplayToast, new ToastRequest(ToastRequest.ToastType.Success, "Success", $"Stock Added - {Request.StockItem?.ItemCode} ({ Request.QuantitySelected})", 3));
                                         Device.BeginInvokeOnMainThread(async () =>
                                         {
                                             this.Request.Reset();
                                         });
-                                        MessagingService.Current.SendMessage<ToastRequest>(MessageKeys.DisplayToast, new ToastRequest(ToastRequest.ToastType.Success, "Success", $"Stock Added - {Request.StockItem?.ItemCode} ({ Request.QuantitySelected})", 3));
                                     }
                                     catch (Exception ex)
                                     {
