@@ -44,12 +44,12 @@ namespace Obbezo.WM.Classses
                         // first matching item's name goes into the message.
                         throw new DontLogWithAppCenterException("Barcode cannot be used, it is already in use for stock item " + StockItemBarcodes[0].DisplayName);
                     }
-                    List<Barcode> BinLocationBarcodes = b.Where(w => w.Type == BarcodeType.BinLocation).ToList();
+                    List<Barcode> BinLocationBarcodes = b.Where(w => w.Type == BarcodeType.Location).ToList();
                     if (BinLocationBarcodes.Count() > 0)
                     {
                         throw new DontLogWithAppCenterException("Barcode cannot be used, it is already in use for bin location " + BinLocationBarcodes[0].DisplayName);
                     }
-                    List<Barcode> BatchSerialBarcodes = b.Where(w => w.Type == BarcodeType.BatchSerial).ToList();
+                    List<Barcode> BatchSerialBarcodes = b.Where(w => w.Type == BarcodeType.TraceableItem).ToList();
                     if (BatchSerialBarcodes.Count() > 0)
                     {
                         throw new DontLogWithAppCenterException("Barcode cannot be used, it is already in use for batch/serial item " + BatchSerialBarcodes[0].DisplayName);

@@ -316,7 +316,7 @@ namespace Obbezo.WM.Controls
                                         // On a bin label the match is always treated as a bin,
                                         // whatever type the service returned. Other labels keep
                                         // the resolved type.
-                                        match.Type = this.BarcodeType == BarcodeType.Bin ? BarcodeType.Bin : match.Type;
+                                        match.Type = this.BarcodeType == BarcodeType.Location ? BarcodeType.Location : match.Type;
 
 
                                         await handler.HandleScan(match);
@@ -367,11 +367,11 @@ namespace Obbezo.WM.Controls
                     itemType = "Stock Item";
                     setting = "BarcodeScanEnforcementStockItem";
                     break;
-                case BarcodeType.Bin:
+                case BarcodeType.Location:
                     itemType = "Bin";
                     setting = "BinScanEnforcement";
                     break;
-                case BarcodeType.Serial:
+                case BarcodeType.TraceableItem:
                     itemType = "Serial";
                     setting = "BarcodeScanEnforcementStockItem";
                     break;

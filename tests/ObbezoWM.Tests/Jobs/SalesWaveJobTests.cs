@@ -89,7 +89,7 @@ public class SalesWaveJobTests : JobTest
     {
         LogIn();
         Run("tap Despatch Packages", "scan BOX-0001");
-        Assert.Contains("is not closed.", Screen);
+        Assert.Contains("The Box is not closed. Please close the Box first.", Screen);
         Run("answer", "scan BOX-1214");
         Assert.Contains("BOX-1214 | ACS/KETTLE (1)", Screen);
         Run("tap StopTapButton", "answer Yes");

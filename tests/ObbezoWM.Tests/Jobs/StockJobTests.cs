@@ -89,8 +89,8 @@ public class StockJobTests : StockJobTest
         var repo = new InMemoryRepository(new Barcode { Value = "ITEM-1", DisplayName = "ITEM-1", Type = BarcodeType.StockItem },
             new Barcode { Value = "BIN-1", DisplayName = "BIN-1", Type = BarcodeType.Location });
         var service = new BarcodeService(repo, new AppDataCoordinator(null, repo, null));
-        Assert.Equal(BarcodeType.Item, (await service.Resolve("ITEM-1")).Type);
-        Assert.Equal(BarcodeType.Bin, (await service.Resolve("BIN-1")).Type);
+        Assert.Equal(BarcodeType.StockItem, (await service.Resolve("ITEM-1")).Type);
+        Assert.Equal(BarcodeType.Location, (await service.Resolve("BIN-1")).Type);
     }
 }
 

@@ -111,7 +111,7 @@ namespace Obbezo.WM.ViewModels.Hire
                 // type is treated as a transfer reference.
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                     case BarcodeType.Plate:
                         RequestAlert("Invalid Selection", "Please scan a Transfer Reference to select it.", "OK", Sounds.Error);
                         return;

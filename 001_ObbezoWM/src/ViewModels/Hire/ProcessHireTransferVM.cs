@@ -76,7 +76,7 @@ namespace Obbezo.WM.ViewModels.Hire
 			{
 				// Only part and container barcodes are rejected. Any other barcode type goes on to
 				// the fixed asset lookup.
-				if (barcode.Type == BarcodeType.Part || barcode.Type == BarcodeType.Container)
+				if (barcode.Type == BarcodeType.StockItem || barcode.Type == BarcodeType.Container)
 				{
 					RequestAlert("Invalid Selection", "Please scan a Fixed Asset to select it.", "OK", WMSoundPlayer.Sounds.Error);
 					return;

@@ -220,7 +220,7 @@ namespace Obbezo.WM.ViewModels.Issue
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         // The bin stays as the target until it is cleared or changed. This covers
                         // every later addition, not only the current item.
                         bool place = await RequestYesNo("Confirm", $"Would you like to set your current bin to {barcode.DisplayName}? It will remain as the target for Add Stock until cleared.");

@@ -92,7 +92,7 @@ namespace Obbezo.WM.ViewModels.Issue
 			{
 				switch (barcode.Type)
 				{
-					case BarcodeType.Bin:
+					case BarcodeType.Location:
 						BinName = barcode.DisplayName;
 						if (ListItems.Contains(ActiveRequest))
 							ActiveRequest = new InternalIssue { Action = ActiveRequest.Action, SiJcJob = ActiveRequest.SiJcJob, SiJcChd = ActiveRequest.SiJcChd, SiJcPhaseID = ActiveRequest.SiJcPhaseID, SiJcStageID = ActiveRequest.SiJcStageID,

@@ -127,7 +127,7 @@ namespace Obbezo.WM.ViewModels.Issue
 				{
 					// A new bin starts a new line (a listed line keeps its item) so the next item
 					// scan is looked up fresh against that bin.
-					case BarcodeType.Bin:
+					case BarcodeType.Location:
 						BinName = barcode.DisplayName;
 						if (ListItems.Contains(ActiveRequest))
 							ActiveRequest = new Models.Objects.WriteOff.Requests.WriteOff { WriteOffCategory = ActiveRequest.WriteOffCategory, WriteOffDate = ActiveRequest.WriteOffDate, Reference = ActiveRequest.Reference, SecondReference = ActiveRequest.SecondReference, ShowUnAssignedTraceables = false };
@@ -137,18 +137,18 @@ namespace Obbezo.WM.ViewModels.Issue
 					case BarcodeType.StockItem:
 						await HandleStockItemScan(barcode);
 						break;
-					case BarcodeType.GereratedPallet:
-					case BarcodeType.VehicleTransit:
-					case BarcodeType.ExportContainer:
-					case BarcodeType.StockExchangeContainer:
-					case BarcodeType.AssembledContainer:
-					case BarcodeType.PickedCarton:
+					case BarcodeType.Bag:
+					case BarcodeType.Box:
+					case BarcodeType.Pallet:
+					case BarcodeType.Container:
+					case BarcodeType.Vehicle:
+					case BarcodeType.Tote:
 						if (_EnableShippingContainers)
 						{
 							// Relies on the container barcode types being declared in the same
 							// order as ShippingContainerType, offset from GereratedPallet;
 							// reordering either enum maps to the wrong container type.
-							List<BinItemSelection> lines = await new RestService().GetShippingContainerDetails(barcode.DisplayName, (Models.Classes.Enums.ShippingContainerType)(barcode.Type - BarcodeType.GereratedPallet));
+							List<BinItemSelection> lines = await new RestService().GetShippingContainerDetails(barcode.DisplayName, (Models.Classes.Enums.ShippingContainerType)(barcode.Type - BarcodeType.Bag));
 							if (lines.Count > 0)
 							{
 								// Only the first container line is used: its bin becomes the

@@ -243,13 +243,13 @@ namespace Obbezo.WM.ViewModels.Issue
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Serial:
-                    case BarcodeType.Item:
+                    case BarcodeType.TraceableItem:
+                    case BarcodeType.StockItem:
                     case BarcodeType.StockLevel:
                     case BarcodeType.Unknown:
                         RequestAlert("Error", "Please scan a bin or shipping container", "OK", WMSoundPlayer.Sounds.Error.ToString());
                         return;
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         // A scanned bin confirms straight away, without the confirm button.
                         BinName = barcode.DisplayName;
                         this.Confirm();
@@ -257,7 +257,7 @@ namespace Obbezo.WM.ViewModels.Issue
                     case BarcodeType.Pallet:
                     case BarcodeType.Box:
                     case BarcodeType.Bag:
-                    case BarcodeType.Car:
+                    case BarcodeType.Vehicle:
                     case BarcodeType.Container:
                         // Maps the scanned container barcode onto the shipping container enum by
                         // its offset from Pallet, so Pallet through Container must stay contiguous

@@ -56,7 +56,7 @@ namespace Obbezo.WM.ViewModels.Kitting
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         // The scanned bin is matched to lines by exact, case-sensitive name; a
                         // line with a null BinItem would throw here and end in the catch below.
                         var lines = ListItems.Where(c => c.BinItem.Name == barcode.DisplayName).ToList(); // assuming displayname id bin name
@@ -69,7 +69,7 @@ namespace Obbezo.WM.ViewModels.Kitting
                         // wait for a later scan or tap.
                         await PickBinItem(lines.First());
                         break;
-                    case BarcodeType.Item:
+                    case BarcodeType.StockItem:
                         // An item scan alone is refused, because picking here is driven by the
                         // bin.
                         RequestAlert("No Bin Selected", "You must scan the Bin before the Stock Item", "OK", WMSoundPlayer.Sounds.Attention);

@@ -143,7 +143,7 @@ namespace Obbezo.WM.ViewModels.Kitting
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Serial:
+                    case BarcodeType.TraceableItem:
                         if (!(String.IsNullOrWhiteSpace(barcode.BarCodeBatchSerialNumber)))
                         {
                             // Only the first record found for the scanned serial or batch number
@@ -182,7 +182,7 @@ namespace Obbezo.WM.ViewModels.Kitting
                             }
                         }
                         break;
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         // binItems stays null if loading fails, and the Where below then throws
                         // into the catch.
                         IEnumerable<BinItem> binItems = null;
@@ -214,7 +214,7 @@ namespace Obbezo.WM.ViewModels.Kitting
                             RequestAlert("Error", $"Stock Item '{ActiveRequest.StockItem.ItemCode}' not found in bin '{barcode.Value}'", "Ok", WMSoundPlayer.Sounds.Error);
                         }
                         break;
-                    case BarcodeType.Item:
+                    case BarcodeType.StockItem:
                         // Item scans are accepted and ignored, since the stock item is fixed for
                         // this screen.
                         break;

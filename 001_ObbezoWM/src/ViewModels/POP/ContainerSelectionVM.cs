@@ -98,7 +98,7 @@ namespace Obbezo.WM.ViewModels.POP
                     // Location and serial barcodes are refused with an error sound; every other
                     // type is treated as a container number.
                     case BarcodeType.Location:
-                    case BarcodeType.Serial:
+                    case BarcodeType.TraceableItem:
                         this.RequestAlert("Invalid Selection", $"Please scan a Container to select it.", "OK", WMSoundPlayer.Sounds.Error);
                         break;
                     default:

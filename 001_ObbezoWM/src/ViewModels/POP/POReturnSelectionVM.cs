@@ -163,7 +163,7 @@ namespace Obbezo.WM.ViewModels.POP
                     // Location and bin codes cannot name an order, so they raise an error alert.
                     // Every other barcode type is treated as a document number.
                     case BarcodeType.LocationID:
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         RequestAlert("Invalid Selection", "Please scan a POP Document Number to select it.", "OK", WMSoundPlayer.Sounds.Error);
                         break;
 

@@ -157,7 +157,7 @@ namespace Obbezo.WM.ViewModels.POP
                     // These barcode types are rejected with an error sound. Any other type is
                     // looked up as a document number.
                     case BarcodeType.LocationID:
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         RequestAlert("Invalid Selection", "Please scan a POP Document Number to select it.", "OK", WMSoundPlayer.Sounds.Error);
                         break;
 

@@ -1187,7 +1187,7 @@ namespace Obbezo.WM.ViewModels.POP
                             SetSelectedItem(popLine);
                             break;
                         }
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         throw new DontLogWithAppCenterException($"Location {Barcode.DisplayName} is not a valid selection.");
                     // unrecognised barcode - look it up, otherwise ask user if they wish to create it
                     case BarcodeType.Unknown:

@@ -160,7 +160,7 @@ namespace Obbezo.WM.ViewModels.SOP
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                         // The first product scan picks the item and starts the quantity at 1; the
                         // quantity is set before the await so it is already 1 when the item
                         // appears.

@@ -159,7 +159,7 @@ namespace Obbezo.WM.ViewModels.SOP
             {
                 switch (Barcode.Type)
                 {
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                     case BarcodeType.UPC:
 
                         // One product can appear on several lines; a line that still has quantity

@@ -86,7 +86,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     case BarcodeType.Unknown:
                     case BarcodeType.Barcode:
                     case BarcodeType.ModernLocation:
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                     case BarcodeType.User:
                     
                         await LoadAction(async () =>

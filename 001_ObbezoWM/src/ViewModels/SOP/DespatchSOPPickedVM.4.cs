@@ -107,12 +107,12 @@ namespace Obbezo.WM.ViewModels.SOP
                             // the same display name is not inserted again.
                             foreach (var binName in newBinNames)
                             {
-                                var binBarcode = await LocalRepo.SingleOrDefault<Barcode>(c => c.Type == BarcodeType.Bin && c.DisplayName == binName);
+                                var binBarcode = await LocalRepo.SingleOrDefault<Barcode>(c => c.Type == BarcodeType.Location && c.DisplayName == binName);
                                 if (binBarcode == null)
                                 {
                                     await LocalRepo.Insert(new Barcode
                                     {
-                                        Type = BarcodeType.Bin,
+                                        Type = BarcodeType.Location,
                                         Value = binName,
                                         DisplayName = binName,
                                         DespatchBin = true

@@ -56,7 +56,7 @@ namespace Obbezo.WM.ViewModels.SOP
             }
 
             // Product-type scans have to go into the same container as the newest pick line.
-            if (lastPick != null && (barcode.Type == Barcode.BarcodeType.FreeText || barcode.Type == Barcode.BarcodeType.PickItem || barcode.Type == Barcode.BarcodeType.Product) && this.CurrentBox.ShippingContainerID != lastPick.ShippingContainerID)
+            if (lastPick != null && (barcode.Type == Barcode.BarcodeType.FreeText || barcode.Type == Barcode.BarcodeType.PickItem || barcode.Type == Barcode.BarcodeType.StockItem) && this.CurrentBox.ShippingContainerID != lastPick.ShippingContainerID)
             {
                 UserDialogs.Instance.Alert("Wrong Box for the Packed Item BarCode!", "Oops.....!!!", "Ok");
                 return;

@@ -36,8 +36,8 @@ namespace Obbezo.WM.ViewModels.SOP
                 {
                     switch (barcode.Type)
                     {
-                        case BarcodeType.Item:
-                        case BarcodeType.ComplexItem:
+                        case BarcodeType.StockItem:
+                        case BarcodeType.Complex:
                         case BarcodeType.ManufacturesItem:
                             // The item barcode is matched before the manufacturer's barcode, so
                             // the first line with a matching item barcode wins even if another
@@ -76,17 +76,17 @@ namespace Obbezo.WM.ViewModels.SOP
                             selectedItem.IncreaseQuantityCommand.Execute(barcode);
                             break;
 
-                        case BarcodeType.Serial:
+                        case BarcodeType.TraceableItem:
                         case BarcodeType.Batch:
                             break;
 
-                        case BarcodeType.Bin:
+                        case BarcodeType.Location:
                             throw new DontLogWithAppCenterException("Please scan a serial or item barcode.");
 
                         case BarcodeType.Pallet:
                         case BarcodeType.Package:
                         case BarcodeType.Box:
-                        case BarcodeType.Trailor:
+                        case BarcodeType.Vehicle:
                         case BarcodeType.Container:
                             // The container type is the barcode type shifted down by five, so the
                             // two enums must keep the same relative order; inserting or reordering
@@ -205,11 +205,11 @@ namespace Obbezo.WM.ViewModels.SOP
                 {
                     switch (barcode.Type)
                     {
-                        case BarcodeType.Bin:
+                        case BarcodeType.Location:
                             throw new DontLogWithAppCenterException("Please scan a serial or item barcode.");
 
-                        case BarcodeType.Item:
-                        case BarcodeType.ComplexItem:
+                        case BarcodeType.StockItem:
+                        case BarcodeType.Complex:
                         case BarcodeType.ManufacturesItem:
                             // Outside packing, item barcodes are matched against the serial number
                             // first and then the batch number.
@@ -263,7 +263,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             }
                             SetSelectedItem(selectedItem);
                             break;
-                        case BarcodeType.Serial:
+                        case BarcodeType.TraceableItem:
                         case BarcodeType.Batch:
                             // The serial must be both expected for this despatch and already on a
                             // picked line; the two checks give separate messages.
@@ -319,7 +319,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         case BarcodeType.Pallet:
                         case BarcodeType.Package:
                         case BarcodeType.Box:
-                        case BarcodeType.Trailor:
+                        case BarcodeType.Vehicle:
                         case BarcodeType.Container:
                             // Uses the same five-member offset as the packing branch, so both
                             // lookups change together if the enums change.

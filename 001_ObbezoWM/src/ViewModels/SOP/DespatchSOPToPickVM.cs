@@ -405,7 +405,7 @@ namespace Obbezo.WM.ViewModels.SOP
                 switch (Barcode.Type) 
                 {
                     // Bin barcode scanned
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         {
                             // The bin name must match exactly. When several lines share the bin,
                             // the list is narrowed to that bin instead of opening one of them.

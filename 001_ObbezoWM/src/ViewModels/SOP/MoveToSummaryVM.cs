@@ -119,10 +119,10 @@ namespace Obbezo.WM.ViewModels.SOP
                             // Bins are matched by display name, so a bin already stored locally is
                             // never added twice.
                             var existingBarcode = await LocalRepo.SingleOrDefault<Barcode>(c => c.Type == 
-                                BarcodeType.Bin && c.DisplayName  == binName);
+                                BarcodeType.Location && c.DisplayName  == binName);
                             if (existingBarcode == null)
                             {
-                                var autoScanBarcode = new Barcode { Type = BarcodeType.Bin, Value = binName
+                                var autoScanBarcode = new Barcode { Type = BarcodeType.Location, Value = binName
                                     , DisplayName  = binName, DespatchBin = true };
                                 await LocalRepo.Insert(autoScanBarcode);
                             }

@@ -474,12 +474,12 @@ namespace Obbezo.WM.ViewModels.SOP
             {
                 switch (Barcode.Type)
                 {
-                    case BarcodeType.WABShippingContainerPallet:
-                    case BarcodeType.WABShippingContainerCarton:
-                    case BarcodeType.WABShippingContainerBox:
-                    case BarcodeType.WABShippingContainerShippingBag:
-                    case BarcodeType.WABShippingContainerTote:
-                    case BarcodeType.WABShippingContainerSachet:
+                    case BarcodeType.Pallet:
+                    case BarcodeType.Container:
+                    case BarcodeType.Box:
+                    case BarcodeType.Bag:
+                    case BarcodeType.Tote:
+                    case BarcodeType.Vehicle:
                         {
                             if (_EnableShippingContainers)
                             {
@@ -608,7 +608,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         }
                         SetSelectedItem(rli);
                         break;
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         throw new DontLogWithAppCenterException($"Location {Barcode.DisplayName} is not a valid selection."); 
                     case BarcodeType.NotCompleted: 
                     case BarcodeType.Credit: 

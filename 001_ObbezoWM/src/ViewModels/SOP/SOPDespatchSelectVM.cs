@@ -186,7 +186,7 @@ namespace Obbezo.WM.ViewModels.SOP
             {
                 switch (Barcode.Type)
                 {
-                    case BarcodeType.Item:
+                    case BarcodeType.StockItem:
                     case BarcodeType.UPC:
                         var matchingLines = ReceiptItems.Where(w => w.StockItemID == Barcode.ForeignID).ToList();
                         ReceiveListItem lineToUpdate = null;

@@ -349,7 +349,7 @@ namespace Obbezo.WM.ViewModels.SOP
             {
                 // Product and pallet barcodes are rejected. Every other barcode type is treated as
                 // a document number.
-                if (barcode.Type == BarcodeType.Product || barcode.Type == BarcodeType.Pallet)
+                if (barcode.Type == BarcodeType.StockItem || barcode.Type == BarcodeType.Pallet)
                 {
                     RequestAlert("Invalid Selection", "Please scan a SOP Document Number to select it.", "OK", WMSoundPlayer.Sounds.Error);
                     return;

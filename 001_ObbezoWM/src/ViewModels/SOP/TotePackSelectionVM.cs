@@ -265,14 +265,14 @@ namespace Obbezo.WM.ViewModels.SOP
                 switch (barcode.Type)
                 {
                     case BarcodeType.PersonBarcode:
-                    case BarcodeType.ProductBarcode:
+                    case BarcodeType.StockItem:
                         this.RequestAlert("Invalid Selection", "Please scan a SOP Document Number or Tote number.", "OK", Classses.WMSoundPlayer.Sounds.Error);
                         break;
                     case BarcodeType.PhysicalLocation:
                     case BarcodeType.VirtualLocation:
                     case BarcodeType.PickfaceLocation:
                     case BarcodeType.RackLocation:
-                    case BarcodeType.BinLocation:
+                    case BarcodeType.Location:
                         CurrentToteNumber = barcode.DisplayName;
                         await LoadData();
                         break;

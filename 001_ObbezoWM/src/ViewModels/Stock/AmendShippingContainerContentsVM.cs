@@ -189,7 +189,7 @@ namespace Obbezo.WM.ViewModels.Stock
                 switch (barcode.Type)
                 {
 
-                    case BarcodeType.Item:
+                    case BarcodeType.StockItem:
                     case BarcodeType.TraceableItem:
 
                         var item = await StockItemCoordinator.GetStockItem(barcode.ForeignID, LoadAction);

@@ -260,7 +260,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
 
                         // The bin name is set before the request is rebuilt, so BinNameSelected
                         // updates even if building the request fails.

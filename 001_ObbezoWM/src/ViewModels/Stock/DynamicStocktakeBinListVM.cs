@@ -204,7 +204,7 @@ namespace Obbezo.WM.ViewModels.Stock
         {
             try
             {
-                if (barcode.Type == Obbezo.WM.Models.Infrastructure.BarcodeType.BIN)
+                if (barcode.Type == Obbezo.WM.Models.Infrastructure.BarcodeType.Location)
                 {
                     // Only the filtered list is searched, so a bin hidden by search text or by
                     // HideRecorded is reported as not found.

@@ -224,7 +224,7 @@ namespace Obbezo.WM.ViewModels.Stock
                 {
                     switch (barcode.Type)
                     {
-                        case BarcodeType.Product:
+                        case BarcodeType.StockItem:
                         case BarcodeType.ProductBatch:
                         {
                             StocktakeCountItem lineToUpdate = null;
@@ -299,7 +299,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
                             break;
                         }
-                        case BarcodeType.Bin:
+                        case BarcodeType.Location:
                         {
                             RequestAlert("Error",
                                 $@"Location {barcode.DisplayName} is not a valid selection, please scan a Stock Barcode",

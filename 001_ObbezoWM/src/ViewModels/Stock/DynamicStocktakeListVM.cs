@@ -81,7 +81,7 @@ namespace Obbezo.WM.ViewModels.Stock
                      {
                          case BarcodeType.ScanJetRegular:
                          case BarcodeType.ScanJetObbezo:
-                         case BarcodeType.ScanJetStockItem:
+                         case BarcodeType.StockItem:
                              confirmText = $"Do you want to create a stock take for stock item {barcode.DisplayName}";
                              break;
                          case BarcodeType.Location:
@@ -115,7 +115,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                      {
                                          case BarcodeType.ScanJetRegular:
                                          case BarcodeType.ScanJetObbezo:
-                                         case BarcodeType.ScanJetStockItem:
+                                         case BarcodeType.StockItem:
 
                                              var userLogin = await AppContext.Instance.GetCurrentUserLogin();
                                              stockTake = await 

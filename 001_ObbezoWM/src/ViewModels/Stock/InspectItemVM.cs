@@ -359,7 +359,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.BinLocation:
+                    case BarcodeType.Location:
 
                         // With a bin already set, a new bin scan only offers to pass the current
                         // inspection. The scanned bin is never applied on this path. The pass goes
@@ -403,7 +403,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         }
                         break;
 
-                    case BarcodeType.ComplexEANSerial:
+                    case BarcodeType.Complex:
                     case BarcodeType.MacroSerial:
                         // This branch only handles serials of the item under inspection.
                         // CanExecute is checked first so the record is added only when the request

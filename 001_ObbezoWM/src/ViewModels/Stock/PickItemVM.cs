@@ -220,7 +220,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     #pragma warning disable CS4014 // Fire and forget deliberate
                     Task.Run(async () => await HandleScan(new Barcode()
                     {
-                        Type = BarcodeType.Item,
+                        Type = BarcodeType.StockItem,
                         ForeignID = oPickListItem.StockItem?.StockItemID ?? 0
                     }));
                     #pragma warning restore CS4014 // Fire and forget deliberate
@@ -1474,7 +1474,7 @@ namespace Obbezo.WM.ViewModels.Stock
 
                             break;
 
-                        case BarcodeType.Item:
+                        case BarcodeType.StockItem:
                         case BarcodeType.ItemWithQuantity:
                             // Scans of another item are rejected with a message that names the
                             // expected item.
@@ -1840,7 +1840,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     DisplayName = barcode.DisplayName,
                     Value = barcode.DisplayName,
                     ForeignID = ItemID,
-                    Type = BarcodeType.Item
+                    Type = BarcodeType.StockItem
                 };
 
                 await LocalRepo.Insert(barcodeObj);

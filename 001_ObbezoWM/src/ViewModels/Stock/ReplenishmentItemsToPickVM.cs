@@ -227,7 +227,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                     case BarcodeType.ProductAlias:
                         {
                             // Items are only accepted once a source bin has been scanned and the
@@ -262,7 +262,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             }
                             break;
                         }
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         {
                             //Scanned a bin - filter on it
                             BinFilter = barcode.DisplayName;

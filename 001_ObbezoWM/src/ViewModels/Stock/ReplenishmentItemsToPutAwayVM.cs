@@ -202,7 +202,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                     case BarcodeType.ProductAlias:
                         {
 
@@ -241,7 +241,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             }
                             break;
                         }
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         {
                             //Scanned a bin - filter on it
                             BinFilter = barcode.DisplayName;

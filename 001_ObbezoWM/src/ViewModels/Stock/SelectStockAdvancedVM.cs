@@ -485,7 +485,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.ItemIdUpc:
+                    case BarcodeType.StockItem:
                     case BarcodeType.InternalBarcode:
 
                         IEnumerable<BinItemSelectionGroup> Lines = ListItems.Where(c => c.StockItemID == barcode.ForeignID);

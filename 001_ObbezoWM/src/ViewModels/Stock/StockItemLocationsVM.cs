@@ -264,7 +264,7 @@ namespace Obbezo.WM.ViewModels.Stock
         public async Task HandleScan(Barcode barcode) {
             try {
                 // Only bin barcodes are accepted; any other type only raises an alert.
-                if (barcode.Type == BarcodeType.Bin) {
+                if (barcode.Type == BarcodeType.Location) {
                     IsProcessing = true;
                     // Matches on Name here, while InvokeBinSelected matches on Barcode. If no bin
                     // matches, bin is null and InvokeBinSelected takes the create-location path.

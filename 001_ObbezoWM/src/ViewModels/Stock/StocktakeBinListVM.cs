@@ -141,7 +141,7 @@ namespace Obbezo.WM.ViewModels.Stock
         {
             try
             {
-                if (barcode.Type == BarcodeType.Bin)
+                if (barcode.Type == BarcodeType.Location)
                 {
                     // The scan is matched only against the bins that pass the current filter, so a
                     // hidden or filtered-out bin is reported as not found.

@@ -204,7 +204,7 @@ namespace Obbezo.WM.ViewModels.Stock
 							else
 								this.RequestAlert("Error", $"Item not under Stocktake in this location", "OK", WMSoundPlayer.Sounds.Error);
 							break;
-						case BarcodeType.LocationBin:
+						case BarcodeType.Location:
 							this.RequestAlert("Error", $"Location {barcode.DisplayName} is not a valid selection, please scan a Stock Barcode", "OK", WMSoundPlayer.Sounds.Error);
 							break;
 						default:

@@ -147,7 +147,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 // Only serial-number barcodes can pick. A match is on the item's StockItemID
                 // alone, so the first component with that ID is taken.
-                if (barcode.Type == BarcodeType.StockSerialNumber || barcode.Type == BarcodeType.StockSerialNumberCombined)
+                if (barcode.Type == BarcodeType.TraceableItem || barcode.Type == BarcodeType.StockSerialNumberCombined)
                 {
                     var listItem = (from w in ListItems
                                     where

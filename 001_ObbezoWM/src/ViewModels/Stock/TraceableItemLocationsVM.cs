@@ -198,7 +198,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 // Only bin barcodes are accepted. Any other type gets an error sound and alert and
                 // leaves the list untouched.
-                if (barcode.Type != BarcodeType.BIN)
+                if (barcode.Type != BarcodeType.Location)
                 {
                     RequestAlert("Error", "Invalid barcode scanned - please scan a bin location", "OK", WMSoundPlayer.Sounds.Error);
                     return;

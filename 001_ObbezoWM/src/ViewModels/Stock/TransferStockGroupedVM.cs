@@ -821,7 +821,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Stock:
+                    case BarcodeType.StockItem:
                     case BarcodeType.LegacyBarcode:
                         // Without a container type, stock barcodes match rows by item ID; with
                         // one, they match by container number.
@@ -884,8 +884,8 @@ namespace Obbezo.WM.ViewModels.Stock
                         break;
                     case BarcodeType.BinLabel:
                     case BarcodeType.ContainerAndBinLabel:
-                    case BarcodeType.PalletLabel:
-                    case BarcodeType.BoxLabel:
+                    case BarcodeType.Pallet:
+                    case BarcodeType.Box:
                     case BarcodeType.LotLabel:
                         // Label barcodes only match rows when a container type is active,
                         // comparing the box number to the display name.

@@ -352,7 +352,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.BinLocation:
+                    case BarcodeType.Location:
                         // Only bins already in the loaded list count as a match. An unknown
                         // location can be created on confirmation and then becomes the target.
                         IEnumerable<BinItem> newBins = ListItems.Where(c => c.Name == barcode.DisplayName);
@@ -380,8 +380,8 @@ namespace Obbezo.WM.ViewModels.Stock
 
                         TargetBin = newBins.First().Name;
                         break;
-                    case BarcodeType.Product:
-                    case BarcodeType.ComplexProduct:
+                    case BarcodeType.StockItem:
+                    case BarcodeType.Complex:
                         // Only the item being moved can raise the quantity. Other products give an
                         // error that names the expected item.
                         if (barcode.ForeignID == BinItemSelection.StockItem?.StockItemID)
@@ -406,15 +406,15 @@ namespace Obbezo.WM.ViewModels.Stock
 
                         break;
 
-                    case BarcodeType.CloseBox:
-                    case BarcodeType.BulkBin:
-                    case BarcodeType.OpenBinBox:
+                    case BarcodeType.Bag:
+                    case BarcodeType.Box:
+                    case BarcodeType.Container:
                     case BarcodeType.Pallet:
-                    case BarcodeType.ShippingLabel:
+                    case BarcodeType.Tote:
                         // The box type is the barcode type's offset from CloseBox (Bag), so the
                         // container barcode types Bag through Tote (CloseBox to ShippingLabel) must
                         // stay in the same order as the ShippingContainerType values.
-                        ShippingContainer newBox = await Classses.BarcodeClass.ValidateAndCreateNewBox(barcode.DisplayName, barcode.Value, (ShippingContainerType)(barcode.Type - BarcodeType.CloseBox), "", 0);
+                        ShippingContainer newBox = await Classses.BarcodeClass.ValidateAndCreateNewBox(barcode.DisplayName, barcode.Value, (ShippingContainerType)(barcode.Type - BarcodeType.Bag), "", 0);
                         await SetCurrentBox(newBox);
                         break;
 
@@ -457,7 +457,7 @@ namespace Obbezo.WM.ViewModels.Stock
                 if (binItemSelection.IsTraceable)
                     this.SelectSerialsVM = AppContainer.Container.Resolve<SelectSerialsVM.Factory>().Invoke(binItemSelection, true);
 
-                if (barcode != null && barcode.Type == BarcodeType.Product)
+                if (barcode != null && barcode.Type == BarcodeType.StockItem)
                     BarcodeObject = barcode;
             }
             catch(Exception ex)
@@ -1016,7 +1016,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         }
                     }
                 }
-                else if (BarcodeObject?.Type == BarcodeType.Product && BinItemSelection.IncreaseQuantityCommand.CanExecute(null))
+                else if (BarcodeObject?.Type == BarcodeType.StockItem && BinItemSelection.IncreaseQuantityCommand.CanExecute(null))
                 {
                     // .Result blocks on the query here. A missing or unparsable setting leaves
                     // fillToAvailable false.

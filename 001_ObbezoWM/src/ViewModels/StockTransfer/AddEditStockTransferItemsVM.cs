@@ -96,7 +96,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                 // transfer scan, not a despatch.
                 switch (Barcode.Type)
                 {
-                    case BarcodeType.xcLabel://Location
+                    case BarcodeType.Location://Location
                         {
                             await PushAsync(new BinAndStockSelection(AddEditStockTransferVM.AddTransferItemAction, IsSuppressConfirmMessage: true, Barcode: Barcode, AutoInvokeSelectStockAction: false, FunctionType: StockQuantityRecord.FunctionTypes.ObbezoStockTransferTransferScan));
                         }

@@ -218,10 +218,10 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                 switch (barcode.Type)
                 {
                     // A location scan is not accepted on this screen.
-                    case BarcodeType.WarehouseStockLocation:
+                    case BarcodeType.Location:
                         throw new DontLogWithAppCenterException("Please scan a serial or item barcode.");
                     case BarcodeType.StockItem:
-                    case BarcodeType.StockBatchItem:
+                    case BarcodeType.Complex:
                         // Prefer a line that can still take more quantity, so a second line for
                         // the same item is filled once the first is full.
                         var match = ListItems.Where(c => c.StockItem?.StockItemID == barcode.ForeignID && c.CanIncreaseQuantity);
@@ -243,12 +243,12 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                         }
 
                         //The Barcode is a Complex Traceable, convert to a Serial.
-                        if(barcode.Type == BarcodeType.StockBatchItem)
+                        if(barcode.Type == BarcodeType.Complex)
                             await match.First().AddComplexTraceableToStockQuantityRecord(barcode, false);
 
                         match.First().IncreaseQuantityCommand.Execute(barcode);
                         break;
-                    case BarcodeType.StockSerialNumber:
+                    case BarcodeType.TraceableItem:
                     case BarcodeType.StockBatchSerialNumber:
                         // Serials are checked against the set loaded for the current picked or
                         // packed view, not against the lines' own serials.

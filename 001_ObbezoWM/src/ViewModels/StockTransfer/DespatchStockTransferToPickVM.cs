@@ -115,7 +115,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
         {
             try
             {
-                if (Barcode.Type == BarcodeType.BIN_BARCODE)
+                if (Barcode.Type == BarcodeType.Location)
                 {
                     // Bin names are compared exactly here, while the bin filter matches substrings
                     // ignoring case.
@@ -158,7 +158,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                     }
                 }
 
-                if (Barcode.Type == BarcodeType.INVENTORY_BARCODE)
+                if (Barcode.Type == BarcodeType.StockItem)
                 {
                     // A stock item can be scanned only after a bin has set the filter. The lines
                     // below are searched in the filtered list.

@@ -143,7 +143,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             {
                 switch (barcode.Type)
                 {
-                    case Models.Infrastructure.BarcodeType.Product:
+                    case Models.Infrastructure.BarcodeType.StockItem:
                     case Models.Infrastructure.BarcodeType.Pallet:
                         RequestAlert("Invalid Selection", "Please scan a Stock Transfer Reference to select it.", "OK", WMSoundPlayer.Sounds.Error);
                         break;

@@ -212,7 +212,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                         // Bin locations are not taken on this screen; any target bin is chosen
                         // later through the direct-to-bin confirm.
                         throw new Exception("Location " + Barcode.DisplayName + " is not a valid selection.");
-                    case BarcodeType.Serial:
+                    case BarcodeType.TraceableItem:
                     case BarcodeType.ID:
 
                         var exists = false;

@@ -487,7 +487,7 @@ namespace Obbezo.WM.ViewModels.Transfer
                                    "OK", WMSoundPlayer.Sounds.Attention);
                         }
                         break;
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         // Bin scans are rejected by throwing, so the shared error handler below
                         // reports them.
                         throw new Exception($"Location {Barcode.DisplayName} is not a valid selection.");

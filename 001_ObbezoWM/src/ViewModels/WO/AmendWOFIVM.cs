@@ -136,7 +136,7 @@ namespace Obbezo.WM.ViewModels.WO
 
                     // A bin scan only counts once a stock item is chosen. It sets the reference,
                     // and otherwise it gets the same "not recognised" alert as an unknown barcode.
-                    case BarcodeType.BinID:
+                    case BarcodeType.Location:
                         if (Request.StockItem != null) //if there is a stock item selected then set this to the reference
                             Request.Reference = barcode.Value;
                         else //otherwise error

@@ -118,7 +118,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
         }
         public async Task HandleScan(Barcode Barcode)
         {
-            if (Barcode.Type == BarcodeType.Bin)
+            if (Barcode.Type == BarcodeType.Location)
             {
                 // Matches scanned bin by name against listed rows; a row with no BinItem would
                 // throw here.
@@ -144,7 +144,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     await PickBinItem(ParentAllocation);
                 }
             }
-            else if (Barcode.Type == BarcodeType.Stock || Barcode.Type == BarcodeType.EANCode)
+            else if (Barcode.Type == BarcodeType.StockItem || Barcode.Type == BarcodeType.EANCode)
             {
                 // Stock and EAN scans are refused here because picking is opened from the bin;
                 // other barcode types are ignored.

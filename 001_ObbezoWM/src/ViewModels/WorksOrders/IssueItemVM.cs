@@ -84,8 +84,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Stock:
-                    case BarcodeType.ComplexTraceable:
+                    case BarcodeType.StockItem:
+                    case BarcodeType.Complex:
 
                         if (barcode.ForeignID == PickListItem.StockItem?.StockItemID)
                         {
@@ -93,7 +93,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                             // instead of being counted.
                             if (PickListItem.IncreaseQuantityCommand.CanExecute(null))
                             {
-                                if (barcode.Type == BarcodeType.ComplexTraceable)
+                                if (barcode.Type == BarcodeType.Complex)
                                 {
                                     await PickListItem.AddComplexTraceableToStockQuantityRecord(barcode);
                                 }

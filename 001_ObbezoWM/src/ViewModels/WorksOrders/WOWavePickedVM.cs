@@ -148,8 +148,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 {
                     case BarcodeType.Pallet:
                         throw new DontLogWithAppCenterException("Please scan a serial or item barcode.");
-                    case BarcodeType.Serial:
-                    case BarcodeType.Item:
+                    case BarcodeType.TraceableItem:
+                    case BarcodeType.StockItem:
                         // Prefers a line for the same stock item that can still take more
                         // quantity, so when an item appears on several lines the scan fills an
                         // open one first.
@@ -205,7 +205,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     // Unknown and bin scans are ignored without a message, while any other type
                     // falls to the default error.
                     case BarcodeType.Unknown:
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         break;
                     default:
                         throw new DontLogWithAppCenterException("Barcode not recognised");

@@ -62,7 +62,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 // wave pick number.
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Item:
+                    case BarcodeType.StockItem:
                     case BarcodeType.Pallet:
                         {
                             RequestAlert("Invalid Selection", "Please scan a Wave Number to select it.", "OK", WMSoundPlayer.Sounds.Error);

@@ -324,7 +324,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
 
                 switch (Barcode.Type)
                 {
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
 
 
                         // Matches exact, case-sensitive bin names, and only against lines the

@@ -195,7 +195,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
 
         public async Task HandleScan(Barcode Barcode)
         {
-            if (Barcode.Type == BarcodeType.Item)
+            if (Barcode.Type == BarcodeType.StockItem)
             {
                 // Matches scanned item barcodes by stock item ID; when several lines share the
                 // item the first is selected.

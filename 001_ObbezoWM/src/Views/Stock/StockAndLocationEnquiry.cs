@@ -81,17 +81,17 @@ namespace Obbezo.WM.Views.Stock
                     // Unrecognised, batch/serial and capacity barcodes are tried as batch or serial numbers,
                     // which falls back to a local barcode lookup when no traceable item matches.
                     case BarcodeType.Unknown:
-                    case BarcodeType.Serial:
+                    case BarcodeType.TraceableItem:
                     case BarcodeType.Capacity:
                         
                         await OpenTraceableEnquiry(barcode);
                         break;
 
-                    case BarcodeType.Item:
+                    case BarcodeType.StockItem:
                         enquiry = new StockItemEnquiry(barcode.ForeignID);
                         await Navigation.PushAsync(enquiry);
                         break;
-                    case BarcodeType.Enquiry:
+                    case BarcodeType.Complex:
 
                         // An enquiry barcode with a container part is only treated as a container
                         // when container selection is enabled; otherwise the batch or serial part,
@@ -103,13 +103,13 @@ namespace Obbezo.WM.Views.Stock
                             // Retyping the barcode as EnquirySC is what makes the subtraction
                             // below yield a container type; the barcode object passed in is
                             // changed by this.
-                            barcode.Type = barcode.Type == BarcodeType.Enquiry ? BarcodeType.EnquirySC : barcode.Type;
+                            barcode.Type = barcode.Type == BarcodeType.Complex ? BarcodeType.EnquirySC : barcode.Type;
 
                             // The shipping container type is the barcode type's offset from
-                            // BarcodeType.SC, so the SC-prefixed members must stay contiguous and
+                            // BarcodeType.Bag, so the container members (Bag to Tote) must stay contiguous and
                             // in the same order as ShippingContainerType. EnquirySC is set just
                             // above so this offset lands on the enquiry container type.
-                            List<Models.Stock.BinItemSelection> shippingResults = await restService.GetShippingContainerDetails(barcode.BarCodeShippingContainer, (ShippingContainerType)barcode.Type - (int)BarcodeType.SC);
+                            List<Models.Stock.BinItemSelection> shippingResults = await restService.GetShippingContainerDetails(barcode.BarCodeShippingContainer, (ShippingContainerType)barcode.Type - (int)BarcodeType.Bag);
 
                             // When the container has no contents, nothing is opened and no alert
                             // is raised here, unlike the direct container scan below.
@@ -117,7 +117,7 @@ namespace Obbezo.WM.Views.Stock
                             {
                                 List<Models.Stock.BinItemSelection> selections = shippingResults.Select(s => s).ToList();
 
-                                await Navigation.PushAsync(new ShippingContainerContents(selections, (ShippingContainerType)barcode.Type - (int)BarcodeType.SC, selections[0].BinName));
+                                await Navigation.PushAsync(new ShippingContainerContents(selections, (ShippingContainerType)barcode.Type - (int)BarcodeType.Bag, selections[0].BinName));
                             }
 
                         }
@@ -143,22 +143,22 @@ namespace Obbezo.WM.Views.Stock
                         }
                         break;
 
-                    case BarcodeType.SC:
-                    case BarcodeType.SCTransaction:
-                    case BarcodeType.SCBatchSerialNo:
-                    case BarcodeType.SCItemNo:
-                    case BarcodeType.SCItemNoWithBatch:
-                    case BarcodeType.SCLocationAndItemCode:
+                    case BarcodeType.Bag:
+                    case BarcodeType.Box:
+                    case BarcodeType.Pallet:
+                    case BarcodeType.Container:
+                    case BarcodeType.Vehicle:
+                    case BarcodeType.Tote:
                         if(_showShippingContainerSelection)
                         {
                             RestService restService = new RestService();
-                            List<Models.Stock.BinItemSelection> shippingResults = await restService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - (int)BarcodeType.SC);
+                            List<Models.Stock.BinItemSelection> shippingResults = await restService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - (int)BarcodeType.Bag);
 
                             if (shippingResults.Count > 0)
                             {
                                 List<Models.Stock.BinItemSelection> selections = shippingResults.Select(s => s).ToList();
 
-                                await Navigation.PushAsync(new ShippingContainerContents(selections, (ShippingContainerType)barcode.Type - (int)BarcodeType.SC, selections[0].BinName));
+                                await Navigation.PushAsync(new ShippingContainerContents(selections, (ShippingContainerType)barcode.Type - (int)BarcodeType.Bag, selections[0].BinName));
                             }
                             else
                             {
@@ -229,7 +229,7 @@ namespace Obbezo.WM.Views.Stock
                 {
                     // An enquiry barcode that names a stock item opens it directly rather than
                     // searching local barcodes.
-                    if(barcode.Type == BarcodeType.Enquiry && barcode.ForeignID > 0)
+                    if(barcode.Type == BarcodeType.Complex && barcode.ForeignID > 0)
                     {
                         StockItemEnquiry enquiry = new StockItemEnquiry(barcode.ForeignID);
                         await Navigation.PushAsync(enquiry);
@@ -242,7 +242,7 @@ namespace Obbezo.WM.Views.Stock
 
                     if (bar != null)
                     {
-                        if (bar.Type == BarcodeType.Item)
+                        if (bar.Type == BarcodeType.StockItem)
                         {
                             StockItemEnquiry enquiry = new StockItemEnquiry(bar.ForeignID);
                             await Navigation.PushAsync(enquiry);

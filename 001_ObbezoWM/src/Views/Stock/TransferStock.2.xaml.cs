@@ -233,7 +233,7 @@ namespace Obbezo.WM.Views.Stock
             };
             targetBinScanLabel.SetBinding(IsVisibleProperty, "ShowStandardBinSelection");
             targetBinScanLabel.SetValue(ScanLabel.TextProperty, "Select Target Bin");
-            targetBinScanLabel.SetValue(ScanLabel.BarcodeTypeProperty, BarcodeType.Bin);
+            targetBinScanLabel.SetValue(ScanLabel.BarcodeTypeProperty, BarcodeType.Location);
             contentStack.Children.Add(targetBinScanLabel);
 
             var inspectionBinScanLabel = new ScanLabel
@@ -244,7 +244,7 @@ namespace Obbezo.WM.Views.Stock
             inspectionBinScanLabel.SetBinding(IsVisibleProperty, "ShowInspectionBinSelection");
             inspectionBinScanLabel.SetValue(ScanLabel.TextProperty, "Select Inspection Bin");
             inspectionBinScanLabel.SetValue(ScanLabel.TextColorProperty, Color.Orange);
-            inspectionBinScanLabel.SetValue(ScanLabel.BarcodeTypeProperty, BarcodeType.Bin);
+            inspectionBinScanLabel.SetValue(ScanLabel.BarcodeTypeProperty, BarcodeType.Location);
             contentStack.Children.Add(inspectionBinScanLabel);
 
             var selectedBinStack = new StackLayout();

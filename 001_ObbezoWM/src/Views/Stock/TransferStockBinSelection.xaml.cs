@@ -118,10 +118,10 @@ namespace Obbezo.WM.Views.Stock
             {
                 switch (barcode.Type)
                 {
-                    case BarcodeType.Product:
+                    case BarcodeType.StockItem:
                         await DisplayAlert("Error", "Barcode " + barcode.Value + " is not a bin.", "OK");
                         break;
-                    case BarcodeType.Serial:
+                    case BarcodeType.TraceableItem:
                         await DisplayAlert("Error", "Barcode " + barcode.Value + " is not a bin.", "OK");
                         break;
                     case BarcodeType.License:
@@ -130,7 +130,7 @@ namespace Obbezo.WM.Views.Stock
                     case BarcodeType.Batch:
                         await DisplayAlert("Error", "Barcode " + barcode.Value + " is not a bin.", "OK");
                         break;
-                    case BarcodeType.Bin:
+                    case BarcodeType.Location:
                         // The scanned bin's display name becomes the source bin, while the reason,
                         // destination bin and transfer model pass through unchanged, so on the
                         // first-constructor path the last two are null.
