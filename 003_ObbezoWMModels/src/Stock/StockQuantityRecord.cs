@@ -4,6 +4,7 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Newtonsoft.Json;
+using Obbezo.WM.Models.Classes;
 using Obbezo.WM.Models.Infrastructure;
 using Obbezo.WM.Models.Interfaces;
 using Obbezo.WM.Models.Objects.Stock.Requests;
@@ -34,6 +35,7 @@ namespace Obbezo.WM.Models.Stock
         private long stockItemID;
         private decimal quantitySelected;
         protected ObservableCollection<TraceableItem> _TraceableItems = new ObservableCollection<TraceableItem>();
+        private RelayCommand increaseQuantityCommand, decreaseQuantityCommand;
 
         public virtual AllocatedSerialValidationTypes AllocatedSerialValidationType => AllocatedSerialValidationTypes.Unallocated;
         public virtual GoodsTypes GoodsType { get; set; }
@@ -165,9 +167,10 @@ namespace Obbezo.WM.Models.Stock
 
         /// <summary>
         /// A scanned barcode (the parameter) adds its quantity, or 1, directly. Otherwise a traceable
-        /// item asks for the serial to add, and any other item steps by one.
+        /// item asks for the serial to add, and any other item steps by one. It can execute while
+        /// CanIncreaseQuantity holds, asked again on every change of the record.
         /// </summary>
-        public ICommand IncreaseQuantityCommand => new Command(async p =>
+        public ICommand IncreaseQuantityCommand => increaseQuantityCommand ??= new RelayCommand(async p =>
         {
             if (!CanIncreaseQuantity)
                 return;
@@ -177,13 +180,13 @@ namespace Obbezo.WM.Models.Stock
                 await RequestSerials(SerialsRequiredArgs.Action.Add, 1, null, string.Empty);
             else
                 QuantitySelected++;
-        });
+        }, p => CanIncreaseQuantity, this);
 
         /// <summary>
         /// A traceable item with serials opens them to choose which to take off; any other item steps
-        /// down by one.
+        /// down by one, while CanDecreaseQuantity holds.
         /// </summary>
-        public ICommand DecreaseQuantityCommand => new Command(async () =>
+        public ICommand DecreaseQuantityCommand => decreaseQuantityCommand ??= new RelayCommand(async () =>
         {
             if (!CanDecreaseQuantity())
                 return;
@@ -191,7 +194,7 @@ namespace Obbezo.WM.Models.Stock
                 await AmendSerials(false);
             else
                 QuantitySelected--;
-        });
+        }, CanDecreaseQuantity, this);
 
         /// <summary>
         /// After the quantity was typed in, asks for the serials of a traceable item whose serials no
@@ -271,15 +274,16 @@ namespace Obbezo.WM.Models.Stock
 
         /// <summary>
         /// Sends the request for serials and waits until the serial screen calls back. Chosen items
-        /// are added, or replace the current ones (replace); the list screen hands back the whole
-        /// choice, the current ones included. Returns false when the screen closed without a choice.
+        /// are added, or replace the current ones (replace) where the screen listed them (the list
+        /// screen hands back the whole choice, the current ones included); a screen that asks only for
+        /// the rest adds to them. Returns false when the screen closed without a choice.
         /// </summary>
         protected Task<bool> RequestSerials(SerialsRequiredArgs.Action action, decimal quantity, IEnumerable<TraceableItem> current, string message, bool replace = false, bool selectFromCurrent = false)
         {
             var done = new TaskCompletionSource<bool>();
             WeakReferenceMessenger.Default.Send(new SerialsRequiredArgs(action, AllocatedSerialValidationType, GoodsType, FunctionType, StockItem.TraceableType, this,
                 ValidationBinItem, AllocationIDs, quantity, ServerValidateSerial, ServerValidateMultipleSerials, null,
-                (tasks, _) => done.TrySetResult(tasks != null && TakeSerials(tasks.Select(t => t.Result).Where(t => t != null).ToList(), replace)),
+                (tasks, listed) => done.TrySetResult(tasks != null && TakeSerials(tasks.Select(t => t.Result).Where(t => t != null).ToList(), replace && (listed || current == null))),
                 selectFromCurrent, current ?? [], ShowUnAssignedTraceables, message)
             {
                 ShowCurrentStockQuantityFigure = ShowCurrentStockQuantityFigure,
@@ -293,6 +297,8 @@ namespace Obbezo.WM.Models.Stock
         {
             if (replace)
                 TraceableItems.Clear();
+            else if (StockItem?.TraceableType == TraceableType.Serial && !StockItem.AllowDuplicateNumbers)
+                chosen = chosen.Where(c => TraceableItems.All(t => t.IdentificationNo != c.IdentificationNo)).ToList();
             foreach (var c in chosen)
             {
                 var same = TraceableItems.FirstOrDefault(t => t.IdentificationNo == c.IdentificationNo);

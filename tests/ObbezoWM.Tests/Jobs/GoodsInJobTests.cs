@@ -41,9 +41,10 @@ public class GoodsInJobTests : JobTest
     public void ReceiveAPurchaseOrderWithSerialsLabelsAndAPhotoFillingItsPreAllocation()
     {
         Menu();
-        Run("tap Receive PO", "tap PO-2001", "tap 6", "answer 13", "tap 7", "scan SN-2001", "scan SN-2002", "scan SN-2001");
+        Run("tap Receive PO", "tap PO-2001", "tap 6", "answer 13", "tap 7", "scan SN-2001", "scan SN-2001");
         Assert.Contains("This serial number has already been selected in this window", Screen);
-        Run("answer OK", "tap OK", "tap 18");
+        // the line reopened asks for the rest: a new serial is added, one it holds is not taken twice
+        Run("answer OK", "tap OK", "tap 7", "scan SN-2002", "tap OK", "tap 7", "scan SN-2001", "tap OK", "tap 18");
         Assert.Contains("SN-2001, SN-2002 | Requested: 28/06/2024 | 3 | 2 | 2 of 2 identified", Screen);
         Assert.Contains("Hide Fully Received | 1", Screen);
         Run("tap 17", "answer Confirm Receipt", "type 1 SGRN-11", "tap Submit");
@@ -58,7 +59,7 @@ public class GoodsInJobTests : JobTest
         Assert.Equal(1, Open(lines, "SER/DRILL"));
         Assert.Equal(12, InBin(1, "Receiving"));
         Assert.Equal(4, InBin(1, "Receiving", "aw"));   // SO-1010's pre-allocation
-        Assert.Equal("Receiving", (string)Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=SN-2002")[0]["cb"]["n"]);
+        Assert.All(new[] { "SN-2001", "SN-2002" }, sn => Assert.Equal("Receiving", (string)Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=" + sn)[0]["cb"]["n"]));
     }
 
     [Fact]

@@ -24,7 +24,9 @@ public class SalesWaveJobTests : JobTest
         LogIn();
         Run("tap Tilted Wave Pick", "tap PD-0001", "scan B-01-01");
         Assert.Contains("No Items in this bin are required.", Screen);
-        Run("answer", "scan A-01-02", "scan 5012345678917", "scan 5012345678917", "tap 7");
+        Run("answer", "scan A-01-02", "scan 5012345678917", "scan 5012345678917", "scan 5012345678917");
+        Assert.Contains("The scanned item is not required.", Screen);
+        Run("answer", "tap 7");
         Assert.Contains("Item ACS/KETTLE Picked", Screen);
         Assert.Equal(13, InBin(2, "A-01-02"));
         Run("back", "tap StopTapButton", "scan SO-1003", "answer", "scan SO-1005");
