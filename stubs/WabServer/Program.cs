@@ -1138,10 +1138,14 @@ JsonObject PickRow(JsonObject a, JsonObject l, int pt)
     Doc(o, l, pt, S(item, "c"), S(l, "d") ?? S(item, "n"));
     (o["ip"], o["ipa"], o["zid"], o["dbn"]) = (Picked(S(bi, "n")), Packed(S(bi, "n")) || c != null, L(Rows("bins").FirstOrDefault(b => L(b, "WarehouseID") == L(bi, "_wid") && Same(S(b, "Name"), S(bi, "n"))), "Zone"), null);
     if (c != null) (o["pid"], o["pno"], o["sct"], o["bsr"], o["biid"]) = (L(c, "pid"), S(c, "n"), L(c, "sc"), S(c, "sr"), L(Rows("boxItems").FirstOrDefault(b => L(b, "_pid") == L(c, "pid") && L(b, "_biid") == L(bi, "biid")), "id"));
-    // Picked or packed stock carries the batches/serials it was picked with (those of the allocation, up to its quantity).
+    // Picked or packed stock carries the batches/serials it was picked with (those of the allocation, up to its quantity), selected
+    // where the app takes the stock whole (packed sales stock, a transfer's picked stock at Pack All). A sales order's picked stock
+    // carries them unselected (its despatch selects them) and a transfer's packed stock none (its despatch tab adds those scanned).
     var left = B(o, "ip") || B(o, "ipa") ? D(a, "Quantity") : 0;
+    if (pt == 1 && !B(o, "ip")) left = 0;
+    var selected = pt != 0 || B(o, "ipa");
     o["TraceableItems"] = new JsonArray(Traces(L(bi, "biid")).Where(t => D(t, "_q") > 0 && (L(a, "_tbiid") == 0 || L(a, "_tbiid") == L(t, "tbiid")))
-        .Select(t => (T: t, M: Math.Min(left, D(t, "_q")))).Where(x => { left -= x.M; return x.M > 0; }).Select(x => TraceOut(x.T, x.M)).ToArray());
+        .Select(t => (T: t, M: Math.Min(left, D(t, "_q")))).Where(x => { left -= x.M; return x.M > 0; }).Select(x => TraceOut(x.T, selected ? x.M : 0)).ToArray());
     return o;
 }
 void Doc(JsonObject o, JsonObject l, int pt, string code, string desc)
@@ -1151,7 +1155,7 @@ void Doc(JsonObject o, JsonObject l, int pt, string code, string desc)
     if (S(l, "_doc") == "WO") (o["woid"], o["wolid"]) = (L(l, "_hid"), L(l, "id"));
     if (S(l, "_doc") == "KIT") o["kid"] = L(l, "_hid");
 }
-IEnumerable<JsonObject> TextRows(JsonObject l, int pt) => new[] { (Open(l) - D(l, "_qp"), false, false), (D(l, "_qp") - D(l, "_qk"), true, false), (D(l, "_qk"), true, true) }
+IEnumerable<JsonObject> TextRows(JsonObject l, int pt) => new[] { (Open(l) - D(l, "_qp"), false, false), (D(l, "_qp") - D(l, "_qk"), true, false), (D(l, "_qk"), false, true) }
     .Where(x => x.Item1 > 0).Select(x =>
     {
         var o = new JsonObject { ["sqr"] = x.Item1, ["ip"] = x.Item2, ["ipa"] = x.Item3, ["TraceableItems"] = new JsonArray(), ["sct"] = 99, ["StockItem"] = new JsonObject { ["sid"] = L(l, "siid"), ["n"] = S(l, "d") } };

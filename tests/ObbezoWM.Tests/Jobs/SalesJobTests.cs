@@ -83,10 +83,15 @@ public class SalesJobTests : JobTest
             "tap ACS/BLENDER", "tap 5", "answer 1", "tap 8");
         Assert.Contains("Item ACS/BLENDER Picked", Screen);
         Assert.Equal(12, InBin(2, "A-01-02"));
-        Run("back", "back", "tap Wave Pack", "tap WV-0001", "scan 5012345678917");
+        // a toaster is on neither order: it opens no line (not the gift wrap, whose stock item has no code either)
+        Run("back", "back", "tap Wave Pack", "tap WV-0001", "scan 5012345613010");
+        Assert.Contains("Stock Item with barcode 5012345613010 is not on the list for packing.", Screen);
+        Run("answer", "scan 5012345678917");
         Assert.Contains("1 / 3", Screen);
-        Run("back", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes",
-            "tap 2", "tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
+        // packing all takes the gift wrap off the Picked tab too
+        Run("back", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes");
+        Assert.Contains("No items to display.", Screen);
+        Run("tap 2", "tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
         Assert.Contains("SOP WV-0001 Despatched", Screen);
         var despatched = Server.Get("WABSOP/GetAmendDespatchList").AsArray().Select(s => (string)s["no"]).ToList();
         Assert.Contains("SO-1005", despatched);
@@ -113,5 +118,14 @@ public class SalesWithoutPackingJobTests : JobTest
         Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1001");
         // of the three kettles picked to Picked:SOP (which held one), the one selected has gone
         Assert.Equal(3, InBin(2, "Picked:SOP"));
+
+        // SO-1003: its kettles and glue (batch GL-01) picked, one kettle despatched without the glue
+        Run("tap SO-1003", "answer No", "tap 2", "scan A-01-02", "scan 5012345678917", "scan 5012345678917", "tap 7", "scan B-01-01", "scan 5012345678948",
+            "scan GL-01", "tap 8", "tap 3", "scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
+        Assert.Contains("are you sure you want to part-despatch this order?", Screen);
+        Run("answer Yes");
+        Assert.Contains("SOP SO-1003 Despatched", Screen);
+        Assert.Equal(4, InBin(2, "Picked:SOP"));
+        Assert.Equal(1, InBin(5, "Picked:SOP"));
     }
 }

@@ -7,6 +7,13 @@ public class TransferJobTests : JobTest
 {
     internal const string Toaster = "5012345613010", Mug = "5012345613027";
 
+    // ST-0001 also takes a drill, SN-1003 from B-01-01.
+    public TransferJobTests() : base(seed: data =>
+    {
+        AddRow(data, "docLines", """{"id": 1310, "_doc": "ST", "_hid": 1, "siid": 3, "q": 1, "_qd": 0}""");
+        AddRow(data, "allocations", """{"AllocationID": 1310, "Quantity": 1, "Reference": "ST-0001", "AllocationType": 0, "_biid": 7, "_lid": 1310, "_tbiid": 3}""");
+    }) { }
+
     decimal InBin(string item, string bin) =>
         Server.Get($"WABStockItem/GetBinItems?stockItemID={item}").AsArray().Where(b => (string)b["n"] == bin).Sum(b => (decimal)b["qis"]);
 
@@ -32,6 +39,16 @@ public class TransferJobTests : JobTest
 
         Assert.Equal(17m, InBin("1301", "C-13-01"));
         Assert.Contains(Server.Get("WABStockTransfer/GetStockTransfersToReceive?warehouseID=2").AsArray(), t => (string)t["Reference"] == "ST-1302");
+
+        // ST-0001's drill alone: picked and packed, its serial scanned on the despatch tab, then despatched selected
+        Run("tap ST-0001", "tap 2", "tap SER/DRILL", "scan SN-1003", "tap 8", "tap 3", "tap 7", "answer Pack All Picked Items", "answer Yes",
+            "tap 4", "scan SN-1003", "tap StopTapButton", "answer Despatch Selected Items");
+        Assert.Contains("Not all lines are fully packed, are you sure you want to part-despatch this transfer?", Screen);
+        Run("answer Yes");
+        Assert.Contains("Stock Transfer ST-0001 Despatched", Screen);
+        var sent = Server.Get("WABStockTransfer/GetStockTransferLines?TransferReference=ST-0001").AsArray().Single();
+        Assert.Equal("SN-1003", (string)sent["TraceableItems"].AsArray().Single()["id"]);
+        Assert.Equal(15m, InBin("2", "A-01-02"));
     }
 
     [Fact]

@@ -43,7 +43,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             // the first line with a matching item barcode wins even if another
                             // line's manufacturer barcode also matches.
                             selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
-                            if (selectedItem == null)
+                            if (selectedItem == null && !string.IsNullOrEmpty(barcode.BarCodeStockCode))
                                 selectedItem = ListItems.FirstOrDefault(c => c.StockItem.ItemCode == barcode.BarCodeStockCode);
 
                             if (selectedItem == null)
