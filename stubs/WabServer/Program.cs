@@ -420,11 +420,11 @@ string Print(Req q, string printer, string kind, string label, decimal qty, stri
     Log(q, "printLog", new() { ["Printer"] = printer, ["Label"] = label, ["Quantity"] = qty, ["Reference"] = reference });
     return null;
 }
-// A PrintLabelRequest on the wire: p printer, psup suppress, oid/l label, q quantity, qm multiple, sc stock code, d description.
+// A PrintLabelRequest on the wire: p printer, psup suppress, oid/l label, q labels, sc stock code, d description.
 string PrintLabel(Req q, JsonNode r) => B(r, "psup") ? null : Print(q, S(r, "p"), "DefaultLabelPrinter",
     S(Find("labelDefinitions", "LabelDefinitionID", L(r, "oid")), "LabelName") ?? S(r?["l"]?[0], "LabelName")
         ?? S(Rows("labelDefinitions").FirstOrDefault(), "LabelName"),
-    L(r, "q") * Math.Max(1, L(r, "qm")), S(r, "sc") ?? S(r, "d"));
+    L(r, "q"), S(r, "sc") ?? S(r, "d"));
 IResult Done(string err) => err == null ? Results.Ok() : Err(422, err);
 
 // ---- B. Stock items, enquiry, traceables, images, bins ----
@@ -765,7 +765,7 @@ Post("WABStockItem/LinkPackageToSalesOrder", q =>
     return Json(Container(c));
 });
 // Saves containers' contents: one entry per line (container "pid" or number "n", bin item "bin", traceable "ti", quantity "q");
-// the lines sent for a container replace what it held; dimensions and references are kept when sent.
+// the lines sent for a container replace what it held; dimensions and references are kept when sent (a zero is not sent).
 Post("WABStockItem/PostShippingItemDetails", q =>
 {
     foreach (var g in (q.Body?.AsArray() ?? []).Select(c => c.AsObject()).GroupBy(c => L(c, "pid") > 0 ? L(c, "pid").ToString() : S(c, "n")))
@@ -773,7 +773,7 @@ Post("WABStockItem/PostShippingItemDetails", q =>
         var first = g.First();
         var c = Find("shippingContainers", "pid", L(first, "pid")) ?? Rows("shippingContainers").FirstOrDefault(x => Same(S(x, "n"), S(first, "n")))
             ?? NewContainer(q, S(first, "n"), L(first, "sc"), Wid(q));
-        foreach (var k in new[] { "sr", "h", "l", "wi", "we", "u", "d" }) if (first[k] != null && S(first, k) != "" && !(first[k] is JsonValue v && v.ToString() == "0")) c[k] = first[k].DeepClone();
+        foreach (var k in new[] { "sr", "h", "l", "wi", "we", "u", "d" }) if (first[k] != null && S(first, k) != "" && !(first[k] is JsonValue v && decimal.TryParse(v.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var z) && z == 0)) c[k] = first[k].DeepClone();
         var lines = g.Where(x => L(x, "bin") > 0 && D(x, "q") > 0).ToList();
         if (lines.Count == 0 && g.All(x => L(x, "bin") == 0)) continue;
         foreach (var x in lines)
@@ -783,13 +783,14 @@ Post("WABStockItem/PostShippingItemDetails", q =>
             var elsewhere = Rows("boxItems").Where(b => L(b, "_biid") == L(bi, "biid") && L(b, "_pid") != L(c, "pid")).Sum(b => D(b, "q"));
             if (D(bi, "qis") - elsewhere < lines.Where(y => L(y, "bin") == L(x, "bin")).Sum(y => D(y, "q"))) return Err(422, $"Only {D(bi, "qis") - elsewhere} of {S(Item(L(bi, "siid")), "c")} in bin {S(bi, "n")} can go into {S(c, "n")}.");
         }
-        var kept = Rows("boxItems").Where(b => L(b, "_pid") == L(c, "pid")).ToList();   // an amended line keeps its id (screens hold it)
-        Drop("boxItems", b => L(b, "_pid") == L(c, "pid"));
+        var kept = Rows("boxItems").Where(b => L(b, "_pid") == L(c, "pid")).ToList();   // an amended line keeps its id (screens hold it), any other line gets its own
+        var ids = kept.ToList();
         foreach (var x in lines) Add("boxItems", new()
         {
-            ["id"] = kept.FirstOrDefault(b => L(b, "_biid") == L(x, "bin")) is { } k ? L(k, "id") : NextId("boxItems", "id"), ["_pid"] = L(c, "pid"), ["_biid"] = L(x, "bin"), ["q"] = D(x, "q"),
+            ["id"] = ids.FirstOrDefault(b => L(b, "_biid") == L(x, "bin")) is { } k && ids.Remove(k) ? L(k, "id") : NextId("boxItems", "id"), ["_pid"] = L(c, "pid"), ["_biid"] = L(x, "bin"), ["q"] = D(x, "q"),
             ["_tbiid"] = L(Traces(L(x, "bin")).FirstOrDefault(t => L(t, "tiid") == L(x, "ti")), "tbiid")
         });
+        foreach (var b in kept) T("boxItems").Remove(b);
         if (lines.Count > 0) c["cb"] = S(Find("binItems", "biid", L(lines[0], "bin")), "n");
     }
     return Results.Ok();
@@ -812,8 +813,14 @@ Post("WABStockItem/LoadShippingContainerOnTo", q =>
     (c["_on"], c["cb"]) = (L(onto, "pid"), S(onto, "cb") ?? S(c, "cb"));
     return Results.Ok();
 });
+// A line of the container sent without its box item (one added on the amend page) is taken from the container's line of that bin item.
 Post("WABStockItem/TransferShippingContainer", q => Find("shippingContainers", "pid", L(q.Body, "scid")) is null ? Err(404, $"Shipping container {L(q.Body, "scid")} not found.")
-    : Receipt(q, q.Body?["ReceiptItems"], (12, 10, 4), r => { if (L(r, "tsscc") == 0 && L(r?["f"], "pid") is var p && (p == 0 || p == L(q.Body, "scid"))) r["tsscc"] = L(q.Body, "scid"); return r; }));
+    : Receipt(q, q.Body?["ReceiptItems"], (12, 10, 4), r =>
+    {
+        if (L(r, "tsscc") == 0 && L(r?["f"], "pid") is var p && (p == 0 || p == L(q.Body, "scid"))) r["tsscc"] = L(q.Body, "scid");
+        if (L(r?["f"], "biid") == 0 && L(r?["f"], "pid") == L(q.Body, "scid") && Rows("boxItems").FirstOrDefault(b => L(b, "_pid") == L(q.Body, "scid") && L(b, "_biid") == L(r["f"], "b")) is { } box) r["f"]["biid"] = L(box, "id");
+        return r;
+    }));
 IResult Clear(IEnumerable<JsonObject> cs) { foreach (var c in cs.ToList()) { Drop("boxItems", b => L(b, "_pid") == L(c, "pid")); c["ic"] = false; } return Results.Ok(); }
 Post("WABStockItem/ClearBox", q => Find("shippingContainers", "pid", q.L("ObbezoWABBoxID")) is { } c ? Clear([c]) : Err(404, $"Shipping container {q.Q("ObbezoWABBoxID")} not found."));
 Post("WABStockItem/ClearBoxes", q => Clear(Rows("shippingContainers").Where(c => L(c, "soid") == q.L("sopOrderReturnID") && L(c, "drid") == 0)));
@@ -891,7 +898,10 @@ Post("WABWriteOffCategory/PostWriteOff", q =>
     var b = q.Body;
     if (Find("writeOffCategories", "WriteOffCategoryID", L(b, "wcid")) is not { } cat) return Err(422, "Choose a write-off category.");
     if (Find("binItems", "biid", L(b, "bid")) is not { } bi || L(bi, "siid") != L(b, "sid")) return Err(404, $"Bin item {L(b, "bid")} not found.");
-    if (Move(new JsonObject { ["b"] = L(bi, "biid"), ["q"] = D(b, "q"), ["s"] = b["biid"]?.DeepClone(), ["biid"] = L(b, "s") }, null, 2) is { } err) return Err(422, err);
+    // Sent without a box item, stock held in a container in the bin is taken from the container's line when the loose stock is short.
+    var box = L(b, "s") > 0 || Free(bi) >= D(b, "q") ? L(b, "s") : L(Rows("boxItems").FirstOrDefault(x => L(x, "_biid") == L(bi, "biid") && D(x, "q") >= D(b, "q")
+        && (L(x, "_tbiid") == 0 || (b["biid"] as JsonArray ?? []).Any(s => Same(S(s, "id"), S(Find("traceableItems", "tbiid", L(x, "_tbiid")), "id"))))), "id");
+    if (Move(new JsonObject { ["b"] = L(bi, "biid"), ["q"] = D(b, "q"), ["s"] = b["biid"]?.DeepClone(), ["biid"] = box }, null, 2) is { } err) return Err(422, err);
     Log(q, "movements", new() { ["Type"] = "WriteOff", ["Category"] = S(cat, "Name"), ["BinItemID"] = L(bi, "biid"), ["Quantity"] = D(b, "q"), ["Reference"] = S(b, "r"), ["SecondReference"] = S(b, "sr"), ["Date"] = S(b, "d") });
     return Results.Ok();
 });
@@ -1914,8 +1924,9 @@ Get("WABWorksOrder/GetTraceableItemsFromWOIssueHistory", q => List(Rows("woIssue
     .GroupBy(i => S(i, "id")).Select(g => new JsonObject { ["id"] = g.Key, ["tiid"] = L(g.First(), "tiid"), ["qs"] = g.Sum(i => D(i, "q")), ["qav"] = g.Sum(i => D(i, "q")), ["tt"] = L(Item(L(Line(q.L("WorksOrderLineID")), "siid")), "tt"), ["Attr"] = new JsonArray() })));
 Get("WABWorksOrder/GetWOPStockItemSettings", q => Item(q.L("StockItemID")) is { } si ? Json(new JsonObject { ["StockItemID"] = L(si, "sid"), ["DefaultWarehouseWhenComponentID"] = L(si, "_cwid") > 0 ? L(si, "_cwid") : ((JsonArray)si["_wids"]).Select(w => (long)w).FirstOrDefault() })
     : Err(404, $"Stock item {q.Q("StockItemID")} not found."));
-Get("WABWorksOrder/GetOperations", q => List(Rows("operations").Select(o => { var x = Pub(o).AsObject(); (x["WONumber"], x["WOName"]) = (S(Wo(L(o, "SiWorksOrderID")), "WONumber"), Code(L(Wo(L(o, "SiWorksOrderID")), "FGStockItemID"))); return x; })));
-Get("WABWorksOrder/FindActiveOperation", q => List(Rows("operations").Where(o => Rows("opTransactions").Any(t => L(t, "_opid") == L(o, "SiOperationID") && t["EndDate"] == null && Same(S(t, "EmployeeName"), q.Q("userName")))).Select(Pub)));
+JsonObject OpOut(JsonObject o) { var x = Pub(o).AsObject(); (x["WONumber"], x["WOName"]) = (S(Wo(L(o, "SiWorksOrderID")), "WONumber"), Code(L(Wo(L(o, "SiWorksOrderID")), "FGStockItemID"))); return x; }
+Get("WABWorksOrder/GetOperations", q => List(Rows("operations").Select(OpOut)));
+Get("WABWorksOrder/FindActiveOperation", q => List(Rows("operations").Where(o => Rows("opTransactions").Any(t => L(t, "_opid") == L(o, "SiOperationID") && t["EndDate"] == null && Same(S(t, "EmployeeName"), q.Q("userName")))).Select(OpOut)));
 Get("WABWorksOrder/OperationTransactionHistory", q => List(Rows("opTransactions").Where(t => L(t, "SiWorksOrderLineID") == q.L("worksOrderLineID"))));
 // "New" starts time on the operation for the user; "End" ends the user's open time and records its length.
 Post("WABWorksOrder/PostOperationActivity", q =>

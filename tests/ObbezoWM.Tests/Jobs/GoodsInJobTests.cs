@@ -59,6 +59,7 @@ public class GoodsInJobTests : JobTest
         Assert.Equal(12, InBin(1, "Receiving"));
         Assert.Equal(4, InBin(1, "Receiving", "aw"));   // SO-1010's pre-allocation
         Assert.Equal("Receiving", (string)Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=SN-2002")[0]["cb"]["n"]);
+        Assert.Equal(2m, (decimal)Assert.Single(Server.Get("WABLog/Get?table=printLog").AsArray())["Quantity"]);   // the labels asked for
     }
 
     [Fact]

@@ -9,7 +9,8 @@ namespace ObbezoWM.Tests.Jobs;
 /// </summary>
 public class ProductionJobTests : JobTest
 {
-    public ProductionJobTests() : base(deviceOptions: "--timeout 6") { }
+    // picker's own settings turn shipping containers on
+    public ProductionJobTests() : base(seed: data => Edit(data, "users", "\"AccessKitting\": \"False\"", "\"EnableShippingContainers\": \"True\", \"AccessKitting\": \"False\""), deviceOptions: "--timeout 6") { }
 
     decimal Qty(long item, string bin) => (decimal)Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray().Single(b => (string)b["n"] == bin)["qis"];
     JsonNode LastMovement() => Server.Get("WABLog/Get?table=movements").AsArray().Last();
@@ -34,6 +35,13 @@ public class ProductionJobTests : JobTest
         Assert.Equal((22m, 2m), (Qty(1, "A-01-01"), Qty(3, "B-01-01")));
         Assert.DoesNotContain("SN-1003", Server.Get("WABStockItem/GetTraceableItems?BinName=B-01-01&StockItemID=3").ToJsonString());
         Assert.Equal(("WriteOff", "Expired", "WO-REF-1"), ((string)LastMovement()["Type"], (string)LastMovement()["Category"], (string)LastMovement()["Reference"]));
+        // with shipping containers (picker), a pallet scanned gives its paint in its bin, written off from the pallet (the bin has 8 loose tins free)
+        Run("back", "back", "tap Log Out", "answer Yes");
+        LogIn("picker", "pick123");
+        Run("tap Main Warehouse", "tap Write Off Stock", "pick 1 Expired", "type Reference WO-REF-2", "tap Continue", "scan PAL-0002", "tap Write Off List", "tap 5", "answer Yes");
+        Assert.Contains("toast: Success / Stock Writen Off - BAT/PAINT-5L (10)", Screen);
+        Assert.Equal(20m, Qty(4, "B-01-01"));
+        Assert.Empty(Server.Get("WABStockItem/GetShippingContainer?boxNumber=PAL-0002&ShippingContainerType=Pallet&warehouseID=1")["its"].AsArray());
     }
 
     [Fact]
@@ -167,11 +175,12 @@ public class ProductionJobTests : JobTest
         Assert.Contains("toast: Success / Operation Started Successfully", Screen);
         Run("tap 2");
         Assert.Contains("demo | hrs  mins  sec | Start Date:", Screen);
-        // the list shows the user's running operation above it, and a tap there opens it again
+        // the list shows the user's running operation above it, with its works order, and a tap there opens it again
         Run("back");
-        Assert.Contains("[3] OP10 - Cut", Screen);
+        Assert.Contains("[3] WO-0007 | OP10 - Cut | ASM/CABINET", Screen);
+        Assert.Contains("Works Order\nWO-0007\nDescription\nASM/CABINET", Run("tap 3"));
         // a second start while the time runs is refused by the server
-        Run("tap 3", "tap Start Operation", "tap Operation Options", "answer End Operation");
+        Run("tap Start Operation", "tap Operation Options", "answer End Operation");
         Assert.Contains("toast: Success / Operation Ended Successfully", Screen);
         Assert.Contains("demo | 0 hrs 0 mins", Run("tap 2"));
         var history = Server.Get("WABWorksOrder/OperationTransactionHistory?worksOrderLineID=30").AsArray();

@@ -77,15 +77,20 @@ public class StockMovementJobTests : StockJobTest
         public void AContainerIsAmendedLabelledMovedWholeAndAnotherCleared()
         {
             LogIn();
-            Run("tap Stock Enquiry", "scan PAL-0001", "tap 5", "tap 2", "tap 2", "tap 9");
+            // two blenders off, and two more kettles of the pallet's bin added as a line of their own
+            Run("tap Stock Enquiry", "scan PAL-0001", "tap 5", "tap 2", "tap 2", "tap 10", "scan 5012345678917", "tap 4", "answer 2", "tap 7", "tap 13");
             Assert.Contains("PAL-0001 Saved", Screen);
             Assert.Contains("ACS/BLENDER | Kitchen Blender | Quantity: | 4.00000", Screen);
-            Run("tap 6", "answer Print Single Pallet Label", "tap 4", "scan B-01-01", "scan PAL-0001");
+            const string route = "WABStockItem/GetShippingContainer?boxNumber=PAL-0001&ShippingContainerType=Pallet&warehouseID=1";
+            var saved = Server.Get(route);
+            Assert.Equal("1.2 1.2 1.0 95", $"{saved["h"]} {saved["l"]} {saved["wi"]} {saved["we"]}");   // the app sends no dimensions
+            Assert.Equal(3, saved["its"].AsArray().Select(i => (long)i["biid"]).Distinct().Count());
+            Run("tap 7", "answer Print Single Pallet Label", "tap 5", "scan B-01-01", "scan PAL-0001");
             Assert.Contains("Location: B-01-01", Screen);
-            Assert.Contains("ACS/KETTLE | Electric Kettle | Quantity: | 5.00000", Screen);
+            Assert.Contains("ACS/KETTLE | Electric Kettle | Quantity: | 7.00000", Screen);
             Assert.Contains("PAL-0001", Server.Get("WABLog/Get?table=printLog").ToJsonString());
-            var pallet = Server.Get("WABStockItem/GetShippingContainer?boxNumber=PAL-0001&ShippingContainerType=Pallet&warehouseID=1");
-            Assert.Equal("B-01-01 4,5", $"{pallet["cb"]} {string.Join(",", pallet["its"].AsArray().Select(i => $"{(decimal)i["QuantitySelected"]:0.#}"))}");
+            var pallet = Server.Get(route);
+            Assert.Equal("B-01-01 4,7", $"{pallet["cb"]} {string.Join(",", pallet["its"].AsArray().Select(i => $"{(decimal)i["QuantitySelected"]:0.#}"))}");
             Run("back", "scan PAL-0002", "tap 4", "tap 7", "answer Yes", "scan PAL-0002");
             Assert.Contains("Barcode not recognised", Screen);
         }
