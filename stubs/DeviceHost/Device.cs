@@ -96,7 +96,11 @@ namespace DeviceHost
                 BluetoothAdapter.DefaultAdapter.BondedDevices.Add(BluetoothScanner);
             BluetoothScanner.Connector = uuid => Link();
             lock (MainLooper.WaitingForUser)
+            {
                 MainLooper.WaitingForUser.Add(() => Dialog.Showing.Count > 0);
+                // a page whose result the app awaits (a serial page): nothing has run or come back over HTTP for a second
+                MainLooper.WaitingForUser.Add(() => MainLooper.Quiet.TotalSeconds >= 1 && HttpRequests.Quiet.TotalSeconds >= 1);
+            }
             var type = activityType ?? System.Type.GetType(MainActivity, false)
                 ?? throw new InvalidOperationException(MainActivity + " not found: DeviceHost needs its ProjectReference to 002_ObbezoWMDroid");
             Activity = (Activity)typeof(Activity).GetMethod(nameof(Activity.Launch)).MakeGenericMethod(type).Invoke(null, new object[] { null });
@@ -156,7 +160,10 @@ namespace DeviceHost
         sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
         {
             static int inFlight;
+            static long last = Environment.TickCount64;
             public static int InFlight => Volatile.Read(ref inFlight);
+            /// <summary>How long since a request went out or its answer came back.</summary>
+            public static TimeSpan Quiet => TimeSpan.FromMilliseconds(Environment.TickCount64 - Volatile.Read(ref last));
             static HttpRequests() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
             public static void Watch() { }
             public void OnNext(DiagnosticListener l) { if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this); }
@@ -164,6 +171,8 @@ namespace DeviceHost
             {
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+                else return;
+                Volatile.Write(ref last, Environment.TickCount64);
             }
             public void OnCompleted() { }
             public void OnError(Exception error) { }

@@ -1,5 +1,6 @@
 // Stands in for the page host of Xamarin.Forms.Platform.Android (FormsAppCompatActivity and its Platform): it shows the
-// application's pages (Appearing/Disappearing as pages come and go, the page on top gets the back button) and puts the
+// application's pages (Appearing/Disappearing as pages come and go, the page on top gets the back button; a push, pop
+// or pop to root on a NavigationPage it has shown completes once its pages have appeared and disappeared) and puts the
 // page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) on the device's screen until they are answered;
 // an element's registered renderer is made when the device first needs it (a touch on it).
 using System;
@@ -18,6 +19,9 @@ namespace Xamarin.Forms.Platform.Android
         static readonly object subscriber = new object();
         static readonly List<object> dialogs = new List<object>();
         static List<Page> shown = new List<Page>();
+        static bool updating;
+        static (NavigationPage page, Page under) popping;
+        static readonly ConditionalWeakTable<NavigationPage, object> navigators = new ConditionalWeakTable<NavigationPage, object>();
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 
         /// <summary>The dialogs on screen, oldest first: AlertArguments, ActionSheetArguments or PromptArguments.
@@ -66,8 +70,17 @@ namespace Xamarin.Forms.Platform.Android
             return top?.SendBackButtonPressed() ?? false;
         }
 
-        /// <summary>After each main-thread action: pages no longer shown disappear, newly shown ones get a platform and appear.</summary>
+        /// <summary>After each main-thread action and on a navigation page's request: pages no longer shown disappear,
+        /// newly shown ones get a platform and appear.</summary>
         static void UpdateShownPages()
+        {
+            if (updating) return;
+            updating = true;
+            try { Update(); }
+            finally { updating = false; }
+        }
+
+        static void Update()
         {
             for (var round = 0; round < 10; round++)
             {
@@ -82,13 +95,30 @@ namespace Xamarin.Forms.Platform.Android
                     p.SendDisappearing();
                 foreach (var p in now.Where(p => !old.Contains(p)))
                 {
+                    if (p is NavigationPage n) navigators.GetValue(n, Navigator);
                     p.IsPlatformEnabled = true;
                     p.SendAppearing();
                 }
             }
         }
 
-        static Page Inner(Page p) =>
+        /// <summary>As the navigation page's renderer does: a push, pop or pop to root shows its outcome before it completes
+        /// (a pop shows the page under the one it removes).</summary>
+        static object Navigator(NavigationPage n)
+        {
+            INavigationPageController c = n;
+            c.PushRequested += (s, e) => UpdateShownPages();
+            c.PopToRootRequested += (s, e) => UpdateShownPages();
+            c.PopRequested += (s, e) =>
+            {
+                popping = (n, c.Peek(1));
+                try { UpdateShownPages(); }
+                finally { popping = default; }
+            };
+            return c;
+        }
+
+        static Page Inner(Page p) => p == popping.page ? popping.under :
             p is IPageContainer<Page> c ? c.CurrentPage : p is FlyoutPage f ? f.Detail : p is MasterDetailPage m ? m.Detail : null;
     }
 

@@ -24,7 +24,7 @@ namespace Android.Host
         public static event Action AfterAction;
         /// <summary>An exception that escaped an action; without a handler it is written to stderr.</summary>
         public static event Action<Exception> UnhandledException;
-        /// <summary>Conditions under which the app waits for the user (an open dialog), so pending async work does not count as busy.</summary>
+        /// <summary>Conditions under which the app waits for the user (an open dialog, a page it awaits), so pending async work does not count as busy.</summary>
         public static readonly List<Func<bool>> WaitingForUser = new List<Func<bool>>();
 
         static MainLooper()
@@ -34,6 +34,9 @@ namespace Android.Host
         }
 
         public static bool IsMainThread => Thread.CurrentThread == thread;
+
+        /// <summary>How long nothing has been posted to or run on the main thread.</summary>
+        public static TimeSpan Quiet { get { lock (gate) return TimeSpan.FromMilliseconds(clock.ElapsedMilliseconds - lastActivity); } }
 
         public static void Post(Action action)
         {

@@ -39,8 +39,13 @@ public class SalesWaveJobTests : JobTest
         LogIn();
         Run("tap Tote Pack", "scan TOTE-99");
         Assert.Contains("No SOPs with items to despatch.", Screen);
-        Run("scan TOTE-12", "tap SO-1212", "tap 3", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes", "tap 4");
+        // the kettle's one-unit line: its pack page opens at 1/1 offering its confirm
+        Run("scan TOTE-12", "tap SO-1212", "tap 3", "scan 5012345678917");
+        Assert.Contains("> Pack Item ==", Screen);
+        Assert.Contains("[ StopTapButton ]", Screen);
+        Run("tap StopTapButton", "tap StopTapButton", "answer Pack All Picked Items", "answer Yes", "tap 4");
         Assert.Contains("ACS/BLENDER | Kitchen Blender | 2", Screen);
+        Assert.Contains("ACS/KETTLE | Electric Kettle | 1", Screen);
         Run("tap StopTapButton", "answer Despatch All Packed Items", "answer Yes");
         Assert.Contains("SOP SO-1212 Despatched", Screen);
         Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1212");

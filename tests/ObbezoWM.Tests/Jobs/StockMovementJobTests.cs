@@ -50,17 +50,16 @@ public class StockMovementJobTests : StockJobTest
         Assert.Equal((0m, 28m), (InBin(1, 1, "Picked:Replen"), InBin(1, 1, "A-01-01")));
     }
 
-    /// <summary>Add stock of batch items: the serial screen is awaited while open, so the device waits 3 s at most.</summary>
+    /// <summary>Add stock of batch items: the serial screen is awaited while open.</summary>
     public class AddStockOfTraceables : JobTest
     {
-        public AddStockOfTraceables() : base(deviceOptions: "--timeout 3") { }
-
         [Fact]
         public void AddStockSplitsTheQuantityOverNewBatches()
         {
             LogIn();
             Run("tap Add Stock", "scan 5012345678931", "tap 4", "answer 4", "type 2 LOT-N1", "tap 3", "tap 6", "answer 3", "type 2 LOT-N2", "tap 3");
             Assert.Contains("4/4", Screen);
+            Assert.DoesNotContain("still busy", Screen);
             Run("tap 10", "tap Select Location", "answer Yes", "tap B-01-01");
             Assert.Contains("Stock Added - BAT/PAINT-5L (4)", Screen);
             var lots = Server.Get("WABStockItem/GetTraceableItems?StockItemID=4&warehouseID=1").AsArray();
