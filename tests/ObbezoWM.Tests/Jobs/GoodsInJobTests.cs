@@ -6,11 +6,11 @@ namespace ObbezoWM.Tests.Jobs;
 /// <summary>
 /// Goods in and returns (issue 11): receive a purchase order (with the works-order issue), a container, a PO return,
 /// a sales-order return and non-conformance, from the main menu of the started program. The company has a document
-/// store (GRN photos) and an NC user; the serial screens keep a page's command awaited, hence the short idle wait.
+/// store (GRN photos) and an NC user.
 /// </summary>
 public class GoodsInJobTests : JobTest
 {
-    public GoodsInJobTests() : base(seed: Seed, deviceOptions: "--timeout 3") { }
+    public GoodsInJobTests() : base(seed: Seed) { }
 
     static void Seed(string data)
     {
@@ -26,13 +26,6 @@ public class GoodsInJobTests : JobTest
         File.WriteAllText(file, binItems.ToJsonString());
     }
 
-    /// <summary>Logs in and waits for the main menu (the application data loads for longer than the short idle wait).</summary>
-    void Menu()
-    {
-        LogIn();
-        for (var i = 0; i < 20 && !Screen.Contains("Log Out"); i++) Run("wait 1");
-    }
-
     decimal Open(string route, string code) => Server.Get(route).AsArray().Where(l => (string)l["Code"] == code).Sum(l => (decimal)l["StockUnitExpectedQuantity"]);
     decimal InBin(int item, string bin = null, string field = "qis") => Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray()
         .Where(b => bin == null || (string)b["n"] == bin).Sum(b => (decimal)b[field]);
@@ -40,7 +33,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ReceiveAPurchaseOrderWithSerialsLabelsAndAPhotoFillingItsPreAllocation()
     {
-        Menu();
+        LogIn();
         Run("tap Receive PO", "tap PO-2001", "tap 6", "answer 13", "tap 7", "scan SN-2001", "scan SN-2001");
         Assert.Contains("This serial number has already been selected in this window", Screen);
         // the line reopened asks for the rest: a new serial is added, one it holds is not taken twice
@@ -66,7 +59,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ASupplierBarcodeIsLearntAndTheReceivedStockIsIssuedToAWorksOrderLine()
     {
-        Menu();
+        LogIn();
         Run("tap Receive PO", "tap PO-2004", "scan SUP-BLEND-1");
         Assert.Contains("Barcode 'SUP-BLEND-1' not recognised for this order.", Screen);
         Run("answer Yes", "tap ACS/BLENDER", "scan 5012345678900", "scan SUP-BLEND-1");
@@ -83,7 +76,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ReceivePartOfAContainer()
     {
-        Menu();
+        LogIn();
         Run("tap Receive Container", "tap MSCU1234567", "scan 5012345678917", "scan 5012345678917");
         Assert.Contains("ACS/KETTLE | Electric Kettle | 16 | 2", Screen);
         Run("tap 7", "answer Confirm Receipt", "type 1 SGRN-C1", "tap Submit", "answer Yes");
@@ -99,7 +92,7 @@ public class GoodsInJobTests : JobTest
     public void DespatchAPOReturnButNotMoreThanIsToBeReturned()
     {
         var paint = InBin(4);
-        Menu();
+        LogIn();
         Run("tap PO Returns", "tap PR-3001", "scan 5012345678917", "scan 5012345678917", "scan 5012345678917");
         Assert.Contains("Stock Item 'ACS/KETTLE' cannot be over received.", Screen);
         Run("answer OK", "tap 5", "tap 4", "answer 3", "tap OK", "tap 10");
@@ -115,7 +108,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void ReceiveASalesOrderReturnFoundByItsPalletWithAPhoto()
     {
-        Menu();
+        LogIn();
         Run("tap SOP Returns", "scan RPAL-0001");
         Assert.Contains("SOP Return - SR-2002", Screen);
         Run("back", "tap SR-2001", "scan 5012345678917", "scan 5012345678917", "tap 6", "answer 2", "scan SN-0999", "scan SN-0999");
@@ -132,7 +125,7 @@ public class GoodsInJobTests : JobTest
     [Fact]
     public void RaiseANonConformanceFromGoodsInAndFromInspection()
     {
-        Menu();
+        LogIn();
         Run("tap Receive PO", "tap PO-2001", "tap 17", "answer Raise NC", "tap BAT/PAINT-5L");
         Assert.Contains("Non conformance: PO PO-2001", Screen);
         Assert.Contains("{Damaged | Wrong item | Short delivered}", Screen);

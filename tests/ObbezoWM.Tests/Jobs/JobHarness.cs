@@ -77,7 +77,7 @@ public abstract class JobTest : IDisposable
     readonly Process device;
     protected string Screen;
 
-    /// <param name="deviceOptions">more DeviceHost options, e.g. "--timeout 3" where the app awaits a page the user closes</param>
+    /// <param name="deviceOptions">more DeviceHost options, e.g. "--timeout 3"</param>
     protected JobTest(string serverOptions = "", Action<string> seed = null, string deviceOptions = "")
     {
         Server = new Server(serverOptions, seed);

@@ -4,13 +4,12 @@ using Xunit;
 namespace ObbezoWM.Tests.Jobs;
 
 /// <summary>
-/// Write-offs, internal and job issues, kitting, works orders and operations (issue 14). The serial and batch pages
-/// keep the app waiting for the user, so the device waits only a few seconds for them.
+/// Write-offs, internal and job issues, kitting, works orders and operations (issue 14).
 /// </summary>
 public class ProductionJobTests : JobTest
 {
     // picker's own settings turn shipping containers on
-    public ProductionJobTests() : base(seed: data => Edit(data, "users", "\"AccessKitting\": \"False\"", "\"EnableShippingContainers\": \"True\", \"AccessKitting\": \"False\""), deviceOptions: "--timeout 6") { }
+    public ProductionJobTests() : base(seed: data => Edit(data, "users", "\"AccessKitting\": \"False\"", "\"EnableShippingContainers\": \"True\", \"AccessKitting\": \"False\"")) { }
 
     decimal Qty(long item, string bin) => (decimal)Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray().Single(b => (string)b["n"] == bin)["qis"];
     JsonNode LastMovement() => Server.Get("WABLog/Get?table=movements").AsArray().Last();

@@ -103,8 +103,7 @@ public class SalesJobTests : JobTest
 /// <summary>Sales order despatch with packing off: picked items are despatched from the Picked tab.</summary>
 public class SalesWithoutPackingJobTests : JobTest
 {
-    public SalesWithoutPackingJobTests() : base(seed: data => Edit(data, "settings", "\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\""),
-        deviceOptions: "--timeout 3") { }
+    public SalesWithoutPackingJobTests() : base(seed: data => Edit(data, "settings", "\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\"")) { }
 
     [Fact]
     public void DespatchSelectedItemsDespatchesThemWithTheCourierOptions()
