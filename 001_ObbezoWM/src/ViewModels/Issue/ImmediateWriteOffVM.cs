@@ -146,7 +146,7 @@ namespace Obbezo.WM.ViewModels.Issue
 						if (_EnableShippingContainers)
 						{
 							// Relies on the container barcode types being declared in the same
-							// order as ShippingContainerType, offset from GereratedPallet;
+							// order as ShippingContainerType, offset from Bag;
 							// reordering either enum maps to the wrong container type.
 							List<BinItemSelection> lines = await new RestService().GetShippingContainerDetails(barcode.DisplayName, (Models.Classes.Enums.ShippingContainerType)(barcode.Type - BarcodeType.Bag));
 							if (lines.Count > 0)

@@ -411,8 +411,8 @@ namespace Obbezo.WM.ViewModels.Stock
                     case BarcodeType.Container:
                     case BarcodeType.Pallet:
                     case BarcodeType.Tote:
-                        // The box type is the barcode type's offset from CloseBox (Bag), so the
-                        // container barcode types Bag through Tote (CloseBox to ShippingLabel) must
+                        // The box type is the barcode type's offset from Bag, so the
+                        // container barcode types Bag through Tote must
                         // stay in the same order as the ShippingContainerType values.
                         ShippingContainer newBox = await Classses.BarcodeClass.ValidateAndCreateNewBox(barcode.DisplayName, barcode.Value, (ShippingContainerType)(barcode.Type - BarcodeType.Bag), "", 0);
                         await SetCurrentBox(newBox);
