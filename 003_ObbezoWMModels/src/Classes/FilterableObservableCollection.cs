@@ -19,6 +19,8 @@ namespace Obbezo.WM.Models.Classes
 
         public int AllItemsCount { get { return _allItems.Count; } }
 
+        public IEnumerable<T> AllItems => _allItems;
+
         public FilterableObservableCollection()
         {
             _allItems = [];

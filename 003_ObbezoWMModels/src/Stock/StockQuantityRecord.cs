@@ -274,16 +274,16 @@ namespace Obbezo.WM.Models.Stock
 
         /// <summary>
         /// Sends the request for serials and waits until the serial screen calls back. Chosen items
-        /// are added, or replace the current ones (replace) where the screen listed them (the list
-        /// screen hands back the whole choice, the current ones included); a screen that asks only for
-        /// the rest adds to them. Returns false when the screen closed without a choice.
+        /// are added, or replace the current ones (replace) where the screen listed them; a screen that
+        /// asks only for the rest adds to them. Returns false when the screen closed without a choice.
         /// </summary>
         protected Task<bool> RequestSerials(SerialsRequiredArgs.Action action, decimal quantity, IEnumerable<TraceableItem> current, string message, bool replace = false, bool selectFromCurrent = false)
         {
             var done = new TaskCompletionSource<bool>();
+            IEnumerable<TraceableItem> shown = null;
             WeakReferenceMessenger.Default.Send(new SerialsRequiredArgs(action, AllocatedSerialValidationType, GoodsType, FunctionType, StockItem.TraceableType, this,
-                ValidationBinItem, AllocationIDs, quantity, ServerValidateSerial, ServerValidateMultipleSerials, null,
-                (tasks, listed) => done.TrySetResult(tasks != null && TakeSerials(tasks.Select(t => t.Result).Where(t => t != null).ToList(), replace && (listed || current == null))),
+                ValidationBinItem, AllocationIDs, quantity, ServerValidateSerial, ServerValidateMultipleSerials, (items, listed) => shown = items,
+                (tasks, listed) => done.TrySetResult(tasks != null && TakeSerials(Chosen(tasks, shown, selectFromCurrent ? current : null), replace && (listed || current == null))),
                 selectFromCurrent, current ?? [], ShowUnAssignedTraceables, message)
             {
                 ShowCurrentStockQuantityFigure = ShowCurrentStockQuantityFigure,
@@ -291,6 +291,19 @@ namespace Obbezo.WM.Models.Stock
                 ShowQuantityPickedFigure = ShowQuantityPickedFigure
             });
             return done.Task;
+        }
+
+        /// <summary>
+        /// The screen hands back only the items validated on this visit, so a listed item left as it
+        /// was is not among them; its list (ValidateList), with what a search hides, holds every item
+        /// as it was left: those with a quantity are the choice. A screen that selects from the current
+        /// items (own) changes them in place, and they stay, selected or not.
+        /// </summary>
+        static List<TraceableItem> Chosen(IEnumerable<Task<TraceableItem>> tasks, IEnumerable<TraceableItem> shown, IEnumerable<TraceableItem> own)
+        {
+            var handed = tasks.Select(t => t.Result).Where(t => t != null);
+            return shown == null ? handed.ToList()
+                : (own ?? []).Concat(((shown as FilterableObservableCollection<TraceableItem>)?.AllItems ?? []).Concat(shown).Concat(handed).Where(t => t.QuantitySelected > 0)).Distinct().ToList();
         }
 
         private bool TakeSerials(List<TraceableItem> chosen, bool replace)

@@ -70,6 +70,14 @@ public class SalesWaveJobTests : JobTest
         Assert.Contains("Item ACS/BLENDER Picked", Screen);
         Assert.Equal(22, InBin(1, "A-01-01"));
         Assert.Equal("Zone A", (string)Server.Get("WABSOP/GetUsersCurrentZones").AsArray().Single()["nm"]);
+
+        // Zone B's SO-1002: the paint's 5 of LOT-A keep their batch when its window is reopened and left with OK
+        Run("back", "tap 4", "tap 6", "tap 10", "tap BAT/PAINT-5L", "tap 5", "answer 5", "tap 4", "answer 5", "tap OK", "tap LOT-A", "tap OK");
+        Assert.Contains("LOT-A | 5", Screen);
+        Assert.Contains("5 / 5", Screen);
+        Run("tap 8");
+        Assert.Contains("Item BAT/PAINT-5L Picked", Screen);
+        Assert.Contains(Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=LOT-A").AsArray(), t => (string)t["cb"]["n"] == "Picked:SOP" && (decimal)t["qa"] == 5);
     }
 
     [Fact]

@@ -7,11 +7,18 @@ public class TransferJobTests : JobTest
 {
     internal const string Toaster = "5012345613010", Mug = "5012345613027";
 
-    // ST-0001 also takes a drill, SN-1003 from B-01-01.
+    // ST-0001 also takes a drill, SN-1003 from B-01-01; ST-1301 also brings drills SN-1311 and SN-1312 and 3 paint of LOT-B.
     public TransferJobTests() : base(seed: data =>
     {
         AddRow(data, "docLines", """{"id": 1310, "_doc": "ST", "_hid": 1, "siid": 3, "q": 1, "_qd": 0}""");
         AddRow(data, "allocations", """{"AllocationID": 1310, "Quantity": 1, "Reference": "ST-0001", "AllocationType": 0, "_biid": 7, "_lid": 1310, "_tbiid": 3}""");
+        AddRow(data, "docLines", """{"id": 1311, "_doc": "ST", "_hid": 1301, "siid": 3, "q": 2, "_qd": 2}""");
+        AddRow(data, "docLines", """{"id": 1312, "_doc": "ST", "_hid": 1301, "siid": 4, "q": 3, "_qd": 3}""");
+        AddRow(data, "transit", """{"id": 1311, "_stid": 1301, "_lid": 1311, "siid": 3, "q": 1, "sn": "SN-1311", "tiid": 1311}""");
+        AddRow(data, "transit", """{"id": 1312, "_stid": 1301, "_lid": 1311, "siid": 3, "q": 1, "sn": "SN-1312", "tiid": 1312}""");
+        AddRow(data, "transit", """{"id": 1313, "_stid": 1301, "_lid": 1312, "siid": 4, "q": 3, "sn": "LOT-B", "tiid": 5, "ubd": "2026-12-31T00:00:00"}""");
+        foreach (var sn in new[] { "SN-1311", "SN-1312" })
+            AddRow(data, "barcodes", $$"""{"i": {{sn[3..]}}, "v": "{{sn}}", "d": "{{sn}}", "db": false, "t": 2, "ft": null, "f": {{sn[3..]}}}""");
     }) { }
 
     decimal InBin(string item, string bin) =>
@@ -57,12 +64,20 @@ public class TransferJobTests : JobTest
         LogIn();
         Run("tap Receive Stock Transfers", "tap ST-1301", "tap 2", $"scan {Toaster}", $"scan {Toaster}", "scan 5012345678917");
         Assert.Contains("Stock Item 'ACS/KETTLE' not found on this transfer.", Screen);
-        Run("answer OK", $"scan {Toaster}", $"scan {Toaster}", $"scan {Mug}", $"scan {Mug}", "tap 11",
-            "answer Confirm Receipt (Direct to Bin)", "answer Yes", "scan C-13-01");
+        Run("answer OK", $"scan {Toaster}", $"scan {Toaster}", $"scan {Mug}", $"scan {Mug}", "scan SN-1311", "scan SN-1311");
+        Assert.Contains("Serial number 'SN-1311' is already selected.", Screen);
+        // the paint's quantity typed opens its batch window, where LOT-B's is typed
+        Run("answer OK", "scan SN-1312", "tap 18", "answer 3", "tap 4", "answer 3", "tap OK");
+        Assert.Contains("SER/DRILL | Cordless Drill | SN-1311, SN-1312 | 2 | 2 | 2 of 2 identified", Screen);
+        Assert.Contains("BAT/PAINT-5L | Paint 5L White | LOT-B | 3 | 3 | 3 of 3 identified", Screen);
+        Run("tap 19", "answer Confirm Receipt (Direct to Bin)", "answer Yes", "scan C-13-01");
         Assert.Contains("Transfer ST-1301 Received", Screen);
 
         Assert.Equal(24m, InBin("1301", "C-13-01"));
         Assert.Equal(14m, InBin("1302", "C-13-01"));
+        Assert.Equal(2m, InBin("3", "C-13-01"));
+        Assert.All(new[] { "SN-1311", "SN-1312" }, sn => Assert.Equal("C-13-01", (string)Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=" + sn)[0]["cb"]["n"]));
+        Assert.Contains(Server.Get("WABStockItem/GetTraceableItems?BinName=C-13-01&StockItemID=4").AsArray(), t => (string)t["id"] == "LOT-B" && (decimal)t["qav"] == 3);
         Assert.DoesNotContain(Server.Get("WABStockTransfer/GetStockTransfersToReceive").AsArray(), t => (string)t["Reference"] == "ST-1301");
     }
 
