@@ -1600,9 +1600,10 @@ IResult DespatchSt(Req q, JsonObject st, List<JsonNode> items, JsonNode sign)
     (st["SignedBy"], st["DespatchDate"]) = (S(sign, "SignedBy"), Now());
     return Json(DespatchResult(dn, st, string.Join(" ", errs)));
 }
+// What is in transit, a line each: the receipt selects its serials and batches, so they come unselected; its page prints no labels.
 Get("WABStockTransfer/GetStockTransferLines", q => StByRef(q.Q("TransferReference")) is not { } st ? Err(404, $"Stock transfer {q.Q("TransferReference")} not found.")
     : List(Rows("transit").Where(x => L(x, "_stid") == L(st, "StockTransferID")).GroupBy(x => L(x, "_lid")).Select(g => RecvLine(Line(g.Key), g.Sum(x => D(x, "q")), new()
-    {   // the receipt selects the serials and batches in transit, and its page prints no labels
+    {
         ["PrintLabels"] = false,
         ["TraceableItems"] = new JsonArray(g.Where(x => S(x, "sn") != null).Select(x => (JsonNode)new JsonObject
             { ["id"] = S(x, "sn"), ["tiid"] = L(x, "tiid"), ["qs"] = 0, ["qav"] = D(x, "q"), ["tt"] = L(Item(L(x, "siid")), "tt"), ["ubd"] = S(x, "ubd"), ["Attr"] = new JsonArray() }).ToArray())
