@@ -1243,7 +1243,7 @@ Get("WABPick/GetSOPAvailableSerials", q => PickedSerials(LinesOf("SO", q.L("SOPO
 
 // Picks (or packs) one PickItemRequest: from bin item "bin" into "d", else "Picked:<kind>" ("Packed:<kind>"), taking the
 // allocations sent that are its line's (else those of line "fid" in that bin; with none, free stock, then allocated to the line there).
-// Packing with a container "pid" puts the stock in it. Free-text lines (lt 1) only count.
+// Packing with a container "pid" puts the stock in it; a pick takes it out of the container "pid" (or box item "biid"). Free-text lines (lt 1) only count.
 (string Err, JsonObject To) PickOne(Req q, JsonNode r, bool pack)
 {
     var (qty, pt) = (D(r, "q"), (int)L(r, "t"));
@@ -1267,7 +1267,8 @@ Get("WABPick/GetSOPAvailableSerials", q => PickedSerials(LinesOf("SO", q.L("SOPO
     var dest = string.IsNullOrEmpty(S(r, "d")) ? $"{(pack ? "Packed" : "Picked")}:{kind}" : S(r, "d");
     var to = BinItemFor(L(from, "_wid"), dest, L(from, "siid"));
     if (to == null) return ($"Bin '{dest}' not found.", null);
-    var f = new JsonObject { ["b"] = biid, ["q"] = qty, ["biid"] = L(r, "biid"), ["aids"] = new JsonArray(aids.Select(i => JsonValue.Create(i)).ToArray()), ["s"] = AutoSerials(from, qty, r["s"], aids) };
+    var box = L(r, "biid") > 0 || pack ? L(r, "biid") : L(Rows("boxItems").FirstOrDefault(b => L(b, "_pid") == L(r, "pid") && L(b, "_biid") == biid), "id");
+    var f = new JsonObject { ["b"] = biid, ["q"] = qty, ["biid"] = box, ["aids"] = new JsonArray(aids.Select(i => JsonValue.Create(i)).ToArray()), ["s"] = AutoSerials(from, qty, r["s"], aids) };
     var pid = pack && L(r, "pid") > 0 && Find("shippingContainers", "pid", L(r, "pid")) != null ? L(r, "pid") : 0;
     if (Move(f, to, aids.Count > 0 ? 1 : 2, pid) is { } err) return (err, null);
     if (aids.Count == 0 && l != null) NewAlloc(to, qty, l);

@@ -19,7 +19,18 @@ namespace Obbezo.WM.Models.Classes
 
         public int AllItemsCount { get { return _allItems.Count; } }
 
-        public IEnumerable<T> AllItems => _allItems;
+        /// <summary>
+        /// The master list's items that are shown or that the filter in use hides; one taken off the
+        /// shown list (Remove) is not among them.
+        /// </summary>
+        public IEnumerable<T> AllItems
+        {
+            get
+            {
+                var filtering = _filter != null && !_allItems.Any(i => !_filter(i) && Contains(i));
+                return _allItems.Where(i => Contains(i) || filtering && !_filter(i));
+            }
+        }
 
         public FilterableObservableCollection()
         {

@@ -183,7 +183,7 @@ namespace Obbezo.WM.Models.Stock
         }, p => CanIncreaseQuantity, this);
 
         /// <summary>
-        /// A traceable item with serials opens them to choose which to take off; any other item steps
+        /// A traceable item with serials lists them to choose which to take off; any other item steps
         /// down by one, while CanDecreaseQuantity holds.
         /// </summary>
         public ICommand DecreaseQuantityCommand => decreaseQuantityCommand ??= new RelayCommand(async () =>
@@ -191,19 +191,19 @@ namespace Obbezo.WM.Models.Stock
             if (!CanDecreaseQuantity())
                 return;
             if (IsTraceable && TraceableItems.Count > 0)
-                await AmendSerials(false);
+                await TakeOffSerials(QuantitySelected - 1);
             else
                 QuantitySelected--;
         }, CanDecreaseQuantity, this);
 
         /// <summary>
         /// After the quantity was typed in, asks for the serials of a traceable item whose serials no
-        /// longer add up to it.
+        /// longer add up to it: the rest of a higher quantity, or which to take off for a lower one.
         /// </summary>
         public ICommand ChangeQuantityCommand => new Command(async () =>
         {
             if (InvalidSerials)
-                await AmendSerials();
+                await (TraceableItemsQuantitySelected > QuantitySelected ? TakeOffSerials(QuantitySelected) : AmendSerials());
         });
 
         public Task<bool> AssignSerials(string message) => RequestSerials(SerialsRequiredArgs.Action.Add, QuantitySelected, null, message, true);
@@ -216,6 +216,12 @@ namespace Obbezo.WM.Models.Stock
         /// </summary>
         public Task<bool> AmendSerials(bool allowAdditions = true) =>
             RequestSerials(SerialsRequiredArgs.Action.Amend, QuantitySelected, TraceableItems.ToList(), string.Empty, true, SelectFromCurrentItemsList || !allowAdditions);
+
+        /// <summary>
+        /// Lists the current serials (Action.Reverse) for those to take off, down to the quantity.
+        /// </summary>
+        Task<bool> TakeOffSerials(decimal quantity) =>
+            RequestSerials(SerialsRequiredArgs.Action.Reverse, quantity, TraceableItems.ToList(), string.Empty, true, true);
 
         /// <summary>
         /// Adds the serial or batch of a scanned barcode once the server accepts it; the caller then
@@ -276,14 +282,17 @@ namespace Obbezo.WM.Models.Stock
         /// Sends the request for serials and waits until the serial screen calls back. Chosen items
         /// are added, or replace the current ones (replace) where the screen listed them; a screen that
         /// asks only for the rest adds to them. Returns false when the screen closed without a choice.
+        /// Where the screen selects from the current items, those the line held unselected are choices
+        /// (the server's), as are all of them on a line that selects from its current items list.
         /// </summary>
         protected Task<bool> RequestSerials(SerialsRequiredArgs.Action action, decimal quantity, IEnumerable<TraceableItem> current, string message, bool replace = false, bool selectFromCurrent = false)
         {
             var done = new TaskCompletionSource<bool>();
             IEnumerable<TraceableItem> shown = null;
+            var choices = selectFromCurrent ? current.Where(t => SelectFromCurrentItemsList || t.QuantitySelected == 0).ToList() : [];
             WeakReferenceMessenger.Default.Send(new SerialsRequiredArgs(action, AllocatedSerialValidationType, GoodsType, FunctionType, StockItem.TraceableType, this,
                 ValidationBinItem, AllocationIDs, quantity, ServerValidateSerial, ServerValidateMultipleSerials, (items, listed) => shown = items,
-                (tasks, listed) => done.TrySetResult(tasks != null && TakeSerials(Chosen(tasks, shown, selectFromCurrent ? current : null), replace && (listed || current == null))),
+                (tasks, listed) => done.TrySetResult(tasks != null && TakeSerials(Chosen(tasks, shown, selectFromCurrent ? current : null, choices), replace && (listed || current == null))),
                 selectFromCurrent, current ?? [], ShowUnAssignedTraceables, message)
             {
                 ShowCurrentStockQuantityFigure = ShowCurrentStockQuantityFigure,
@@ -297,13 +306,18 @@ namespace Obbezo.WM.Models.Stock
         /// The screen hands back only the items validated on this visit, so a listed item left as it
         /// was is not among them; its list (ValidateList), with what a search hides, holds every item
         /// as it was left: those with a quantity are the choice. A screen that selects from the current
-        /// items (own) changes them in place, and they stay, selected or not.
+        /// items (own) changes them in place: those chosen stay in their order, and the choices stay
+        /// too, unselected unless chosen; any other item taken off or set to 0 leaves the line.
         /// </summary>
-        static List<TraceableItem> Chosen(IEnumerable<Task<TraceableItem>> tasks, IEnumerable<TraceableItem> shown, IEnumerable<TraceableItem> own)
+        static List<TraceableItem> Chosen(IEnumerable<Task<TraceableItem>> tasks, IEnumerable<TraceableItem> shown, IEnumerable<TraceableItem> own, List<TraceableItem> choices)
         {
             var handed = tasks.Select(t => t.Result).Where(t => t != null);
-            return shown == null ? handed.ToList()
-                : (own ?? []).Concat(((shown as FilterableObservableCollection<TraceableItem>)?.AllItems ?? []).Concat(shown).Concat(handed).Where(t => t.QuantitySelected > 0)).Distinct().ToList();
+            if (shown == null)
+                return handed.ToList();
+            var chosen = ((shown as FilterableObservableCollection<TraceableItem>)?.AllItems ?? []).Concat(shown).Concat(handed).Where(t => t.QuantitySelected > 0).ToList();
+            foreach (var t in choices.Except(chosen))
+                t.QuantitySelected = 0;
+            return (own ?? []).Where(t => chosen.Contains(t) || choices.Contains(t)).Concat(chosen).Distinct().ToList();
         }
 
         private bool TakeSerials(List<TraceableItem> chosen, bool replace)

@@ -40,6 +40,9 @@ public class GoodsInJobTests : JobTest
         Run("answer OK", "tap OK", "tap 7", "scan SN-2002", "tap OK", "tap 7", "scan SN-2001", "tap OK", "tap 18");
         Assert.Contains("SN-2001, SN-2002 | Requested: 28/06/2024 | 3 | 2 | 2 of 2 identified", Screen);
         Assert.Contains("Hide Fully Received | 1", Screen);
+        // quantity 1 typed lists both to take one off: SN-2002 is switched off
+        Run("tap 9", "answer 1", "tap 7", "tap OK");
+        Assert.Contains("SER/DRILL | Cordless Drill | SN-2001 | Requested: 28/06/2024 | 3 | 1 | 1 of 1 identified", Screen);
         Run("tap 17", "answer Confirm Receipt", "type 1 SGRN-11", "tap Submit");
         Assert.Contains("Some items require label printing.", Screen);
         Run("answer OK", "tap 18", "answer Print Labels", "tap Print", "tap 18", "answer Confirm Receipt");
@@ -49,11 +52,12 @@ public class GoodsInJobTests : JobTest
 
         const string lines = "WABPOP/GetPurchaseOrderLines?POPOrderReturnID=1&WarehouseID=1";
         Assert.Equal(8, Open(lines, "ACS/BLENDER"));
-        Assert.Equal(1, Open(lines, "SER/DRILL"));
+        Assert.Equal(2, Open(lines, "SER/DRILL"));
         Assert.Equal(12, InBin(1, "Receiving"));
         Assert.Equal(4, InBin(1, "Receiving", "aw"));   // SO-1010's pre-allocation
-        Assert.All(new[] { "SN-2001", "SN-2002" }, sn => Assert.Equal("Receiving", (string)Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=" + sn)[0]["cb"]["n"]));
-        Assert.Equal(2m, (decimal)Assert.Single(Server.Get("WABLog/Get?table=printLog").AsArray())["Quantity"]);   // the labels asked for
+        Assert.Equal("Receiving", (string)Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=SN-2001")[0]["cb"]["n"]);
+        Assert.Empty(Server.Get("WABStockItem/GetTraceableItemsByIdentificationNo?IdentificationNo=SN-2002").AsArray());
+        Assert.Equal(1m, (decimal)Assert.Single(Server.Get("WABLog/Get?table=printLog").AsArray())["Quantity"]);   // the labels asked for
     }
 
     [Fact]

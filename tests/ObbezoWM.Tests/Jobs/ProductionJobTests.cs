@@ -102,7 +102,13 @@ public class ProductionJobTests : JobTest
         Assert.Contains("Some items require serial numbers.", Screen);
         Run("answer OK", "tap 3", "scan LOT-1401", "tap 5", "answer 2");
         Close();
-        Run("tap 5", "scan GL-1401");
+        // the glue's GL-1400, set to 0 when reopened, gives way to GL-1401 and leaves the line
+        Run("tap 5", "scan GL-1400");
+        Close();
+        Run("tap 5", "tap 5", "answer 0", "scan GL-1401");
+        Close();
+        Run("tap 5");
+        Assert.DoesNotContain("GL-1400", Screen);
         Close();
         Run("tap Disassemble", "scan K-14-01");
         Assert.Contains("toast: Success / Kit stock item disassembled to K-14-01", Screen);

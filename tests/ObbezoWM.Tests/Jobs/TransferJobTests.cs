@@ -7,11 +7,13 @@ public class TransferJobTests : JobTest
 {
     internal const string Toaster = "5012345613010", Mug = "5012345613027";
 
-    // ST-0001 also takes a drill, SN-1003 from B-01-01; ST-1301 also brings drills SN-1311 and SN-1312 and 3 paint of LOT-B.
+    // ST-0001 also takes a drill, SN-1003 from B-01-01, and 2 blenders from A-01-02 (all in PAL-0001); ST-1301 also brings drills SN-1311 and SN-1312 and 3 paint of LOT-B.
     public TransferJobTests() : base(seed: data =>
     {
         AddRow(data, "docLines", """{"id": 1310, "_doc": "ST", "_hid": 1, "siid": 3, "q": 1, "_qd": 0}""");
         AddRow(data, "allocations", """{"AllocationID": 1310, "Quantity": 1, "Reference": "ST-0001", "AllocationType": 0, "_biid": 7, "_lid": 1310, "_tbiid": 3}""");
+        AddRow(data, "docLines", """{"id": 1313, "_doc": "ST", "_hid": 1, "siid": 1, "q": 2, "_qd": 0}""");
+        AddRow(data, "allocations", """{"AllocationID": 1313, "Quantity": 2, "Reference": "ST-0001", "AllocationType": 0, "_biid": 2, "_lid": 1313}""");
         AddRow(data, "docLines", """{"id": 1311, "_doc": "ST", "_hid": 1301, "siid": 3, "q": 2, "_qd": 2}""");
         AddRow(data, "docLines", """{"id": 1312, "_doc": "ST", "_hid": 1301, "siid": 4, "q": 3, "_qd": 3}""");
         AddRow(data, "transit", """{"id": 1311, "_stid": 1301, "_lid": 1311, "siid": 3, "q": 1, "sn": "SN-1311", "tiid": 1311}""");
@@ -56,6 +58,11 @@ public class TransferJobTests : JobTest
         var sent = Server.Get("WABStockTransfer/GetStockTransferLines?TransferReference=ST-0001").AsArray().Single();
         Assert.Equal("SN-1003", (string)sent["TraceableItems"].AsArray().Single()["id"]);
         Assert.Equal(15m, InBin("2", "A-01-02"));
+
+        // ST-0001's blenders picked out of the pallet scanned
+        Run("tap ST-0001", "tap 2", "tap ACS/BLENDER", "scan PAL-0001", "tap 4", "tap 4", "tap 4", "tap 8");
+        Assert.Contains("Item ACS/BLENDER Picked", Screen);
+        Assert.Equal(4m, (decimal)Server.Get("WABStockItem/GetShippingContainer?boxNumber=PAL-0001&binItemID=2")["its"][0]["QuantitySelected"]);
     }
 
     [Fact]
