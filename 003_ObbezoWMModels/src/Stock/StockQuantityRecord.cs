@@ -36,6 +36,7 @@ namespace Obbezo.WM.Models.Stock
         private decimal quantitySelected;
         protected ObservableCollection<TraceableItem> _TraceableItems = new ObservableCollection<TraceableItem>();
         private RelayCommand increaseQuantityCommand, decreaseQuantityCommand;
+        private readonly HashSet<TraceableItem> offered = [];
 
         public virtual AllocatedSerialValidationTypes AllocatedSerialValidationType => AllocatedSerialValidationTypes.Unallocated;
         public virtual GoodsTypes GoodsType { get; set; }
@@ -282,14 +283,15 @@ namespace Obbezo.WM.Models.Stock
         /// Sends the request for serials and waits until the serial screen calls back. Chosen items
         /// are added, or replace the current ones (replace) where the screen listed them; a screen that
         /// asks only for the rest adds to them. Returns false when the screen closed without a choice.
-        /// Where the screen selects from the current items, those the line held unselected are choices
-        /// (the server's), as are all of them on a line that selects from its current items list.
+        /// Where the screen selects from the current items, those the line held unselected on any visit
+        /// are choices (the server's), as are all of them on a line that selects from its current items list.
         /// </summary>
         protected Task<bool> RequestSerials(SerialsRequiredArgs.Action action, decimal quantity, IEnumerable<TraceableItem> current, string message, bool replace = false, bool selectFromCurrent = false)
         {
             var done = new TaskCompletionSource<bool>();
             IEnumerable<TraceableItem> shown = null;
-            var choices = selectFromCurrent ? current.Where(t => SelectFromCurrentItemsList || t.QuantitySelected == 0).ToList() : [];
+            offered.UnionWith(current?.Where(t => t.QuantitySelected == 0) ?? []);
+            var choices = selectFromCurrent ? current.Where(t => SelectFromCurrentItemsList || offered.Contains(t)).ToList() : [];
             WeakReferenceMessenger.Default.Send(new SerialsRequiredArgs(action, AllocatedSerialValidationType, GoodsType, FunctionType, StockItem.TraceableType, this,
                 ValidationBinItem, AllocationIDs, quantity, ServerValidateSerial, ServerValidateMultipleSerials, (items, listed) => shown = items,
                 (tasks, listed) => done.TrySetResult(tasks != null && TakeSerials(Chosen(tasks, shown, selectFromCurrent ? current : null, choices), replace && (listed || current == null))),

@@ -118,9 +118,11 @@ public class SalesWithoutPackingJobTests : JobTest
         // of the three kettles picked to Picked:SOP (which held one), the one selected has gone
         Assert.Equal(3, InBin(2, "Picked:SOP"));
 
-        // SO-1003: its kettles and glue (batch GL-01) picked, one kettle despatched without the glue
+        // SO-1003: its kettles and glue (batch GL-01) picked, one kettle despatched without the glue, whose GL-01 stays to choose from
         Run("tap SO-1003", "answer No", "tap 2", "scan A-01-02", "scan 5012345678917", "scan 5012345678917", "tap 7", "scan B-01-01", "scan 5012345678948",
-            "scan GL-01", "tap 8", "tap 3", "scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
+            "scan GL-01", "tap 8", "tap 3", "tap BAT/GLUE", "tap 4", "answer 1", "tap OK", "tap BAT/GLUE", "tap 4", "answer 0", "tap OK");
+        Assert.Contains("BAT/GLUE | Wood Glue 1L | GL-01", Screen);
+        Run("scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
         Assert.Contains("are you sure you want to part-despatch this order?", Screen);
         Run("answer Yes");
         Assert.Contains("SOP SO-1003 Despatched", Screen);
