@@ -115,9 +115,16 @@ namespace Obbezo.WM.Models.Stock
             set
             {
                 _TraceableItems = value ?? new ObservableCollection<TraceableItem>();
+                offered.UnionWith(_TraceableItems);
                 NotifySerialsChanged();
             }
         }
+
+        /// <summary>
+        /// The entries a line is handed, from the server or as its list, are its choices.
+        /// </summary>
+        [OnDeserialized]
+        void Handed(StreamingContext context) => offered.UnionWith(TraceableItems);
 
         public decimal TraceableItemsQuantitySelected => TraceableItems.Sum(t => t.QuantitySelected);
 
@@ -283,8 +290,9 @@ namespace Obbezo.WM.Models.Stock
         /// Sends the request for serials and waits until the serial screen calls back. Chosen items
         /// are added, or replace the current ones (replace) where the screen listed them; a screen that
         /// asks only for the rest adds to them. Returns false when the screen closed without a choice.
-        /// Where the screen selects from the current items, those the line held unselected on any visit
-        /// are choices (the server's), as are all of them on a line that selects from its current items list.
+        /// Where the screen selects from the current items, those the line was handed or held unselected
+        /// on any visit are choices (the server's), as are all of them on a line that selects from its
+        /// current items list; those it added itself, by a scan or on the screen, are not.
         /// </summary>
         protected Task<bool> RequestSerials(SerialsRequiredArgs.Action action, decimal quantity, IEnumerable<TraceableItem> current, string message, bool replace = false, bool selectFromCurrent = false)
         {

@@ -103,7 +103,11 @@ public class SalesJobTests : JobTest
 /// <summary>Sales order despatch with packing off: picked items are despatched from the Picked tab.</summary>
 public class SalesWithoutPackingJobTests : JobTest
 {
-    public SalesWithoutPackingJobTests() : base(seed: data => Edit(data, "settings", "\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\"")) { }
+    public SalesWithoutPackingJobTests() : base(seed: data =>
+    {
+        Edit(data, "settings", "\"EnablePacking\", \"Value\": \"True\"", "\"EnablePacking\", \"Value\": \"False\"");
+        AddRow(data, "barcodes", """{"i": 27, "v": "GL-01", "d": "GL-01", "t": 2, "f": 6}""");
+    }) { }
 
     [Fact]
     public void DespatchSelectedItemsDespatchesThemWithTheCourierOptions()
@@ -118,10 +122,14 @@ public class SalesWithoutPackingJobTests : JobTest
         // of the three kettles picked to Picked:SOP (which held one), the one selected has gone
         Assert.Equal(3, InBin(2, "Picked:SOP"));
 
-        // SO-1003: its kettles and glue (batch GL-01) picked, one kettle despatched without the glue, whose GL-01 stays to choose from
+        // SO-1003: its kettles and glue (batch GL-01) picked, one kettle despatched without the glue; GL-01, scanned on the
+        // Picked tab and set to 0 there, stays to choose from and to scan again
         Run("tap SO-1003", "answer No", "tap 2", "scan A-01-02", "scan 5012345678917", "scan 5012345678917", "tap 7", "scan B-01-01", "scan 5012345678948",
-            "scan GL-01", "tap 8", "tap 3", "tap BAT/GLUE", "tap 4", "answer 1", "tap OK", "tap BAT/GLUE", "tap 4", "answer 0", "tap OK");
+            "scan GL-01", "tap 8", "tap 3", "scan GL-01", "tap BAT/GLUE", "tap 4", "answer 0", "tap OK");
         Assert.Contains("BAT/GLUE | Wood Glue 1L | GL-01", Screen);
+        Run("scan GL-01");
+        Assert.Contains("GL-01 (0) | 1 | 0/1", Screen);
+        Run("tap BAT/GLUE", "tap 4", "answer 0", "tap OK");
         Run("scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
         Assert.Contains("are you sure you want to part-despatch this order?", Screen);
         Run("answer Yes");
