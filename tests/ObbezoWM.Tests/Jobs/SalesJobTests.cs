@@ -129,8 +129,7 @@ public class SalesWithoutPackingJobTests : JobTest
         Assert.Contains("BAT/GLUE | Wood Glue 1L | GL-01", Screen);
         Run("scan GL-01");
         Assert.Contains("GL-01 (0) | 1 | 0/1", Screen);
-        Run("tap BAT/GLUE", "tap 4", "answer 0", "tap OK");
-        Run("scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
+        Run("tap BAT/GLUE", "tap 4", "answer 0", "tap OK", "scan 5012345678917", "tap StopTapButton", "answer Despatch Selected Items", "type 1 1", "type 6 1", "type 7 30", "tap OK");
         Assert.Contains("are you sure you want to part-despatch this order?", Screen);
         Run("answer Yes");
         Assert.Contains("SOP SO-1003 Despatched", Screen);
