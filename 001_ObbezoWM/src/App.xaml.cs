@@ -454,7 +454,7 @@ namespace Obbezo.WM
                 // Result from being read on it.
                 if (releaseDetails.MandatoryUpdate || (task as Task<bool>).Result)
                 {
-                    await Launcher.OpenAsync(releaseNotesUrl);
+                    Microsoft.AppCenter.Distribute.Distribute.NotifyUpdateAction(UpdateAction.Update);
                 }
                 else
                 {
