@@ -24,6 +24,7 @@ namespace Obbezo.WM.Droid.Dependencies
                 player.Start();
             };
             player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            fd.Close();
             player.Prepare();
             player.Completion += (s1, e1) =>
             {
@@ -34,7 +35,9 @@ namespace Obbezo.WM.Droid.Dependencies
                 taskCompletion.TrySetResult(false);
             };
             
-            return await taskCompletion.Task;
+            var result = await taskCompletion.Task;
+            player.Release();
+            return result;
         }
 
       
