@@ -145,16 +145,15 @@ namespace Obbezo.WM.Droid.Dependencies
                 }
                 finally
                 {
-                    // The entry is removed by the remote device's name. ScannerDetatched is sent
-                    // only when that key was present.
+                    // The entry is removed by the name passed to Start. ScannerDetatched is sent
+                    // only when a socket exists and that key was present.
                     if (BthSocket != null)
                     {
                         BthSocket.Close();
-                        if (ConnectedDevices.ContainsKey(BthSocket.RemoteDevice.Name))
-                        {
-                            ConnectedDevices.Remove(BthSocket.RemoteDevice.Name);
-                            WeakReferenceMessenger.Default.Send(new ScannerDetatched());
-                        }
+                    }
+                    if (ConnectedDevices.Remove(name) && BthSocket != null)
+                    {
+                        WeakReferenceMessenger.Default.Send(new ScannerDetatched());
                     }
                     device = null;
                     // Cancelling here ends the outer loop after one pass, so a dropped scanner is
