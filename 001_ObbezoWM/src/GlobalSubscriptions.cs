@@ -419,9 +419,10 @@ namespace Obbezo.WM
 						}
 						catch(Exception ex)
 						{
-							// Errors are handed to ErrorHandler and not rethrown, so a failure
-							// here leaves the TaskCompletionSource as it was.
+							// Errors are handed to ErrorHandler and not rethrown; a failure here
+							// completes the TaskCompletionSource as not valid.
 							ErrorHandler.HandleError(ex);
+							args?.TaskCompletionSource?.TrySetResult(false);
 						}
 					});
 
@@ -459,6 +460,7 @@ namespace Obbezo.WM
 						catch (Exception ex)
 						{
 							ErrorHandler.HandleError(ex);
+							args?.TaskCompletionSource?.TrySetResult(false);
 						}
 
 					});
