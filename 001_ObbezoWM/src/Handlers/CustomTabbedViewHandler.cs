@@ -11,6 +11,7 @@ namespace Obbezo.WM.Handlers
         public override void SetVirtualView(Microsoft.Maui.IView view)
         {
             base.SetVirtualView(view);
+            SetTabFont(view);
           
         }
 
