@@ -70,14 +70,12 @@ public static class MauiProgram
                 fonts.AddFont("materialdesigniconswebfont.ttf", "MaterialFontFamily");
             });
 
-        // This builds a second container from the same registrations, apart from the one
-        // builder.Build() creates below. Each container keeps its own singletons. So a service
-        // obtained through Resolve is not the same instance as the one the MAUI host injects into
-        // pages and handlers. Any state held in a singleton is therefore not shared between the
-        // two paths.
-        _serviceProvider = builder.Services.BuildServiceProvider();
+        // Resolve uses the same container the MAUI host injects into pages and handlers, so a
+        // singleton obtained through Resolve is the same instance the pages receive.
+        var app = builder.Build();
+        _serviceProvider = app.Services;
 
-        return builder.Build();
+        return app;
     }
 
     /// <summary>
