@@ -291,7 +291,8 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 
 			if (UserLogin.WebAPIURL.Trim().Length == 0 || UserLogin.CompanyID == 0)
 			{
-				throw new Exception("Server has not been configured for this device.");
+				RequestAlert("Error", "Server has not been configured for this device.", "Ok", WMSoundPlayer.Sounds.Error);
+				return;
 			}
 
 			UserLogin.AuthToken = LoginCoordinator.GetAuthToken("", ""); 
@@ -393,8 +394,14 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 					if (!userLogin.SessionOptions.Contains("*BypassLoadingApplicationData"))
 					{
 						AppDataCoordinator.IsUpdateCacheRunning = true;
-						await AppDataCoordinator.UpdateWarehouseItemsCache();
-						AppDataCoordinator.IsUpdateCacheRunning = false;
+						try
+						{
+							await AppDataCoordinator.UpdateWarehouseItemsCache();
+						}
+						finally
+						{
+							AppDataCoordinator.IsUpdateCacheRunning = false;
+						}
 					}
 
 					await PushAsync(new MainMenuPage(false));
