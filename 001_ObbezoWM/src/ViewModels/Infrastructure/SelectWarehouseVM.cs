@@ -202,10 +202,15 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 								if (!UserInfo.SessionOptions.Contains("*BypassLoadingApplicationData"))
 								{
 									AppDataCoordinator.IsUpdateCacheRunning = true;
-									await AppDataCoordinator.UpdateWarehouseItemsCache();
-									// If the refresh throws, this line is skipped and the flag
-									// stays true, so later selections never open the main menu.
-									AppDataCoordinator.IsUpdateCacheRunning = false;
+									try
+									{
+										await AppDataCoordinator.UpdateWarehouseItemsCache();
+									}
+									finally
+									{
+										// The flag is cleared whether or not the refresh throws.
+										AppDataCoordinator.IsUpdateCacheRunning = false;
+									}
 
 								}											
 
