@@ -49,7 +49,7 @@ namespace Obbezo.WM.ViewModels.Infrastructure
             get {
                 // A missing setting or a value that is not "true"/"false" gives false. `.Result`
                 // blocks until the local repository answers.
-                bool.TryParse(LocalRepo.SingleOrDefault<Setting>(s => s.Key == "EnableSOPZonePickingRestriction")?.Result.Value, out bool res);
+                bool.TryParse(LocalRepo.SingleOrDefault<Setting>(s => s.Key == "EnableSOPZonePickingRestriction")?.Result?.Value, out bool res);
                 return res; 
             }
             private set {
