@@ -541,6 +541,7 @@ namespace Obbezo.WM.ViewModels.Issue
                             // Traceable components are fetched from the BOM only when prompting is
                             // enabled and component-warehouse selection is off. In every other
                             // case an empty list leads straight to a backflush with no components.
+                            bool bomLookupFailed = false;
                             if (IsCheckTraceabilityOnBackflush && !stockIn)
                             {
                                 await LoadAction(
@@ -558,6 +559,7 @@ namespace Obbezo.WM.ViewModels.Issue
                                         }
                                         catch (Exception ex)
                                         {
+                                            bomLookupFailed = true;
                                             this.ErrorHandler.HandleError(ex);
                                         }
                                     }, "Checking for traceable items");
@@ -567,9 +569,14 @@ namespace Obbezo.WM.ViewModels.Issue
                                 ComponentTraceableItems = new List<BackFlushTraceableItem>();
                             }
 
-                            // A null list, which happens when the BOM call failed, is treated the
-                            // same as an empty one. The backflush then goes ahead without
-                            // components.
+                            // When the BOM call failed, nothing is posted.
+                            if (bomLookupFailed)
+                            {
+                                return;
+                            }
+
+                            // A null list is treated the same as an empty one. The backflush then
+                            // goes ahead without components.
                             if (ComponentTraceableItems?.Any() ?? false)
                             {
                                 // BOM lines of type 2 stop the whole backflush, and no stock is
