@@ -383,9 +383,8 @@ namespace Obbezo.WM.ViewModels.Issue
                     }
                     else
                     {
-                        // Declining the prompt is the only path that clears IsSubmitting; every
-                        // other path leaves it set, so this view model accepts no second confirm
-                        // after a successful or failed one.
+                        // Declining the prompt clears IsSubmitting and returns; every other path
+                        // clears it once the confirm has finished or failed.
                         if (await RequestYesNo("Invalid Location", "This item does not have a location at " + BinName + " - Would you like to create it?"))
                         {
                             // Creates a designated location for the item in the chosen warehouse
@@ -412,8 +411,16 @@ namespace Obbezo.WM.ViewModels.Issue
                 // call, so it reflects any BinItemID and BinName picked up during validation.
                 if (ReturnAction?.CanExecute(BinAndShippingContainerDestination) ?? false)
                     ReturnAction?.Execute(BinAndShippingContainerDestination);
+
+                IsSubmitting = false;
+                OnPropertyChanged(nameof(IsSubmitting));
             }
-            catch (Exception ex) { AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex); }
+            catch (Exception ex)
+            {
+                IsSubmitting = false;
+                OnPropertyChanged(nameof(IsSubmitting));
+                AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex);
+            }
         }
 
         public async Task HandleShippingContainer()
