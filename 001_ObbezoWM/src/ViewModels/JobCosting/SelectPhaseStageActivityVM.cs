@@ -130,6 +130,8 @@ namespace Obbezo.WM.ViewModels.JobCosting
                         // and activities of other phases drop out.
                         ListOfStages = PhasesStagesActivities.SiJobStages.Where(w => w.SiJobPhaseID == value.SiJobPhaseID).ToList();
                         ListOfActivities = PhasesStagesActivities.SiJobActivities.Where(w => w.SiJobPhaseID == value.SiJobPhaseID).ToList();
+                        if (_SiJobStage != null && _SiJobStage.SiJobPhaseID != value.SiJobPhaseID) { _SiJobStage = null; OnPropertyChanged(nameof(SiJobStage)); }
+                        if (_SiJobActivity != null && _SiJobActivity.SiJobPhaseID != value.SiJobPhaseID) { _SiJobActivity = null; OnPropertyChanged(nameof(SiJobActivity)); }
                         _IsSettingPhaseStageActivity = false;
                     }
 
