@@ -36,11 +36,10 @@ namespace Obbezo.WM.ViewModels.POP
                 await LoadData(true);
             });
 
-            // A missing setting or a value that is not "true" or "false" leaves thisWeekVal false.
-            // The setting's value is assigned to ThisWeekOrOverdueOnly as it stands. This blocks
-            // on the repository task inside the constructor.
-            bool.TryParse(LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DisablePODueThisWeekOverdue").Result?.Value, out var thisWeekVal);
-            ThisWeekOrOverdueOnly = thisWeekVal;
+            // A parsed setting value of true leaves ThisWeekOrOverdueOnly off, and false turns it on. An absent or
+            // unparsable value leaves it off. This blocks on the repository task inside the constructor.
+            var thisWeekParsed = bool.TryParse(LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DisablePODueThisWeekOverdue").Result?.Value, out var thisWeekVal);
+            ThisWeekOrOverdueOnly = thisWeekParsed && !thisWeekVal;
         }
         private bool thisWeekOrOverdueOnly = false;
         public bool ThisWeekOrOverdueOnly
