@@ -34,10 +34,10 @@ namespace Obbezo.WM.ViewModels.POP
                 await LoadData(true);
             });
 
-            // The setting's parsed value sets ThisWeekOrOverdueOnly directly. An absent or
+            // A parsed setting value of true leaves ThisWeekOrOverdueOnly off, and false turns it on. An absent or
             // unparsable value gives false. The constructor waits synchronously on the repository.
-            bool.TryParse(LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DisablePODueThisWeekOverdue").Result?.Value, out var thisWeekVal);
-            ThisWeekOrOverdueOnly = thisWeekVal;
+            var thisWeekParsed = bool.TryParse(LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DisablePODueThisWeekOverdue").Result?.Value, out var thisWeekVal);
+            ThisWeekOrOverdueOnly = thisWeekParsed && !thisWeekVal;
         }
         private bool thisWeekOrOverdueOnly = false;
         public bool ThisWeekOrOverdueOnly
