@@ -54,6 +54,7 @@ namespace Obbezo.WM.ViewModels.POP
         /// Set just before a confirm option runs and cleared whenever a receipt result is handled.
         /// </summary>
         public bool GRNScanShowing = false;
+        private bool _lastReceiptSucceeded;
 
         public ReceivePOVM(IWABDataService ds, IAsyncLocalRepository repo, IErrorHandler errorHandler) : base(ds, repo, errorHandler)
         {
@@ -645,11 +646,15 @@ namespace Obbezo.WM.ViewModels.POP
             {
                 return new Command(async () =>
                 {
-                    // The receipt is confirmed first. If it fails or the user says no, OnConfirm
-                    // only reports the error, and the works-order bin picker still opens.
+                    // The receipt is confirmed first. The works-order bin picker opens only when
+                    // the receipt succeeded.
+                    _lastReceiptSucceeded = false;
                     await OnConfirm();
-                    // The setting is dereferenced without a null check, so this needs a
-                    // "ReceivePOsIntoBin" row to exist.
+                    if (!_lastReceiptSucceeded)
+                    {
+                        return;
+                    }
+                    // A missing "ReceivePOsIntoBin" row passes a null value.
                     var ReceivePOsIntoBin = await LocalRepo.SingleOrDefault<Setting>(c => c.Key == "ReceivePOsIntoBin");
 
                     // The bin picker is limited to the stock items that were just received.
@@ -657,7 +662,7 @@ namespace Obbezo.WM.ViewModels.POP
                     await PushAsync(new SelectBinItemSelection(async (onSelectionMade) =>
                       {
                           await PushAsync(new WorksOrderLines(onSelectionMade.StockItem.StockItemID, onSelectionMade.BinItem));
-                      }, "", false, restrictToItems, true, ReceivePOsIntoBin.Value, true));
+                      }, "", false, restrictToItems, true, ReceivePOsIntoBin?.Value, true));
                 });
             }
         }
@@ -1017,6 +1022,7 @@ namespace Obbezo.WM.ViewModels.POP
             switch (result.Result)
             {
                 case ReceiptResult.SuccessResult.Success:
+                    _lastReceiptSucceeded = true;
                     MessagingService.Current.SendMessage("DisplayToast", new ToastRequest(ToastRequest.ToastType.Success, "Success", "PO " + POPOrderReturn.DocumentNo + " Received", 3));
                     // A normal receipt closes the page. A receipt into a bin stays on the page and
                     // reloads it, so the updated quantities show.
