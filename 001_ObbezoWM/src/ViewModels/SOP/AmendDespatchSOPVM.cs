@@ -225,6 +225,13 @@ namespace Obbezo.WM.ViewModels.SOP
                         var binItems = await DataService.GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)((int)Barcode.Type - (int)BarcodeType.Pallet));
                         if (binItems.Count > 0)
                         {
+                            // A container already counted on a line of this despatch is refused
+                            // before any of its entries is added again.
+                            if (ListItems.Any(l => l.ObbezoWABBoxIDs.Contains(binItems.First().PackageID)))
+                            {
+                                RequestAlert("Invalid Entry", $"Shipping Container '{Barcode.Value}' has already been scanned.", "OK", WMSoundPlayer.Sounds.Error);
+                                break;
+                            }
                             foreach (var oPalletItem in binItems)
                             {
                                 // Matched against ListItems, not ReceiptItems, by the line's stock
@@ -241,25 +248,25 @@ namespace Obbezo.WM.ViewModels.SOP
                                         if (item.QuantitySelected < item.ExpectedQuantity)
                                         {
                                             decimal quantityDif = 0;
-                                            // At most the line's expected quantity is added. For
+                                            // At most the line's outstanding quantity is added. For
                                             // example, with expected 5, already 2, and 10 in the
-                                            // box, 5 is added, giving 7, and 5 is carried forward.
-                                            if (item.ExpectedQuantity < quantityToRemove)
+                                            // box, 3 is added, giving 5, and 7 is carried forward.
+                                            if (item.ExpectedQuantity - item.QuantitySelected < quantityToRemove)
                                             {
-                                                quantityDif = item.ExpectedQuantity;
+                                                quantityDif = item.ExpectedQuantity - item.QuantitySelected;
                                             }
                                             else
                                             {
                                                 quantityDif = quantityToRemove;
                                             }
 
-                                            item.QuantitySelected = item.QuantitySelected + quantityDif;
-
                                             // A box already linked to this line is not added
-                                            // again; the user is alerted instead and the quantity
-                                            // still left is not reduced.
+                                            // again; the user is alerted instead and nothing is
+                                            // added to this or later lines.
                                             if (!item.ObbezoWABBoxIDs.Contains(oPalletItem.PackageID))
                                             {
+                                                item.QuantitySelected = item.QuantitySelected + quantityDif;
+
                                                 item.ObbezoWABBoxIDs.Add(oPalletItem.PackageID);
 
                                                 // Several package numbers on one line are kept one
@@ -312,6 +319,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                             else
                                             {
                                                 RequestAlert("Invalid Entry", $"Shipping Container '{Barcode.Value}' has already been scanned.", "OK", WMSoundPlayer.Sounds.Error);
+                                                break;
                                             }
                                         }
                                     }
