@@ -769,8 +769,11 @@ namespace Obbezo.WM.ViewModels.SOP {
                             DespatchSOPVM.SOPInfoVM.SOPOrderReturnID = DespatchSOPVM.SOPOrderReturn.SOPOrderReturnID;
                             await DespatchSOPVM.LoadData(true);
                         }
-                        else
+                        else {
+                            await DataService.ClearUserLock();
+                            await PopAsync();
                             MessagingCenter.Send(new object(), "VanPicksListRefresh");
+                        }
                     }
                     else
                         await DespatchSOPVM.LoadData(true);
@@ -947,10 +950,15 @@ namespace Obbezo.WM.ViewModels.SOP {
                                         switch (result) {
                                             case "Wave Pick Finished":
                                             case "Wave Pack Complete":
-                                                await DataService.ReleaseGroupPickingLock(DespatchSOPVM.SOPOrderReturn.DocumentNo);
-                                                await DataService.ClearUserLock();
-                                                await PopAsync();
-                                                MessagingCenter.Send(new object(), "SalesOrdersListRefresh");
+                                                try {
+                                                    await DataService.ReleaseGroupPickingLock(DespatchSOPVM.SOPOrderReturn.DocumentNo);
+                                                    await DataService.ClearUserLock();
+                                                    await PopAsync();
+                                                    MessagingCenter.Send(new object(), "SalesOrdersListRefresh");
+                                                }
+                                                catch (Exception ex) {
+                                                    ErrorHandler.HandleError(ex, "", false);
+                                                }
                                                 break;
 
                                             case "Despatch Wave":
