@@ -68,9 +68,9 @@ namespace Obbezo.WM.ViewModels.SOP
                         {
                             // The scanned code is resolved to its stored barcode records. The one
                             // whose StockItemID matches the first availability row for the current
-                            // warehouse is used. barcodeToUse stays null if the code is unknown.
+                            // warehouse is used. barcodeToUse stays the scanned barcode if the code is unknown.
                             var itemBarcode = DataService.GetBarcodeByCode(barcode.ScanCode);
-                            Barcode barcodeToUse = null;
+                            Barcode barcodeToUse = barcode;
                             if (itemBarcode != null)
                             {
                                 // Where() returns a sequence, never null, so this check always
@@ -130,15 +130,14 @@ namespace Obbezo.WM.ViewModels.SOP
                             }
                             else
                             {
-                                // This branch compares the scanned barcode's own ObjectID with the
-                                // line's StockItemID, not the resolved barcodeToUse as the warning
-                                // branch does.
-                                if(barcode.ObjectID == matchingItem.StockItemID)
+                                // This branch compares the resolved barcodeToUse's StockItemID with
+                                // the line's StockItemID.
+                                if(barcodeToUse.StockItemID == matchingItem.StockItemID)
                                 {
                                     matchingItem.IsScanned = true;
                                     await PostBinScanSuccess(matchingItem.BinName, matchingItem.StockItemID, (int)SOPStatus.POSTBK, true);
                                 }
-                                else if (barcode.ObjectID != matchingItem.StockItemID)
+                                else if (barcodeToUse.StockItemID != matchingItem.StockItemID)
                                 {
                                     // The mismatch is only a warning. Answering Yes still marks
                                     // the line scanned and posts it with the matched flag false.
