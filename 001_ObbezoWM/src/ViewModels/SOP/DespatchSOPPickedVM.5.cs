@@ -153,6 +153,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     // Waits until the popup either saves a note or is cancelled; both callbacks
                     // complete the task, so despatch does not continue until the popup is closed.
                     await taskCompletionSource.Task;
+                    await InternalOnConfirm(despatchAllPicked, null, TraceableKits);
                 }
             }
             else
