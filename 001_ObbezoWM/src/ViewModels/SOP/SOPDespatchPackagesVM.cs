@@ -38,6 +38,10 @@ namespace Obbezo.WM.ViewModels.SOP
     /// </summary>
     List<ShippingContainer> ShippingContainers;
     /// <summary>
+    /// Type and barcode of each container already in ShippingContainers.
+    /// </summary>
+    HashSet<string> ScannedContainerKeys = new HashSet<string>();
+    /// <summary>
     /// Reads ListItems, not ShippingContainers, so it only changes after a reload.
     /// </summary>
     public bool IsListEmpty { get { return ListItems.Count == 0; } }
@@ -209,8 +213,12 @@ namespace Obbezo.WM.ViewModels.SOP
                   RequestAlert("Status", $"The {barcode.Type} is already despatched.", "OK", WMSoundPlayer.Sounds.Attention);
                   return;
                 }
-                // The same container scanned twice is added twice, and its lines would be
-                // despatched twice.
+                // A container already in the list is not added again.
+                if (!ScannedContainerKeys.Add($"{barcode.Type}:{barcode.DisplayName}"))
+                {
+                  RequestAlert("Status", $"The {barcode.Type} is already in the list.", "OK", WMSoundPlayer.Sounds.Attention);
+                  return;
+                }
                 ShippingContainers.Add(pack);
                 // Forces a reload so the list, and IsListEmpty, reflect the new container.
                 await LoadData(true);
