@@ -265,15 +265,15 @@ namespace Obbezo.WM.ViewModels.SOP
                                             QuantityToSetOn= new decimal();
 
                                             // The amount added is the scanned remainder, capped at
-                                            // the line's expected quantity.
-                                            if (line.ExpectedQuantity >= quantityScanned)
+                                            // what the line still needs to reach its expected quantity.
+                                            if (line.ExpectedQuantity - line.QuantitySelected >= quantityScanned)
                                             {
                                                 QuantityToSetOn = quantityScanned;
                                                 
                                             }
                                             else
                                             {
-                                                QuantityToSetOn = line.ExpectedQuantity;
+                                                QuantityToSetOn = line.ExpectedQuantity - line.QuantitySelected;
                                             }
 
                                             // A package already recorded on this line is not
