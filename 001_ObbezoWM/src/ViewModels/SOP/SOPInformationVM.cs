@@ -141,7 +141,7 @@ namespace Obbezo.WM.ViewModels.SOP
             {
                 // "CP" marks an order whose despatch has cached picking enabled; otherwise the
                 // value is empty.
-                return DespatchSOPVM.EnableCachedPicking ? "CP" : "";
+                return DespatchSOPVM != null && DespatchSOPVM.EnableCachedPicking ? "CP" : "";
             }
         }
         public override string LoadingMessage { get { return "Loading Sales Order Info"; } }
