@@ -99,6 +99,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             this.TodayOnly = false;
                         }
                         this.ComingWeekOrOverdueOnly = true;
+                        this.FilterList();
                         
                     }
                     else
@@ -115,6 +116,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             this.ComingWeekOrOverdueOnly = false;
                         }
                         this.TodayOnly = true;
+                        this.FilterList();
                         
                     }
                     else
@@ -149,9 +151,9 @@ namespace Obbezo.WM.ViewModels.SOP
             }
             if (this.TodayOnly)
             {
-                // The range includes both midnights. A return promised at 00:00 tomorrow counts as
-                // today.
-                predicate = predicate.And(c => c.HeaderPromisedDate >= DateTime.Today && c.HeaderPromisedDate <= DateTime.Today.AddDays(1));
+                // The range includes today's midnight but not tomorrow's. A return promised at 00:00
+                // tomorrow does not count as today.
+                predicate = predicate.And(c => c.HeaderPromisedDate >= DateTime.Today && c.HeaderPromisedDate < DateTime.Today.AddDays(1));
             }
             else if (this.ComingWeekOrOverdueOnly)
             {
