@@ -314,10 +314,10 @@ namespace Obbezo.WM.ViewModels.SOP
                     else
                     {
                         var zoneOrders = await DataService.GetSalesOrdersByZones(currentUserLogin.WarehouseID, SelectedDeliveryService);
-                        // If the zone query returns null or no orders, results stays null. The
-                        // weighing scales filter is never active on this path, so the OrderBy
-                        // below throws on null and the error handler catches it.
+                        // If the zone query returns null or no orders, an empty list is used so
+                        // the sorting below still returns an empty result.
                         if (zoneOrders != null && zoneOrders.Count > 0) results = zoneOrders;
+                        else results = new List<SOPOrderReturn>();
                     }
                 }
                 else if (!IsAmendDespatchMode)
