@@ -212,7 +212,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         // Each selected analysis code is matched by reading the property of the
                         // same name off the order by reflection, so the code must name a public
                         // property of SOPOrderReturn. Several codes combine with AND.
-                        predicate = predicate.And(c => c.GetType().GetProperty(AnalysisCode.AnalysisCode).GetValue(c).ToString() == AnalysisCode.Value);
+                        predicate = predicate.And(c => Convert.ToString(c.GetType().GetProperty(AnalysisCode.AnalysisCode).GetValue(c)) == AnalysisCode.Value);
                     }
                 }
 
@@ -446,9 +446,9 @@ namespace Obbezo.WM.ViewModels.SOP
                     return;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                throw;
+                ErrorHandler.HandleError(ex);
             }
         }
     }
