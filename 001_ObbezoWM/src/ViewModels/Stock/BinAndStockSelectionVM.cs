@@ -411,6 +411,26 @@ namespace Obbezo.WM.ViewModels.Stock
                         if (AutoInvokeSelectStockAction)
                         {
                             _onSelectStockAction?.Invoke(new List<BinItemSelection> { ActiveRequest });
+                            ActiveRequest = new InternalIssue()
+                            {
+                                Action = ActiveRequest.Action,
+                                FunctionType = ActiveRequest.FunctionType,
+                                SiJcJob = ActiveRequest.SiJcJob,
+                                SiJcPhaseID = ActiveRequest.SiJcPhaseID,
+                                SiJcStageID = ActiveRequest.SiJcStageID,
+                                SiJcActivityID = ActiveRequest.SiJcActivityID,
+                                InternalArea = ActiveRequest.InternalArea,
+                                IssueDate = ActiveRequest.IssueDate,
+                                Reference = ActiveRequest.Reference,
+                                SecondReference = ActiveRequest.SecondReference,
+                                WarehouseID = ActiveRequest.WarehouseID,
+                                QuantitySelected = 0,
+                                ShowUnAssignedTraceables = ActiveRequest.FunctionType == StockQuantityRecord.FunctionTypes.GoodsReceive,
+                                AllowAssigningOfUnAssignedTraceables = ActiveRequest.FunctionType == StockQuantityRecord.FunctionTypes.GoodsReceive,
+                                PackageID = CurrentBox?.ShippingContainerID ?? 0,
+                                PackageNumber = CurrentBox?.Number ?? "",
+                                ShippingContainerType = CurrentBox?.ShippingContainerType ?? ShippingContainerType.Wildcard
+                            };
                         }
                         else
                         {
@@ -436,9 +456,11 @@ namespace Obbezo.WM.ViewModels.Stock
                         // The selection is applied on the UI thread because bound properties
                         // change. This lambda is not awaited, so HandleIssueStockItemScan returns
                         // before the item, bin and quantity are set. Exceptions thrown inside it
-                        // are not caught by the surrounding try.
+                        // are handled within the lambda itself.
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                            try
+                            {
                             ActiveRequest.StockItem = stockItem;
                             ActiveRequest.BinItem = matchingBins.First();
                             // The requested quantity starts at the bin's current quantity, or 0
@@ -458,6 +480,11 @@ namespace Obbezo.WM.ViewModels.Stock
                             await ActiveRequest.AddComplexTraceableToStockQuantityRecord(barcode, false);
                             TryIncreaseQuantity(barcode);
                             base.OnPropertyChanged("ShowSerials");
+                            }
+                            catch (Exception ex)
+                            {
+                                AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex);
+                            }
                         });
                     }
                     else
