@@ -355,6 +355,8 @@ namespace Obbezo.WM.ViewModels.Stock
                         else
                         {
                             nextSO = await BarcodeClass.ValidateAndCreateNewBox(Reference, barcode.Value, SelectedShippingContainerType, StoreID, SOPOrderReturnID);
+                            if (nextSO == null)
+                                return;
                             // The created container is forced to the selected type, whatever the
                             // validator returned.
                             nextSO.ShippingContainerType = SelectedShippingContainerType;
@@ -376,6 +378,10 @@ namespace Obbezo.WM.ViewModels.Stock
                             OnPropertyChanged(nameof(Boxes));
                         }
                         await BoxSelectedAction?.Invoke(nextSO);
+                        // Kept in the snapshot so FilterList does not drop it; added after the
+                        // caller's action, as the snapshot may be the caller's own list.
+                        if (_boxesAllBeforeFilterList != null && !_boxesAllBeforeFilterList.Contains(nextSO))
+                            _boxesAllBeforeFilterList.Add(nextSO);
                     }, "Selecting box");
                 }
             }
@@ -578,6 +584,8 @@ namespace Obbezo.WM.ViewModels.Stock
                                 };
                                 Boxes.Add(oBox);
                                 await BoxSelectedAction?.Invoke(oBox);
+                                if (_boxesAllBeforeFilterList != null && !_boxesAllBeforeFilterList.Contains(oBox))
+                                    _boxesAllBeforeFilterList.Add(oBox);
                                 var boxBarcode = new Barcode
                                 {
                                     DisplayName = oBox.Number,
