@@ -512,6 +512,7 @@ namespace Obbezo.WM.ViewModels.Stock
         public async Task<AddStockActionResult> BookAction(PostAddStockRequestBuilder Request)
         {
             AddStockActionResult result = null;
+            var transferPageShown = false;
 
             try
             {
@@ -580,6 +581,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                     // before it is shown, so the found batch and its full quantity
                                     // arrive already filled in.
                                     await form.HandleScan(barcode);
+                                    transferPageShown = true;
                                     await this.PushAsync(form);
                                 }
                             }
@@ -588,8 +590,9 @@ namespace Obbezo.WM.ViewModels.Stock
                 }
 
                 // PushAsync can return before the transfer page is finished, so result is normally
-                // still null here. In that case the stock is booked as a plain found item.
-                if (result == null)
+                // still null here. When no transfer page was shown, the stock is booked as a plain
+                // found item; otherwise the transfer page's success callback books it.
+                if (result == null && !transferPageShown)
                 {
                     result = await BookActionInternal(Request, false);
                 }
