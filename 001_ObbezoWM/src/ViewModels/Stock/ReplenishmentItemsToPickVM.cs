@@ -94,9 +94,9 @@ namespace Obbezo.WM.ViewModels.Stock
         {
             get
             {
-                // Throws if BinFilter is null; it is only initialised to "" by the first
-                // LoadDataInternal, so reading this before a load fails.
-                if (BinFilter.Trim() == "")
+                // BinFilter is null until the first LoadDataInternal initialises it to "";
+                // null counts as no bin scanned.
+                if (string.IsNullOrWhiteSpace(BinFilter))
                     return true;
 
                 return false;
