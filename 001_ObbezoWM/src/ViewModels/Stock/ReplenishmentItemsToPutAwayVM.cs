@@ -79,8 +79,8 @@ namespace Obbezo.WM.ViewModels.Stock
         {
             get
             {
-                // Throws if BinFilter is null; it is only set to "" by the first LoadDataInternal.
-                if (BinFilter.Trim() == "")
+                // BinFilter is null until the first LoadDataInternal sets it to "".
+                if (string.IsNullOrWhiteSpace(BinFilter))
                     return true;
 
                 return false;
