@@ -559,7 +559,7 @@ namespace Obbezo.WM.ViewModels.Stock
         {
             // The exact type check means subclasses of BinItemSelection are ignored and only
             // reload the list.
-            if (itemToRemove != null && itemToRemove.GetType() == typeof(BinItemSelection))
+            if (itemToRemove != null && itemToRemove.GetType() == typeof(BinItemSelection) && this.BinItemSelections != null)
             {
                 if (this.BinItemSelections.Any(a => a.PackageNumber == ((BinItemSelection)itemToRemove).PackageNumber &&
                    a.ItemCode == ((BinItemSelection)itemToRemove).ItemCode && a.AllocationID == ((BinItemSelection)itemToRemove).AllocationID))
