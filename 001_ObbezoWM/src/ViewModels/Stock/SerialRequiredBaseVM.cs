@@ -836,11 +836,10 @@ namespace Obbezo.WM.ViewModels.Stock
                                     newSerial.StockQuantityRecord.SelectFromCurrentItemsList = true;
                                     ((StockQuantityRecord)StockQuantityRecord).IsStocktake = true;
 
-                                    ValidateItem(newSerial);
-                                    // Validation starts before the item is added to ListItems, so
-                                    // a failed check may call RemoveCommand on an item that is not
-                                    // in the list yet.
                                     ListItems.Add(newSerial);
+                                    // The item is added to ListItems before validation starts, so
+                                    // a failed check can remove it through RemoveCommand.
+                                    ValidateItem(newSerial);
 
                                     await GetBatchAttributes(newSerial);
 
@@ -896,8 +895,8 @@ namespace Obbezo.WM.ViewModels.Stock
                                 };
                             }
 
-                            ValidateItem(newSerial);
                             ListItems.Add(newSerial);
+                            ValidateItem(newSerial);
                         }
                         else if (ShowSerialList && GoodsType == StockQuantityRecord.GoodsTypes.Pick)
                         {
@@ -916,8 +915,8 @@ namespace Obbezo.WM.ViewModels.Stock
                                 UseByDate = StockQuantityRecord.DefaultUseByDate != DateTime.MinValue ? StockQuantityRecord.DefaultUseByDate : SerialsCoordinator.SetUseByShelfLife(StockQuantityRecord.StockItem)
                             };
 
-                            ValidateItem(newSerial);
                             ListItems.Add(newSerial);
+                            ValidateItem(newSerial);
                         }
 
                         if (newSerial != null)
@@ -1182,13 +1181,12 @@ namespace Obbezo.WM.ViewModels.Stock
                     await ValidateItemsFunction(matches).ContinueWith(c =>
                     {
                         // When the batch check fails, every item is passed to RemoveCommand, even
-                        // though none of them has been added to ListItems yet. Each item still
-                        // gets a completed task, so completion can wait on them.
+                        // though none of them has been added to ListItems yet. Any task entry set
+                        // for an item is removed by RemoveCommand, so it is not returned.
                         if (!c.Result)
                         {
                             foreach (TraceableItem match in matches)
                             {
-                                RemoveCommand.Execute(match);
                                 if (ValidationTasks.ContainsKey(match))
                                 {
                                     ValidationTasks[match] = Task.FromResult(match);
@@ -1197,6 +1195,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                 {
                                     ValidationTasks.Add(match, Task.FromResult(match));
                                 }
+                                RemoveCommand.Execute(match);
                             }
                         }
                         else
