@@ -452,8 +452,8 @@ namespace Obbezo.WM.ViewModels.Stock
                         });
 
                     // Outer grouping is by bin name, inspection flag and package number; each
-                    // group collects the merged selections whose item and package match one of its
-                    // members.
+                    // group collects the merged selections whose item, package and bin match one
+                    // of its members.
                     list = StockInBin
                     .GroupBy(c => new { c.BinItem.Name, c.InspectionRequiredBin, c.PackageNumber })
                     .Select(c =>
@@ -461,7 +461,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         // BinItemSelections is a deferred query, so the Where re-runs the inner
                         // grouping for every outer group and builds new BinItemSelection objects
                         // each time.
-                        return new ShippingContainerBinItemSelectionGroup(BinItemSelections.Where(w => c.Any(a => a.StockItemID == w.StockItemID && a.PackageNumber == w.PackageNumber)).ToList(), this.SelectedShippingContainerType);
+                        return new ShippingContainerBinItemSelectionGroup(BinItemSelections.Where(w => c.Any(a => a.StockItemID == w.StockItemID && a.PackageNumber == w.PackageNumber && a.BinName == w.BinName)).ToList(), this.SelectedShippingContainerType);
                     });
                 }
 
