@@ -968,9 +968,8 @@ namespace Obbezo.WM.ViewModels.Stock
             try
             {
                 Setting isUserAccessDynamicStocktakeCheck = await LocalRepo.SingleOrDefault<Setting>(c => c.Key == "AccessDynamicStocktake");
-                // This throws if the setting row is missing. The catch then returns null, and no
-                // bin list is loaded.
-                if (isUserAccessDynamicStocktakeCheck.Value.ToUpper() == "TRUE")
+                // A missing setting row leaves dynamic stocktake access off.
+                if (isUserAccessDynamicStocktakeCheck?.Value?.ToUpper() == "TRUE")
                 {
                     IsUserAccessDynamicStocktake = true;
                 }
