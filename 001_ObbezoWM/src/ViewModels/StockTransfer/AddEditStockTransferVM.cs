@@ -231,8 +231,8 @@ namespace Obbezo.WM.ViewModels.StockTransfer
         }
 
         /// <summary>
-        /// Never reset in the shown code, so after one confirm this screen instance will not post
-        /// again, even if the post failed.
+        /// Reset when the despatch question is declined or the post fails; otherwise after one
+        /// confirm this screen instance will not post again.
         /// </summary>
         bool hasAddedNew;
         public async Task ConfirmCommand()
@@ -263,6 +263,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                                 Negative = "No",
                                 OnCompleted = async (proceed) =>
                                 {
+                                    hasAddedNew = proceed;
                                     if (proceed)
                                     {
                                         try
@@ -325,6 +326,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                         // A post error is reported here and leaves header null, so the toast line
                         // below then throws and goes to the outer handler. The pop, the despatched
                         // message and the despatch page are then skipped.
+                        hasAddedNew = false;
                         ErrorHandler.HandleError(ex, "", false);
                     }
 
