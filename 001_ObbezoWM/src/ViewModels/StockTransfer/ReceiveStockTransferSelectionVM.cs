@@ -34,7 +34,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
 
         /// <summary>
         /// Filters change one another here; each change re-raises PropertyChanged and re-enters
-        /// this handler, and the nested event is the one that calls FilterList.
+        /// this handler, and FilterList is called once the filters are set.
         /// </summary>
         void StockTransferSelectionVM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -42,8 +42,8 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             {
                 case nameof(ComingWeekOrOverdueOnly):
                     {
-                        // Turning on clears the other two filters and breaks without filtering;
-                        // clearing SelectedDate raises its own event, which filters.
+                        // Turning on clears the other two filters and then filters the list;
+                        // clearing SelectedDate also raises its own event, which filters.
                         if (ComingWeekOrOverdueOnly)
                         {
                             SelectedDate = null;
@@ -56,6 +56,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                             // false; the re-raised event then turns it back on, and the final list
                             // comes out filtered with this flag set.
                             ComingWeekOrOverdueOnly = true;
+                            FilterList();
                             break;
                         }
 
@@ -75,6 +76,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                             }
 
                             TodayOnly = true;
+                            FilterList();
                             break;
                         }
 
@@ -160,9 +162,9 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             // Only one date rule applies, checked in the order today, coming week, chosen date.
             if (TodayOnly)
             {
-                // Both ends are inclusive, so a transfer due exactly at midnight tomorrow also
-                // counts as today.
-                predicate = Obbezo.WM.Models.Classes.PredicateBuilder.And(predicate, c => c.RequiredDate >= DateTime.Today && c.RequiredDate <= DateTime.Today.AddDays(1));
+                // The upper end is exclusive, so a transfer due exactly at midnight tomorrow does
+                // not count as today.
+                predicate = Obbezo.WM.Models.Classes.PredicateBuilder.And(predicate, c => c.RequiredDate >= DateTime.Today && c.RequiredDate < DateTime.Today.AddDays(1));
             }
             else if (ComingWeekOrOverdueOnly)
             {
