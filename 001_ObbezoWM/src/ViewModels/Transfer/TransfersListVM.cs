@@ -217,6 +217,8 @@ namespace Obbezo.WM.ViewModels.Transfer
                 {
                     return new Command<TransferModel>(async (item) =>
                     {
+                        try
+                        {
                         if (this.StockListReason == StockListReason.POReceiveOffline)
                         {
                             // Offline PO receiving needs the ReceivePOsIntoBin setting; when it
@@ -235,6 +237,11 @@ namespace Obbezo.WM.ViewModels.Transfer
                         else
                         {
                             await PushAsync(new Views.Transfer.Transfer(item, this.StockListReason));
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex);
                         }
                     });
                 }
