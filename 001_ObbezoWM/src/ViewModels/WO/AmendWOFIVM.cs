@@ -253,10 +253,19 @@ namespace Obbezo.WM.ViewModels.WO
             // matches, BinItem stays null.
             if (Request.BinItem == null)
             {
-                var binItems = await DataService.GetBinItems(Request.StockItemID);
-                Request.BinItem = binItems.Where(l => l.Name == Request.BinName).FirstOrDefault();
+                try
+                {
+                    var binItems = await DataService.GetBinItems(Request.StockItemID);
+                    Request.BinItem = binItems.Where(l => l.Name == Request.BinName).FirstOrDefault();
+                }
+                catch (Exception ex)
+                {
+                    ErrorHandler.HandleError(ex);
+                    return;
+                }
             }
 
+            bool posted = false;
             await LoadAction(async () =>
             {
                 try
@@ -266,6 +275,7 @@ namespace Obbezo.WM.ViewModels.WO
                     if (Request.StockItemID > 0 && !String.IsNullOrEmpty(Request.BinName))
                     {
                         await DataService.AmendWorksOrderQuantity(Request);
+                        posted = true;
 
                         MessagingService.Current.SendMessage(MessageKeys.DisplayToast, new ToastRequest(ToastRequest.ToastType.Success, "Success", $"Complete - {Request.StockItem?.ItemCode} ({Request.QuantitySelected})", 3));
                         //Pop back to the last page and not the full works order screen
@@ -284,7 +294,8 @@ namespace Obbezo.WM.ViewModels.WO
                 }
             }, "Modifying Works Order");
             //re set the request 
-            Request.Reset();
+            if (posted)
+                Request.Reset();
         }
         #endregion
 
