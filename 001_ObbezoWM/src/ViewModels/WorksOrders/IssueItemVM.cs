@@ -116,7 +116,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                             CurrentValue = $"Current - {PickListItem.QuantitySelected}",
                                             InputType = Keyboard.Numeric,
                                             OnCompleted = (result) => {
-
+                                                try
+                                                {
                                                     if (!string.IsNullOrEmpty(result))
                                                     {
                                                         // Stored one below the entered value because
@@ -131,6 +132,11 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                                     }
 
                                                     TaskComplete.TrySetResult(true);
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    TaskComplete.TrySetException(ex);
+                                                }
                                                 }
                                         });
                                         
