@@ -141,6 +141,11 @@ namespace Obbezo.WM.ViewModels.WorksOrders
         {
             try
             {
+                if (!AccessWOPIssue)
+                {
+                    RequestAlert("Issue", "You do not have permission to issue works order components.", "OK", WMSoundPlayer.Sounds.None);
+                    return;
+                }
                 if (await RequestYesNo("Confirm", "Are you sure you want to issue these Allocations?"))
                 {
 
