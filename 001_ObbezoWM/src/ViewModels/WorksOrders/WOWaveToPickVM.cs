@@ -295,8 +295,9 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     // The bin filter is cleared when it matches nothing, so the next refresh shows
                     // the full remaining list again.
                     this.BinFilter = "";
+                    count = this.ListItems.Where(l => l.LineType != PickListItem.LineTypeEnum.NonItemLine).ToList().Count;
 
-                    if (this.IsClosePageFollowingFinalPick)
+                    if (count == 0 && this.IsClosePageFollowingFinalPick)
                     {
                         this.IsClosePageFollowingFinalPick = false;
 
