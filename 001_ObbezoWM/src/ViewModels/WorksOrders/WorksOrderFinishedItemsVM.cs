@@ -128,6 +128,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 await PopAsync();
                 await PopAsync();
 
+                this.Request = new PostWOFinishedItemRequestBuilder();
+
                 return new AddStockActionResult();
             }
             catch (Exception exc) { AppContainer.Container.Resolve<IErrorHandler>().HandleError(exc); return null; }
@@ -252,6 +254,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                     try
                     {
 
+                        if (!Equals(FinishedItem, item))
+                            Request = new PostWOFinishedItemRequestBuilder();
                         FinishedItem = item;
                         // Reloads the finished item from the data service so line reduction flags,
                         // trace items and use-by defaults are current rather than taken from the
@@ -284,7 +288,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                         // returning to the item keeps earlier entries.
                         if (Request.StockItem.IsTraceable && Request.TraceableItems.Count == 0)
                         {
-                            if ((await LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DefaultBatchNoToWONo")).Value.ToString().ToLower() == "true" && Request.StockItem.TraceableType == TraceableType.Batch)
+                            if ((await LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DefaultBatchNoToWONo"))?.Value?.ToString().ToLower() == "true" && Request.StockItem.TraceableType == TraceableType.Batch)
                             {
                                 Request.StockItem.AutoGenerateNo = true;
                                 Request.StockItem.RecordNosOnGoodsReceived = false;
