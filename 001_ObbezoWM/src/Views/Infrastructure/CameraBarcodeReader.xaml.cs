@@ -11,6 +11,8 @@ namespace Obbezo.WM.Views.Infrastructure
 {
     public partial class CameraBarcodeReader : ViewPage<CameraBarcodeReaderVM>
     {
+        private IDispatcherTimer _focusTimer;
+
         public CameraBarcodeReader(Page CurrentPage)
         {
             try
@@ -29,6 +31,7 @@ namespace Obbezo.WM.Views.Infrastructure
                     catch { }
                 };
                 timer.Start();
+                _focusTimer = timer;
                 BarcodeReader.IsTorchOn = true;
                 // Only one barcode is reported per detection. AutoRotate lets codes be read at any
                 // angle.
@@ -57,10 +60,17 @@ namespace Obbezo.WM.Views.Infrastructure
             }
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _focusTimer?.Start();
+        }
+
         protected override void OnDisappearing()
         {
             try
             {
+                _focusTimer?.Stop();
                 ViewModel.OnDisappearing();
             }
             catch (Exception exp)
