@@ -140,6 +140,7 @@ namespace Obbezo.WM.Views.SOP
 			}
 			else if (((DespatchSOPPackedVM) BindingContext).DespatchSOPVM.IsWavePick)
 			{
+				((DespatchSOPPackedVM) BindingContext).DespatchSOPVM.PackScanResult = scanResult;
 				_OnConfirmArticleCode (scanResult, null);
 			}
 			// Focus is reset after every scan path, including the refused one, so the next scan
