@@ -30,20 +30,19 @@ namespace Obbezo.WM.Views.Stock
         }
 
         /// <summary>
-        /// Chains to the parameterless constructor, which builds the XAML and starts a first load
-        /// before any of these values are set.
+        /// Builds the XAML itself and loads only once these values are set.
         /// </summary>
-        public AnalysisCodesList(System.Collections.Generic.List<AnalysisCodeMapping> AnalysisCodeMapping, BinItemSelection BinItemSelection, string PageTitle, bool IsViewOnly, Action<BinItemSelection, System.Collections.Generic.List<AnalysisCodeMapping>> OnConfirmAction) : this()
+        public AnalysisCodesList(System.Collections.Generic.List<AnalysisCodeMapping> AnalysisCodeMapping, BinItemSelection BinItemSelection, string PageTitle, bool IsViewOnly, Action<BinItemSelection, System.Collections.Generic.List<AnalysisCodeMapping>> OnConfirmAction)
         {
             try
             {
+                InitializeComponent();
                 ViewModel.AnalysisCodeMapping = AnalysisCodeMapping;
                 ViewModel.BinItemSelection = BinItemSelection;
                 ViewModel.PageTitle = PageTitle;
                 ViewModel.IsViewOnly = IsViewOnly;
                 ViewModel.OnConfirmAction = OnConfirmAction;
-                // Loads again now that the mapping, selection and flags are set; the load started
-                // by this() saw none of them.
+                // Loads now that the mapping, selection and flags are set.
                 LoadData();
             }
             catch (Exception ex)
