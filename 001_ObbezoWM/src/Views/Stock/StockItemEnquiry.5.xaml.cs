@@ -43,11 +43,21 @@ namespace Obbezo.WM.Views.Stock
             // OnResume
             if (mIsLoad)
             {
-                IsBusy = true;
-                // We are ok to run again.
+                try
+                {
+                    IsBusy = true;
+                    // We are ok to run again.
 
-                await mStockItemEnqTask.LoadStockItemAsync();
-                IsBusy = false;
+                    await mStockItemEnqTask.LoadStockItemAsync();
+                }
+                catch (Exception ex)
+                {
+                    Toasts.Forms.Plugin.Abstractions.ToastNotification.ToastError(AppResources.TitleErrorDuringRequest, ex.Message, Helpers.TimingHelper.TOAST_DURATION);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             }
             else
                 mIsLoad = true;
@@ -149,7 +159,7 @@ namespace Obbezo.WM.Views.Stock
         private void SetImage()
         {
             //Set the image while as you can't use FFImageLoading XAML Tags Inside a TabbedPage
-            Xamarin.Forms.ImageSource _source = (FileImageSource)Application.Current.Resources["SameProduct"];
+            FileImageSource _source = (FileImageSource)Application.Current.Resources["SameProduct"];
 
             // Both the older Icon and IconImageSource are set to the same source, so the tab shows
             // the image whichever property the platform renderer reads.
