@@ -24,8 +24,15 @@ namespace Obbezo.WM.Views.Stock
 
         protected override async void OnAppearing()
         {
-            // Reloads on every appearance; base.OnAppearing runs only after LoadData completes.
-            await ViewModel.LoadData();
+            // Reloads on every appearance; base.OnAppearing runs only after LoadData completes or fails.
+            try
+            {
+                await ViewModel.LoadData();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "OK");
+            }
             base.OnAppearing();
         }
 
