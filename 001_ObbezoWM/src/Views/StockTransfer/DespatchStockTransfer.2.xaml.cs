@@ -275,14 +275,16 @@ namespace Obbezo.WM.Views.StockTransfer
             currentBoxLayout.SetBinding(VisualElement.IsVisibleProperty, "DespatchStockTransferVM.CurrentBoxVisibleAtPacking");
             currentBoxLayout.Children.Add(currentBoxLabel);
 
-            // This list only has its template set. No ItemsSource, refresh or selection bindings
-            // are made here, unlike the other tabs.
+            // No selection binding is made on this list, unlike the other tabs.
             var toPackListView = new SiListView
             {
                 HasUnevenRows = true,
                 IsPullToRefreshEnabled = true,
                 ItemTemplate = pickedOnWaveDataTemplateSelector
             };
+            toPackListView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "ListItems");
+            toPackListView.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
+            toPackListView.SetBinding(ListView.IsRefreshingProperty, "IsBusy");
             toPackListView.Behaviors.Add(new ListViewDeselectBehavior());
 
             var content = new StackLayout();
