@@ -227,6 +227,7 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset { get; }
         public long Length { get; }
+        public void Close() { }
     }
 
     public class Resources : Java.Lang.Object

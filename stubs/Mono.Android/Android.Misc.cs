@@ -151,6 +151,8 @@ namespace Android.Media
 
         public void Start() => MainLooper.Post(() => Completion?.Invoke(this, EventArgs.Empty));
 
+        public void Release() => source = null;
+
         public class ErrorEventArgs : EventArgs
         {
             public bool Handled { get; set; }

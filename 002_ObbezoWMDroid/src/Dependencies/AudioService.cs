@@ -24,6 +24,7 @@ namespace Obbezo.WM.Droid.Dependencies
             };
 
             player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            fd.Close();
             // Prepare is synchronous, so the Prepared handler attached above starts playback here.
             player.Prepare();
 
@@ -39,6 +40,7 @@ namespace Obbezo.WM.Droid.Dependencies
             };
 
             var success = await tcs.Task;
+            player.Release();
 
             return success;
         }
