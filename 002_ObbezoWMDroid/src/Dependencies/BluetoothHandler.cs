@@ -84,11 +84,17 @@ namespace Obbezo.WM.Droid.Dependencies
         private async Task loop(string name)
         {
             Android.Bluetooth.BluetoothDevice device = null;
+            BluetoothSocket socket = null;
 
-            // A single token source is shared by the handler, so each new loop replaces the one
-            // Cancel will signal.
-            _ct = new CancellationTokenSource();
-            while (!_ct.IsCancellationRequested)
+            // A single token source is shared by the handler so Cancel signals every loop; each
+            // loop ends itself through its own linked source.
+            if (_ct == null || _ct.IsCancellationRequested)
+            {
+                _ct = new CancellationTokenSource();
+            }
+            var ct = CancellationTokenSource.CreateLinkedTokenSource(_ct.Token);
+            ct.Token.Register(() => socket?.Close());
+            while (!ct.IsCancellationRequested)
             {
                 try
                 {
@@ -112,30 +118,31 @@ namespace Obbezo.WM.Droid.Dependencies
                         UUID uuid = UUID.FromString("00001101-0000-1000-8000-00805f9b34fb"); // Standard SerialPortService ID
                         if ((int)Build.VERSION.SdkInt >= 10)
                         {
-                            BthSocket = device.CreateInsecureRfcommSocketToServiceRecord(uuid);
+                            socket = device.CreateInsecureRfcommSocketToServiceRecord(uuid);
                         }
                         else
                         {
-                            BthSocket = device.CreateRfcommSocketToServiceRecord(uuid);
+                            socket = device.CreateRfcommSocketToServiceRecord(uuid);
                         }
+                        BthSocket = socket;
 
-                        if (BthSocket != null)
+                        if (socket != null)
                         {
-                            if (!BthSocket.IsConnected)
+                            if (!socket.IsConnected)
                             {
-                                await BthSocket.ConnectAsync();
+                                await socket.ConnectAsync();
                             }
 
-                            if (BthSocket.IsConnected)
+                            if (socket.IsConnected)
                             {
                                 // So now we have a device listed has connected
-                                MessagingCenter.Send<object>(BthSocket.RemoteDevice.Name, "ScannerAttached");
+                                MessagingCenter.Send<object>(socket.RemoteDevice.Name, "ScannerAttached");
 
-                                InputStreamReader sr = new InputStreamReader(BthSocket.InputStream);
+                                InputStreamReader sr = new InputStreamReader(socket.InputStream);
                                 BufferedReader buffer = new BufferedReader(sr);
 
                                 // and we can read the data until we cancel it
-                                while (!_ct.IsCancellationRequested)
+                                while (!ct.IsCancellationRequested)
                                 {
                                     // Each barcode is expected as one line; empty lines are
                                     // skipped.
@@ -152,7 +159,7 @@ namespace Obbezo.WM.Droid.Dependencies
 
                                     // A dropped connection is raised as an exception so the
                                     // finally block closes the socket and reports detachment.
-                                    if (!BthSocket.IsConnected || !BthSocket.InputStream.CanRead)
+                                    if (!socket.IsConnected || !socket.InputStream.CanRead)
                                     {
                                         //close if no longer connected
                                         throw new System.Exception();
@@ -171,20 +178,23 @@ namespace Obbezo.WM.Droid.Dependencies
                 finally
                 {
                     //so we can try to reconnect... hopefully the device is properly disposed of
-                    if (BthSocket != null)
+                    if (socket != null)
                     {
-                        BthSocket.Close();
-                        // Removal uses the remote device name, which only frees the Start entry
-                        // when it matches the name passed to Start.
-                        if (ConnectedDevices.ContainsKey(BthSocket.RemoteDevice.Name))
+                        socket.Close();
+                    }
+
+                    // Removal uses the name passed to Start, which is the key of the Start entry.
+                    if (ConnectedDevices.ContainsKey(name))
+                    {
+                        ConnectedDevices.Remove(name);
+                        if (socket != null)
                         {
-                            ConnectedDevices.Remove(BthSocket.RemoteDevice.Name);
                             MessagingCenter.Send<object>(new object(), "ScannerDetached");
                         }
                     }
 
                     device = null;
-                    _ct.Cancel();
+                    ct.Cancel();
                 }
             }
         }
