@@ -159,6 +159,7 @@ namespace Obbezo.WM.Droid.Dependencies
                 
                 catch (Java.IO.IOException e)
                 {
+                    FormsToolkit.MessagingService.Current.SendMessage("DisplayAlert", new FormsToolkit.MessagingServiceAlert { Title = $"USB Connection", Message = e.Message, Cancel = "OK" });
                 }
             }
             catch (Exception)
