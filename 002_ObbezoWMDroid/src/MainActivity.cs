@@ -290,9 +290,11 @@ namespace Obbezo.WM.Droid
                 // This happens only when the parcel holds a bundle.
                 if (oPersistentBundleParcel != null)
                 {
-                    if (oPersistentBundleParcel.ReadBundle() != null)
+                    oPersistentBundleParcel.SetDataPosition(0);
+                    var oRestoredBundle = oPersistentBundleParcel.ReadBundle();
+                    if (oRestoredBundle != null)
                     {
-                        Intent.ReadFromParcel(oPersistentBundleParcel);
+                        Intent.PutExtras(oRestoredBundle);
                     }
                 }
                 base.OnResume();
@@ -344,10 +346,8 @@ namespace Obbezo.WM.Droid
                     isActivityResumed = true;
                 }
 
-                usbBroadcastReceiver.usbAttached += async (object sender, EventArgs args) =>
-                {
-                    await SerialPortManager.Instance.FindPortAndConnect(usbManager, this);
-                };
+                usbBroadcastReceiver.usbAttached -= OnUsbAttached;
+                usbBroadcastReceiver.usbAttached += OnUsbAttached;
 
                 // Connects to a serial scanner that is already plugged in. Exceptions from the
                 // awaited call end up in the catch below, because they are thrown within this
@@ -366,6 +366,11 @@ namespace Obbezo.WM.Droid
             base.OnNewIntent(intent);
             // Forwards NFC tag intents delivered by foreground dispatch to the NfcForms handler.
             x.OnNewIntent(this, intent);
+        }
+
+        private async void OnUsbAttached(object sender, EventArgs args)
+        {
+            await SerialPortManager.Instance.FindPortAndConnect(usbManager, this);
         }
 
         private void CheckForUpdates()

@@ -121,6 +121,7 @@ namespace Android.Content
         public Intent PutExtra(string name, bool value) { extras.Values[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable value) { extras.Values[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable[] value) { extras.Values[name] = value; return this; }
+        public Intent PutExtras(Bundle src) { foreach (var kv in src.Values) extras.Values[kv.Key] = kv.Value; return this; }
 
         public string GetStringExtra(string name) => extras.Get(name) as string;
         public int GetIntExtra(string name, int defaultValue) => extras.Get(name) is int i ? i : defaultValue;
