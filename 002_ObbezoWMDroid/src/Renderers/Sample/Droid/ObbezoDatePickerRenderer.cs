@@ -137,7 +137,7 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
         {
             try
             {
-                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value, _datePickerDialog.DatePicker.DateTime.Day);
+                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value, System.Math.Min(_datePickerDialog.DatePicker.DateTime.Day, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value)));
             }
             catch (System.Exception ex)
             {
