@@ -98,7 +98,7 @@ namespace Obbezo.WM.Models.Classes
                     if (nCurrentField == nQuantityPosition)
                     {
                         decimal qty;
-                        decimal.TryParse(substring, out qty);
+                        decimal.TryParse(substring, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out qty);
                         // Zero, negative or unparsable quantities become 1.
                         qty = qty > 0 ? qty : 1;
                         result.Quantity = qty;
