@@ -66,13 +66,19 @@ namespace Obbezo.WM.Models.Coordinators
                     Context.AppContext.Instance.CurrentUserLogin = login;
 
                     // The flag stops a second login from starting an overlapping cache refresh;
-                    // sessions carrying the bypass option skip the refresh. If UpdateCache throws,
-                    // the flag stays true and later logins skip the refresh.
+                    // sessions carrying the bypass option skip the refresh. The flag is cleared
+                    // even if UpdateCache throws.
                     if (!AppDataCoordinator.IsUpdateCacheRunning && !login.SessionOptions.Contains("*BypassLoadingApplicationData"))
                     {
                         AppDataCoordinator.IsUpdateCacheRunning = true;
-                        await AppDataCoordinator.UpdateCache();
-                        AppDataCoordinator.IsUpdateCacheRunning = false;
+                        try
+                        {
+                            await AppDataCoordinator.UpdateCache();
+                        }
+                        finally
+                        {
+                            AppDataCoordinator.IsUpdateCacheRunning = false;
+                        }
                     }
                 }
 
