@@ -18,10 +18,10 @@ namespace Obbezo.WM.Models.Coordinators
             }
 
             // Split on one of: a hyphen, a change from alphabetical to numeric, a change from numeric to alphabetical, or non-alphanumeric
-            var serial1Chunks = Regex.Split(serial1, @"(-)|[^A-Za-z0-9]+|(?<=[A-Za-z])(?=[0-9])|(?<=[0-9])(?=[A-Za-z])");
-            // Captured hyphens stay in the chunk arrays, so chunk positions line up with character
+            var serial1Chunks = Regex.Split(serial1, @"(-)|([^A-Za-z0-9]+)|(?<=[A-Za-z])(?=[0-9])|(?<=[0-9])(?=[A-Za-z])");
+            // Captured hyphens and other separators stay in the chunk arrays, so chunk positions line up with character
             // offsets in the serial.
-            var serial2Chunks = Regex.Split(serial2, @"(-)|[^A-Za-z0-9]+|(?<=[A-Za-z])(?=[0-9])|(?<=[0-9])(?=[A-Za-z])");
+            var serial2Chunks = Regex.Split(serial2, @"(-)|([^A-Za-z0-9]+)|(?<=[A-Za-z])(?=[0-9])|(?<=[0-9])(?=[A-Za-z])");
 
             if (serial1Chunks.Length != serial2Chunks.Length)
             {
