@@ -44,7 +44,11 @@ namespace Obbezo.WM.Models.Coordinators
             }
 
             // stockItem is still null here when neither the local repository nor the data service
-            // found the item, so this line throws for an unknown ID.
+            // found the item, so an unknown ID returns null.
+            if (stockItem == null)
+            {
+                return null;
+            }
             var groupBatchAttributes = await LocalRepo.QueryList<ProductGroupBatchAttribute>(c => c.ProductGroupID == stockItem.ProductGroupID);
             stockItem.ProductGroupBatchAttributes = groupBatchAttributes;
 
