@@ -267,9 +267,9 @@ namespace Obbezo.WM.Models.Objects.Issue.Requests
 
         /// <summary>
         /// Returns are never capped by QuantityRequested. Issues may only grow while the requested
-        /// quantity is at least the selected quantity.
+        /// quantity exceeds the selected quantity.
         /// </summary>
-        public override bool CanIncreaseQuantity => this.BinItem is not null && this.StockItem is not null && base.CanIncreaseQuantity && (this.Action == IssueAction.Return || this.QuantityRequested >= this.QuantitySelected);
+        public override bool CanIncreaseQuantity => this.BinItem is not null && this.StockItem is not null && base.CanIncreaseQuantity && (this.Action == IssueAction.Return || this.QuantityRequested > this.QuantitySelected);
 
         protected override bool CanDecreaseQuantity() => this.BinItem is not null && this.StockItem is not null && base.CanDecreaseQuantity();
 
