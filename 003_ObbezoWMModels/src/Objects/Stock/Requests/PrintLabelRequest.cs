@@ -498,8 +498,8 @@ namespace Obbezo.WM.Models.Objects.Stock.Requests
             // Computed once and cached. Later changes to Serials, IsTraceable or TraceableType
             // raise a change notice but do not recompute it; only the setter and
             // SetLabelQuantityDescription replace it. With 4 serials it is 4. With no serials it
-            // is 1 for a batch, otherwise the current Quantity.
-            _SingleQuantityMultiple = (Serials != null && Serials.Count() > 0) ? Serials.Count() : (TraceableType == TraceableType.Batch ? Convert.ToInt32(1) : Quantity);
+            // is 1 for a batch, otherwise the current Quantity, or 1 when that is not positive.
+            _SingleQuantityMultiple = (Serials != null && Serials.Count() > 0) ? Serials.Count() : (TraceableType == TraceableType.Batch ? Convert.ToInt32(1) : (Quantity > 0 ? Quantity : Convert.ToInt32(1)));
           }
           else
           {
