@@ -156,7 +156,7 @@ namespace Obbezo.WM.Models.Stock
 
         private void Selection_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            OnPropertyChanged("Quantity");
+            OnPropertyChanged(nameof(QuantityRequested));
             OnPropertyChanged("AllocationTypes");
         }
 
