@@ -46,7 +46,7 @@ namespace Obbezo.WM.Models.Stock
         public decimal QuantityRequired { get; set; }
         [JsonProperty("qp")]
         public decimal QuantityPicked { get; set; }
-        [JsonProperty("qp")]
+        [JsonProperty("qrp")]
         public decimal QuantityReplenished { get; set; }
         [JsonIgnore]
         public Func<ObbezoWABReplenishLine, string, bool> SearchFunction
