@@ -629,9 +629,9 @@ namespace Obbezo.WM.Models.Stock
 
 		[JsonIgnore]
 		public bool AllowDefaultAttributeInputFromStockItem => HasAttributes ||
-															   StockItem.UsesAlternateReference ||
-															   StockItem.UsesSellByDate ||
-															   StockItem.UsesUseByDate;
+															   (StockItem?.UsesAlternateReference ?? false) ||
+															   (StockItem?.UsesSellByDate ?? false) ||
+															   (StockItem?.UsesUseByDate ?? false);
 		[JsonIgnore]
 		public string IdentificationNo => StockItem.ItemCode;
 
