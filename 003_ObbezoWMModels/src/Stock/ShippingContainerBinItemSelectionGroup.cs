@@ -95,7 +95,7 @@ namespace Obbezo.WM.Models.Stock
         }
         public ShippingContainerBinItemSelectionGroup(List<BinItemSelection> selections) : base(selections)
         {
-            ShippingContainerType = selections.FirstOrDefault().ShippingContainerType;
+            ShippingContainerType = selections.FirstOrDefault()?.ShippingContainerType ?? default(ShippingContainerType);
         }
         public ShippingContainerBinItemSelectionGroup(List<BinItemSelection> selections, ShippingContainerType shippingContainerType) : base(selections)
         {
