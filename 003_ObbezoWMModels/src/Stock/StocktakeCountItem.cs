@@ -101,11 +101,9 @@ namespace Obbezo.WM.Models.Stock
         public override GoodsTypes GoodsType {
             get
             {
-                // Reading this getter can overwrite the stored type: once a TraceableItem is set,
-                // the value becomes the direct traceable type and stays so even after
-                // TraceableItem is cleared.
-                _GoodsType = (IsDirectCountOnBatchItem ? GoodsTypes.StocktakeExistingStockDirectTraceable : _GoodsType);
-                return _GoodsType;
+                // While a TraceableItem is set, the direct traceable type is reported;
+                // otherwise the stored type is returned.
+                return (IsDirectCountOnBatchItem ? GoodsTypes.StocktakeExistingStockDirectTraceable : _GoodsType);
             }
             set
             {
