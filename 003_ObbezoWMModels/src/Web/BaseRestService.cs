@@ -243,7 +243,7 @@ namespace Obbezo.WM.Models.Web
         }
 
         /// <summary>
-        /// Parameter values are added unencoded. A companyID of zero or less, including the
+        /// Parameter values are URL-encoded. A companyID of zero or less, including the
         /// int.MinValue default, becomes companyID=1.
         /// </summary>
         protected Uri BuildURINoLogin(String target, Dictionary<string, string> parameters = null, int companyID = int.MinValue)
@@ -256,7 +256,7 @@ namespace Obbezo.WM.Models.Web
             {
                 foreach (var param in parameters)
                 {
-                    sParams.Add(param.Key + "=" + param.Value);
+                    sParams.Add(param.Key + "=" + HttpUtility.UrlEncode(param.Value));
                 }
             }
 
