@@ -120,9 +120,15 @@ public partial class RestService : BaseRestService, Interfaces.IWABDataService
                         Negative = "Cancel",
                         OnCompleted = async (bool result) =>
                         {
-                            if (result == true)
+                            try
                             {
-                                await Launcher.OpenAsync(new Uri(linkURL));
+                                if (result == true)
+                                {
+                                    await Launcher.OpenAsync(new Uri(linkURL));
+                                }
+                            }
+                            catch (Exception)
+                            {
                             }
                             // The dialog answer only decides whether the update link opens; login
                             // is reported as failed either way.
@@ -141,9 +147,15 @@ public partial class RestService : BaseRestService, Interfaces.IWABDataService
                         Negative = "Cancel",
                         OnCompleted = async (bool result) =>
                         {
-                            if (result == true)
+                            try
                             {
-                                await Launcher.OpenAsync(new Uri(linkURL));
+                                if (result == true)
+                                {
+                                    await Launcher.OpenAsync(new Uri(linkURL));
+                                }
+                            }
+                            catch (Exception)
+                            {
                             }
                             tcs.TrySetResult(new Tuple<bool, string, string>(false, MessageQuestion, apiInfo.SessionOptions));
                         }
@@ -160,9 +172,15 @@ public partial class RestService : BaseRestService, Interfaces.IWABDataService
                         Negative = "Cancel",
                         OnCompleted = async (bool result) =>
                         {
-                            if (result == true)
+                            try
                             {
-                                await Launcher.OpenAsync(new Uri(linkURL));
+                                if (result == true)
+                                {
+                                    await Launcher.OpenAsync(new Uri(linkURL));
+                                }
+                            }
+                            catch (Exception)
+                            {
                             }
                             tcs.TrySetResult(new Tuple<bool, string, string>(false, MessageQuestion, apiInfo.SessionOptions));
                         }
