@@ -66,8 +66,9 @@ namespace Obbezo.WM.Models.Web
                                     if (oChildPickListTraceableItem != null)
                                     {
                                         //Only pick up to the quantity requested for each line
-                                        thisTraceableItem.QuantitySelected = Math.Min(oChildQuantitySelected,
-                                                                                      childPickListItem.QuantityRequested);
+                                        thisTraceableItem.QuantitySelected = Math.Min(Math.Min(oChildQuantitySelected,
+                                                                                      childPickListItem.QuantityRequested),
+                                                                                      oChildPickListTraceableItem.QuantitySelected);
 
                                         // This adds to any quantity the child already had selected
                                         // rather than replacing it. Each traceable line is capped
@@ -79,9 +80,9 @@ namespace Obbezo.WM.Models.Web
                                         // copy and the running balance, so it cannot be handed out
                                         // twice.
                                         oChildPickListTraceableItem.QuantitySelected -= thisTraceableItem.QuantitySelected;
-                                        // The balance can go below zero here, because the cap does
-                                        // not include what is left on the matched parent traceable
-                                        // line.
+                                        // The cap also includes what is left on the matched parent
+                                        // traceable line, so neither it nor the balance goes below
+                                        // zero here.
                                         oChildQuantitySelected -= thisTraceableItem.QuantitySelected;
                                     }
                                 }
@@ -259,9 +260,9 @@ namespace Obbezo.WM.Models.Web
                 // Only the first request built for each line is used. Any further requests for
                 // child lines are dropped.
                 PickItemRequest oPickItemRequest = ConvertToPickItemRequest(oPickListItem, false, false, headerType, headerID, true).First();
-                // Overrides the selected quantity with the requested one. Note that
-                // QuantityRequested is used here, not the stock-unit value.
-                oPickItemRequest.Quantity = oPickListItem.QuantityRequested;
+                // Overrides the selected quantity with the requested one, in stock units like
+                // every other request.
+                oPickItemRequest.Quantity = oPickListItem.StockUnitQuantityRequested;
                 // Bin names containing "Picked" are mapped to the matching "Packed" bin. Example:
                 // "Picked:Replen" becomes "Packed:Replen". A name without "Picked" is left
                 // unchanged. BinName must not be null.
