@@ -249,7 +249,7 @@ namespace Obbezo.WM.Models.Web
 				HttpRequestMessage oHttpRequestMessage = CreatePostRequest("WorksOrderAPI/AmendWorksOrder", oWorksOrderModel);
 				// This endpoint is called with the integrated credential, so the header is set
 				// after CreatePostRequest has built the request.
-				SetIntegratedAuthorisation(oHttpRequestMessage);
+				await SetIntegratedAuthorisationAsync(oHttpRequestMessage);
 
 				return await PostData(oHttpRequestMessage);
 			}
@@ -262,7 +262,7 @@ namespace Obbezo.WM.Models.Web
 			{
 				HttpRequestMessage oHttpRequestMessage = CreatePostRequest("WorksOrderLineAPI/AddOrUpdateComponentWorksOrderLine", Request);
 				// Same as AmendWorksOrderQuantity: the request carries the integrated credential.
-				SetIntegratedAuthorisation(oHttpRequestMessage);
+				await SetIntegratedAuthorisationAsync(oHttpRequestMessage);
 				return await PostData(oHttpRequestMessage);
 			}
 			catch { throw; }
@@ -274,13 +274,13 @@ namespace Obbezo.WM.Models.Web
 			{
 				HttpRequestMessage oHttpRequestMessage = CreateGetRequest("WorksOrderLineAPI/GetWorksOrderLineChangeReasons");
 				// Same as AmendWorksOrderQuantity: the request carries the integrated credential.
-				SetIntegratedAuthorisation(oHttpRequestMessage);
+				await SetIntegratedAuthorisationAsync(oHttpRequestMessage);
 				return await RequestData<List<WorksOrderLineChangeReason>>(oHttpRequestMessage);
 			}
 			catch { throw; }
 		}
 
-		private async void SetIntegratedAuthorisation(HttpRequestMessage oHttpRequestMessage)
+		private async Task SetIntegratedAuthorisationAsync(HttpRequestMessage oHttpRequestMessage)
 		{
 			try
 			{
