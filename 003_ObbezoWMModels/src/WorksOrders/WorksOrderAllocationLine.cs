@@ -35,10 +35,14 @@ namespace Obbezo.WM.Models.WorksOrders
         /// <summary>
         /// This property is for retrieving the location sequence from the backend for the works order heirarchy
         /// component so that we can sort by it and display it in the order that normal uses.
-        /// This value is ignored by the serializer and so will never be put on the object when we post it, 
+        /// This value is skipped when serializing and so will never be put on the object when we post it, 
         /// as we dont need this value to do this.
         /// </summary>
-        [JsonIgnore]
         public long ObbezoWABLocationSequence { get; set; }
+
+        /// <summary>
+        /// Keeps the location sequence out of outgoing JSON while still allowing it to be read.
+        /// </summary>
+        public bool ShouldSerializeObbezoWABLocationSequence() => false;
     }
 }
