@@ -160,13 +160,11 @@ namespace Obbezo.WM.Droid.Dependencies
                 };
                 try
                 {
-                    // An IOException on open is swallowed, so Connect returns without an open
-                    // port.
                     serialIoManager.Open(usbManager, 4096);
                 }
-                catch (Java.IO.IOException)
+                catch (Java.IO.IOException e)
                 {
-                    
+                    WeakReferenceMessenger.Default.Send(new MessagingServiceAlert() { Title = "USB Connection", Message = e.Message, Cancel = "OK" });
                 }
             }
             catch
