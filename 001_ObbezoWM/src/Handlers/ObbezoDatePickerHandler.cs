@@ -223,9 +223,8 @@ namespace Obbezo.WM.Handlers
         {
             try
             {
-                // Moving the month to February while the day is 31 throws, and the dialog's date
-                // stays unchanged.
-                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value, _datePickerDialog.DatePicker.DateTime.Day);
+                // The day is kept within the new month, so 31 becomes the month's last day.
+                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value, Math.Min(_datePickerDialog.DatePicker.DateTime.Day, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value)));
             }
             catch
             {
