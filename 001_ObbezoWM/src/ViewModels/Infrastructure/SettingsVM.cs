@@ -178,14 +178,17 @@ namespace Obbezo.WM.ViewModels.Infrastructure
                 return;
 
             AppDataCoordinator.IsUpdateCacheRunning = true;
-
-
-            // The general cache is updated before the warehouse items cache; the two calls are
-            // awaited in sequence.
-            await AppDataCoordinator.UpdateCache();
-            await AppDataCoordinator.UpdateWarehouseItemsCache();
-
-            AppDataCoordinator.IsUpdateCacheRunning = false;
+            try
+            {
+                // The general cache is updated before the warehouse items cache; the two calls are
+                // awaited in sequence.
+                await AppDataCoordinator.UpdateCache();
+                await AppDataCoordinator.UpdateWarehouseItemsCache();
+            }
+            finally
+            {
+                AppDataCoordinator.IsUpdateCacheRunning = false;
+            }
 
             // On any error, each one is shown in its own alert and the page stays open. The page
             // is popped only when no errors were recorded.
