@@ -839,6 +839,7 @@ namespace Obbezo.WM.ViewModels.Issue
 
                             //Check whether there are any traceable components
                             List<BackFlushTraceableItem> ComponentTraceableItems = null;
+                            bool bomLookupFailed = false;
                             await LoadAction(
                                 async () =>
                                 {
@@ -850,9 +851,16 @@ namespace Obbezo.WM.ViewModels.Issue
                                     }
                                     catch (Exception ex)
                                     {
+                                        bomLookupFailed = true;
                                         this.ErrorHandler.HandleError(ex);
                                     }
                                 }, "Checking for traceable items");
+
+                            // When the BOM call failed, nothing is posted.
+                            if (bomLookupFailed)
+                            {
+                                return;
+                            }
 
                             if (ComponentTraceableItems?.Any() ?? false)
                             {
