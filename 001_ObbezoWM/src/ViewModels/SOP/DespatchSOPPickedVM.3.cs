@@ -359,6 +359,8 @@ namespace Obbezo.WM.ViewModels.SOP
                         }
                         else
                         {
+                            await DataService.ClearUserLock();
+                            await PopAsync();
                             MessagingCenter.Send(new object(), "VanPicksListRefresh");
                         }
                     }
