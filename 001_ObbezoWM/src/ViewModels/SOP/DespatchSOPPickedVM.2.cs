@@ -313,10 +313,17 @@ namespace Obbezo.WM.ViewModels.SOP
                                             // picking lock by document number. It then clears the
                                             // user lock, leaves the page and tells the sales order
                                             // list to refresh.
-                                            await DataService.ReleaseGroupPickingLock(DespatchSOPVM.SOPOrderReturn.DocumentNo);
-                                            await DataService.ClearUserLock();
-                                            await PopAsync();
-                                            MessagingCenter.Send(new object(), MessageKeys.SalesOrdersListRefresh);
+                                            try
+                                            {
+                                                await DataService.ReleaseGroupPickingLock(DespatchSOPVM.SOPOrderReturn.DocumentNo);
+                                                await DataService.ClearUserLock();
+                                                await PopAsync();
+                                                MessagingCenter.Send(new object(), MessageKeys.SalesOrdersListRefresh);
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                ErrorHandler.HandleError(ex, "", false);
+                                            }
                                             break;
                                         case "Despatch Wave":
                                             await DespatchWave();
