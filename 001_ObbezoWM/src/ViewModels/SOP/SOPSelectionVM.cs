@@ -530,11 +530,11 @@ namespace Obbezo.WM.ViewModels.SOP
                         if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PackRequired) predicate = predicate.And(c => c.PickState == PickStates.Picked);
                         else if (sOPFilterVM.PickFilter == SOPFilterVM.PickFilters.PickRequired) predicate = predicate.And(c => c.PickState < PickStates.Picked);
 
-                        // "Today" covers today through tomorrow, both ends included. For example,
-                        // run on the 10th it matches promised dates from midnight on the 10th up
-                        // to midnight on the 11th. Both the line dates and the header date are
+                        // "Today" covers today only. For example, run on the 10th it matches
+                        // promised dates from midnight on the 10th up to, but not including,
+                        // midnight on the 11th. Both the line dates and the header date are
                         // checked.
-                        if (sOPFilterVM.TodayOnly) predicate = predicate.And(c => c.PromisedDates.Any(d => d >= DateTime.Today && d <= DateTime.Today.AddDays(1)) || (c.HeaderPromisedDate >= DateTime.Today && c.HeaderPromisedDate <= DateTime.Today.AddDays(1)));
+                        if (sOPFilterVM.TodayOnly) predicate = predicate.And(c => c.PromisedDates.Any(d => d >= DateTime.Today && d < DateTime.Today.AddDays(1)) || (c.HeaderPromisedDate >= DateTime.Today && c.HeaderPromisedDate < DateTime.Today.AddDays(1)));
                         else if (sOPFilterVM.ComingWeekOrOverdueOnly) predicate = predicate.And(c => c.PromisedDates.Any(d => d <= DateTime.Today.AddDays(7)) || c.HeaderPromisedDate <= DateTime.Today.AddDays(7));
                         else if (sOPFilterVM.SOPSelectedDate != null) predicate = predicate.And(c => c.PromisedDates.Any(d => d == sOPFilterVM.SOPSelectedDate) || c.HeaderPromisedDate.GetValueOrDefault() == sOPFilterVM.SOPSelectedDate);
 
