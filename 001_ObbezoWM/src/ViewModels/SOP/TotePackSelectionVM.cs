@@ -180,11 +180,11 @@ namespace Obbezo.WM.ViewModels.SOP
 
                 if (sOPFilterVM.TodayOnly)
                 {
-                    // The window runs from midnight today to midnight tomorrow inclusive, so an
-                    // order promised at exactly the start of tomorrow also counts as today.
+                    // The window runs from midnight today up to midnight tomorrow, so an order
+                    // promised at exactly the start of tomorrow does not count as today.
                     predicate = predicate.And(c =>
-                        c.PromisedDates.Any(d => d >= DateTime.Today && d <= DateTime.Today.AddDays(1))
-                    || (c.HeaderPromisedDate >= DateTime.Today && c.HeaderPromisedDate <= DateTime.Today.AddDays(1))
+                        c.PromisedDates.Any(d => d >= DateTime.Today && d < DateTime.Today.AddDays(1))
+                    || (c.HeaderPromisedDate >= DateTime.Today && c.HeaderPromisedDate < DateTime.Today.AddDays(1))
                     );
                 }
                 else if (sOPFilterVM.ComingWeekOrOverdueOnly)
