@@ -78,9 +78,9 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             }
             if (TodayOnly)
             {
-                // "Today" runs from midnight today up to and including midnight tomorrow. A
-                // transfer due exactly at 00:00 tomorrow therefore passes this filter.
-                predicate = predicate.And(c => c.DespatchDate >= DateTime.Today && c.DespatchDate <= DateTime.Today.AddDays(1));
+                // "Today" runs from midnight today up to midnight tomorrow. A transfer due
+                // exactly at 00:00 tomorrow therefore does not pass this filter.
+                predicate = predicate.And(c => c.DespatchDate >= DateTime.Today && c.DespatchDate < DateTime.Today.AddDays(1));
             }
             if (ComingWeekOrOverdueOnly)
             {
@@ -95,7 +95,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
             {
                 if (stockTransferFilterVM.TodayOnly)
                 {
-                    predicate = predicate.And(c => c.DespatchDate >= DateTime.Today && c.DespatchDate <= DateTime.Today.AddDays(1));
+                    predicate = predicate.And(c => c.DespatchDate >= DateTime.Today && c.DespatchDate < DateTime.Today.AddDays(1));
                 }
                 else if (stockTransferFilterVM.ComingWeekOrOverdueOnly)
                 {
