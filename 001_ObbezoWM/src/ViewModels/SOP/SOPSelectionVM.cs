@@ -543,8 +543,8 @@ namespace Obbezo.WM.ViewModels.SOP
                             foreach (var AnalysisCode in sOPFilterVM.SOPAnalysisCodes.Where(w => !string.IsNullOrEmpty(w.Value)))
                             {
                                 // Each analysis code names a property of SOPOrderReturn, read by
-                                // reflection. An unknown name, or a null value, throws here.
-                                predicate = predicate.And(c => c.GetType().GetProperty(AnalysisCode.AnalysisCode).GetValue(c).ToString() == AnalysisCode.Value);
+                                // reflection. An unknown name throws here; a null value does not match.
+                                predicate = predicate.And(c => Convert.ToString(c.GetType().GetProperty(AnalysisCode.AnalysisCode).GetValue(c)) == AnalysisCode.Value);
                             }
                         }
 
@@ -681,9 +681,9 @@ namespace Obbezo.WM.ViewModels.SOP
                     return;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                throw;
+                ErrorHandler.HandleError(ex);
             }
         }
 
