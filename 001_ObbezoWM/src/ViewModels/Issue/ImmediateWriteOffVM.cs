@@ -284,6 +284,8 @@ namespace Obbezo.WM.ViewModels.Issue
 							// and the list; HandleStockItemScan returns before this finishes.
 							Device.BeginInvokeOnMainThread(async () =>
 							{
+								try
+								{
 								Request.StockItem = si;
 								Request.BinItem = matchingBins.First();
 								// The requested quantity is set to the bin's full current
@@ -300,7 +302,11 @@ namespace Obbezo.WM.ViewModels.Issue
 								// its first scan counted.
 								if (addToList)
 									ListItems.Add(Request);
-
+								}
+								catch (Exception ex)
+								{
+									AppContainer.Container.Resolve<IErrorHandler>().HandleError(ex);
+								}
 							});
 						}
 						else
