@@ -515,7 +515,7 @@ namespace Obbezo.WM.ViewModels.Stock
             // the moved one before reloading. Only a BinItemSelection payload is acted on; other
             // payloads just reload. BinItemSelections must not be null when a selection is passed,
             // or Any throws.
-            if (itemToRemove != null && itemToRemove.GetType() == typeof(BinItemSelection) && BinItemSelections.Any(a => a.PackageNumber == ((BinItemSelection)itemToRemove).PackageNumber && a.ItemCode == ((BinItemSelection)itemToRemove).ItemCode && a.AllocationID == ((BinItemSelection)itemToRemove).AllocationID))
+            if (itemToRemove != null && itemToRemove.GetType() == typeof(BinItemSelection) && BinItemSelections != null && BinItemSelections.Any(a => a.PackageNumber == ((BinItemSelection)itemToRemove).PackageNumber && a.ItemCode == ((BinItemSelection)itemToRemove).ItemCode && a.AllocationID == ((BinItemSelection)itemToRemove).AllocationID))
             {
                 foreach (var Selection in BinItemSelections.Where(w => w.PackageNumber == ((BinItemSelection)itemToRemove).PackageNumber && w.ItemCode == ((BinItemSelection)itemToRemove).ItemCode && w.AllocationID == ((BinItemSelection)itemToRemove).AllocationID).ToList())
                 {
