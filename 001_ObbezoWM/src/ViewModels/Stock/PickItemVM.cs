@@ -1506,6 +1506,8 @@ namespace Obbezo.WM.ViewModels.Stock
                                                 CurrentValue = "Current - " + PickListItem.QuantitySelected,
                                                 OnCompleted = new Action<string>(result =>
                                                 {
+                                                    try
+                                                    {
                                                     if (!string.IsNullOrEmpty(result))
                                                     {
                                                         // Stores one below the typed amount because the
@@ -1524,6 +1526,11 @@ namespace Obbezo.WM.ViewModels.Stock
                                                     }
                                                     
                                                     taskCompletionSource.TrySetResult(true);
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        taskCompletionSource.TrySetException(ex);
+                                                    }
                                                 }),
                                             });
                                         
