@@ -181,6 +181,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                                  CurrentValue = "Current - " + match.QuantitySelected.ToString(),
                                                  OnCompleted = (result) =>
                                                              {
+                                                                 try
+                                                                 {
                                                                  if (!string.IsNullOrEmpty(result))
                                                                      match.QuantitySelected = decimal.Parse(result) - 1;
                                                                  else
@@ -188,6 +190,11 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                                                  // TrySetResult is used so a second callback cannot
                                                                  // throw after the task has already completed.
                                                                  taskCompletionSource.TrySetResult(true);
+                                                                 }
+                                                                 catch (Exception ex)
+                                                                 {
+                                                                     taskCompletionSource.TrySetException(ex);
+                                                                 }
                                                              }
                                              }
                                     );
