@@ -70,10 +70,17 @@ namespace Obbezo.WM.Droid.Dependencies
         private async Task loop(string name)
         {
             Android.Bluetooth.BluetoothDevice device = null;
+            BluetoothSocket socket = null;
 
-            // Cancel signals the token source created here.
-            _ct = new CancellationTokenSource();
-            while (!_ct.IsCancellationRequested)
+            // A single token source is shared by the handler so Cancel signals every loop; each
+            // loop ends itself through its own linked source.
+            if (_ct == null || _ct.IsCancellationRequested)
+            {
+                _ct = new CancellationTokenSource();
+            }
+            var ct = CancellationTokenSource.CreateLinkedTokenSource(_ct.Token);
+            ct.Token.Register(() => socket?.Close());
+            while (!ct.IsCancellationRequested)
             {
                 try
                 {
@@ -98,26 +105,27 @@ namespace Obbezo.WM.Droid.Dependencies
                         // without authentication.
                         if ((int)Build.VERSION.SdkInt >= 10)
                         {
-                            BthSocket = device.CreateInsecureRfcommSocketToServiceRecord(uuid);
+                            socket = device.CreateInsecureRfcommSocketToServiceRecord(uuid);
                         }
                         else
                         {
-                            BthSocket = device.CreateRfcommSocketToServiceRecord(uuid);
+                            socket = device.CreateRfcommSocketToServiceRecord(uuid);
                         }
-                        if (BthSocket != null)
+                        BthSocket = socket;
+                        if (socket != null)
                         {
-                            if (!BthSocket.IsConnected)
+                            if (!socket.IsConnected)
                             {
-                                await BthSocket.ConnectAsync();
+                                await socket.ConnectAsync();
                             }
-                            if (BthSocket.IsConnected)
+                            if (socket.IsConnected)
                             {
                                 // The message carries the remote device's name, which can differ
                                 // from the name passed to Start.
-                                WeakReferenceMessenger.Default.Send(new ScannerAttached(BthSocket.RemoteDevice.Name));
-                                var isr = new InputStreamReader(BthSocket.InputStream);
+                                WeakReferenceMessenger.Default.Send(new ScannerAttached(socket.RemoteDevice.Name));
+                                var isr = new InputStreamReader(socket.InputStream);
                                 var buffer = new BufferedReader(isr);
-                                while (!_ct.IsCancellationRequested)
+                                while (!ct.IsCancellationRequested)
                                 {
                                     // Each line is one barcode, and empty lines are dropped.
                                     string text = await buffer.ReadLineAsync();
@@ -129,7 +137,7 @@ namespace Obbezo.WM.Droid.Dependencies
                                     Thread.Sleep(200);
                                     // A lost link throws, which jumps to finally so the socket is
                                     // closed and the device unregistered.
-                                    if (!BthSocket.IsConnected || !BthSocket.InputStream.CanRead)
+                                    if (!socket.IsConnected || !socket.InputStream.CanRead)
                                     {
                                         throw new System.Exception();
                                     }
@@ -147,18 +155,18 @@ namespace Obbezo.WM.Droid.Dependencies
                 {
                     // The entry is removed by the name passed to Start. ScannerDetatched is sent
                     // only when a socket exists and that key was present.
-                    if (BthSocket != null)
+                    if (socket != null)
                     {
-                        BthSocket.Close();
+                        socket.Close();
                     }
-                    if (ConnectedDevices.Remove(name) && BthSocket != null)
+                    if (ConnectedDevices.Remove(name) && socket != null)
                     {
                         WeakReferenceMessenger.Default.Send(new ScannerDetatched());
                     }
                     device = null;
                     // Cancelling here ends the outer loop after one pass, so a dropped scanner is
                     // not retried until Start is called again.
-                    _ct.Cancel();
+                    ct.Cancel();
                 }
             }
         }
