@@ -349,10 +349,7 @@ namespace Obbezo.WM.ViewModels.Issue
                                         return;
                                     }
                                     var assemblyMethod = await this.LocalRepo.SingleOrDefault<Setting>(c => c.Key == "DefaultBatchNoToWONo");
-                                    // The Value of this setting is dereferenced without a null
-                                    // check. A missing DefaultBatchNoToWONo row throws here, and
-                                    // the error ends up in the error handler.
-                                    if (assemblyMethod.Value.ToString().ToLower() == "true" && this.Request.StockItem.TraceableType == TraceableType.Batch)
+                                    if (assemblyMethod?.Value?.ToString().ToLower() == "true" && this.Request.StockItem.TraceableType == TraceableType.Batch)
                                     {
                                         this.Request.StockItem.AutoGenerateNo = true;
                                         this.Request.StockItem.RecordNosOnGoodsReceived = false;
