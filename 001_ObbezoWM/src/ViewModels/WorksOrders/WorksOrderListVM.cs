@@ -294,7 +294,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                         // "true" in any letter case and the item is
                                         // batch-traceable. Serial items always take the server
                                         // path.
-                                        if (defaultSetting.Value.ToString().ToLower() == "true" && Request.StockItem.TraceableType == TraceableType.Batch)
+                                        if (defaultSetting?.Value?.ToString().ToLower() == "true" && Request.StockItem.TraceableType == TraceableType.Batch)
                                         {
                                             Request.StockItem.AutoGenerateNo = true;
                                             Request.StockItem.RecordNosOnGoodsReceived = false;
