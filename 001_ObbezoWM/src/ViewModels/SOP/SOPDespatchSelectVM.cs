@@ -245,6 +245,13 @@ namespace Obbezo.WM.ViewModels.SOP
                         List<BinItemSelection> pallet = await DataService.GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)((int)Barcode.Type - 5));
                         if (pallet.Count > 0)
                         {
+                            // A container already counted on a line of this despatch is refused
+                            // before any of its entries is added again.
+                            if (ListItems.Any(l => l.ObbezoWABBoxIDs.Contains(pallet.First().PackageID)))
+                            {
+                                RequestAlert("Invalid Entry", "Shipping Container '" + Barcode.Value + "' has already been scanned.", "OK", WMSoundPlayer.Sounds.Error);
+                                break;
+                            }
                             // Each container line is spread over the despatch lines for the same
                             // stock item, in list order. Only lines still short of their expected
                             // quantity take stock. Example: 10 scanned against a line expecting 6
