@@ -91,7 +91,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             // The container type is the barcode type shifted down by five, so the
                             // two enums must keep the same relative order; inserting or reordering
                             // members in either one sends the lookup to the wrong container type.
-                            var itemsOnContainer = await DataService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - 5);
+                            var itemsOnContainer = await DataService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - (int)BarcodeType.Bag);
 
                             if (itemsOnContainer.Count > 0)
                             {
@@ -323,7 +323,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         case BarcodeType.Container:
                             // Uses the same five-member offset as the packing branch, so both
                             // lookups change together if the enums change.
-                            var itemsOnPallet = await DataService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - 5);
+                            var itemsOnPallet = await DataService.GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)barcode.Type - (int)BarcodeType.Bag);
                             // Every serial on the container must be expected for despatch,
                             // otherwise nothing on it is taken.
                             var nonDespItems = itemsOnPallet.Where(c => c.TraceableItems.Any(t => !ExpectedSerials.Any(e => e.TraceableItems.Any(x => x.IdentificationNo == t.IdentificationNo))));

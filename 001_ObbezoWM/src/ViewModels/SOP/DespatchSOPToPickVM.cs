@@ -568,7 +568,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             // offset: each BarcodeType value from Pallet to Case must sit exactly
                             // 5 above its ShippingContainerType counterpart. Reordering either
                             // enum breaks this lookup.
-                            List<BinItemSelection> result = await DataService.GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)((int)Barcode.Type - 5));
+                            List<BinItemSelection> result = await DataService.GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)((int)Barcode.Type - (int)BarcodeType.Bag));
 
 
                             if (result.Count > 0)

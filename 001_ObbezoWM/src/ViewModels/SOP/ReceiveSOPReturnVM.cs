@@ -487,7 +487,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                 // subtracting 5 from the BarcodeType value, so the six container
                                 // members must stay in step with the container enum; reordering
                                 // either enum sends the wrong type to the lookup.
-                                var result = await (new Obbezo.WM.Models.Web.RestService()).GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)(Barcode.Type - 5));
+                                var result = await (new Obbezo.WM.Models.Web.RestService()).GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)(Barcode.Type - (int)BarcodeType.Bag));
                                 if (result.Count > 0)
                                 {
                                     var gotLine = false;

@@ -238,11 +238,11 @@ namespace Obbezo.WM.ViewModels.SOP
                     case BarcodeType.WIP:
                     case BarcodeType.SalesOrder:
                     case BarcodeType.ProductionOrder:
-                        // The container type is taken as the barcode type's integer value minus 5,
+                        // The container type is taken as the barcode type's integer value minus that of Bag,
                         // so the BarcodeType and ShippingContainerType enums must keep their
                         // relative order for Package through ProductionOrder, or scans will query
                         // the wrong container type.
-                        List<BinItemSelection> pallet = await DataService.GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)((int)Barcode.Type - 5));
+                        List<BinItemSelection> pallet = await DataService.GetShippingContainerDetails(Barcode.DisplayName, (ShippingContainerType)((int)Barcode.Type - (int)BarcodeType.Bag));
                         if (pallet.Count > 0)
                         {
                             // A container already counted on a line of this despatch is refused

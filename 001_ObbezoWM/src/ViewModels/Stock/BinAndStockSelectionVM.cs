@@ -324,14 +324,14 @@ namespace Obbezo.WM.ViewModels.Stock
                         // the barcode type. The BarcodeType members from Pallet onwards must
                         // therefore keep the same order and offset as ShippingContainerType, or
                         // scans will map to the wrong container type.
-                        var containerItems = await new RestService().GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)((int)barcode.Type - 5));
+                        var containerItems = await new RestService().GetShippingContainerDetails(barcode.DisplayName, (ShippingContainerType)((int)barcode.Type - (int)BarcodeType.Bag));
 
                         // An empty container pushes no page, so the scan has no visible effect.
                         if (containerItems.Count > 0)
                         {
                             var containerContents = containerItems.Select(s => { return s; }).ToList();
 
-                            await PushAsync(new ShippingContainerContents(containerContents, (ShippingContainerType)((int)barcode.Type - 5), containerContents[0].BinName, false, async items =>
+                            await PushAsync(new ShippingContainerContents(containerContents, (ShippingContainerType)((int)barcode.Type - (int)BarcodeType.Bag), containerContents[0].BinName, false, async items =>
                             {
                                 // Contents chosen from a scanned container are tagged with the
                                 // current box's package details, so the caller sees them as packed

@@ -120,7 +120,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             // The cast relies on each of these five BarcodeType values sitting
                             // exactly 5 above its matching ShippingContainerType value; reordering
                             // either enum breaks the lookup.
-                            var box = await DataService.GetShippingContainer(barcode.DisplayName, (ShippingContainerType)((int)barcode.Type - 5), 0, false);
+                            var box = await DataService.GetShippingContainer(barcode.DisplayName, (ShippingContainerType)((int)barcode.Type - (int)BarcodeType.Bag), 0, false);
                             if (!box.IsClosed)
                             {
                                 RequestAlert("Status", $"The {barcode.Type} is not closed. Please close the {barcode.Type} first.", "OK", WMSoundPlayer.Sounds.Attention);
