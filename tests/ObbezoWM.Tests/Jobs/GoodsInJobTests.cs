@@ -43,9 +43,11 @@ public class GoodsInJobTests : JobTest
         // quantity 1 typed lists both to take one off: SN-2002 is switched off
         Run("tap 9", "answer 1", "tap 7", "tap OK");
         Assert.Contains("SER/DRILL | Cordless Drill | SN-2001 | Requested: 28/06/2024 | 3 | 1 | 1 of 1 identified", Screen);
-        Run("tap 17", "answer Confirm Receipt", "type 1 SGRN-11", "tap Submit");
+        // refused, nothing is received and no works order is offered
+        Run("tap 17", "answer Confirm Receipt and Allocate/Issue to Works Order", "type 1 SGRN-11", "tap Submit");
         Assert.Contains("Some items require label printing.", Screen);
-        Run("answer OK", "tap 18", "answer Print Labels", "tap Print", "tap 18", "answer Confirm Receipt");
+        Assert.StartsWith("== Demo Ltd - Main Warehouse > Select PO > PO - PO-2001 ==", Run("answer OK"));
+        Run("tap 18", "answer Print Labels", "tap Print", "tap 18", "answer Confirm Receipt");
         Assert.Contains("Some items will be over received.", Screen);
         Run("answer OK", "tap 7", "answer 4", "tap 18", "answer Confirm Receipt", "answer Yes");
         Assert.Contains("PO PO-2001 Received", Screen);

@@ -47,7 +47,10 @@ public class LoginJobTests : JobTest
     [Fact]
     public void TheVersionPageListsTheServersAssemblies()
     {
-        Run("tap Server", $"type 2 {Server.Url}", "type 3 1", "tap OK", "tap Version");
+        // before a server is set, Version says so
+        Run("tap Version");
+        Assert.Contains("Server has not been configured for this device.", Screen);
+        Run("answer", "tap Server", $"type 2 {Server.Url}", "type 3 1", "tap OK", "tap Version");
         Assert.Contains("Version 1.63.0", Screen);
         Assert.Contains("WabServer |", Screen);
     }

@@ -107,6 +107,10 @@ public class SalesWaveJobTests : JobTest
         Assert.Contains("The Box is not closed. Please close the Box first.", Screen);
         Run("answer", "scan BOX-1214");
         Assert.Contains("BOX-1214 | ACS/KETTLE (1)", Screen);
+        Run("scan BOX-1214");
+        Assert.Contains("The Box is already in the list.", Screen);
+        Assert.Equal(1, Screen.Split("BOX-1214 | ACS/KETTLE (1)").Length - 1);
+        Run("answer");
         Run("tap StopTapButton", "answer Yes");
         Assert.Contains("Packages Despatched", Screen);
         Assert.Contains(Server.Get("WABSOP/GetAmendDespatchList").AsArray(), s => (string)s["no"] == "SO-1214");

@@ -54,6 +54,9 @@ public class SettingsJobTests : JobTest
         Assert.Contains("| slider: ", Screen);
         Run("answer 15 March 2024");
         Assert.Contains("date (Calendar style): 2024-03-15", Screen);
+        // the month slider keeps the day within the month: 31 January moved to April is 30 April
+        Run("tap 2", "answer 31 January 2024", "tap 2", "answer 31 April 2024");
+        Assert.Contains("date (Calendar style): 2024-04-30", Screen);
         Run("tap Save", "tap Display Settings");
         Assert.Contains("picker (Calendar style): Sliders", Screen);
     }
@@ -71,6 +74,9 @@ public class SettingsJobTests : JobTest
         Assert.Contains("picker (Continuous / Manual): Manual", Screen);
         Assert.Contains("entry (Continuous Read Inteval): 100", Screen);
         Assert.Contains("entry (Optional Mask Format): Net * kg", Screen);
+        // a scale unplugged is reported on Save
+        Run("usb detach", "tap Save");
+        Assert.Contains("Failed to open device", Screen);
     }
 
     [Fact]

@@ -149,7 +149,9 @@ public class SignedTransferJobTests : JobTest
     {
         LogIn();
         Run("tap Despatch Stock Transfers", "tap 7", "tap North Depot", "type 5 Signed set", "tap 2", "tap 4",
-            "scan C-13-01", $"scan {TransferJobTests.Toaster}", "tap 7", "tap 6", "answer Yes");
+            "scan C-13-01", $"scan {TransferJobTests.Toaster}", "tap 7", "tap 6", "answer No", "tap 6");
+        Assert.Contains("Would you like to despatch this stock transfer?", Screen);
+        Run("answer Yes");
         Assert.Contains("[ Submit ] (disabled)", Run("type 1 J Smith"));
         Run("sign", "tap Submit");
         Assert.Contains("Transfer ST-1302 Created/Despatched", Screen);
