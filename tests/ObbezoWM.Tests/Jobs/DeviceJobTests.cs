@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Scanning sources, label printing and photos (issue 9), with a custom barcode format and document photos on.</summary>
+/// <summary>Scanning sources, label printing and photos, with a custom barcode format and document photos on.</summary>
 public class DeviceJobTests : JobTest
 {
     public DeviceJobTests() : base(seed: data => File.WriteAllText(Path.Combine(data, "settings.json"), File.ReadAllText(Path.Combine(data, "settings.json"))

@@ -4,7 +4,7 @@ using Xunit;
 namespace ObbezoWM.Tests.Jobs;
 
 /// <summary>
-/// Goods in and returns (issue 11): receive a purchase order (with the works-order issue), a container, a PO return,
+/// Goods in and returns: receive a purchase order (with the works-order issue), a container, a PO return,
 /// a sales-order return and non-conformance, from the main menu of the started program. The company has a document
 /// store (GRN photos) and an NC user.
 /// </summary>

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Log in, version, log out and auto log-out (issue 8), from the login page of the started program.</summary>
+/// <summary>Log in, version, log out and auto log-out, from the login page of the started program.</summary>
 public class LoginJobTests : JobTest
 {
     [Fact]

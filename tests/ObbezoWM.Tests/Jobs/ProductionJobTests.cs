@@ -4,7 +4,7 @@ using Xunit;
 namespace ObbezoWM.Tests.Jobs;
 
 /// <summary>
-/// Write-offs, internal and job issues, kitting, works orders and operations (issue 14).
+/// Write-offs, internal and job issues, kitting, works orders and operations.
 /// </summary>
 public class ProductionJobTests : JobTest
 {

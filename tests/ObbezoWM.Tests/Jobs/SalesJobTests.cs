@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Sales order picking and despatch (issue 12), from the main menu of the started program.</summary>
+/// <summary>Sales order picking and despatch, from the main menu of the started program.</summary>
 public class SalesJobTests : JobTest
 {
     // SO-1215 in wave WV-0001: 2 kettles from A-01-02, like SO-1005's one (one item for two orders), and its gift wrap picked.

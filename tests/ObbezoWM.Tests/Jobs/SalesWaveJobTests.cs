@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Tilted and van picking, tote pack, packages and loading (issue 12), from the main menu of the started program.</summary>
+/// <summary>Tilted and van picking, tote pack, packages and loading, from the main menu of the started program.</summary>
 public class SalesWaveJobTests : JobTest
 {
     // SO-1214's closed box (the kettle packed for it) and a container in the same bin; kept out of the shared seed, whose

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Scanner input of the Android head (issue 7): broadcast intents, the keyboard wedge, focus and the activity's lifecycle.</summary>
+/// <summary>Scanner input of the Android head: broadcast intents, the keyboard wedge, focus and the activity's lifecycle.</summary>
 public class ScannerTests : JobTest
 {
     /// <summary>Scans a code and answers the login page's "not a login code" alert; returns the screen after the scan.</summary>

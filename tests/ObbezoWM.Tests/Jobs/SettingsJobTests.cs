@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>The Settings screens (issue 9), from the main menu of the started program.</summary>
+/// <summary>The Settings screens, from the main menu of the started program.</summary>
 public class SettingsJobTests : JobTest
 {
     [Fact]
@@ -99,7 +99,7 @@ public class SettingsJobTests : JobTest
         Assert.DoesNotContain("+--", Screen);
     }
 
-    /// <summary>The page grades each scanned code; a scanner intent reaches the page on top (issue 7).</summary>
+    /// <summary>The page grades each scanned code; a scanner intent reaches the page on top.</summary>
     [Fact]
     public void BarcodeScanTestsGradeTheScannedCodes()
     {

@@ -20,7 +20,7 @@ public abstract class StockJobTest : JobTest
     };
 }
 
-/// <summary>Stock enquiry, stock movement and add stock (issue 10), from the main menu of the started program.</summary>
+/// <summary>Stock enquiry, stock movement and add stock, from the main menu of the started program.</summary>
 public class StockJobTests : StockJobTest
 {
     [Fact]

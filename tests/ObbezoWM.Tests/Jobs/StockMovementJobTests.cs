@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Warehouse transfer, transfers list, replenishment, shipping containers and add stock of traceables (issue 10).</summary>
+/// <summary>Warehouse transfer, transfers list, replenishment, shipping containers and add stock of traceables.</summary>
 public class StockMovementJobTests : StockJobTest
 {
     decimal InBin(long item, long warehouse, string bin) =>

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObbezoWM.Tests.Jobs;
 
-/// <summary>Stock transfers between warehouses, hire transfers and stocktakes (issue 13), from the main menu of the started program.</summary>
+/// <summary>Stock transfers between warehouses, hire transfers and stocktakes, from the main menu of the started program.</summary>
 public class TransferJobTests : JobTest
 {
     internal const string Toaster = "5012345613010", Mug = "5012345613027";
