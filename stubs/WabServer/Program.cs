@@ -66,7 +66,7 @@ app.Map("/api/{controller}/{action}/{*rest}", async (HttpContext http, string co
 });
 app.MapFallback((HttpContext http) => Err(404, $"No HTTP resource was found that matches the request URI '{http.Request.Path}'."));
 
-// ---- Login, version, log out (server.md §5) ----
+// ---- Login, version, log out ----
 
 // Failures go back as a JSON string: TryLogin shows the body with its quotes trimmed.
 IResult LoginFailed(int status, string message) => Results.Text(JsonValue.Create(message).ToJsonString(jsonOut), "application/json", Encoding.UTF8, status);
@@ -215,7 +215,7 @@ Get("WABStockItem/GetStockItemsBasic", q =>
     return List(Rows("stockItems").Where(si => si["_wids"]?.AsArray().Any(w => (long)w == wid) == true));
 });
 
-// ---- Stock engine (server.md §2 B–D, M): bin items hold the stock of an item in a bin ("qis"), traceable bin items
+// ---- Stock engine: bin items hold the stock of an item in a bin ("qis"), traceable bin items
 // the batch/serial part of it ("_q"), allocations reserve part of a bin item (or of one traceable, "_tbiid"), box items
 // put part of a bin item into a shipping container ("_pid"). Output adds what is derived: "aw", "qav", "qa", "cb". ----
 
@@ -914,7 +914,7 @@ Get("WABJob/GetPhasesStagesActivities", q => Find("jobs", "SIJCJOBID", q.L("SiJc
     ["a"] = new JsonArray(Rows("jobActivities").Where(r => L(r, "jid") == q.L("SiJcJobID")).Select(Pub).ToArray())
 }));
 
-// ---- Documents (server.md §2 E–L). Headers live in their own tables; the lines of every kind in "docLines": _doc (SO sales
+// ---- Documents. Headers live in their own tables; the lines of every kind in "docLines": _doc (SO sales
 // order, SR sales return, PO purchase order, PR purchase return, ST stock transfer, WO works order, KIT), _hid the header,
 // siid, q ordered, _qd done (despatched, received, returned, issued, consumed). An allocation of a line carries "_lid"; its
 // bin says where it stands: a "Picked:…" bin is picked, a "Packed:…" bin (or "_pid", a container) packed. ----
