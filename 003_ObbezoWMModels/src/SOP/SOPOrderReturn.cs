@@ -758,7 +758,7 @@ public class SOPOrderReturn : ObservableObject, ISearchable<SOPOrderReturn>
 		: PromisedDates.Concat(new List<DateTime> { HeaderPromisedDate ?? DateTime.MaxValue }).Min();
 
 	/// <summary>
-	/// The order, tote and container kind a picked wave line is split over (DespatchSOPPickedVM.6).
+	/// The order, tote and container kind a picked wave line is split over (DespatchSOPPickedVM.ToteSplit).
 	/// </summary>
 	public string SalesOrder { get; set; }
 	public string Tote { get; set; }

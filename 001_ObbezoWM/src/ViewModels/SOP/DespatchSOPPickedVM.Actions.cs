@@ -43,7 +43,7 @@ namespace Obbezo.WM.ViewModels.SOP
         /// </summary>
         public async Task HandleScan(Barcode barcode)
         {
-#if OTHER_VERSION // built on OrderItem, SOPStatus, BinScan and others that exist nowhere (README); .9 holds this version's handler
+#if OTHER_VERSION // built on OrderItem, SOPStatus, BinScan and others that exist nowhere (README); .DespatchScan holds this version's handler
             await LoadAction(async () =>
             {
                 if (barcode == null)
