@@ -14,7 +14,7 @@ namespace Obbezo.WM.Droid.Dependencies
 		/// </summary>
 		public static Activity Activity { get; set; }
 
-		public byte[] CaptureAsync()
+		public byte[] Capture()
 		{
 			try
 			{

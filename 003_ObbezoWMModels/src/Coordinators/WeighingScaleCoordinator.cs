@@ -24,7 +24,7 @@ namespace Obbezo.WM.Models.Coordinators
         public string ContinuousReadInteval = "";
 
         public string Mask = "Gross Wt * kg";
-        public string[] WeighingMatchingPhases = new string[] { "gross", "net", "wt." };
+        public string[] WeighingMatchPhrases = new string[] { "gross", "net", "wt." };
 
         public void ResolveReceivedData(byte[] data)
         {
@@ -57,10 +57,10 @@ namespace Obbezo.WM.Models.Coordinators
 
             // CRLF is removed before matching, so a keyword split across two chunks is still
             // found.
-            if (WeighingMatchingPhases.Any(a => (StringBuilder.ToString().Replace("\r\n", "").ToLower()).Contains(a)))
+            if (WeighingMatchPhrases.Any(a => (StringBuilder.ToString().Replace("\r\n", "").ToLower()).Contains(a)))
             {
                 //find the line with gross/net in it
-                var Segment = StringBuilder.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.None).Where(w => WeighingMatchingPhases.Any(a => w.ToLower().Contains(a))).FirstOrDefault();
+                var Segment = StringBuilder.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.None).Where(w => WeighingMatchPhrases.Any(a => w.ToLower().Contains(a))).FirstOrDefault();
 
                 // This runs only when no single line holds a keyword. The mask's * becomes .*, so
                 // "Gross Wt * kg" matches from gross wt to kg in the flattened buffer.

@@ -1,10 +1,10 @@
 namespace Obbezo.WM.Models.Interfaces
 {
     /// <summary>
-    /// Despite the name this is synchronous and returns the image bytes directly.
+    /// Synchronous: returns the image bytes directly.
     /// </summary>
     public interface IScreenshotManager
     {
-        byte[] CaptureAsync();
+        byte[] Capture();
     }
 }

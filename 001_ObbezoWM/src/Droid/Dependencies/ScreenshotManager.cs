@@ -17,7 +17,7 @@ namespace Obbezo.WM.Droid.Dependencies
         /// Captures the screen as PNG data.
         /// </summary>
         /// <returns></returns>
-        public byte[] CaptureAsync()
+        public byte[] Capture()
         {
             // Any failure, including an unset Activity, returns null, so callers must check for
             // null.

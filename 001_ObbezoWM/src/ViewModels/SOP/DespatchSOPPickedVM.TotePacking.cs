@@ -385,13 +385,13 @@ namespace Obbezo.WM.ViewModels.SOP
         /// </summary>
         decimal QuantityToPick(decimal quantityInSO, ref decimal QuantityPicked)
         {
-            // True when the picked total already covers this line, despite the name; only then is
+            // True when the picked total already covers this line; only then is
             // any quantity carried over to the next call.
-            bool QuantityInSOIsGreater = QuantityPicked >= quantityInSO;
+            bool pickedCoversLine = QuantityPicked >= quantityInSO;
 
-            var ToPick = QuantityInSOIsGreater ? 0 : quantityInSO - QuantityPicked;
+            var ToPick = pickedCoversLine ? 0 : quantityInSO - QuantityPicked;
 
-            if (QuantityInSOIsGreater)
+            if (pickedCoversLine)
                 QuantityPicked -= quantityInSO;
             else
                 QuantityPicked = 0;

@@ -405,12 +405,12 @@ namespace Obbezo.WM.ViewModels.SOP
                     // order leaves blank and a missing promised date. "Qty to pick" is appended
                     // afterwards, so it always shows whenever a despatch view model exists, even
                     // when the sum is 0.
-                    var ssss = info.Where(l => !string.IsNullOrEmpty(l.Item2)).ToList();
+                    var shownRows = info.Where(l => !string.IsNullOrEmpty(l.Item2)).ToList();
 
                     if (DespatchSOPVM != null)
-                        ssss.Add(new InfoTabHelper("Qty to pick", DespatchSOPVM.ToPickVM.ListItems.Where(x => x.SOPOrderReturnID == SOPOrderReturnID).Sum(s => s.QuantityRequested).ToString()));
+                        shownRows.Add(new InfoTabHelper("Qty to pick", DespatchSOPVM.ToPickVM.ListItems.Where(x => x.SOPOrderReturnID == SOPOrderReturnID).Sum(s => s.QuantityRequested).ToString()));
 
-                    return ssss;
+                    return shownRows;
                 }
 
                 return null;

@@ -304,7 +304,7 @@ namespace Obbezo.WM.ViewModels.SOP
                     var zoneUsers = (await DataService.GetObbezoWABZoneUsers()).ToList();
                     // User names are compared case-insensitively through ToLower.
                     var zonesForUser = zoneUsers.Where(x => x.CurrentLoggedInUserName.ToLower() == currentUserLogin.Username.ToLower()).ToList();
-                    SOPOrderZoneFilterText = VanUserCheckVM.SetZoneCurrentBannerString(zonesForUser, "orders", DataService);
+                    SOPOrderZoneFilterText = VanUserCheckVM.BuildZoneBannerText(zonesForUser, "orders", DataService);
                     // A user with no zones assigned sees the full despatch list rather than an
                     // empty one.
                     if (zonesForUser.Count == 0)

@@ -81,7 +81,7 @@ namespace Obbezo.WM.ViewModels.SOP
         /// Builds the banner sentence. Branches are checked in order, so a case that fits two takes
         /// the first.
         /// </summary>
-        public static string SetZoneCurrentBannerString(List<ObbezoWABZone> oActiveZones, string units, IWABDataService ds)
+        public static string BuildZoneBannerText(List<ObbezoWABZone> oActiveZones, string units, IWABDataService ds)
         {
             StringBuilder str = new StringBuilder();
             // Total zone count, which each branch compares with the active count.

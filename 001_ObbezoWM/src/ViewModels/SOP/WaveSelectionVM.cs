@@ -85,7 +85,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
                     // The banner is set before the waves load, so it shows even if loading then
                     // fails.
-                    WaveOrderZoneFilterText = VanUserCheckVM.SetZoneCurrentBannerString(wabZoneUser, "waves", DataService);
+                    WaveOrderZoneFilterText = VanUserCheckVM.BuildZoneBannerText(wabZoneUser, "waves", DataService);
 
 
                     if (wabZoneUser.Count == 0)

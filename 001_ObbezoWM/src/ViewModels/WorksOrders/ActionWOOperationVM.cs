@@ -165,8 +165,8 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 {
                     return new Command(async () =>
                     {
-                        const string END = "End Operation", LUNCH = "Lunch", EOF = "End Of Day";
-                        List<string> list = new List<string>() { END, LUNCH, EOF };
+                        const string END = "End Operation", LUNCH = "Lunch", EOD = "End Of Day";
+                        List<string> list = new List<string>() { END, LUNCH, EOD };
 
                         MessagingService.Current.SendMessage<MessagingServiceChoice>(MessageKeys.DisplayBlockingQuestion,
                                         new MessagingServiceChoice() { Title = "Change Operation Activity", Cancel = "Cancel", Items = list.ToArray(),
@@ -181,7 +181,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                                                 case LUNCH:
                                                     ConfirmEnd.Execute(null);
                                                 break;
-                                                case EOF:
+                                                case EOD:
                                                     ConfirmEnd.Execute(null);
                                                 break;
                                             }
