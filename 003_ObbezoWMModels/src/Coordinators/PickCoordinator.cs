@@ -21,7 +21,7 @@ namespace Obbezo.WM.Models.Coordinators
     /// </summary>
     public class PickCoordinator : DataCoordinator, IPickCoordinator
     {
-        private BarcodeScanEnforcementOptions? _BarcodeScanEnforcement;
+        private BarcodeScanEnforcementOptions? _BinScanEnforcement;
         private IAppDataCoordinator AppDataCoordinator;
         private const string PROBLEM = "Yes";
         private const string TRY_AGAIN = "No";
@@ -29,15 +29,15 @@ namespace Obbezo.WM.Models.Coordinators
         /// <summary>
         /// The setting is read once and cached until a background data load clears it.
         /// </summary>
-        public async Task<BarcodeScanEnforcementOptions> BarcodeScanEnforcement()
+        public async Task<BarcodeScanEnforcementOptions> BinScanEnforcement()
         {
-            if (!_BarcodeScanEnforcement.HasValue)
+            if (!_BinScanEnforcement.HasValue)
             {
                 int scanEnforcement = await AppDataCoordinator.GetIntSetting("BinScanEnforcement");
-                _BarcodeScanEnforcement = (BarcodeScanEnforcementOptions)scanEnforcement;
+                _BinScanEnforcement = (BarcodeScanEnforcementOptions)scanEnforcement;
             }
 
-            return _BarcodeScanEnforcement.Value;
+            return _BinScanEnforcement.Value;
         }
 
         public PickCoordinator(IWABDataService ds, IAsyncLocalRepository repo, IErrorHandler errorHandler, IAppDataCoordinator appData) : base(ds, repo, errorHandler)
@@ -55,7 +55,7 @@ namespace Obbezo.WM.Models.Coordinators
 
         private void BackgroundDataUpdated(object nothing)
         {
-            _BarcodeScanEnforcement = null;
+            _BinScanEnforcement = null;
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Obbezo.WM.Models.Coordinators
 
                 if (!isAlreadyPicked)
                 {
-                    if (await BarcodeScanEnforcement() == BarcodeScanEnforcementOptions.Enforced)
+                    if (await BinScanEnforcement() == BarcodeScanEnforcementOptions.Enforced)
                     {
                         WeakReferenceMessenger.Default.Send(new MessagingServiceAlert()
                         {
@@ -109,7 +109,7 @@ namespace Obbezo.WM.Models.Coordinators
 
                         return false;
                     }
-                    else if (await BarcodeScanEnforcement() == BarcodeScanEnforcementOptions.Encourage)
+                    else if (await BinScanEnforcement() == BarcodeScanEnforcementOptions.Encourage)
                     {
                         TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 

@@ -12,8 +12,8 @@ namespace Obbezo.WM.Models.Infrastructure
     public class Setting
     {
         /// <summary>
-        /// Several constants differ from their stored text: this one, RECEIVE_INTO_BIN,
-        /// QUANTITY_TYPE_LIMIT and BarcodeScanEnforcement. When adding a key or moving data, copy
+        /// Several constants differ from their stored text: this one, RECEIVE_INTO_BIN and
+        /// QUANTITY_TYPE_LIMIT. When adding a key or moving data, copy
         /// the quoted value, not the identifier.
         /// </summary>
         public const string CURRENT_USER_LOGIN = "UserLogin";
@@ -35,11 +35,7 @@ namespace Obbezo.WM.Models.Infrastructure
         public const string DisablePackageDimensionPrompt = "DisablePackageDimensionPrompt";
         public const string PromptBoxEntrySelectionAtDespatch = "PromptBoxEntrySelectionAtDespatch";
         public const string AllowLabelPrintingAtPutAway = "AllowLabelPrintingAtPutAway";
-        /// <summary>
-        /// Stored as "BinScanEnforcement" although the constant names barcode enforcement. Changing
-        /// the string would leave existing rows under the old key.
-        /// </summary>
-        public const string BarcodeScanEnforcement = "BinScanEnforcement";
+        public const string BinScanEnforcement = "BinScanEnforcement";
         public const string BarcodeScanEnforcementStockItem = "BarcodeScanEnforcementStockItem";
         public const string AllowOverReceive = "AllowOverReceive";
         public const string AllowPicking = "AllowPicking";

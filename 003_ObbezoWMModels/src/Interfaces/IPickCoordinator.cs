@@ -13,6 +13,6 @@ namespace Obbezo.WM.Models.Interfaces
         /// </summary>
         System.Threading.Tasks.Task<bool> HandleItemPick(Collection<PickListItem> list, PickListItem pickItem, BinItem intoBin);
         Task<bool> CanTapSelection(ITapValidation item);
-        Task<BarcodeScanEnforcementOptions> BarcodeScanEnforcement();
+        Task<BarcodeScanEnforcementOptions> BinScanEnforcement();
     }
 }

@@ -256,7 +256,7 @@ namespace Obbezo.WM.ViewModels.SOP
                         {
                             // The item's own tap rule is consulted only when barcode scanning is
                             // not enforced.
-                            if (await PickCoordinator.BarcodeScanEnforcement() == BarcodeScanEnforcementOptions.NoEnforcement
+                            if (await PickCoordinator.BinScanEnforcement() == BarcodeScanEnforcementOptions.NoEnforcement
                                 && !(await item?.StockItem.ItemCanTapHandler.CanTapSelection(item?.StockItem)))
                             {
                                 return;

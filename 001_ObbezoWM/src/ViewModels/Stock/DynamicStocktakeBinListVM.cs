@@ -316,7 +316,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         // the finally block always clears it, even after an early return.
                         IsProcessing = true; //turn off event - better UX
 
-                        BarcodeScanEnforcementOptions bScanOption = await PickingCoordinator.BarcodeScanEnforcement();
+                        BarcodeScanEnforcementOptions bScanOption = await PickingCoordinator.BinScanEnforcement();
 
                         // When scanning is enforced, picking a bin by hand is not allowed, so the
                         // user is told to scan instead.

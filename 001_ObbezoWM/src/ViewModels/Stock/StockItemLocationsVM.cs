@@ -304,7 +304,7 @@ namespace Obbezo.WM.ViewModels.Stock
                     IsProcessing = true;
                     // When scanning is mandatory, manual bin selection is refused and the user is
                     // told to scan.
-                    if (await PickingCoordinator.BarcodeScanEnforcement() == Enums.BarcodeScanEnforcementOptions.Enforced) {
+                    if (await PickingCoordinator.BinScanEnforcement() == Enums.BarcodeScanEnforcementOptions.Enforced) {
                         RequestAlert("Scan Required", "Please scan a bin to create a location for this item.", "OK", WMSoundPlayer.Sounds.None);
                         return;
                     }
