@@ -80,8 +80,7 @@ namespace Obbezo.WM.ViewModels.SOP
                                     // The old and new orders are copied into a fresh list rather
                                     // than added in place, so the setter sees a different
                                     // reference and notifies.
-                                    var disp = new List<SOPOrderReturn>();
-                                    disp = PDPicks;
+                                    var disp = PDPicks;
                                     PDPicks = new List<SOPOrderReturn>();
                                     PDPicks.AddRange(disp);
                                     PDPicks.AddRange(wp.SOPs);

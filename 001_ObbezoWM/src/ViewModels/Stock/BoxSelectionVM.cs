@@ -362,8 +362,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             nextSO.ShippingContainerType = SelectedShippingContainerType;
                             FormsToolkit.MessagingService.Current.SendMessage("DisplayToast", new ToastRequest(ToastRequest.ToastType.Success, "Success", $"{Enum.GetName(typeof(ShippingContainerType), SelectedShippingContainerType)} {nextSO.Number} selected", 3));
                             //avois Boxes , add does not fire propety changed
-                            var tmpBoxes = new List<ShippingContainer>();
-                            tmpBoxes = Boxes;
+                            var tmpBoxes = Boxes;
 
                             // Assigning a new list gets past the setter's reference check. An
                             // empty list leaves the selected type alone, and the copy plus the
@@ -600,10 +599,9 @@ namespace Obbezo.WM.ViewModels.Stock
                         }
 
                         //avois Boxes , add does not fire propety changed
-                        var tmpBoxes = new List<ShippingContainer>();
                         // The same list is rebuilt into a new instance so the reference check in
                         // the setter passes and the view refreshes.
-                        tmpBoxes = Boxes;
+                        var tmpBoxes = Boxes;
 
                         Boxes = new List<ShippingContainer>();
                         Boxes.AddRange(tmpBoxes);
