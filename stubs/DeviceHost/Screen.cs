@@ -231,7 +231,7 @@ namespace DeviceHost
         {
             IEnumerable<Element> kids = ((IElementController)e).LogicalChildren;
             if (e is Grid)
-                kids = kids.OrderBy(k => Grid.GetRow((BindableObject)k)).ThenBy(k => Grid.GetColumn((BindableObject)k)).ToList();
+                kids = kids.OrderBy(k => Grid.GetRow(k)).ThenBy(k => Grid.GetColumn(k)).ToList();
             foreach (var k in kids.ToList())
                 Draw(k);
         }
@@ -389,7 +389,7 @@ namespace DeviceHost
                 foreach (var which in new[] { -1, -3, -2 })
                     if (a.GetButton(which) is Android.Widget.Button b)
                         v.Buttons.Add((b.Text, () => b.PerformClick()));
-                v.Accept = a.GetButton(-1) is Android.Widget.Button ok ? () => ok.PerformClick() : (Action)null;
+                v.Accept = a.GetButton(-1) is Android.Widget.Button ok ? () => ok.PerformClick() : null;
                 var body = a.View is Android.Views.ViewGroup g ? g.Children : new List<Android.Views.View> { a.View };
                 var sliders = body.OfType<Android.Widget.NumberPicker>().ToList();
                 if (body.OfType<Android.Widget.EditText>().FirstOrDefault() is Android.Widget.EditText input)
@@ -444,7 +444,7 @@ namespace DeviceHost
                         if (a.Accept != null) v.Buttons.Add((a.Accept, () => a.SetResult(true)));
                         if (a.Cancel != null) v.Buttons.Add((a.Cancel, () => a.SetResult(false)));
                         v.Back = () => a.SetResult(false);
-                        v.Accept = a.Accept != null ? () => a.SetResult(true) : (Action)null;
+                        v.Accept = a.Accept != null ? () => a.SetResult(true) : null;
                         break;
                     case ActionSheetArguments s:
                         v.Kind = "choose";

@@ -1341,7 +1341,7 @@ string Ship(JsonNode r, List<JsonObject> done)
 JsonObject DespatchResult(JsonObject d, JsonObject so, string message) => new()
 {
     ["Result"] = message == "" ? 2 : 5, ["SOPDespatchReceiptID"] = L(d, "id"), ["SOPOrderReturnID"] = L(so, "id") + L(so, "StockTransferID"), ["DocumentNo"] = S(so, "no") ?? S(so, "Reference"), ["DespatchReceiptNo"] = S(d, "no"), ["Message"] = message,
-    ["DespatchedItems"] = new JsonArray(d["_lines"].AsArray().SelectMany(x => (x["s"] as JsonArray is { Count: > 0 } s ? s.Select(t => (T: t, Q: D(t, "q"))) : [(T: (JsonNode)null, Q: D(x, "q"))])
+    ["DespatchedItems"] = new JsonArray(d["_lines"].AsArray().SelectMany(x => (x["s"] as JsonArray is { Count: > 0 } s ? s.Select(t => (T: t, Q: D(t, "q"))) : [(T: null, Q: D(x, "q"))])
         .Select(t => (JsonNode)new JsonObject { ["TraceableItemID"] = L(Find("traceableItems", "tbiid", L(t.T, "tbi")) ?? Rows("traceableItems").FirstOrDefault(r => S(t.T, "id") != null && Same(S(r, "id"), S(t.T, "id")) && ItemOf(r) == L(x, "siid")), "tiid"), ["Quantity"] = t.Q, ["ItemID"] = L(x, "siid"), ["BinItemID"] = L(x, "biid"), ["ForeignID"] = L(x, "lid") })).ToArray()),
     ["BuildKitRequests"] = new JsonArray()
 };
@@ -1590,7 +1590,7 @@ IResult DespatchSt(Req q, JsonObject st, List<JsonNode> items, JsonNode sign)
         else if (Ship(r, done) is { } err) errs.Add(err);
     if (done.Count == 0) return Err(422, errs.FirstOrDefault() ?? "Nothing to despatch.");
     foreach (var d in done)
-        foreach (var (sq, s) in d["s"] is JsonArray { Count: > 0 } ss ? ss.Select(s => (D(s, "q"), s)) : [(D(d, "q"), (JsonNode)null)])
+        foreach (var (sq, s) in d["s"] is JsonArray { Count: > 0 } ss ? ss.Select(s => (D(s, "q"), s)) : [(D(d, "q"), null)])
         {
             var t = Find("traceableItems", "tbiid", L(s, "tbi"));
             Add("transit", new() { ["id"] = NextId("transit", "id"), ["_stid"] = L(st, "StockTransferID"), ["_lid"] = L(d, "lid"), ["siid"] = L(d, "siid"), ["q"] = sq, ["sn"] = S(s, "id"), ["tiid"] = L(t, "tiid"), ["ubd"] = S(t, "ubd") });
@@ -1858,7 +1858,7 @@ string IssueToLine(Req q, JsonObject l, JsonObject bi, decimal qty, JsonNode ser
     var held = Allocs(L(bi, "biid")).Where(a => aids.Contains(L(a, "AllocationID"))).Sum(a => D(a, "Quantity"));
     if (Move(new JsonObject { ["b"] = L(bi, "biid"), ["q"] = qty, ["aids"] = new JsonArray(aids.Select(i => JsonValue.Create(i)).ToArray()), ["s"] = s }, null, held >= qty ? 1 : held > 0 ? 0 : 2) is { } err) return err;
     (l["_qd"], l["_idate"]) = (D(l, "_qd") + qty, Now());
-    foreach (var (sq, x) in s.Count > 0 ? s.Select(x => (D(x, "q"), x)) : [(qty, (JsonNode)null)])
+    foreach (var (sq, x) in s.Count > 0 ? s.Select(x => (D(x, "q"), x)) : [(qty, null)])
         Log(q, "woIssues", new() { ["id"] = S(x, "id"), ["tiid"] = L(Find("traceableItems", "tbiid", L(x, "tbi")) ?? Rows("traceableItems").FirstOrDefault(t => Same(S(t, "id"), S(x, "id"))), "tiid"),
             ["_wolid"] = L(l, "id"), ["_biid"] = L(bi, "biid"), ["q"] = sq, ["Reason"] = reason });
     return null;

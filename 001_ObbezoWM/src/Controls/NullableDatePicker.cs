@@ -90,7 +90,7 @@ namespace Obbezo.WM.Controls
 			base.OnPropertyChanged(propertyName);
 
 			if (propertyName == nameof(Date))
-				NullableDate = IsNullDate(Date) ? (DateTime?)null : Date;
+				NullableDate = IsNullDate(Date) ? null : Date;
 
 			if (propertyName == nameof(NullableDate))
 				UpdateDate();
@@ -105,7 +105,7 @@ namespace Obbezo.WM.Controls
 
 		private static void PropChanged(BindableObject bindable, object oldVal, object newVal)
 		{
-			(bindable as NullableDatePicker).NullableDate = newVal == null ? (DateTime?)null : (DateTime?)newVal;
+			(bindable as NullableDatePicker).NullableDate = newVal == null ? null : (DateTime?)newVal;
 		}
 	}
 }

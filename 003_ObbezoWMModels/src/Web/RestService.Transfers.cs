@@ -45,13 +45,13 @@ namespace Obbezo.WM.Models.Web
         // Stock Transfer
         public async Task<IEnumerable<Objects.StockTransferModel>> GetStockTransfersToDespatch(long warehouseID)
         {
-            var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransfersToDespatch", new Dictionary<string, string> { { "warehouseID", ((long)warehouseID).ToString() } });
+            var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransfersToDespatch", new Dictionary<string, string> { { "warehouseID", warehouseID.ToString() } });
             return await RequestData<List<Objects.StockTransferModel>>(httpRequestMessage);
         }
 
         public async Task<IEnumerable<Objects.StockTransferModel>> GetStockTransfersToReceive(long warehouseID)
         {
-            var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransfersToReceive", new Dictionary<string, string> { { "warehouseID", ((long)warehouseID).ToString() } });
+            var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransfersToReceive", new Dictionary<string, string> { { "warehouseID", warehouseID.ToString() } });
             return await RequestData<List<Objects.StockTransferModel>>(httpRequestMessage);
         }
 
@@ -67,7 +67,7 @@ namespace Obbezo.WM.Models.Web
         {
             var httpRequestMessage = CreatePostRequest("WABStockTransfer/DespatchStockTransferLines", new DespatchRequest()
             {
-                PickListItems = transferItems.Where(c => c.QuantitySelected > (decimal)0).Select(c => ConvertToPickItemRequest(c, despatchAllPicked)).SelectMany(d => d).ToList(),
+                PickListItems = transferItems.Where(c => c.QuantitySelected > 0).Select(c => ConvertToPickItemRequest(c, despatchAllPicked)).SelectMany(d => d).ToList(),
                 DespatchDate = DateTime.Now,
                 HeaderForeignID = stockTransfer.StockTransferID,
                 AutoSerials = despatchAllPicked,
@@ -99,7 +99,7 @@ namespace Obbezo.WM.Models.Web
             // The warehouse comes from the current user's login, not from a parameter, so the pick
             // list always depends on who is logged in. The same applies wherever
             // GetCurrentUserLogin is used in this class.
-            var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransferPickList", new Dictionary<string, string> { { "transferRef", reference }, { "warehouseID", ((long)(await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID).ToString() } });
+            var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransferPickList", new Dictionary<string, string> { { "transferRef", reference }, { "warehouseID", (await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID.ToString() } });
             return await RequestData<List<PickListItem>>(httpRequestMessage);
         }
 
@@ -120,7 +120,7 @@ namespace Obbezo.WM.Models.Web
             try
             {
                 // TransferReference must not be null, because ToString is called on it directly.
-                var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransferLines", new Dictionary<string, string> { { "TransferReference", TransferReference.ToString() }, { "WarehouseID", ((long)(await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID).ToString() } });
+                var httpRequestMessage = CreateGetRequest("WABStockTransfer/GetStockTransferLines", new Dictionary<string, string> { { "TransferReference", TransferReference.ToString() }, { "WarehouseID", (await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID.ToString() } });
                 return await RequestData<List<ReceiveListItem>>(httpRequestMessage);
             }
             catch
@@ -227,7 +227,7 @@ namespace Obbezo.WM.Models.Web
         public async Task<IEnumerable<TransferModel>> GetTransfers(long warehouseID, StockListReason StockListReason)
         {
             // The reason is sent as the enum's ToString result, which is its member name.
-            var httpRequestMessage = CreateGetRequest("WABTransfer/GetTransfers", new Dictionary<string, string> { { "warehouseID", ((long)warehouseID).ToString() }, { "StockListReason", (StockListReason).ToString() } });
+            var httpRequestMessage = CreateGetRequest("WABTransfer/GetTransfers", new Dictionary<string, string> { { "warehouseID", warehouseID.ToString() }, { "StockListReason", (StockListReason).ToString() } });
             return await RequestData<List<TransferModel>>(httpRequestMessage);
         }
 
@@ -240,7 +240,7 @@ namespace Obbezo.WM.Models.Web
         {
             // TransferNumber must not be null, because ToString is called on it directly.
             var httpRequestMessage = CreateGetRequest("WABTransfer/GetTransferItems", new Dictionary<string, string> { { "TransferNumber", TransferNumber.ToString() },
-                                                                                       { "WarehouseID", ((long)(await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID).ToString() } });
+                                                                                       { "WarehouseID", (await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID.ToString() } });
             return await RequestData<List<BinItemSelection>>(httpRequestMessage);
         }
 
@@ -272,7 +272,7 @@ namespace Obbezo.WM.Models.Web
             try
             {
                 // Backflushing is sent as the bool's ToString result, which is "True" or "False".
-                var httpRequestMessage = CreateGetRequest("WABWorksOrder/GetWorksOrdersToAction", new Dictionary<string, string> { { "WarehouseID", ((long)WarehouseID).ToString() }, { "Backflushing", (Backflushing).ToString() } });
+                var httpRequestMessage = CreateGetRequest("WABWorksOrder/GetWorksOrdersToAction", new Dictionary<string, string> { { "WarehouseID", WarehouseID.ToString() }, { "Backflushing", (Backflushing).ToString() } });
                 return await RequestData<List<WorksOrderBasic>>(httpRequestMessage);
             }
             catch
@@ -290,7 +290,7 @@ namespace Obbezo.WM.Models.Web
         {
             try
             {
-                var httpRequestMessage = CreateGetRequest("WABWorksOrder/GetWorksOrderLinesToAction", new Dictionary<string, string> { { "WorksOrderID", WorksOrderID.ToString() }, { "WarehouseID", ((long)(await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID).ToString() } });
+                var httpRequestMessage = CreateGetRequest("WABWorksOrder/GetWorksOrderLinesToAction", new Dictionary<string, string> { { "WorksOrderID", WorksOrderID.ToString() }, { "WarehouseID", (await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID.ToString() } });
                 return await RequestData<List<WorksOrderAllocationLine>>(httpRequestMessage);
             }
             catch
@@ -348,7 +348,7 @@ namespace Obbezo.WM.Models.Web
         {
             try
             {
-                var httpRequestMessage = CreateGetRequest("WABWorksOrder/GetWorksOrderFinishedItems", new Dictionary<string, string> { { "WorksOrderID", WorksOrderID.ToString() }, { "WarehouseID", ((long)(await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID).ToString() } });
+                var httpRequestMessage = CreateGetRequest("WABWorksOrder/GetWorksOrderFinishedItems", new Dictionary<string, string> { { "WorksOrderID", WorksOrderID.ToString() }, { "WarehouseID", (await Context.AppContext.Instance.GetCurrentUserLogin()).WarehouseID.ToString() } });
                 return await RequestData<List<WorksOrderFinishedItem>>(httpRequestMessage);
             }
             catch
@@ -449,7 +449,7 @@ namespace Obbezo.WM.Models.Web
                 // Only lines that have something issued are reversed. AllocationID is sent as 0
                 // and PickedQuantity carries the issued amount to take back. For example, lines
                 // with issued quantities 4 and 0 produce a single request item with quantity 4.
-                var pickItems = WorksOrderAllocationLines.Where(w=> w.IssuedQuantity > (decimal)0)
+                var pickItems = WorksOrderAllocationLines.Where(w=> w.IssuedQuantity > 0)
                     .Select(c => new PostWorksOrderIssueRequest { WorksOrderLineID = c.WorksOrderLineID, AllocationID = 0, PickedQuantity = c.IssuedQuantity }).ToList();
                 var httpRequestMessage = CreatePostRequest("WABWorksOrder/UnIssueWorksOrderItems", pickItems);
                 return await PostData(httpRequestMessage);

@@ -78,7 +78,7 @@ namespace Obbezo.WM.DataTemplates.SOPReceiptItem
                 else if (typedItem.Type == ReceiveListItem.LineType.StockItem)
                 {
                     // Deal with the gnarly logic determining the particular template first.
-                    if (((StockQuantityRecord)typedItem).StockItem.IsTraceable && ((StockQuantityRecord)typedItem).StockItem.RecordNosOnGoodsReceived) 
+                    if (typedItem.StockItem.IsTraceable && typedItem.StockItem.RecordNosOnGoodsReceived) 
                     {
                         if (typedItem.Labels.Count > 0)
                         {

@@ -217,7 +217,7 @@ namespace Obbezo.WM.ViewModels.POP
                                 // it is.
                                 if (matchStockItem.IncreaseQuantityAllowed)
                                 {
-                                    await ((StockQuantityRecord)matchStockItem).AddComplexTraceableToStockQuantityRecord(Barcode);
+                                    await matchStockItem.AddComplexTraceableToStockQuantityRecord(Barcode);
 
                                     matchStockItem.IncreaseQuantityCommand.Execute(Barcode);
                                     WMSoundPlayer.PlaySound(WMSoundPlayer.Sounds.Success);

@@ -627,7 +627,7 @@ namespace Obbezo.WM.ViewModels.SOP
                             {
                                 if (result != CANCEL)
                                 {
-                                    var allItems = ListItems.Where(w => (((PickListItem)w).BinItem?.Name ?? "") == result);
+                                    var allItems = ListItems.Where(w => (w.BinItem?.Name ?? "") == result);
                                     var view = new TransferStockGrouped(result, allItems.Cast<BinItemSelection>().ToList(), "Put Back");
                                     view.ViewModel.EnquiryMode = StockListReason.PutAway;
                                     view.Disappearing += async (s, e) => await DespatchSOPVM.LoadData(true);

@@ -258,7 +258,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
                 //Get list of kits to update
                 var traceKits = from a in DespatchLines
-                                where a.KitID > 0 && (int)a.KitTraceableType != 0
+                                where a.KitID > 0 && a.KitTraceableType != 0
                                 group a by new { a.KitID, a.KitStockItemID, a.KitTraceableType, a.KitFinishedItemQuantity } into groupedByKit
                                 select new TraceableKitRequest()
                                 {

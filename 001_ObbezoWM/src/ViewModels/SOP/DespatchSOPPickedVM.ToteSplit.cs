@@ -88,15 +88,15 @@ namespace Obbezo.WM.ViewModels.SOP
                             if (item.SOPOrderReturnID > 0)//Single
                             {
                                 //NOTE - this only works becuase we enforce that a split setting for all totes has been configured,
-                                ((BinItemSelection)item).PackageNumber = sopOrdersInWhichTotes.Where(s => s.SOPOrderReturnID == item.SOPOrderReturnID).Select(s => s.BoxNumbersFormatted).FirstOrDefault();
-                                ((BinItemSelection)item).ShippingContainerType = shippingContainerType;
+                                item.PackageNumber = sopOrdersInWhichTotes.Where(s => s.SOPOrderReturnID == item.SOPOrderReturnID).Select(s => s.BoxNumbersFormatted).FirstOrDefault();
+                                item.ShippingContainerType = shippingContainerType;
                             }
                             else
                                 foreach (var childItem in item.ChildPickListItems)
                                 {
                                     //NOTE - this only works becuase we enforce that a split setting for all totes has been configured,
-                                    ((BinItemSelection)childItem).PackageNumber = sopOrdersInWhichTotes.Where(w => w.SOPOrderReturnID == childItem.SOPOrderReturnID).Select(s => s.BoxNumbersFormatted).FirstOrDefault();
-                                    ((BinItemSelection)childItem).ShippingContainerType = shippingContainerType;
+                                    childItem.PackageNumber = sopOrdersInWhichTotes.Where(w => w.SOPOrderReturnID == childItem.SOPOrderReturnID).Select(s => s.BoxNumbersFormatted).FirstOrDefault();
+                                    childItem.ShippingContainerType = shippingContainerType;
                                 }
 
                             // The page calls this back when the split is confirmed; the caller's

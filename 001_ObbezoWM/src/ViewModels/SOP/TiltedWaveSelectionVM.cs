@@ -37,7 +37,7 @@ namespace Obbezo.WM.ViewModels.SOP
             // Only waves for the logged-in user's warehouse are loaded.
             var lst = await DataService.GetPDPicksAsync(usrData.WarehouseID);
             // we want to first sort by EarliestDate and the sort again by Priority
-            return ((IEnumerable<SOPOrderReturn>)lst).OrderBy(c => c.EarliestDate).ThenBy(c => c.Priority == string.Empty).ThenBy(c => c.Priority);
+            return lst.OrderBy(c => c.EarliestDate).ThenBy(c => c.Priority == string.Empty).ThenBy(c => c.Priority);
         }
 
         public async Task HandleScan(Barcode barcode)

@@ -834,7 +834,7 @@ namespace Obbezo.WM.ViewModels.Stock
                                         UseByDate = StockQuantityRecord.DefaultUseByDate != DateTime.MinValue ? StockQuantityRecord.DefaultUseByDate : SerialsCoordinator.SetUseByShelfLife(StockQuantityRecord.StockItem)
                                     };
                                     newSerial.StockQuantityRecord.SelectFromCurrentItemsList = true;
-                                    ((StockQuantityRecord)StockQuantityRecord).IsStocktake = true;
+                                    StockQuantityRecord.IsStocktake = true;
 
                                     ListItems.Add(newSerial);
                                     // The item is added to ListItems before validation starts, so

@@ -110,7 +110,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         filter = filter.And(c => c.SearchFunction(c, this.FilterText));
 
 					if (HideRecorded)
-						filter = filter.And(c => ((StocktakeBin.StocktakeBinStatus)c.Status != StocktakeBin.StocktakeBinStatus.Checked));
+						filter = filter.And(c => (c.Status != StocktakeBin.StocktakeBinStatus.Checked));
 
                     ListItems.Filter(filter.Compile());
                 }

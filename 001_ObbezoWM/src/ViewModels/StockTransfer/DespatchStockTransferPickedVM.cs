@@ -346,7 +346,7 @@ namespace Obbezo.WM.ViewModels.StockTransfer
                         // This runs for every list line, not only those sent to print, and rounds
                         // up, e.g. 5.5 selected records 6 printed. CanPrintLabels then stays false
                         // until more is selected.
-                        item.PrintedLabelQuantity = (decimal)(int)System.Math.Ceiling(item.QuantitySelected);
+                        item.PrintedLabelQuantity = (int)System.Math.Ceiling(item.QuantitySelected);
                     }
 
                 }));

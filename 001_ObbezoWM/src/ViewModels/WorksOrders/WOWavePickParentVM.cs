@@ -168,7 +168,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 // with ForeignIDs 10 and 11 stay separate; two non-order lines with 3 and 5
                 // requested become one line requesting 8.
                 List<PickListItem> GroupedListToBind = ListToBind.GroupBy(c =>
-                new { c.PackageID, c.BinItemID, c.PickType, c.LineType, c.Description, c.PickNotes, c.IsPicked, c.IsPacked, c.SellingUnitName, c.BaseUnitMultiple, c.StockUnitMultiple, LookForThis = c.LineType == PickListItem.LineTypeEnum.OrderLine ? c.ForeignID : 0L, Date = DateFilter == null ? (DateTime?)null : c.PromisedDate }).Select(c =>
+                new { c.PackageID, c.BinItemID, c.PickType, c.LineType, c.Description, c.PickNotes, c.IsPicked, c.IsPacked, c.SellingUnitName, c.BaseUnitMultiple, c.StockUnitMultiple, LookForThis = c.LineType == PickListItem.LineTypeEnum.OrderLine ? c.ForeignID : 0L, Date = DateFilter == null ? null : c.PromisedDate }).Select(c =>
                 {
                     // A single line is passed through unchanged, keeping its own traceable items
                     // and PromisedDate.
@@ -202,7 +202,7 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                         StockUnitQuantityRequested = c.Sum(d => d.StockUnitQuantityRequested),
                         QuantitySelected = c.Sum(d => d.QuantitySelected),
                         LineType = x.LineType,
-                        PromisedDate = DateFilter == null ? (DateTime?)null : c.Key.Date,
+                        PromisedDate = DateFilter == null ? null : c.Key.Date,
                     };
                     // The merged line starts with no traceable items, whatever the child lines
                     // held.
@@ -259,12 +259,12 @@ namespace Obbezo.WM.ViewModels.WorksOrders
                 {
                     case Context.ToPickTab:
                         {
-                            await ToPickVM.HandleScan(Barcode as Barcode);
+                            await ToPickVM.HandleScan(Barcode);
                             break;
                         }
                     case Context.PickedTab:
                         {
-                            await PickedVM.HandleScan(Barcode as Barcode);
+                            await PickedVM.HandleScan(Barcode);
                             break;
                         }
                     default:

@@ -30,7 +30,7 @@ namespace Obbezo.WM.Views.Stock
                 ViewModel = AppContainer.Container.Resolve<SerialRequiredListVM.Factory>()(args);
 
                 // Set the datatemplate depending on whether only unallocated serials are listed or not
-                serialListView.ItemTemplate = ViewModel.UnallocatedSerialsOnly ? (DataTemplate)availableSerialDataTemplateSelector : (DataTemplate)serialDataTemplateSelector;
+                serialListView.ItemTemplate = ViewModel.UnallocatedSerialsOnly ? availableSerialDataTemplateSelector : serialDataTemplateSelector;
 
                 // Bound before loading so the list, search and status bindings see the data
                 // LoadData fills in.

@@ -12,7 +12,7 @@ namespace Obbezo.WM.Views.StockTransfer
             {
                 // The cast to BinItemSelection throws if a non-null item is not one.
                 if (item != null)
-                    return (((BinItemSelection)item).QuantityRequested, true);
+                    return (item.QuantityRequested, true);
 
                 // Null item gives (0, false), so callers can tell a missing item apart from one
                 // that requested zero.
