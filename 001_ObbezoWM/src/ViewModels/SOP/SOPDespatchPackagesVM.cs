@@ -38,10 +38,6 @@ namespace Obbezo.WM.ViewModels.SOP
     /// </summary>
     List<ShippingContainer> ShippingContainers;
     /// <summary>
-    /// Type and barcode of each container already in ShippingContainers.
-    /// </summary>
-    HashSet<string> ScannedContainerKeys = new HashSet<string>();
-    /// <summary>
     /// Reads ListItems, not ShippingContainers, so it only changes after a reload.
     /// </summary>
     public bool IsListEmpty { get { return ListItems.Count == 0; } }
@@ -214,7 +210,7 @@ namespace Obbezo.WM.ViewModels.SOP
                   return;
                 }
                 // A container already in the list is not added again.
-                if (!ScannedContainerKeys.Add($"{barcode.Type}:{barcode.DisplayName}"))
+                if (ShippingContainers.Any(s => s.ShippingContainerID == pack.ShippingContainerID))
                 {
                   RequestAlert("Status", $"The {barcode.Type} is already in the list.", "OK", WMSoundPlayer.Sounds.Attention);
                   return;
