@@ -12,7 +12,7 @@ namespace Xamarin.Essentials
     {
         static readonly object gate = new object();
 
-        static string FilePath => Environment.GetEnvironmentVariable("OBBEZO_WM_PREFERENCES")
+        internal static string FilePath => Environment.GetEnvironmentVariable("OBBEZO_WM_PREFERENCES")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obbezo.WM", "preferences.json");
 
         public static string Get(string key, string defaultValue) => Read(key) ?? defaultValue;

@@ -74,6 +74,8 @@ public abstract class JobTest : IDisposable
     const string End = "<<end of screen>>";
     protected readonly Server Server;
     readonly string data = Directory.CreateTempSubdirectory("device").FullName;
+    /// <summary>The device's data folder (its preferences and SQLite file).</summary>
+    protected string DeviceData => data;
     readonly Process device;
     protected string Screen;
 

@@ -10,6 +10,10 @@ public class LoginJobTests : JobTest
     {
         Assert.Contains("== Demo Ltd - Main Warehouse ==", LogIn());
         Assert.Contains("Operations", Screen);
+        // the password, and the token made from it, are not kept in the preferences
+        var preferences = File.ReadAllText(Path.Combine(DeviceData, "Obbezo.WM", "preferences.json"));
+        Assert.DoesNotContain("LastUserPassword", preferences);
+        Assert.DoesNotContain(Convert.ToBase64String("demo:demo"u8), preferences);
         Run("tap Log Out", "answer Yes");
 
         // picker has two warehouses and no default, and fewer permissions.

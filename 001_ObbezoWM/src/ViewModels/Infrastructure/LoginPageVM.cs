@@ -482,10 +482,10 @@ namespace Obbezo.WM.ViewModels.Infrastructure
 				UserLogin.IsLoginSuccess = true;
 
 
-				// Store details of the user that logged on
+				// Store details of the user that logged on; the password, and the token made from it, in secure storage
 				Preferences.Set("LastUsername", UserLogin.Username);
-				Preferences.Set("LastUserPassword", UserLogin.UserPassword);
-				Preferences.Set("LastAuthToken", UserLogin.AuthToken);
+				await SecureStorage.SetAsync("LastUserPassword", UserLogin.UserPassword ?? "");
+				await SecureStorage.SetAsync("LastAuthToken", UserLogin.AuthToken);
 
 
 				// Update the user ID for App Center tracking
