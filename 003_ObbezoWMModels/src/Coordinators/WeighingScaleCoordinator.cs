@@ -59,25 +59,24 @@ namespace Obbezo.WM.Models.Coordinators
             // found.
             if (WeighingMatchPhrases.Any(a => (StringBuilder.ToString().Replace("\r\n", "").ToLower()).Contains(a)))
             {
-                //find the line with gross/net in it
-                var Segment = StringBuilder.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.None).Where(w => WeighingMatchPhrases.Any(a => w.ToLower().Contains(a))).FirstOrDefault();
+                //find the newest complete line with gross/net in it (the text after the last CRLF is still arriving)
+                var Segment = StringBuilder.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.None).SkipLast(1).Where(w => WeighingMatchPhrases.Any(a => w.ToLower().Contains(a))).LastOrDefault();
 
-                // This runs only when no single line holds a keyword. The mask's * becomes .*, so
+                // This runs only when no complete line holds a keyword. The mask's * becomes .*, so
                 // "Gross Wt * kg" matches from gross wt to kg in the flattened buffer.
                 if (!string.IsNullOrEmpty(Mask)&&string.IsNullOrEmpty(Segment))
                 {
                     var source = StringBuilder.ToString().Replace("\r\n", "").ToLower();
-                    // Mask is overwritten on the first use. A later call replaces * again, so .*
-                    // becomes ..* in the stored mask.
-                    Mask = Mask.Replace("*", ".*").ToLower();
-                    Segment = Regex.Match(Regex.Match(source, Mask).Value, @"[0-9]+(\.[0-9][0-9][0-9]?)?").Value;
+                    // The pattern is built from the stored mask on each call; the mask itself is left as set.
+                    var pattern = Mask.Replace("*", ".*").ToLower();
+                    Segment = Regex.Match(Regex.Match(source, pattern).Value, @"-?[0-9]+(\.[0-9][0-9][0-9]?)?").Value;
                 }
 
                 //find the weight, regardless of order
                 decimal parsedWeight;
-                // This takes the first number with up to three decimals in the segment. For "Net
-                // 12.345 kg" that gives 12.345.
-                if (!string.IsNullOrEmpty(Segment) && decimal.TryParse(Regex.Match(Segment, @"[0-9]+(\.[0-9][0-9][0-9]?)?").Value, out parsedWeight))
+                // This takes the first number, with its sign and up to three decimals, in the segment.
+                // For "Net 12.345 kg" that gives 12.345, and for "Net -1.5 kg" -1.5.
+                if (!string.IsNullOrEmpty(Segment) && decimal.TryParse(Regex.Match(Segment, @"-?[0-9]+(\.[0-9][0-9][0-9]?)?").Value, out parsedWeight))
                 {
                     if (parsedWeight > decimal.Zero)
                     {

@@ -67,6 +67,9 @@ public class SettingsJobTests : JobTest
         LogIn();
         Run("tap Settings", "tap Weighing Scales Settings", "pick 1 9600", "pick 2 Manual", "type 3 100", "type 4 Net * kg", "tap Save");
         Assert.Contains("12.50", Run("scale Gross Wt 12.50 kg"));
+        // a new reading is shown, not the older one still held; a negative one is not taken as a weight
+        Assert.Contains("7.25", Run("scale Gross Wt 7.25 kg"));
+        Assert.DoesNotContain("2.00", Run("scale Gross Wt -2.00 kg"));
         Run("tap Show Raw Data:", "wait 2", "scale Gross Wt 3.20 kg");
         Assert.Contains("Gross Wt 3.20 kg", Screen);
         Run("tap Close", "tap Weighing Scales Settings");
