@@ -18,6 +18,7 @@ namespace Obbezo.WM.Handlers
     {
         Android.App.DatePickerDialog _datePickerDialog;
         EditText _txtEditText;
+        NumberPicker _dayPicker;
         private class ClickListener : Java.Lang.Object, View.IOnClickListener
         {
             private readonly ObbezoDatePickerHandler _handler;
@@ -122,7 +123,7 @@ namespace Obbezo.WM.Handlers
 
                 // Each wheel changes one part of the dialog's hidden DatePicker. The dialog's
                 // positive button then reports that date to OnDateSelected.
-                NumberPicker dayPicker = new NumberPicker(Context)
+                NumberPicker dayPicker = _dayPicker = new NumberPicker(Context)
                 {
                     MinValue = 1,
                     MaxValue = 31,
@@ -210,9 +211,9 @@ namespace Obbezo.WM.Handlers
         {
             try
             {
-                // Picking a year can form an invalid date, such as 29 February in 2023. DateTime
-                // then throws, the error is ignored, and the dialog keeps its previous date.
-                _datePickerDialog.DatePicker.DateTime = new DateTime((sender as NumberPicker).Value, _datePickerDialog.DatePicker.DateTime.Month, _datePickerDialog.DatePicker.DateTime.Day);
+                // The day wheel's day is kept within the month, so 29 February moved to 2023 is
+                // 28 February.
+                _datePickerDialog.DatePicker.DateTime = new DateTime((sender as NumberPicker).Value, _datePickerDialog.DatePicker.DateTime.Month, Math.Min(_dayPicker.Value, DateTime.DaysInMonth((sender as NumberPicker).Value, _datePickerDialog.DatePicker.DateTime.Month)));
             }
             catch
             {
@@ -223,8 +224,9 @@ namespace Obbezo.WM.Handlers
         {
             try
             {
-                // The day is kept within the new month, so 31 becomes the month's last day.
-                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value, Math.Min(_datePickerDialog.DatePicker.DateTime.Day, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value)));
+                // The day wheel's day is kept within the new month, so 31 becomes the month's last
+                // day, and 31 again when the month moves on to one of 31 days.
+                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value, Math.Min(_dayPicker.Value, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, (sender as NumberPicker).Value)));
             }
             catch
             {
@@ -235,9 +237,8 @@ namespace Obbezo.WM.Handlers
         {
             try
             {
-                // A day the current month lacks, such as 31 in April, throws, and the previous
-                // date is kept.
-                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, _datePickerDialog.DatePicker.DateTime.Month, (sender as NumberPicker).Value);
+                // A day the current month lacks, such as 31 in April, gives the month's last day.
+                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, _datePickerDialog.DatePicker.DateTime.Month, Math.Min((sender as NumberPicker).Value, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, _datePickerDialog.DatePicker.DateTime.Month)));
             }
             catch
             {
@@ -246,9 +247,10 @@ namespace Obbezo.WM.Handlers
 
         private void TxtEditText_AfterTextChanged(object sender, Android.Text.AfterTextChangedEventArgs e)
         {
-            // TryParse uses the device's current culture, so how "dd/MM/yy" text is read depends
-            // on that culture. Text that does not parse leaves the dialog's date unchanged.
-            if (DateTime.TryParse((sender as EditText).Text, out var newDate))
+            // The text is read as the mask's dd/MM/yy whatever the culture's order; two-digit
+            // years fall in the current culture's window. Text that does not parse leaves the
+            // dialog's date unchanged.
+            if (DateTime.TryParseExact((sender as EditText).Text, @"dd\/MM\/yy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out var newDate))
             {
                 _datePickerDialog.DatePicker.UpdateDate(newDate.Year, newDate.Month, newDate.Day);
                 _datePickerDialog.DatePicker.DateTime = newDate;
@@ -257,8 +259,10 @@ namespace Obbezo.WM.Handlers
 
         private void TxtEditText_KeyPress(object sender, View.KeyEventArgs e)
         {
-            // Keys are handled on key-up only, so each press is acted on once.
-            if (e.Event.Action == KeyEventActions.Up)
+            // Keys are handled on key-up only, so each press is acted on once. A key with no
+            // label, such as Back, Shift or Tab, is left to its normal action.
+            e.Handled = e.KeyCode == Keycode.Enter || e.KeyCode == Keycode.Del || e.Event.DisplayLabel != '\0';
+            if (e.Handled && e.Event.Action == KeyEventActions.Up)
             {
                 if (e.KeyCode == Keycode.Enter)
                 {

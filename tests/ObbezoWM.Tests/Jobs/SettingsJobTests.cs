@@ -57,8 +57,14 @@ public class SettingsJobTests : JobTest
         // the month slider keeps the day within the month: 31 January moved to April is 30 April
         Run("tap 2", "answer 31 January 2024", "tap 2", "answer 31 April 2024");
         Assert.Contains("date (Calendar style): 2024-04-30", Screen);
+        // the day slider's 31, then May, is 31 May
+        Run("tap 2", "answer 31 May 2024");
+        Assert.Contains("date (Calendar style): 2024-05-31", Screen);
         Run("tap Save", "tap Display Settings");
         Assert.Contains("picker (Calendar style): Sliders", Screen);
+        // typed text is read day first, as the dd/MM/yy mask shows it
+        Run("pick 1 Keyboard", "tap 2", "answer 15/03/24");
+        Assert.Contains("date (Calendar style): 2024-03-15", Screen);
     }
 
     [Fact]

@@ -32,6 +32,7 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
         }
 
         DatePickerDialog _datePickerDialog;
+        NumberPicker dayPicker;
 
         /// <summary>
         /// Keeps the dialog in a field because the slider, text and key handlers all write back
@@ -56,7 +57,7 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
             // place.
             if (calendarPickerStyle == "Sliders")
             {
-                NumberPicker dayPicker = new NumberPicker(Context);
+                dayPicker = new NumberPicker(Context);
                 dayPicker.MinValue = 1;
                 dayPicker.MaxValue = 31;
                 dayPicker.Value = day;
@@ -119,14 +120,14 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
         }
 
         /// <summary>
-        /// Rebuilding the date can throw for days that do not exist in the target month, e.g. the
-        /// 31st in April; the change is then dropped and the dialog keeps its previous date.
+        /// The date takes the day slider's day, kept within the month: 31 in April is 30 April, and 31
+        /// with the month then moved to May is 31 May.
         /// </summary>
         void YearPicker_ValueChanged(object sender, NumberPicker.ValueChangeEventArgs e)
         {
             try
             {
-                _datePickerDialog.DatePicker.DateTime = new DateTime(((NumberPicker)sender).Value, _datePickerDialog.DatePicker.DateTime.Month, _datePickerDialog.DatePicker.DateTime.Day);
+                _datePickerDialog.DatePicker.DateTime = new DateTime(((NumberPicker)sender).Value, _datePickerDialog.DatePicker.DateTime.Month, System.Math.Min(dayPicker.Value, DateTime.DaysInMonth(((NumberPicker)sender).Value, _datePickerDialog.DatePicker.DateTime.Month)));
             }
             catch (System.Exception ex)
             {
@@ -137,7 +138,7 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
         {
             try
             {
-                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value, System.Math.Min(_datePickerDialog.DatePicker.DateTime.Day, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value)));
+                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value, System.Math.Min(dayPicker.Value, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, ((NumberPicker)sender).Value)));
             }
             catch (System.Exception ex)
             {
@@ -148,7 +149,7 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
         {
             try
             {
-                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, _datePickerDialog.DatePicker.DateTime.Month, ((NumberPicker)sender).Value);
+                _datePickerDialog.DatePicker.DateTime = new DateTime(_datePickerDialog.DatePicker.DateTime.Year, _datePickerDialog.DatePicker.DateTime.Month, System.Math.Min(((NumberPicker)sender).Value, DateTime.DaysInMonth(_datePickerDialog.DatePicker.DateTime.Year, _datePickerDialog.DatePicker.DateTime.Month)));
             }
             catch (System.Exception ex)
             {
@@ -156,12 +157,12 @@ namespace Obbezo.WM.Droid.Renderers.Sample.Droid
         }
 
         /// <summary>
-        /// Only text that parses under the current culture updates the dialog; partial input such
-        /// as "01/0" is ignored until it parses.
+        /// Only text that parses as the mask's dd/MM/yy (two-digit years in the current culture's
+        /// window) updates the dialog; partial input such as "01/0" is ignored until it parses.
         /// </summary>
         void TxtEditText_AfterTextChanged(object sender, AfterTextChangedEventArgs e)
         {
-            if (DateTime.TryParse(((EditText) sender).Text, out DateTime dt))
+            if (DateTime.TryParseExact(((EditText) sender).Text, @"dd\/MM\/yy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out DateTime dt))
             {
                 // UpdateDate takes a 0-based month, so dt.Month here is one month later than the
                 // parsed date; the next line then assigns the parsed date itself.
