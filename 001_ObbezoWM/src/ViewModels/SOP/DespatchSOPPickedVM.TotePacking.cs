@@ -49,14 +49,15 @@ namespace Obbezo.WM.ViewModels.SOP
             var lastPick = ListItems.LastOrDefault();
 
             // When no box is set, or the box list is empty, the first box is used. CurrentBox can
-            // stay null when there are no boxes, and the box test below then dereferences it.
+            // stay null when there are no boxes; the box test below is then skipped, and the scan
+            // is asked for a valid box.
             if(this.CurrentBox == null || this.AllBoxes.Count == 0)
             {
                 CurrentBox= AllBoxes.FirstOrDefault();
             }
 
             // Product-type scans have to go into the same container as the newest pick line.
-            if (lastPick != null && (barcode.Type == Barcode.BarcodeType.FreeText || barcode.Type == Barcode.BarcodeType.PickItem || barcode.Type == Barcode.BarcodeType.StockItem) && this.CurrentBox.ShippingContainerID != lastPick.ShippingContainerID)
+            if (lastPick != null && (barcode.Type == Barcode.BarcodeType.FreeText || barcode.Type == Barcode.BarcodeType.PickItem || barcode.Type == Barcode.BarcodeType.StockItem) && this.CurrentBox != null && this.CurrentBox.ShippingContainerID != lastPick.ShippingContainerID)
             {
                 UserDialogs.Instance.Alert("Wrong Box for the Packed Item BarCode!", "Oops.....!!!", "Ok");
                 return;
@@ -76,7 +77,8 @@ namespace Obbezo.WM.ViewModels.SOP
                     if (this.CurrentBox != null)
                         this.CurrentBox.Number = barcode.DisplayName;
                 }
-                else if(this.CurrentBox == null && AllBoxes.Count == 0)
+
+                if(this.CurrentBox == null && AllBoxes.Count == 0)
                 {
                     UserDialogs.Instance.Alert("Scan a valid box barcode", "Wrong Barcode!", "Ok");
                     return;
@@ -716,7 +718,7 @@ namespace Obbezo.WM.ViewModels.SOP
                 var tcs = new TaskCompletionSource<bool>();
                 
                 // The callback decides the wait below. A null list means cancel and sets false,
-                // but UpdateLists still runs after the await either way.
+                // and UpdateLists then does not run.
                 async Task onListUpdated(List<ToteToSalesOrder> toteToSalesOrders)
                 {
                     if (toteToSalesOrders != null)
@@ -773,10 +775,9 @@ namespace Obbezo.WM.ViewModels.SOP
                 try
                 {
                     // Nothing after this line runs until the popup callback completes tcs. If the
-                    // callback never fires, UpdateLists never runs.
-                    await tcs.Task; // Wait until task is completed
-
-                    await this.DespatchSOPVM.UpdateLists(result);
+                    // callback never fires, or the popup is cancelled, UpdateLists never runs.
+                    if (await tcs.Task) // Wait until task is completed
+                        await this.DespatchSOPVM.UpdateLists(result);
                 }
                 catch (Exception exception)
                 {
