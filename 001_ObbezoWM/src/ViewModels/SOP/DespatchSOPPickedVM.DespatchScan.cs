@@ -211,8 +211,8 @@ namespace Obbezo.WM.ViewModels.SOP
                         case BarcodeType.StockItem:
                         case BarcodeType.Complex:
                         case BarcodeType.ManufacturesItem:
-                            // Outside packing, item barcodes are matched against the serial number
-                            // first and then the batch number.
+                            // Outside packing, item barcodes are matched to a line by their stock
+                            // item.
                             selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
                             if (selectedItem == null)
                                 selectedItem = ListItems.FirstOrDefault(c => c.StockItem.StockItemID == barcode.ForeignID);
