@@ -640,12 +640,12 @@ namespace Obbezo.WM.ViewModels.Stock
                     // starting values for the next fail.
                     await PushAsync(new SelectSingleBin(async (resultBinAndShippingContainerDestination) =>
                     {
-                        DefaultWarehouseID = resultBinAndShippingContainerDestination.WarehouseID;
-                        DefaultWarehouseName = resultBinAndShippingContainerDestination.WarehouseName;
-                        DefaultBinName = resultBinAndShippingContainerDestination.BinName;
-
                         if (resultBinAndShippingContainerDestination != null)
                         {
+                            DefaultWarehouseID = resultBinAndShippingContainerDestination.WarehouseID;
+                            DefaultWarehouseName = resultBinAndShippingContainerDestination.WarehouseName;
+                            DefaultBinName = resultBinAndShippingContainerDestination.BinName;
+
                             ActionConfirmFail_Post(BinItemSelection, AnalysisCodeMapping, resultBinAndShippingContainerDestination.BinItemID);
                         }
                         else
