@@ -268,21 +268,17 @@ namespace Obbezo.WM.Models.Coordinators
             {
                 var StockItem = oBinItemSelections.First();
 
-                // Convert.ChangeType needs the value to already be a T or to implement
-                // IConvertible, so a T other than BinItemSelection itself fails here.
-                var SingleBinSelectedItem = (T)Convert.ChangeType(
-                                                new BinItemSelection(StockItem.StockItem, StockItem.BinItem)
-                                                {
-                                                    StockUnitQuantityRequested = oBinItemSelections.Sum(c => c.StockUnitQuantityRequested),
-                                                    AllocationID = StockItem.AllocationID,
-                                                    ObbezoWABTransferItemID = StockItem.ObbezoWABTransferItemID,
-                                                    PackageID = StockItem.PackageID,
-                                                    BoxItemID = StockItem.BoxItemID,
-                                                    PackageNumber = StockItem.PackageNumber,
-                                                    ShippingContainerType = StockItem.ShippingContainerType,
-                                                    ObbezoWABCachedPickListItemID = StockItem.ObbezoWABCachedPickListItemID,
-                                                    WorksOrderLineID = StockItem.WorksOrderLineID
-                                                }, typeof(T));
+                // The combined item is made as a T through T's (stock item, bin item) constructor.
+                var SingleBinSelectedItem = (T)Activator.CreateInstance(typeof(T), StockItem.StockItem, StockItem.BinItem);
+                SingleBinSelectedItem.StockUnitQuantityRequested = oBinItemSelections.Sum(c => c.StockUnitQuantityRequested);
+                SingleBinSelectedItem.AllocationID = StockItem.AllocationID;
+                SingleBinSelectedItem.ObbezoWABTransferItemID = StockItem.ObbezoWABTransferItemID;
+                SingleBinSelectedItem.PackageID = StockItem.PackageID;
+                SingleBinSelectedItem.BoxItemID = StockItem.BoxItemID;
+                SingleBinSelectedItem.PackageNumber = StockItem.PackageNumber;
+                SingleBinSelectedItem.ShippingContainerType = StockItem.ShippingContainerType;
+                SingleBinSelectedItem.ObbezoWABCachedPickListItemID = StockItem.ObbezoWABCachedPickListItemID;
+                SingleBinSelectedItem.WorksOrderLineID = StockItem.WorksOrderLineID;
                 // Unlike the overload that takes a reason, children are always attached.
                 SingleBinSelectedItem.ChildBinItemSelections = oBinItemSelections.ToList();
                 if (oBinItemSelections.FirstOrDefault().GetType().FullName == "Obbezo.WM.Models.Stock.PickListItem")
@@ -310,22 +306,19 @@ namespace Obbezo.WM.Models.Coordinators
             {
                 var StockItem = oBinItemSelections.First();
 
-                // WarehouseID is passed to the constructor and also set explicitly in the
-                // initializer.
-                var SingleBinSelectedItem = (T)Convert.ChangeType(
-                                                new BinItemSelection(StockItem.StockItem, StockItem.BinItem, warehouseID)
-                                                {
-                                                    StockUnitQuantityRequested = oBinItemSelections.Sum(c => c.StockUnitQuantityRequested),
-                                                    AllocationID = StockItem.AllocationID,
-                                                    ObbezoWABTransferItemID = StockItem.ObbezoWABTransferItemID,
-                                                    PackageID = StockItem.PackageID,
-                                                    BoxItemID = StockItem.BoxItemID,
-                                                    PackageNumber = StockItem.PackageNumber,
-                                                    ShippingContainerType = StockItem.ShippingContainerType,
-                                                    ObbezoWABCachedPickListItemID = StockItem.ObbezoWABCachedPickListItemID,
-                                                    WorksOrderLineID = StockItem.WorksOrderLineID,
-                                                    WarehouseID = warehouseID
-                                                }, typeof(T));
+                // The combined item is made as a T through T's (stock item, bin item) constructor,
+                // then given the warehouse.
+                var SingleBinSelectedItem = (T)Activator.CreateInstance(typeof(T), StockItem.StockItem, StockItem.BinItem);
+                SingleBinSelectedItem.StockUnitQuantityRequested = oBinItemSelections.Sum(c => c.StockUnitQuantityRequested);
+                SingleBinSelectedItem.AllocationID = StockItem.AllocationID;
+                SingleBinSelectedItem.ObbezoWABTransferItemID = StockItem.ObbezoWABTransferItemID;
+                SingleBinSelectedItem.PackageID = StockItem.PackageID;
+                SingleBinSelectedItem.BoxItemID = StockItem.BoxItemID;
+                SingleBinSelectedItem.PackageNumber = StockItem.PackageNumber;
+                SingleBinSelectedItem.ShippingContainerType = StockItem.ShippingContainerType;
+                SingleBinSelectedItem.ObbezoWABCachedPickListItemID = StockItem.ObbezoWABCachedPickListItemID;
+                SingleBinSelectedItem.WorksOrderLineID = StockItem.WorksOrderLineID;
+                SingleBinSelectedItem.WarehouseID = warehouseID;
                 SingleBinSelectedItem.ChildBinItemSelections = oBinItemSelections.ToList();
                 if (oBinItemSelections.FirstOrDefault().GetType().FullName == "Obbezo.WM.Models.Stock.PickListItem")
                 {
