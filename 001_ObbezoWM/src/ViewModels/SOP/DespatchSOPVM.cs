@@ -626,6 +626,8 @@ namespace Obbezo.WM.ViewModels.SOP
                                 try
                                 {
                                     SOPOrderReturn = oSOPOrderReturn;
+                                    // The boxes shown belong to the order, so the new order's are loaded afresh.
+                                    Boxes.Clear();
                                     await LoadData();
                                 }
                                 catch (Exception exc)
@@ -728,9 +730,9 @@ namespace Obbezo.WM.ViewModels.SOP
                                             // The user's current zones are fetched here for
                                             // PickerSelectedZones and fetched again below for the
                                             // ID list, which makes two service calls on each load.
-                                            PickerSelectedZones = DataService.GetUsersCurrentZones().Result;
+                                            PickerSelectedZones = await DataService.GetUsersCurrentZones();
 
-                                            var thisSelectedZoneIDs = DataService.GetUsersCurrentZones().Result.Select(s => s.ObbezoWABZoneID).ToList();
+                                            var thisSelectedZoneIDs = (await DataService.GetUsersCurrentZones()).Select(s => s.ObbezoWABZoneID).ToList();
 
                                             // Picked and packed lines, and lines with no zone (0),
                                             // are captured before the zone filter so they survive
@@ -956,9 +958,9 @@ namespace Obbezo.WM.ViewModels.SOP
                     }
                 }
 
-                // Boxes is never cleared. Packages are appended only when no box with the same
-                // number is already present, so repeated loads do not duplicate boxes. Wave packs
-                // skip this.
+                // Boxes is cleared only when the van poll moves to a new order. Packages are appended
+                // only when no box with the same number is already present, so repeated loads do not
+                // duplicate boxes. Wave packs skip this.
                 if (!IsWavePack)
                 {
                     // A package whose lines differ in container type or label printed state forms
