@@ -72,6 +72,24 @@ public class SalesJobTests : JobTest
     }
 
     [Fact]
+    public void TheWaveTabLinksAPackageToEachOrderInTurn()
+    {
+        LogIn();
+        // a barcode the server doesn't hold is refused, and the order stays unlinked
+        Run("tap Wave Pack", "tap WV-0001", "tap 3", "scan NOPE-9");
+        Assert.Contains("alert: Error", Screen);
+        Run("answer");
+        Assert.DoesNotContain("NOPE-9", Screen);
+        Assert.Contains("Scan Tote to link to sales order SO-1005", Screen);
+        // a new bag is linked as a bag
+        Run("tap StopTapButton", "tap 2", "answer Bag", "tap StopTapButton", "type 1 BAG-77", "tap Submit");
+        Assert.DoesNotContain("alert: Error", Screen);
+        Run("back");
+        Assert.Contains("SO-1005 | Corner Shop | BAG-77", Screen);
+        Assert.Contains("Scan Bag to link to sales order SO-1006", Screen);
+    }
+
+    [Fact]
     public void PickAWaveThenPackAndDespatchIt()
     {
         LogIn();

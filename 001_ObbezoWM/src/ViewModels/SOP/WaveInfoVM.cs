@@ -233,12 +233,11 @@ namespace Obbezo.WM.ViewModels.SOP
                 SOPOrderReturn sopOrder = SOPOrderReturns.Where(w => string.IsNullOrWhiteSpace(w.BoxNumbersFormatted)).OrderBy(o => o.DocumentNo).FirstOrDefault();
                 if (sopOrder != null)
                 {
-                    // BoxNumbers is replaced with a new collection holding only this barcode, and
-                    // this happens before the service call, so the order counts as linked locally
-                    // even if the call throws.
+                    // BoxNumbers is replaced with a new collection holding only this barcode once the
+                    // server has linked it, so a failed call leaves the order unlinked.
+                    ShippingContainer shippingContainer = await DataService.LinkPackageToSalesOrder(Reference, BarcodeValue, SelectedShippingContainerType, sopOrder.SOPOrderReturnID);
                     sopOrder.BoxNumbers = new ObservableCollection<string>();
                     sopOrder.BoxNumbers.Add(BarcodeValue);
-                    ShippingContainer shippingContainer = await DataService.LinkPackageToSalesOrder(Reference, BarcodeValue, SelectedShippingContainerType, sopOrder.SOPOrderReturnID);
                     shippingContainer.ShippingContainerType = SelectedShippingContainerType;// needed to enable user to move to next page if just putting 1 tote to 1 SO and then moving on
                     MessagingService.Current.SendMessage("DisplayToast", new ToastRequest(ToastRequest.ToastType.Success, "Success", $"{SelectedShippingContainerTypeName} {shippingContainer.Number} selected", 3));
                     // Recomputed after linking so the prompt moves on to the next unlinked order,
@@ -306,8 +305,10 @@ namespace Obbezo.WM.ViewModels.SOP
                 // must be set before this command runs.
                 var boxPage = new BoxSelection(BoxForeignType.SalesOrder, despatchSOPVM.SOPOrderReturn.SOPOrderReturnID, despatchSOPVM.SOPOrderReturn.DocumentNo, true, despatchSOPVM.Boxes, async (item) =>
                 {
-                    // A box whose Number is already in despatchSOPVM.Boxes is neither added nor
-                    // linked again, but the container type below is still applied.
+                    // The chosen box's container type is selected first, so the link below uses it. A
+                    // box whose Number is already in despatchSOPVM.Boxes is neither added nor linked
+                    // again.
+                    SelectedShippingContainerType = item.ShippingContainerType;
                     if (!despatchSOPVM.Boxes.Any(a => a.Number == item.Number))
                     {
                         despatchSOPVM.Boxes.Add(item);
@@ -315,7 +316,6 @@ namespace Obbezo.WM.ViewModels.SOP
                     }
 
                     // local selection
-                    SelectedShippingContainerType = item.ShippingContainerType;
                     OnPropertyChanged("CurrentBoxVisibleAtPicking");
                     OnPropertyChanged(nameof(SelectedShippingContainerTypeName));
                 }, count);
