@@ -1101,12 +1101,15 @@ namespace Obbezo.WM.ViewModels.Stock
                             OnCompleted = new Action<string>(async result =>
                             {
                                 // Any answer except Cancel is sent as the problem reason and marks
-                                // the bin locally.
+                                // the bin locally, when the line has one.
                                 if (result != PRINT_CANCEL)
                                 {
                                     await DataService.ReportBinProblem(PickListItem.BinItemID, true, result);
-                                    PickListItem.BinItem.Problem = true;
-                                    PickListItem.BinItem.ProblemReason = result;
+                                    if (PickListItem.BinItem != null)
+                                    {
+                                        PickListItem.BinItem.Problem = true;
+                                        PickListItem.BinItem.ProblemReason = result;
+                                    }
                                     OnPropertyChanged(nameof(IsProblemBin));
                                 }
                             })
