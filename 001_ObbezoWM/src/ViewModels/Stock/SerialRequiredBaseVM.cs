@@ -1084,9 +1084,8 @@ namespace Obbezo.WM.ViewModels.Stock
 
                 if (!match.Validated && ValidateItemFunction != null)
                 {
-                    // The continuation does not state a scheduler, so it may run away from the UI
-                    // thread. It changes QuantitySelected, Validated and, through RemoveCommand,
-                    // ListItems from that context.
+                    // The continuation runs on the caller's (UI) thread, as it changes
+                    // QuantitySelected, Validated and, through RemoveCommand, ListItems.
                     task = ValidateItemFunction(match).ContinueWith(c =>
                     {
                         if (!c.Result)
@@ -1107,7 +1106,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         }
 
                         return match;
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
                 {
