@@ -12,8 +12,10 @@ namespace Xamarin.Essentials
     {
         static readonly object gate = new object();
 
-        internal static string FilePath => Environment.GetEnvironmentVariable("OBBEZO_WM_PREFERENCES")
+        static string FilePath => Environment.GetEnvironmentVariable("OBBEZO_WM_PREFERENCES")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obbezo.WM", "preferences.json");
+
+        internal static string SecureStoragePath => Path.Combine(Path.GetDirectoryName(Path.GetFullPath(FilePath)), "secure-storage.json");
 
         public static string Get(string key, string defaultValue) => Read(key) ?? defaultValue;
         public static bool Get(string key, bool defaultValue) => Read(key) is string s ? bool.Parse(s) : defaultValue;
@@ -34,11 +36,13 @@ namespace Xamarin.Essentials
         }
 
         // As on the device, setting null removes the key.
-        static void Write(string key, string value)
+        static void Write(string key, string value) => Write(FilePath, key, value);
+
+        /// <summary>Sets a key in the JSON file at path; SecureStorage's file sits beside the preferences file.</summary>
+        internal static void Write(string path, string key, string value)
         {
             lock (gate)
             {
-                var path = FilePath;
                 var values = Load(path);
                 if (value == null) values.Remove(key); else values[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
