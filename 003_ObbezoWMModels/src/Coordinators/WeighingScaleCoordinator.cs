@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Obbezo.WM.Models.Classes.Messaging;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -75,8 +76,9 @@ namespace Obbezo.WM.Models.Coordinators
                 //find the weight, regardless of order
                 decimal parsedWeight;
                 // This takes the first number, with its sign and up to three decimals, in the segment.
-                // For "Net 12.345 kg" that gives 12.345, and for "Net -1.5 kg" -1.5.
-                if (!string.IsNullOrEmpty(Segment) && decimal.TryParse(Regex.Match(Segment, @"-?[0-9]+(\.[0-9][0-9][0-9]?)?").Value, out parsedWeight))
+                // For "Net 12.345 kg" that gives 12.345, and for "Net -1.5 kg" -1.5, whatever the
+                // app's culture: the scale's decimal point is a dot.
+                if (!string.IsNullOrEmpty(Segment) && decimal.TryParse(Regex.Match(Segment, @"-?[0-9]+(\.[0-9][0-9][0-9]?)?").Value, NumberStyles.Number, CultureInfo.InvariantCulture, out parsedWeight))
                 {
                     if (parsedWeight > decimal.Zero)
                     {

@@ -80,12 +80,15 @@ public abstract class JobTest : IDisposable
     protected string Screen;
 
     /// <param name="deviceOptions">more DeviceHost options, e.g. "--timeout 3"</param>
-    protected JobTest(string serverOptions = "", Action<string> seed = null, string deviceOptions = "")
+    /// <param name="culture">the device's locale (LC_ALL), e.g. "de_DE.UTF-8"; else the machine's</param>
+    protected JobTest(string serverOptions = "", Action<string> seed = null, string deviceOptions = "", string culture = null)
     {
         Server = new Server(serverOptions, seed);
         var dll = Path.Combine(Server.Root, "stubs/DeviceHost/bin/Debug/net10.0/DeviceHost.dll");
-        device = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{data}\" --end \"{End}\" {deviceOptions}")
-        { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false });
+        var start = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{data}\" --end \"{End}\" {deviceOptions}")
+        { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+        if (culture != null) start.Environment["LC_ALL"] = culture;
+        device = Process.Start(start);
         device.ErrorDataReceived += (_, _) => { };
         device.BeginErrorReadLine();
         Screen = Read();

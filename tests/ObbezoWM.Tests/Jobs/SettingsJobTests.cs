@@ -162,3 +162,18 @@ public class SettingsWithZonesJobTests : JobTest
         Assert.Equal(["Zone A", "Bulk"], zones);
     }
 }
+
+/// <summary>The Settings screens on a device whose culture writes decimals with a comma.</summary>
+public class SettingsInACommaCultureJobTests : JobTest
+{
+    public SettingsInACommaCultureJobTests() : base(culture: "de_DE.UTF-8") { }
+
+    [Fact]
+    public void AScaleReadingWithADecimalPointKeepsItsValue()
+    {
+        LogIn();
+        Run("tap Settings", "tap Weighing Scales Settings", "pick 1 9600", "pick 2 Manual", "tap Save");
+        Assert.Contains("12,50", Run("scale Gross Wt 12.50 kg"));
+        Assert.DoesNotContain("1250", Screen);
+    }
+}
