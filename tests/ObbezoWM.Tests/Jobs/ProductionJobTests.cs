@@ -8,8 +8,14 @@ namespace ObbezoWM.Tests.Jobs;
 /// </summary>
 public class ProductionJobTests : JobTest
 {
-    // picker's own settings turn shipping containers on
-    public ProductionJobTests() : base(seed: data => Edit(data, "users", "\"AccessKitting\": \"False\"", "\"EnableShippingContainers\": \"True\", \"AccessKitting\": \"False\"")) { }
+    // picker's own settings turn shipping containers on; the cabinet's works order labels are one for the item and one for its group (9)
+    public ProductionJobTests() : base(seed: data =>
+    {
+        Edit(data, "users", "\"AccessKitting\": \"False\"", "\"EnableShippingContainers\": \"True\", \"AccessKitting\": \"False\"");
+        Edit(data, "stockItems", "\"d\": \"Assembled paint cabinet\", \"tt\": 0, \"bit\": 5, \"pgid\": 2", "\"d\": \"Assembled paint cabinet\", \"tt\": 0, \"bit\": 5, \"pgid\": 9");
+        AddRow(data, "labelDefinitions", "{\"LabelDefinitionID\": 1403, \"LabelName\": \"Cabinet Label\", \"Target\": 1, \"Context\": 5, \"CustomerID\": 0, \"ProductGroupID\": 0, \"StockItemID\": 7}");
+        AddRow(data, "labelDefinitions", "{\"LabelDefinitionID\": 1404, \"LabelName\": \"Group 9 Label\", \"Target\": 1, \"Context\": 5, \"CustomerID\": 0, \"ProductGroupID\": 9, \"StockItemID\": 0}");
+    }) { }
 
     decimal Qty(long item, string bin) => (decimal)Server.Get($"WABStockItem/GetBinItems?stockitemID={item}").AsArray().Single(b => (string)b["n"] == bin)["qis"];
     JsonNode LastMovement() => Server.Get("WABLog/Get?table=movements").AsArray().Last();
@@ -154,6 +160,7 @@ public class ProductionJobTests : JobTest
         Run("answer OK", "tap 1", "tap 4", "scan 5012345678931", "scan LOT-A", "scan LOT-A", "scan LOT-A", "scan LOT-A", "tap 8",
             "tap 4", "scan 5012345678948", "scan GL-02", "scan GL-02", "tap 8", "tap 2", "tap Confirm", "answer Yes", "tap Print");
         Assert.Contains("toast: Success / Backflush Complete - ASM/CABINET (2)", Screen);
+        Assert.Equal("Cabinet Label", (string)Server.Get("WABLog/Get?table=printLog").AsArray().Single()["Label"]);   // the item's own label, before its group's
         Assert.Equal((4m, 26m, 1m), (Qty(7, "K-14-01"), Qty(4, "B-01-01"), Qty(5, "Receiving")));
         Assert.Equal(2m, (decimal)Server.Get("WABWorksOrder/GetWorksOrderFinishedItems?WorksOrderID=8")[0]["BookedQuantity"]);
     }

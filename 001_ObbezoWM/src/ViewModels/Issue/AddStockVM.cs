@@ -720,13 +720,13 @@ namespace Obbezo.WM.ViewModels.Issue
                 var labelTarget = LabelTools.GetLabelTarget(postAddStockRequestBuilder.StockItem);
                 // Definitions apply when their product group and stock item either match or are
                 // zero, which acts as a wildcard, and when their target matches. The most specific
-                // ones come first. A definition tied to both a group and an item sorts ahead of a
-                // group-only one, so First() below picks it as the override.
+                // ones come first: item definitions, then group-only ones, then wildcards, by
+                // StockItemID and then ProductGroupID. First() below picks the override.
                 var LabelDefinitions = labelDefinitions.Where(c => (
                                                                     (c.ProductGroupID == 0 || c.ProductGroupID == postAddStockRequestBuilder.StockItem?.ProductGroupID)
                                                                     && (c.StockItemID == 0 || c.StockItemID == postAddStockRequestBuilder.StockItem?.StockItemID)
                                                                     && c.Target == labelTarget
-                                                                  )).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                                                                  )).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
 
                 if (LabelDefinitions.Any())
                 {

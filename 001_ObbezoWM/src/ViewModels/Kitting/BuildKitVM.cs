@@ -219,12 +219,11 @@ namespace Obbezo.WM.ViewModels.Kitting
                 var labelTarget = LabelTools.GetLabelTarget(Request.StockItem);
 
                 // A definition with ProductGroupID or StockItemID of 0 matches any item. Sorting
-                // by the sum of the two IDs puts the most specific match first, e.g. group 5 plus
-                // item 12 gives 17 and outranks group 5 alone; First() below is then used as
-                // OverrideLabel.
+                // by StockItemID, then ProductGroupID, puts the most specific match first, e.g.
+                // item 12 outranks group 5 alone; First() below is then used as OverrideLabel.
                 var LabelDefinitions = labels.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == Request.StockItem?.ProductGroupID) &&
                                                          (c.StockItemID == 0 || c.StockItemID == Request.StockItem?.StockItemID) &&
-                                                         c.Target == labelTarget).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                                                         c.Target == labelTarget).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
 
                 if (LabelDefinitions.Any())
                 {

@@ -140,9 +140,9 @@ namespace Obbezo.WM.ViewModels.POP
                 foreach (var returnLine in POPOrderReturn.POPOrderReturnLines)
                 {
                     var labelSearchExp = Models.Classes.LabelTools.GetLabelSearchExpression(returnLine);
-                    // Most specific labels come first: the sort key adds ProductGroupID,
-                    // StockItemID and the numeric Target.
-                    returnLine.Labels = popLabels.Where(labelSearchExp).OrderByDescending(c => c.ProductGroupID + c.StockItemID + (int)c.Target).ToList();
+                    // Most specific labels come first: by StockItemID, then ProductGroupID,
+                    // then the numeric Target.
+                    returnLine.Labels = popLabels.Where(labelSearchExp).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ThenByDescending(c => (int)c.Target).ToList();
                     returnLine.AllowOverReceive = allowOR;
                     returnLine.GoodsType = StockQuantityRecord.GoodsTypes.Receipt;
                     // Each loaded line re-filters the list whenever its selected stock-unit

@@ -383,9 +383,9 @@ namespace Obbezo.WM.ViewModels.POP
             foreach (var popLine in POPOrderReturn.POPOrderReturnLines)
             {
                 Func<LabelDefinition, bool> selectExpression = Obbezo.WM.Models.Classes.LabelTools.GetLabelSearchExpression(popLine);
-                // Label definitions that name a product group, a stock item or a target sort
-                // first, because a larger sum of those ids ranks higher.
-                popLine.Labels = ListPrintLabels.Where(selectExpression).OrderByDescending(c => c.ProductGroupID + c.StockItemID + (int)c.Target).ToList();
+                // Label definitions that name a stock item sort first, then those that name a
+                // product group, then by target.
+                popLine.Labels = ListPrintLabels.Where(selectExpression).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ThenByDescending(c => (int)c.Target).ToList();
                 popLine.AllowOverReceive = AllowOverReceive;
                 popLine.GoodsType = StockQuantityRecord.GoodsTypes.Receipt;
                 // Only auto-numbered items load their product group's batch attributes, which are

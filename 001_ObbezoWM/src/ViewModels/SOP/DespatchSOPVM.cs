@@ -897,11 +897,10 @@ namespace Obbezo.WM.ViewModels.SOP
                                     {
                                         var expression = LabelTools.GetLabelSearchExpression(item);
 
-                                        // Labels sort by the sum of ProductGroupID and
-                                        // StockItemID, largest first. For example, a label with
-                                        // stock item 42 and group 0 comes before one with both set
-                                        // to 0.
-                                        item.Labels = labelDefinitions.Where(expression).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                                        // Labels sort by StockItemID, then ProductGroupID,
+                                        // largest first. For example, a label with stock item 42
+                                        // and group 0 comes before one with group 50 alone.
+                                        item.Labels = labelDefinitions.Where(expression).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
                                     }
 
                                     // With push false, only the PickListItems collection and

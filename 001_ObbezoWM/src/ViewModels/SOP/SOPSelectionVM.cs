@@ -627,14 +627,14 @@ namespace Obbezo.WM.ViewModels.SOP
                         stockItem = await ds.GetStockItem(thisBuildKitRequest.StockItemID);
                         var labelTarget = LabelTools.GetLabelTarget(stockItem);
                         // Labels for this product group or item, or labels with 0 in those fields,
-                        // which act as wildcards. The most specific comes first by the sum of the
-                        // two IDs, and that first one becomes the override label.
+                        // which act as wildcards. The most specific comes first, by StockItemID and
+                        // then ProductGroupID, and that first one becomes the override label.
                         LabelDefinitions = StockItemLabelDefinitions
                             .Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == stockItem?.ProductGroupID) &&
                                          (c.StockItemID == 0 || c.StockItemID == stockItem?.StockItemID) &&
                                          (c.Target == labelTarget)
                             )
-                            .OrderByDescending(c => c.ProductGroupID + c.StockItemID)
+                            .OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID)
                             .ToList();
                         if (LabelDefinitions.Any())
                         {

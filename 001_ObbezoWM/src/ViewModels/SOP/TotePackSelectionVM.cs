@@ -379,14 +379,14 @@ namespace Obbezo.WM.ViewModels.SOP
                         var labelTarget = LabelTools.GetLabelTarget(stockItem);
 
                         // Zero in ProductGroupID or StockItemID means the label applies to any
-                        // group or item; sorting by their sum descending puts the more specific
-                        // definitions first.
+                        // group or item; sorting by StockItemID, then ProductGroupID, descending
+                        // puts the more specific definitions first.
                         List<LabelDefinition> LabelDefinitions = allLabels.Where(c =>
                         (c.ProductGroupID == 0 || c.ProductGroupID == stockItem?.ProductGroupID)
                         && (c.StockItemID == 0 || c.StockItemID == stockItem?.StockItemID)
                         && c.Target == labelTarget
                         )
-                            .OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                            .OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
 
                         // Kits with no matching label definition are skipped without a prompt.
                         if (LabelDefinitions.Any())

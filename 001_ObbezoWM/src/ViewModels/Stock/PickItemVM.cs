@@ -253,7 +253,7 @@ namespace Obbezo.WM.ViewModels.Stock
             {
                 var labelTarget = LabelTools.GetLabelTarget(PickListItem.StockItem);
                 // Keeps definitions that match this item's group and item (0 meaning any) and this
-                // item's label target. Sorting by ProductGroupID + StockItemID puts the more
+                // item's label target. Sorting by StockItemID, then ProductGroupID, puts the more
                 // specific definitions first, and the print request uses the first one.
                 LabelDefinitions = LabelDefinitionsTmp.Where(c =>
                     (
@@ -265,7 +265,7 @@ namespace Obbezo.WM.ViewModels.Stock
                         || c.StockItemID == PickListItem.StockItem?.StockItemID
                     ) &&
                     c.Target == labelTarget
-                ).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                ).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
             }
         }
 
@@ -1041,7 +1041,7 @@ namespace Obbezo.WM.ViewModels.Stock
                             || c.StockItemID == PickListItem.StockItem?.StockItemID
                         ) &&
                         c.Target == thisLabelTarget
-                    ).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                    ).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
                 }
                 else
                 {

@@ -100,7 +100,7 @@ namespace Obbezo.WM.ViewModels.Stock
             var target = LabelTools.GetLabelTarget(StockItem);
             LabelDefinitions = labels.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == StockItem.ProductGroupID)
                 && (c.StockItemID == 0 || c.StockItemID == StockItem.StockItemID) && c.Target == target)
-                .OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                .OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
             OnPropertyChanged(nameof(HasLabelDefinitions));
 
             if (StockItem.StockImageExists)

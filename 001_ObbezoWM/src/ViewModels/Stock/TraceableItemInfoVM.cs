@@ -79,7 +79,7 @@ namespace Obbezo.WM.ViewModels.Stock
             var labels = await LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.AdHoc);
             LabelDefinitions = labels.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == StockItem.ProductGroupID)
                 && (c.StockItemID == 0 || c.StockItemID == StockItem.StockItemID) && c.Target == LabelTarget.TraceableStock)
-                .OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                .OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
             OnPropertyChanged(nameof(HasLabelDefinitions));
 
             if (StockItem.StockImageExists)

@@ -978,9 +978,9 @@ namespace Obbezo.WM.ViewModels.Stock
                 LabelTarget labelTarget = LabelTools.GetLabelTarget(BinItemSelection.StockItem);
 
                 // This keeps definitions that are generic (ID 0) or match the item's group or
-                // item. The sum ordering puts the most specific first, and PrintLabelsCommand uses
-                // that first entry as the override label.
-                AdhocLabelDefinitions = oLabelDefinitions.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == BinItemSelection.StockItem?.ProductGroupID) && (c.StockItemID == 0 || c.StockItemID == BinItemSelection.StockItem?.StockItemID) && c.Target == labelTarget).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                // item. Ordering by item, then group, puts the most specific first, and
+                // PrintLabelsCommand uses that first entry as the override label.
+                AdhocLabelDefinitions = oLabelDefinitions.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == BinItemSelection.StockItem?.ProductGroupID) && (c.StockItemID == 0 || c.StockItemID == BinItemSelection.StockItem?.StockItemID) && c.Target == labelTarget).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
 
                 // Put-away label printing is turned on only for single transfers. Multi-stock
                 // transfers keep the default of false.
@@ -993,7 +993,7 @@ namespace Obbezo.WM.ViewModels.Stock
                 
                 oLabelDefinitions = await LocalRepo.QueryList<LabelDefinition>(c => (int)c.Context == (int)LabelContext.StockTransfer);
 
-                StockTransferLabelDefinitions = oLabelDefinitions.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == BinItemSelection.StockItem?.ProductGroupID) && (c.StockItemID == 0 || c.StockItemID == BinItemSelection.StockItem?.StockItemID) && c.Target == labelTarget).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+                StockTransferLabelDefinitions = oLabelDefinitions.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == BinItemSelection.StockItem?.ProductGroupID) && (c.StockItemID == 0 || c.StockItemID == BinItemSelection.StockItem?.StockItemID) && c.Target == labelTarget).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
 
                 var setting = await LocalRepo.SingleOrDefault<Setting>(c => c.Key == "InspectionRequiredBin");
                 InspectionRequiredBin = setting?.Value ?? "InspectionReq";

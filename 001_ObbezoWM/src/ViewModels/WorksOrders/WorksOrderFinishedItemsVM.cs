@@ -141,12 +141,12 @@ namespace Obbezo.WM.ViewModels.WorksOrders
             var placedLabels = LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.WOFinishedItemBookIn).Result;
             var labelTarget = LabelTools.GetLabelTarget(FinishedItem.StockItem);
             // Definitions with ID 0 act as wildcards for product group or stock item; ordering by
-            // the sum of the two IDs puts the most specific match first, and that one becomes
-            // OverrideLabel.
+            // StockItemID, then ProductGroupID, puts the most specific match first, and that one
+            // becomes OverrideLabel.
             var LabelDefinitions = placedLabels.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == FinishedItem.StockItem?.ProductGroupID) &&
                                                             (c.StockItemID == 0 || c.StockItemID == FinishedItem.StockItem?.StockItemID) &&
                                                             (c.Target == labelTarget || c.Target == LabelTarget.StockItem || c.Target == LabelTarget.Auto))
-                                                .OrderByDescending(c => (c.ProductGroupID + c.StockItemID)).ToList();
+                                                .OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
             // No printing prompt is shown when no label definition matches.
             if (LabelDefinitions.Any())
             {

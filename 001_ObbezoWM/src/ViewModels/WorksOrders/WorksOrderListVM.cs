@@ -434,11 +434,11 @@ namespace Obbezo.WM.ViewModels.WorksOrders
             var labelDefinitions = LocalRepo.QueryList<LabelDefinition>(c => c.Context == LabelContext.WorksOrderBackFlush).Result;
             LabelTarget labelTarget = LabelTools.GetLabelTarget(postWOFinishedItemRequest.StockItem);
             // Candidates need a matching product group and stock item, or 0 on either as a
-            // wildcard, and the same target as the item. They are sorted by ProductGroupID +
-            // StockItemID descending, so specific definitions come before wildcards and
+            // wildcard, and the same target as the item. They are sorted by StockItemID, then
+            // ProductGroupID, descending, so specific definitions come before wildcards and
             // OverrideLabel takes the first. For example, group 5 with item 12 sorts ahead of
-            // group 5 with item 0, which sorts ahead of 0 and 0.
-            var LabelDefinitions = labelDefinitions.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == postWOFinishedItemRequest.StockItem?.ProductGroupID) && (c.StockItemID == 0 || c.StockItemID == postWOFinishedItemRequest.StockItem?.StockItemID) && (c.Target == labelTarget)).OrderByDescending(c => c.ProductGroupID + c.StockItemID).ToList();
+            // group 0 with item 12, which sorts ahead of group 5 with item 0, then 0 and 0.
+            var LabelDefinitions = labelDefinitions.Where(c => (c.ProductGroupID == 0 || c.ProductGroupID == postWOFinishedItemRequest.StockItem?.ProductGroupID) && (c.StockItemID == 0 || c.StockItemID == postWOFinishedItemRequest.StockItem?.StockItemID) && (c.Target == labelTarget)).OrderByDescending(c => c.StockItemID).ThenByDescending(c => c.ProductGroupID).ToList();
             if (LabelDefinitions.Any())
             {
                 TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
