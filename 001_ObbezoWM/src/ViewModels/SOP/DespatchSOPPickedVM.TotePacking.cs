@@ -65,12 +65,12 @@ namespace Obbezo.WM.ViewModels.SOP
             else
             {
                 // The box is taken from the second barcode text first, then from the display name.
-                // A lookup that finds nothing sets CurrentBox to null.
+                // A lookup that finds nothing keeps the current box.
                 if (barcode.BarCodeText2 != null)
                 {
-                    this.CurrentBox = this.AllBoxes.Where(w => w.Number == barcode.BarCodeText2).FirstOrDefault();
+                    this.CurrentBox = this.AllBoxes.Where(w => w.Number == barcode.BarCodeText2).FirstOrDefault() ?? this.CurrentBox;
                 }
-                else if (barcode.DisplayName != null)
+                else if (barcode.DisplayName != null && this.AllBoxes.Any(w => w.Number == barcode.DisplayName))
                 {
                     this.CurrentBox = this.AllBoxes.Where(w => w.Number == barcode.DisplayName).FirstOrDefault();
 
@@ -127,7 +127,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
             // A scan whose ID equals a box number moves CurrentBox to the container with the ID
             // one lower, using the first match when there are several. The step is skipped when
-            // that would be ID 0.
+            // that would be ID 0, or when no box has that ID.
             var isPalletMatch = this.AllBoxes.Where(o => o.Number == barcode.ForeignID.ToString()).ToList();
             if (isPalletMatch.Count > 0)
             {
@@ -142,7 +142,8 @@ namespace Obbezo.WM.ViewModels.SOP
                 {
                     ShippingContainer prevBox = this.AllBoxes.Where(w => w.ShippingContainerID == previousBoxId).FirstOrDefault();
 
-                    this.CurrentBox = this.AllBoxes.Where(w => w.Number == prevBox.Number).FirstOrDefault();
+                    if (prevBox != null)
+                        this.CurrentBox = this.AllBoxes.Where(w => w.Number == prevBox.Number).FirstOrDefault();
                 }
 
                 return;
@@ -273,7 +274,7 @@ namespace Obbezo.WM.ViewModels.SOP
 
             var matchExpectation = ListItems.Where(c => c.ForeignID.ToString() == barcode.TraceableItemCollections.First().ForeignID);
 
-            ShippingContainer Box = this.AllBoxes.Where(a => a.Number == matchExpectation.FirstOrDefault().DestinationBinName).FirstOrDefault();
+            ShippingContainer Box = this.AllBoxes.Where(a => a.Number == matchExpectation.FirstOrDefault()?.DestinationBinName).FirstOrDefault();
 
             if (Box != null)
             {
