@@ -34,8 +34,6 @@ namespace Obbezo.WM.Models.Classes
         {
             int index = -1;
             System.Collections.IEnumerator enumerator = self.GetEnumerator();
-            // Some enumerators throw on Reset.
-            enumerator.Reset();
             int i = 0;
             while (enumerator.MoveNext())
             {
